@@ -1,0 +1,18 @@
+namespace PelveRen.Arcade.Engine;
+
+/// <summary>
+/// Where the x given with the text anchors it; tile titles use Center.
+/// </summary>
+public enum UiAlign
+{
+    Left,
+    Center,
+    Right,
+}
+
+public enum UiWeight
+{
+    Regular,
+    SemiBold,
+    Bold,
+}

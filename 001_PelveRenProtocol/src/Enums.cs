@@ -2,19 +2,6 @@ using System;
 
 namespace PelveRen.Protocol;
 
-/// <summary>Control Point response codes.</summary>
-public enum ControlPointResult : byte
-{
-    /// <summary>
-    /// Codes start at 1, so a default of 0 matches no member.
-    /// </summary>
-    Success = 0x01,
-    NotSupported = 0x02,
-    InvalidParameter = 0x03,
-    Failed = 0x04,
-    ControlNotPermitted = 0x05,
-}
-
 /// <summary>16-bit button bitmap.</summary>
 [Flags]
 public enum RideButtons : uint

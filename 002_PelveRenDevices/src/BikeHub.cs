@@ -110,14 +110,14 @@ namespace PelveRen.Devices
 
         private static readonly (RideButtons Btn, PadButton Pad)[] ButtonMap =
         {
-            (RideButtons.Left,   PadButton.DPadLeft),  (RideButtons.OnOff, PadButton.Power),
+            (RideButtons.Left,   PadButton.DPadLeft),  (RideButtons.OnOffLeft, PadButton.Power),
             (RideButtons.Up,     PadButton.DPadUp),    (RideButtons.A,   PadButton.X),
             (RideButtons.Right,  PadButton.DPadRight), (RideButtons.B,   PadButton.Circle),
-            (RideButtons.Y,      PadButton.Triangle),  (RideButtons.Shift, PadButton.R2),
+            (RideButtons.Y,      PadButton.Triangle),  (RideButtons.ShiftDownRight, PadButton.R2),
             (RideButtons.Down,   PadButton.DPadDown),  (RideButtons.Z,   PadButton.L2),
-            (RideButtons.ShiftUp,   PadButton.R1),  (RideButtons.ShiftDown, PadButton.L1),
-            (RideButtons.Plus,   PadButton.Options), (RideButtons.Minus, PadButton.L3),
-            (RideButtons.Action,   PadButton.Share), (RideButtons.Rotate, PadButton.R3),
+            (RideButtons.ShiftUpRight, PadButton.R1),  (RideButtons.ShiftDownLeft, PadButton.L1),
+            (RideButtons.ShiftUpLeft, PadButton.Options), (RideButtons.PowerUpLeft, PadButton.L3),
+            (RideButtons.OnOffRight, PadButton.Share), (RideButtons.PowerUpRight, PadButton.R3),
         };
 
         /// <summary>Anden side på en Play.</summary>

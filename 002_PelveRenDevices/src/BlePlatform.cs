@@ -56,7 +56,7 @@ public static class GattLinkExtensions {
 
     /// <summary>Write-without-response when the characteristic offers it and either
     /// it is preferred or plain write is not available.</summary>
-    public static bool UseWriteWithoutResponse(GattProperties props, bool preferWithoutResponse) =>
+    public static bool UseWriteWithoutResponse(this GattProperties props, bool preferWithoutResponse) =>
         props.HasFlag(GattProperties.WriteWithoutResponse)
         && (preferWithoutResponse || !props.HasFlag(GattProperties.Write));
 

@@ -123,7 +123,7 @@ public sealed class RideController : IDisposable {
         await asyncC.SubscribeAsync(b => ride.OnMessage("async", b));
         await syncTx.SubscribeAsync(b => ride.OnMessage("syncTx", b));
 
-        bool ok = await syncRx.WriteAsync(ZwiftRideProtocol.RideOn, writeWithResponse: true);
+        bool ok = await syncRx.WriteAsync(ZwiftRideProtocol.RideOn, preferWithoutResponse: false);
         DeviceLog.Info("  Sendte \"RideOn\" handshake: " + (ok ? "ok" : "FEJL"));
         // Waits at most 3 s. On timeout the controller is still returned, and a late ack still
         // completes _handshake.
@@ -139,18 +139,18 @@ public sealed class RideController : IDisposable {
         if (data.Length > 0) Interlocked.Increment(ref _counts[data[0]]);
         RideMessage msg = ZwiftRideProtocol.Parse(data);
         // Handshake acks neither refresh LastMessageUtc nor count towards streaming.
-        if (msg.Kind != RideMessageKind.HandshakeAck) {
+        if (msg.Kind != RideMessageKind.RideOnAck) {
             LastMessageUtc = DateTime.UtcNow;
             // state update: streaming = heartbeats or identical consecutive packets
-            if (msg.Kind == RideMessageKind.Heartbeat
+            if (msg.Kind == RideMessageKind.Idle
                 || (_last != null && ((ReadOnlySpan<byte>)data).SequenceEqual(_last))) _unchanged++;
             _last = data;
         }
         // Heartbeats are kept out of the raw log to limit its volume.
-        if (msg.Kind != RideMessageKind.Heartbeat) DeviceLog.Raw("ride " + source, data);
+        if (msg.Kind != RideMessageKind.Idle) DeviceLog.Raw("ride " + source, data);
         switch (msg.Kind) {
             // no logging on the hot notification path (1.5.0 input-stall lesson)
-            case RideMessageKind.HandshakeAck:
+            case RideMessageKind.RideOnAck:
                 // TrySetResult, so a second ack (e.g. after NudgeAsync) does nothing instead of
                 // throwing.
                 _handshake.TrySetResult();
@@ -161,10 +161,10 @@ public sealed class RideController : IDisposable {
                     DeviceLog.Info($"Ride batteri: {p}%");
                 }
                 break;
-            case RideMessageKind.Keypad:
+            case RideMessageKind.KeyPad:
                 OnKeyPad(msg);
                 break;
-            case RideMessageKind.Heartbeat:
+            case RideMessageKind.Idle:
                 break; // normal while streaming — only the last heard counts
             case RideMessageKind.Other:
                 DeviceLog.Info($"Ride besked 0x{msg.OpCode:x2}: {Ble.Hex(data)}");
@@ -230,7 +230,7 @@ public sealed class RideController : IDisposable {
     /// <summary>Sends the RideOn handshake again, written with response.
     /// False when the control characteristic was never found.</summary>
     public Task<bool> NudgeAsync() =>
-        _syncRx is { } rx ? rx.WriteAsync(ZwiftRideProtocol.RideOn, writeWithResponse: true) : Task.FromResult(false);
+        _syncRx is { } rx ? rx.WriteAsync(ZwiftRideProtocol.RideOn, preferWithoutResponse: false) : Task.FromResult(false);
 
     /// <summary>
     /// True once ten heartbeats or repeated packets have arrived — the controller is streaming.

@@ -130,7 +130,7 @@ public static class FitFile
         var heart = samples.Where(s => s.HeartRate is not null).Select(s => s.HeartRate!.Value).ToList();
         // Only samples with a heart rate are averaged. With none, both values are 0xFF, which the
         // reader maps back to null.
-        return heart.Count == 0 ? (0xFF, 0xFF) : ((byte)Math.Clamp(Math.Round(heart.Average()), 1, 254), (byte)Math.Clamp(heart.Max(), 1, 254));
+        return heart.Count == 0 ? ((byte)0xFF, (byte)0xFF) : ((byte)Math.Clamp(Math.Round(heart.Average()), 1, 254), (byte)Math.Clamp(heart.Max(), 1, 254));
     }
 
     /// <summary>
@@ -221,7 +221,7 @@ public static class FitFile
                 // distances in the file run on across laps, so every lap after the first subtracts the distance reached before it
                 double lapOffset = result.Count == 0 ? 0 : samples.Where(r => r.start <= begin).Select(r => r.s.Distance).DefaultIfEmpty(0).Max();
                 result.Add(new FitLap(Epoch.AddSeconds(begin),
-                    [.. inLap.Select(r => { r.s.Second = (int)(r.start - begin); r.s.Distance = Math.Max(0, r.s.Distance - lapOffset); return r.s; })]));
+                    [.. inLap.Select(r => r.s with { Second = (int)(r.start - begin), Distance = Math.Max(0, r.s.Distance - lapOffset) })]));
             }
             // The result is null when no lap held any records.
             return result.Count > 0 ? result : null;
@@ -280,3 +280,6 @@ public static class FitFile
         public void U32(uint v) { U16((ushort)v); U16((ushort)(v >> 16)); }
     }
 }
+
+/// <summary>One lap of a FIT activity: when it began, and its records, one a second.</summary>
+public sealed record FitLap(DateTime Start, IReadOnlyList<RideSample> Samples);

@@ -6,14 +6,14 @@ namespace PelveRen.Core;
 public static class ZwiftFirmware
 {
     /// True when the firmware version is 1.3.0 or later.
-    public static bool LockedFirmware(string firmware)
+    public static bool LockedFirmware(string? firmware)
     {
         Version? v = Version(firmware);
         return v is not null && v >= new Version(1, 3, 0);
     }
 
     /// Pulls the first numeric version out of a firmware string like "1.3.0".
-    public static Version? Version(string firmware)
+    public static Version? Version(string? firmware)
     {
         // Null becomes empty. Missing minor or patch parts read as 0, so "v1.3" gives 1.3.0.
         Match digits = Regex.Match(firmware ?? "", @"(\d+)(?:\.(\d+))?(?:\.(\d+))?");
@@ -34,7 +34,7 @@ public enum PadButton
     Down,
     A,
     B,
-    X,
+    Z,
     Y,
     ShiftUpLeft,
     ShiftDownLeft,
@@ -44,4 +44,23 @@ public enum PadButton
     PowerUpRight,
     MenuLeft,
     MenuRight,
+
+    // The same sixteen buttons under the names BikeHub's ButtonMap gives them (a game pad's) and
+    // under the names the arcade binds them by (InputState, DevicesScreen).
+    DPadLeft = Left, GearDown = Left,
+    DPadRight = Right, GearUp = Right,
+    DPadUp = Up,
+    DPadDown = Down,
+    X = A, BigLeft = A,
+    Circle = B, BigRight = B,
+    L2 = Z, BigFootLeft = Z,
+    Triangle = Y, BigFootRight = Y,
+    Options = ShiftUpLeft, KickstandDown = ShiftUpLeft, LeftShiftUp = ShiftUpLeft,
+    L1 = ShiftDownLeft, PaddleLeft = ShiftDownLeft, LeftShiftDown = ShiftDownLeft,
+    R1 = ShiftUpRight, PaddleRight = ShiftUpRight, RightShiftUp = ShiftUpRight,
+    R2 = ShiftDownRight, KickstandUp = ShiftDownRight, RightShiftDown = ShiftDownRight,
+    L3 = PowerUpLeft, XButton = PowerUpLeft,
+    R3 = PowerUpRight, YButton = PowerUpRight,
+    Power = MenuLeft, Pause = MenuLeft, LeftA = MenuLeft,
+    Share = MenuRight, Recalibrate = MenuRight, RightA = MenuRight,
 }

@@ -5,10 +5,6 @@ using PelveRen.Arcade.Engine;
 
 namespace PelveRen.Arcade.Badges;
 
-/// <summary>What has to happen for an earned badge.</summary>
-public enum BadgeKind
-{ Ride, Daily, Live, Habit }
-
 /// <summary>One badge definition.</summary>
 /// <param name="Progress">Done and needed, where the badge counts up toward something.</param>
 public sealed record Badge(string Id, string Title, string Description, string Icon, BadgeKind Kind,

@@ -336,6 +336,7 @@ public sealed class BadgeBook
     readonly IReadOnlyList<string> partyGames;
 }
 
+/// <summary>What has to happen for an earned badge.</summary>
 public enum BadgeKind
 {
     Ride,

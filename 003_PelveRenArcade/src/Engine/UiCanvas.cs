@@ -25,6 +25,9 @@ public static class UiColors
 /// in layout units scaled to the destination.</summary>
 public sealed class UiCanvas : IDisposable
 {
+    /// <summary>The size overlays cover, in the games' own 480x270 pixels.</summary>
+    public const int OverlayW = ArcadeContext.Width, OverlayH = ArcadeContext.Height;
+
     private readonly SpriteBatch _batch;
     private readonly Texture2D _pixel;
     private readonly Texture2D _circle;

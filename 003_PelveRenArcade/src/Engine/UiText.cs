@@ -15,4 +15,6 @@ public enum UiWeight
     Regular,
     SemiBold,
     Bold,
+    /// <summary>Between plain and semibold; drawn with the plain face.</summary>
+    Medium = Regular,
 }

@@ -7,6 +7,8 @@ using static PelveRen.Arcade.Engine.UiColors;
 
 namespace PelveRen.Arcade.Hud;
 
+using Arcade = PelveRen.Arcade.Engine.ArcadeContext;
+
 /// <summary>The HUD building blocks and the screens that compose them. Drawing only; each game
 /// keeps owning its own layout.</summary>
 public static class HudUi
@@ -27,7 +29,7 @@ public static class HudUi
 
     /// <summary>The riding HUD: watts, W/kg, averages, heart rate, a zone bar with an optional
     /// target, then speed and gear down the right.</summary>
-    public static void Power(UiCanvas ui, float x, float y, double watts, int ftp, PowerTracker power,
+    public static void Power(this UiCanvas ui, float x, float y, double watts, int ftp, PowerTracker power,
         double? cadence, string speed, string speedUnit, int gear, int? kg = null, int? heartRate = null,
         int? target = null)
     {
@@ -100,7 +102,7 @@ public static class HudUi
 
     /// <summary>One leaderboard row: place badge, coloured chip, name, a watt figure and a value
     /// down the right edge.</summary>
-    public static void Row(UiCanvas ui, float x, float y, float w, string place, Color colour, string name,
+    public static void Row(this UiCanvas ui, float x, float y, float w, string place, Color colour, string name,
         string right, bool me, Color? rightColour = null, int? watts = null, float? wattsAt = null)
     {
         // Only the player's own row gets the accent band.
@@ -125,7 +127,7 @@ public static class HudUi
     }
 
     /// <summary>A small pill on the world view — gear, ride state, a record.</summary>
-    public static float Pill(UiCanvas ui, float x, float y, string text, Color colour, float size = 7.5f)
+    public static float Pill(this UiCanvas ui, float x, float y, string text, Color colour, float size = 7.5f)
     {
         // 8 px of padding on each side of the text.
         var width = ui.Measure(text, size, UiWeight.Bold) + 16;
@@ -182,7 +184,7 @@ public static class HudUi
     }
 
     /// <summary>+ / −: the on-screen gear buttons.</summary>
-    public static void GearButtons(UiCanvas ui)
+    public static void GearButtons(this UiCanvas ui)
     {
         (Rectangle r, string label)[] which = [(ScreenControls.GearUpButton, "+"),
             (ScreenControls.GearDownButton, "−")];
@@ -198,7 +200,7 @@ public static class HudUi
     /// The steering switch. "AUTO STEER" is the preference to ride the line; "AUTO LINE" says
     /// the preference is assisted but the bike is steering right now; otherwise "YOU STEER".
     /// </summary>
-    public static float SteerSwitch(UiCanvas ui, SteeringMode mode, bool autoNow, string? key)
+    public static float SteerSwitch(this UiCanvas ui, SteeringMode mode, bool autoNow, string? key)
     {
         var r = ScreenControls.SteerSwitch;
         var auto = mode == SteeringMode.Auto;
@@ -218,7 +220,7 @@ public static class HudUi
     }
 
     /// <summary>Pause, where <see cref="ScreenControls.PauseHint"/> says it is.</summary>
-    public static void PauseButton(UiCanvas ui)
+    public static void PauseButton(this UiCanvas ui)
     {
         var r = ScreenControls.PauseButton;
         ui.Round(r.X + 1, r.Y + 1, r.Width - 2, r.Height - 2, 3, Glass);
@@ -227,7 +229,7 @@ public static class HudUi
     }
 
     /// <summary>The speaker toggle, beside pause.</summary>
-    public static void SpeakerButton(UiCanvas ui, bool on)
+    public static void SpeakerButton(this UiCanvas ui, bool on)
     {
         var r = ScreenControls.SpeakerButton;
         ui.Round(r.X + 1, r.Y + 1, r.Width - 2, r.Height - 2, 3, Glass);
@@ -248,7 +250,7 @@ public static class HudUi
 
     /// <summary>On-screen steering pads under the trainer-mode field; lit by the side that is
     /// steering.</summary>
-    public static void SteerButtons(UiCanvas ui, Rectangle field, float steer)
+    public static void SteerButtons(this UiCanvas ui, Rectangle field, float steer)
     {
         var (left, right) = ScreenControls.SteerButtons(field);
         foreach (var (r, dir) in new[] { (left, -1), (right, 1) })
@@ -358,7 +360,7 @@ public static class HudUi
         var x = panelX + 6; var w = Arcade.Width - panelX - 12;
         // The demo strip takes the place of the trainer status line.
         if (demo is not null)
-            demo.DrawUi(ui, demoWatts, touchFirst: ctx.TouchFirst);
+            demo.DrawUi(ui, demoWatts, touch: ctx.TouchFirst);
         else
             ui.Text(ui.Fit(ctx.Hub.TrainerStatus, w, 6.5f, UiWeight.SemiBold), x, 237, 6.5f, Good,
                 UiWeight.SemiBold);

@@ -1,5 +1,3 @@
-using PelveRen.Arcade.Audio;
-using PelveRen.Arcade.Devices;
 using PelveRen.Arcade.Engine;
 using PelveRen.Arcade.Games.OpenRoad;
 using PelveRen.Arcade.Hud;

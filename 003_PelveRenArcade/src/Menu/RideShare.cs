@@ -1,6 +1,7 @@
 using System.IO;
 using PelveRen.Arcade.Engine;
 using PelveRen.Arcade.Online;
+using PelveRen.Arcade.Ride;
 
 namespace PelveRen.Arcade.Menu;
 
@@ -95,7 +96,7 @@ public sealed class RideShare
     /// of the ride to post, or for a ride already posted or one already heading there.</summary>
     public void Ask()
     {
-        if (!Asks || FitFile == null || !_strava.Connected || _strava.After != AfterRide.Ask || Posting || Result != null)
+        if (!Asks || FitFile == null || !_strava.Connected || _strava.After != StravaAfter.Ask || Posting || Result != null)
             return;
         _ctx.Screens.Push(new StravaAskScreen(this));
     }

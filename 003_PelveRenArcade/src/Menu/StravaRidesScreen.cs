@@ -2,6 +2,7 @@ using System.Globalization;
 using PelveRen.Arcade.Engine;
 using PelveRen.Arcade.Games.Velodrome;
 using PelveRen.Arcade.Online;
+using PelveRen.Arcade.Ride;
 using PelveRen.Core;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

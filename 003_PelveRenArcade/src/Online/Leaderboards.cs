@@ -1,7 +1,7 @@
 using PelveRen.Arcade.Engine;
 using PelveRen.Arcade.Games;
 using PelveRen.Arcade.Games.GearTower;
-using PelveRen.Arcade.Games.HexAthlon;
+using PelveRen.Arcade.Games.Hexathlon;
 using PelveRen.Arcade.Games.OpenRoad;
 using PelveRen.Arcade.Games.PixelSprint;
 using PelveRen.Arcade.Games.Velodrome;
@@ -9,15 +9,6 @@ using PelveRen.Arcade.Games.WattInvaders;
 using System.Globalization;
 
 namespace PelveRen.Arcade.Online;
-
-/// How a leaderboard's scores read: points, time or distance
-public enum ScoreFormat { Points, Time, Distance }
-
-/// One leaderboard's fixed list of categories
-public sealed record LeaderboardGame(string Id, string Name, IReadOnlyList<ScoreCategory> Categories, bool Coop,
-    Func<SettingsStore, string>? Current);
-/// One entry: wire name, label, how the field formats it
-public sealed record ScoreCategory(string Id, string Name, ScoreFormat Format);
 
 /// Every leaderboard's category list (their canonical, URL-safe names)
 public static class Leaderboards

@@ -7,6 +7,10 @@ public enum GoalKind
     Rides,
     Minutes,
     Km,
+    /// <summary>No goal, as the screens say it.</summary>
+    None = Off,
+    /// <summary>Days ridden: a ride a day counts, so it is the rides goal.</summary>
+    Days = Rides,
 }
 
 /// <summary>The span a leaderboard covers.</summary>

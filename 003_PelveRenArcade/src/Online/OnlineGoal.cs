@@ -1,8 +1,5 @@
 namespace PelveRen.Arcade.Online;
 
-/// The riding goal a rider sets - one metric, not a dashboard.
-public enum GoalKind { Off, Rides, Minutes, Km }
-
 /// <summary>
 /// Amount's unit follows Kind: rides, minutes or km. Text says 60 as "1 HOUR", 120 as "2 HOURS" and
 /// 90 as "90 MIN". Off is never met and Of gives 0 for it. Any other kind with Amount 0 is met by

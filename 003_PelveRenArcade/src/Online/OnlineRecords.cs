@@ -2,9 +2,6 @@ using System;
 
 namespace PelveRen.Arcade.Online;
 
-/// <summary>Bestenlisten-Perioden des Servers.</summary>
-public enum Period { Day, Week, All }
-
 /// <summary>Auswertungsarten der Verein-Statistik.</summary>
 public enum TrainingMetric { Streak, Kj, Minutes }
 

@@ -5,4 +5,4 @@ namespace PelveRen.Arcade.Online;
 /// </summary>
 public sealed record StravaStatus(bool Enabled, bool Connected, string? Athlete);
 
-public sealed record StravaResult(string Status, string? Url, string? Message);
+public sealed record StravaResult(string Status, string? Url, string? Message = null);

@@ -90,7 +90,7 @@ public sealed class StravaLink
         get => After == StravaAfter.Post;
         // False always writes Off, even when the setting was Ask, so unticking Auto also removes
         // the ask.
-        set => After = value ? StravaAfter.Post : StravaAfter.Off;
+        set => After = value ? StravaAfter.Post : StravaAfter.Never;
     }
 
     /// Where the ride a file holds went on Strava, or "" when it's there but

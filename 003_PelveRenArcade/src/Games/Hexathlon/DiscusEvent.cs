@@ -242,4 +242,7 @@ public sealed class DiscusEvent(Meet meet) : EventScreen(meet, EventKind.Discus)
 	}
 	private static float ToScreenX(double x, ref StadiumView view)
 		=> Stadium.ScreenX(x, view.camera, view.px);
+
+	// WORK IN PROGRESS: the party-games issue draws the discus here.
+	protected override void DrawScene(Canvas c) => throw new NotImplementedException();
 }

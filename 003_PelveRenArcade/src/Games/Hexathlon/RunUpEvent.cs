@@ -196,7 +196,7 @@ public abstract class RunUpEvent : EventScreen
         }
     }
 
-    protected override IEnumerable<(string L, string V)> Info()
+    protected override IEnumerable<(string, string)> Info()
     {
         yield return ("ATTEMPT", $"{Math.Max(1, _attempt)}/{Attempts}");
         yield return ("BEST", Best is { } best ? $"{best:0.00} M" : "-");

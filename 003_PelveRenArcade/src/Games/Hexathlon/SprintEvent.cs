@@ -184,7 +184,7 @@ public sealed class SprintEvent(Meet meet, bool hurdles) : EventScreen(meet, hur
         }
     }
 
-    protected override IEnumerable<(string L, string V)> Info()
+    protected override IEnumerable<(string, string)> Info()
     {
         yield return ("TIME", (int)_phase >= (int)Phase.Run ? $"{_myTime ?? _raceTime:0.00}" : "-");
         yield return ("RIVAL", _rivalTime is { } rv ? $"{rv:0.00}" : (int)_phase >= (int)Phase.Run ? "RUNNING" : "-");

@@ -1,6 +1,6 @@
 using Microsoft.Xna.Framework;
 
-using Vertex = PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal;
+using Vertex = Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal;
 using MeshBuilder = PelveRen.Arcade.Games.SkyRings.MeshBuilder;
 
 namespace PelveRen.Arcade.Games.OpenRoad;

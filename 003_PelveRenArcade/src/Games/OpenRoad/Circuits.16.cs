@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using PelveRen.Arcade.Games.SkyRings;
 using static PelveRen.Arcade.Games.OpenRoad.CityParts;
-using static PelveRen.Arcade.Games.OpenRoad.Ground;
 using static PelveRen.Arcade.Games.OpenRoad.Props;
 
 namespace PelveRen.Arcade.Games.OpenRoad;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using PelveRen.Arcade.Games.SkyRings;
-using KV = PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal;
+using KV = Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal;
 
 namespace PelveRen.Arcade.Games.OpenRoad;
 

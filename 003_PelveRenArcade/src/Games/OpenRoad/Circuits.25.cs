@@ -1,12 +1,12 @@
 using Microsoft.Xna.Framework;
-using static PelveRen.Arcade.Games.SkyRings.CityParts;
+using static PelveRen.Arcade.Games.OpenRoad.CityParts;
 
 namespace PelveRen.Arcade.Games.OpenRoad;
 
 public static partial class Circuits
 {
     #region Paris
-    private static List<SkyRings.VertexPositionColorNormal> ParisNotreDame => _parisNotreDame ??= Make(m =>
+    private static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> ParisNotreDame => _parisNotreDame ??= Make(m =>
     {
         var stone = new Color(214, 204, 180);
         var dark = new Color(190, 180, 158);
@@ -175,7 +175,7 @@ public static partial class Circuits
     #endregion
 
     #region Parisian props
-    private static List<SkyRings.VertexPositionColorNormal> ParisBoat => _parisBoat ??= Make(m =>
+    private static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> ParisBoat => _parisBoat ??= Make(m =>
     {
         m.Block(new[] { // hull
             new Vector3(-15f, -1.6f, -2.6f), new(14f, -1.6f, -2.6f), new(14f, -1.6f, 2.6f), new(-15f, -1.6f, 2.6f),
@@ -201,7 +201,7 @@ public static partial class Circuits
         // The flag extends 1.4 aft along -X from the top of the 4.5 staff and hangs 0.9 down.
         CityParts.Flag(m, new Vector3(-15.8f, 4.5f, 0f), new Vector3(-1.4f, 0f, 0f), new(0f, -0.9f, 0f), FlagKind.France, true);
     });
-    private static List<SkyRings.VertexPositionColorNormal> ParisMorris => _parisMorris ??= Make(m =>
+    private static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> ParisMorris => _parisMorris ??= Make(m =>
     {
         // Eight colours over twelve faces, picked with j % 8, so colours 0..3 appear twice.
         var gay = new[] { new Color(230, 200, 60), new Color(200, 50, 60), new Color(240, 236, 220), new Color(60, 110, 170), new Color(230, 130, 50), new Color(40, 40, 50), new Color(150, 60, 120), new Color(240, 236, 220) };
@@ -225,7 +225,7 @@ public static partial class Circuits
         CityParts.Dome(m, new Vector3(0, 4.2f, 0), 0.76f, 0.7f, ParisGreen, 12, 3);
         Props.Cylinder(m, new Vector3(0, 4.85f, 0), 0.12f, 0.3f, ParisGreen, 6, 0.05f);
     });
-    private static List<SkyRings.VertexPositionColorNormal> ParisWallace => _parisWallace ??= Make(m =>
+    private static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> ParisWallace => _parisWallace ??= Make(m =>
     {
         // drinking fountain: plinth, four figures around a water jet, small dome
         Props.Cylinder(m, Vector3.Zero, 0.6f, 0.75f, ParisGreen, 8, 0.48f);

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using PelveRen.Arcade.Games.SkyRings;
-using V = PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal;
+using V = Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal;
 namespace PelveRen.Arcade.Games.OpenRoad;
 public static partial class Circuits
 {

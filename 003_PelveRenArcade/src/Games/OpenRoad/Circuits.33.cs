@@ -7,7 +7,7 @@ public static partial class Circuits
     /// <summary>
     /// ??= builds the mesh only on first access and reuses it afterwards.
     /// </summary>
-    private static List<SkyRings.VertexPositionColorNormal> ShanghaiJingan => _shanghaiJingan ??= Make(m =>
+    private static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> ShanghaiJingan => _shanghaiJingan ??= Make(m =>
     {
         Color plaster = new(222, 214, 198), wall = new(232, 222, 196), wood = new(130, 62, 38), trim = new(110, 92, 62);
         // gate: plaster terrace, ramp and pillars with gold finials
@@ -77,7 +77,7 @@ public static partial class Circuits
         }
     }
 
-    private static List<SkyRings.VertexPositionColorNormal> OperaHouse => _opera ??= Make(m =>
+    private static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> OperaHouse => _opera ??= Make(m =>
     {
         Color buff = new(200, 175, 150), shell = new(248, 246, 240), rib = new(228, 226, 218);
         // platform and concert-hall podium
@@ -100,7 +100,7 @@ public static partial class Circuits
                 new Vector3(-56 + p * 8, 34 + p * 6, -49), new Vector3(5, -2, 0), shell, rib);
     });
 
-    private static List<SkyRings.VertexPositionColorNormal> SydneyTower => _sydneyTower ??= Make(m =>
+    private static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> SydneyTower => _sydneyTower ??= Make(m =>
     {
         Color steel = new(200, 205, 210), gold = new(222, 178, 80);
         Vector3 p0 = new(0, 0, -20);
@@ -122,7 +122,7 @@ public static partial class Circuits
         Props.Cylinder(m, p0 + new Vector3(0, 258, 0), 3, 42, steel, 8, .4f);      // aerial
     });
 
-    private static List<SkyRings.VertexPositionColorNormal> StMarys => _stMarys ??= Make(m =>
+    private static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> StMarys => _stMarys ??= Make(m =>
     {
         Color sandstone = new(212, 175, 120);
         m.Box(new Vector3(-13, 0, -110), new Vector3(13, 24, -12), sandstone);        // nave
@@ -148,7 +148,7 @@ public static partial class Circuits
         }
     });
 
-    private static List<SkyRings.VertexPositionColorNormal> BondiPavilion => _bondi ??= Make(m =>
+    private static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> BondiPavilion => _bondi ??= Make(m =>
     {
         Color render = new(244, 240, 228);
         m.Box(new Vector3(-45, 0, -20), new Vector3(45, 9, 0), render);                 // arcade
@@ -239,7 +239,7 @@ public static partial class Circuits
         CityParts.Flag(m, c + new Vector3(halfLength * .2f, 13, 0), new Vector3(-1.8f, 0, 0), new Vector3(0, -.9f, 0), FlagKind.Australia, true);
     }
 
-    private static List<SkyRings.VertexPositionColorNormal> SydneyWharf => _sydneyWharf ??= Make(m =>
+    private static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> SydneyWharf => _sydneyWharf ??= Make(m =>
     {
         Color concrete = new(150, 135, 115);
         m.Box(new Vector3(-8, -6, -45), new Vector3(8, 2.2f, 29), concrete);
@@ -260,7 +260,7 @@ public static partial class Circuits
         SydneyFerry(m, new Vector3(17, 0, -12), 26, 7.5f);
     });
 
-    private static List<SkyRings.VertexPositionColorNormal> SydneyManly => _sydneyManly ??= Make(m =>
+    private static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> SydneyManly => _sydneyManly ??= Make(m =>
     {
         // Every vertical size in SydneyFerry is a fixed number, so a larger length and beam
         // stretch only the plan, not the deck heights.

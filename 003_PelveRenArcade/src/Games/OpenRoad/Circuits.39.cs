@@ -12,7 +12,7 @@ public static partial class Circuits
 {
     // ----- Tokyo Nijubashi: bridge + palace plaza + riverside promenade.
 
-    static List<SR.VertexPositionColorNormal> TokyoNijubashi => _tokyoNijubashi
+    static List<VertexPositionColorNormal> TokyoNijubashi => _tokyoNijubashi
         ??= Make(m =>
         {
             Color stone = new(186, 182, 172), deep = new(142, 140, 132), wall = new(246, 245, 240);
@@ -139,7 +139,7 @@ public static partial class Circuits
     /// <summary>
     /// Built on first read and kept in the field; later reads return the same list.
     /// </summary>
-    static List<SR.VertexPositionColorNormal> TokyoStation => _tokyoStation
+    static List<VertexPositionColorNormal> TokyoStation => _tokyoStation
         ??= Make(m =>
         {
             Color brick = new(170, 76, 56), stone = new(234, 228, 216), dark = new(60, 62, 68);

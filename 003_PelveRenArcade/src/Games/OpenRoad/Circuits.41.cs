@@ -246,14 +246,14 @@ public static partial class Circuits
         }
     }
 
-    static float ParabolaHigh(float x, ref kn k)
+    static float ParabolaHigh(float x, ref BridgeSpan k)
         => 2.1f + 1.3f * (1 - (x - k.xc) * (x - k.xc) / (k.half * k.half));
-    static float ParabolaLow(float x, ref kn k)
+    static float ParabolaLow(float x, ref BridgeSpan k)
         => 0.4f + 2.1f * (1 - (x - k.xc) * (x - k.xc) / (k.half * k.half));
 
-    static Vector3 Offset(float x, float y, float z, ref ko c) => c.o + new Vector3(x, y, z);
+    static Vector3 Offset(float x, float y, float z, ref Anchor c) => c.o + new Vector3(x, y, z);
 
-    static Vector3 FlaredPoint(float a, int j, ref kp k)
+    static Vector3 FlaredPoint(float a, int j, ref VesselCore k)
     {
         // j from 0 to 10 maps y from 0 to 45, and the radius widens from 7.5 to 24.5.
         float y = j * 45f / 10, r = 7.5f + 17 * MathF.Pow(y / 45, 1.5f);

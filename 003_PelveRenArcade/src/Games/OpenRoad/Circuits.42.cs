@@ -7,7 +7,7 @@ public static partial class Circuits
 {
     /// <summary>Brick warehouse block with two string courses and a pitched roof;
     /// optionally fronted by arched loading doors with shuttered windows above.</summary>
-    static void atl(float x0, float x1, float z0, float z1, bool doors, ref lc a)
+    static void atl(float x0, float x1, float z0, float z1, bool doors, ref LaneCtx a)
     {
         a.m.Box(new Vector3(x0, 0, z1), new Vector3(x1, 7.6f, z0), a.brick);
         foreach (float y in new[] { 3.6f, 7.2f })

@@ -4,9 +4,6 @@ using PelveRen.Arcade.Games.SkyRings;
 using Microsoft.Xna.Framework;
 using static PelveRen.Arcade.Games.OpenRoad.CityParts;
 using static PelveRen.Arcade.Games.OpenRoad.Props;
-using static PelveRen.Core.Vfx.Lights;
-using P = PelveRen.Arcade.Games.OpenRoad.Palette;
-using W = PelveRen.Arcade.Games.OpenRoad.World;
 
 namespace PelveRen.Arcade.Games.OpenRoad;
 

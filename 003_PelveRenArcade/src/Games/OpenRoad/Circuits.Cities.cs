@@ -7,7 +7,7 @@ namespace PelveRen.Arcade.Games.OpenRoad;
 public static partial class Circuits
 {
     // Office tower: a tapering glass shaft with two stepped tops and edge mullions
-    static List<PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal> FinancialCentre => _swfc ??= Make(m =>
+    static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> FinancialCentre => _swfc ??= Make(m =>
     {
         var glass = new Color(140, 165, 190);
         var mullion = new Color(200, 210, 220);
@@ -39,7 +39,7 @@ public static partial class Circuits
     });
 
     // Twisting, tapering fifteen-sided glass shaft with cornice rings and a crown
-    static List<PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal> ShanghaiTower => _shanghaiTower ??= Make(m =>
+    static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> ShanghaiTower => _shanghaiTower ??= Make(m =>
     {
         var glass = new Color(175, 200, 218);
         var light = new Color(225, 232, 238);
@@ -83,7 +83,7 @@ public static partial class Circuits
     });
 
     // Teahouse pavilion beside a pool, reached by a zigzag bridge
-    static List<PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal> Teahouse => _teahouse ??= Make(m =>
+    static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> Teahouse => _teahouse ??= Make(m =>
     {
         var blue = new Color(60, 110, 105);
         var red = new Color(150, 50, 35);
@@ -123,7 +123,7 @@ public static partial class Circuits
     });
 
     // Bronze bull statue on a stone plinth
-    static List<PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal> ShanghaiBull => _shanghaiBull ??= Make(outer =>
+    static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> ShanghaiBull => _shanghaiBull ??= Make(outer =>
     {
         // The bull is built in its own builder so the whole figure, plinth included, can be scaled
         // by 1.3 about the origin when appended. The plinth bottom then sits at -0.65.
@@ -151,13 +151,13 @@ public static partial class Circuits
     });
 
     // River cruiser with two stacked cabin decks and a pavilion roof on top
-    static List<PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal> ShanghaiCruiser => _shanghaiCruiser ??= Make(m => ShanghaiBuildCruiser(m));
+    static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> ShanghaiCruiser => _shanghaiCruiser ??= Make(m => ShanghaiBuildCruiser(m));
 
     /// <summary>
     /// Reading ShanghaiCruiser builds and caches the base model first if needed. This copy is 1.3
     /// times larger and raised 2.8, so the keel at -2.5 ends at -0.45.
     /// </summary>
-    static List<PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal> ShanghaiCruiserOnRiver => _shanghaiCruiserOnRiver ??= Make(m =>
+    static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> ShanghaiCruiserOnRiver => _shanghaiCruiserOnRiver ??= Make(m =>
         Props.Append(m, ShanghaiCruiser, Matrix.CreateScale(1.3f) * Matrix.CreateTranslation(0, 2.8f, 0)));
 
     static void ShanghaiBuildCruiser(PelveRen.Arcade.Games.SkyRings.MeshBuilder m)
@@ -207,7 +207,7 @@ public static partial class Circuits
     }
 
     // Three barges in tow behind a tug
-    static List<PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal> ShanghaiBarges => _shanghaiBarges ??= Make(m =>
+    static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> ShanghaiBarges => _shanghaiBarges ??= Make(m =>
     {
         var hull = new Color(42, 42, 44);
         var pipe = new Color(150, 62, 40);
@@ -246,7 +246,7 @@ public static partial class Circuits
     });
 
     // River ferry: white hull with a blue waterline strip
-    static List<PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal> ShanghaiFerry => _shanghaiFerry ??= Make(m =>
+    static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> ShanghaiFerry => _shanghaiFerry ??= Make(m =>
     {
         var hull = new Color(246, 246, 244);
         var blue = new Color(30, 110, 190);

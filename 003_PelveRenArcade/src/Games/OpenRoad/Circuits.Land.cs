@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using PelveRen.Arcade.Brand;
 using PelveRen.Arcade.Games.SkyRings;
 
 namespace PelveRen.Arcade.Games.OpenRoad;

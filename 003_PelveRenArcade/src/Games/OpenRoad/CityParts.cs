@@ -484,10 +484,10 @@ public static class CityParts
 
     // ------------------------------------------------------------ vehicles
 
-    static readonly System.Collections.Generic.Dictionary<(Vehicle, int), System.Collections.Generic.List<SkyRings.VertexPositionColorNormal>> _vehicles = new();
+    static readonly System.Collections.Generic.Dictionary<(Vehicle, int), System.Collections.Generic.List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal>> _vehicles = new();
 
     /// Baked once per (kind, paint) and shared from then on.
-    public static System.Collections.Generic.List<SkyRings.VertexPositionColorNormal> VehicleMesh(Vehicle kind, int paint)
+    public static System.Collections.Generic.List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> VehicleMesh(Vehicle kind, int paint)
     {
         // Guards the shared dictionary. The build runs inside the lock, so each (kind, paint) pair
         // is built once even with concurrent callers.

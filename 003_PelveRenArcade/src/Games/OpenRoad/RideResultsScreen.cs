@@ -15,6 +15,7 @@ using PelveRen.Arcade.Hud;
 using PelveRen.Arcade.Menu;
 
 using PelveRen.Arcade.Online;
+using PelveRen.Arcade.Ride;
 
 using PelveRen.Core;
 

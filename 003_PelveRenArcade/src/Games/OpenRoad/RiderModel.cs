@@ -2,7 +2,7 @@ using PelveRen.Arcade.Engine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SkyMesh = PelveRen.Arcade.Games.SkyRings.MeshBuilder;
-using SkyVertex = PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal;
+using SkyVertex = Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal;
 
 namespace PelveRen.Arcade.Games.OpenRoad;
 

@@ -1,6 +1,4 @@
 using Microsoft.Xna.Framework;
-using static PelveRen.Arcade.Games.OpenRoad.RoadGeometry;
-using static PelveRen.Arcade.Toolkit.RaceCourse3D;
 
 namespace PelveRen.Arcade.Games.OpenRoad;
 

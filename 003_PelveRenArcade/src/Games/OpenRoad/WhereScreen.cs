@@ -1,10 +1,7 @@
 using System.Linq;
-using PelveRen.Arcade.Audio;
 using PelveRen.Arcade.Engine;
 using PelveRen.Arcade.Hud;
 using PelveRen.Arcade.Menu;
-using PelveRen.Core.Live;
-using PelveRen.Core.Sports;
 using Microsoft.Xna.Framework;
 
 namespace PelveRen.Arcade.Games.OpenRoad;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 
-using VPC = PelveRen.Arcade.Games.SkyRings.VertexPositionColorNormal;
+using VPC = Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal;
 
 namespace PelveRen.Arcade.Games.OpenRoad;
 

@@ -4,6 +4,7 @@ using PelveRen.Arcade.Engine;
 using PelveRen.Arcade.Games.OpenRoad;
 using PelveRen.Arcade.Menu;
 using PelveRen.Arcade.Online;
+using PelveRen.Arcade.Ride;
 using PelveRen.Core;
 
 namespace PelveRen.Arcade.Games.Velodrome;

@@ -9,10 +9,6 @@ using Microsoft.Xna.Framework;
 namespace PelveRen.Arcade.Games.Velodrome;
 
 /// <summary>The track events you can enter.</summary>
-public enum TrackEvent { Pursuit, TimeTrial, TeamPursuit, Scratch, Elimination, Keirin, Sprint }
-
-public enum TrackOpponent { Robot, Ghost }
-
 /// <summary>Everything you choose on the track screen, and where your ride starts.</summary>
 public sealed class TrackSettings
 {
@@ -207,8 +203,6 @@ public sealed partial class TrackRider
     /// </summary>
     public float TrackS => (float)(Start + Distance);
 }
-
-public enum TrackOutcome { Open, Won, Lost, Caught, WasCaught, Finished }
 
 /// <summary>One track event as it is RIDDEN: the shared half - the clock, the draft, the ride.</summary>
 public abstract class TrackRaceBase

@@ -5,6 +5,7 @@ using PelveRen.Arcade.Hud;
 using PelveRen.Arcade.Menu;
 using PelveRen.Arcade.Online;
 using PelveRen.Arcade.Engine;
+using PelveRen.Arcade.Ride;
 using PelveRen.Core;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;

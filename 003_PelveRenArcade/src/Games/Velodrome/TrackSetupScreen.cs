@@ -1,7 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using PelveRen.Arcade.Audio;
-using PelveRen.Arcade.Core;
 using PelveRen.Arcade.Engine;
 using PelveRen.Arcade.Games.OpenRoad;
 using PelveRen.Arcade.Menu;

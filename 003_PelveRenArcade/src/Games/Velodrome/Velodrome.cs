@@ -46,10 +46,14 @@ public enum TrackCamera
 public enum TrackOutcome
 {
     Racing,
+    /// <summary>Still being ridden, as the race itself says it.</summary>
+    Open = Racing,
     Won,
     Lost,
     Caught,
     WasCaught,
     Finished,
     Eliminated,
+    /// <summary>Given up before the line (a team pursuit with too few riders left).</summary>
+    Abandoned,
 }

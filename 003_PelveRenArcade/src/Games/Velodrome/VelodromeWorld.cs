@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using PelveRen.Arcade.Engine;
-using PelveRen.Arcade.Core;
 
 namespace PelveRen.Arcade.Games.Velodrome;
 

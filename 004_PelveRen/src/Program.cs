@@ -68,7 +68,7 @@ try
 		ShareFile = MacPlatform.ShareFile,
 		Pictures = new Dictionary<PictureSource, Func<Task<byte[]?>>>
 		{
-			[PictureSource.Photos] = MacPlatform.PickPicture,
+			[PictureSource.File] = MacPlatform.PickPicture,
 		},
 		Configure = (graphics, game) =>
 		{

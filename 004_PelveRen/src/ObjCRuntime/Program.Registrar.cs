@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PelveRen.Apple.AppleBle;
-using PelveRen.Apple.AppleLink;
 
 namespace ObjCRuntime {
 	public sealed partial class __Registrar__ : IManagedRegistrar {

@@ -209,7 +209,7 @@ internal sealed class AppleCharacteristic : IGattCharacteristic
             CBCharacteristicProperties p = _characteristic.Properties;
             GattProperties properties = 0;
             if (p.HasFlag(CBCharacteristicProperties.Read)) properties |= GattProperties.Read;
-            if (p.HasFlag(CBCharacteristicProperties.WriteWithoutResponse)) properties |= GattProperties.WriteNoResponse;
+            if (p.HasFlag(CBCharacteristicProperties.WriteWithoutResponse)) properties |= GattProperties.WriteWithoutResponse;
             if (p.HasFlag(CBCharacteristicProperties.Write)) properties |= GattProperties.Write;
             if (p.HasFlag(CBCharacteristicProperties.Notify)) properties |= GattProperties.Notify;
             if (p.HasFlag(CBCharacteristicProperties.Indicate)) properties |= GattProperties.Indicate;

@@ -120,7 +120,7 @@ public sealed class ArcadeGame : Game
         // The speech model read in the background: the first time the detail screen talks is too late,
         // the phone has to say it in the same breath as the word it is reading.
         _ = Task.Run(Voice.Prepare);
-        _ = Task.Run(() => OpenRoad.Scenery.Names);
+        _ = Task.Run(() => Games.OpenRoad.Scenery.Names);
         // The default of "1" means a first start with no record is not treated as a bad one.
         _startedBadly = settings.GetString(DrawnKey, "1") == "0";
         if (_startedBadly && GraphicsDetail.Current != GraphicsLevel.High)

@@ -61,6 +61,8 @@ public sealed class BadgeBook
 
     /// <summary>The number of party games offered, so the book can show how close "all games" is.</summary>
     public int PartyGameCount => partyGames.Count;
+    /// <summary>How many of the party games the rider has played.</summary>
+    public int PartyGamesPlayed => partyGames.Count(LoadStats().GamesPlayed.Contains);
 
     /// <summary>The same book over different settings.</summary>
     public BadgeBook For(SettingsStore other) => new(other, partyGames);

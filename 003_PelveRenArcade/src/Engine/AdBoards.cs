@@ -99,7 +99,7 @@ public static class AdBoards
         // belongs to another device.
         if (_picturesVersion != source.Version || _pictures.Values.Any(t => t.IsDisposed || t.GraphicsDevice != device))
         {
-            foreach (Texture2D texture in _pictures.Values) texture.Dispose();
+            foreach (Texture2D old in _pictures.Values) old.Dispose();
             _pictures.Clear();
             _picturesVersion = source.Version;
         }

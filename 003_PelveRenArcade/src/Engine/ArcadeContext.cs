@@ -99,9 +99,9 @@ public sealed class ArcadeContext
     /// <summary>Files dropped onto the window. Concurrent, since drops arrive from another thread
     /// than the one that drains them.</summary>
     public ConcurrentQueue<string> DroppedFiles { get; } = new();
-    public AppUpdates Updates { get; init; } = new("");
+    public AppUpdates Updates { get; init; } = new("", null);
     public List<RideShare> Shares { get; } = new();
-    public AdBanners Ads { get; init; } = new("");
+    public AdBanners Ads { get; init; } = new("", "");
     public string Server { get; init; } = "https://rides.example";
     public Random Random { get; } = new();
     /// <summary>

@@ -151,7 +151,7 @@ public sealed class OptionsMenu
         return n < shown.Count ? shown[n] : null;
     }
 
-    public void DrawUi(UiCanvas ui, int x, int y, int w, double time, float size = 8)
+    public void DrawUi(UiCanvas ui, float x, float y, float w, double time, float size = 8)
     {
         (_x, _y, _w, _drawn) = (x, y, w, true);
         _leftArrow = _rightArrow = float.NaN;
@@ -160,7 +160,7 @@ public sealed class OptionsMenu
         {
             var i = shown[n];
             var item = Items[i];
-            float top = y + n * RowHeight;
+            var top = y + n * RowHeight;
             var chosen = i == Selected;
             // The text sits in the middle of the row's band, which starts 3 above the row.
             var textY = top - 3 + (RowHeight - 2) / 2f - ui.Size(size) * 0.6f;

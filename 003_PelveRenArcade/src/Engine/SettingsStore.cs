@@ -41,13 +41,13 @@ public sealed class SettingsStore
         }
     }
 
-    public int GetInt(string key, int fallback) =>
+    public int GetInt(string key, int fallback = 0) =>
         _values.TryGetValue(key, out var v) && int.TryParse(v, CultureInfo.InvariantCulture, out var n) ? n : fallback;
 
-    public bool GetBool(string key, bool fallback) =>
+    public bool GetBool(string key, bool fallback = false) =>
         _values.TryGetValue(key, out var v) && bool.TryParse(v, out var b) ? b : fallback;
 
-    public string GetString(string key, string fallback) => _values.TryGetValue(key, out var v) ? v : fallback;
+    public string GetString(string key, string fallback = "") => _values.TryGetValue(key, out var v) ? v : fallback;
 
     /// <summary>
     /// Set only changes memory; nothing reaches disk until Save.

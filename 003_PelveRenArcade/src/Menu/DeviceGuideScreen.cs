@@ -51,14 +51,14 @@ public sealed class DeviceGuideScreen : ModernScreen
     public override void DrawUi(UiCanvas ui)
     {
         Shade(ui, 1.3f);
-        Title(ui, _title, sub: "FITRACE TALKS BLUETOOTH: TRAINERS, POWER METERS, HEART RATE AND ZWIFT CONTROLLERS");
+        Title(ui, _title, subtitle: "FITRACE TALKS BLUETOOTH: TRAINERS, POWER METERS, HEART RATE AND ZWIFT CONTROLLERS");
         // LEFT column = the names to choose among (the highlighted one), RIGHT column = that one's words.
         const int col = 30, top = 62, width = 138;
         // Falls back to every row when no visible limit is set; 13 rows at 14 each plus 18 give a
         // 200-high panel.
         int rows = _menu!.VisibleRows > 0 ? _menu.VisibleRows : _menu.Items.Count;
         ui.Panel(col - 14, top - 12, width + 28, rows * _menu.RowHeight + 18, radius: 8);
-        _menu.DrawUi(ui, col, top, width, Ctx.Time, titleSize: 7);
+        _menu.DrawUi(ui, col, top, width, Ctx.Time, size: 7);
         float rx = 200, rightW = 264;
         ui.Panel(rx, 50, rightW, 186, radius: 8);
         if (_menu.Selected < _pages.Count)

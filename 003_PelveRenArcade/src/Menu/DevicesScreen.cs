@@ -179,7 +179,7 @@ public sealed class DevicesScreen : ModernScreen
     public override void DrawUi(UiCanvas ui)
     {
         Shade(ui, 1.3f);
-        Title(ui, "Devices", sub: "SEE AND TEST YOUR TRAINER, HEART RATE AND CONTROLLER");
+        Title(ui, "Devices", subtitle: "SEE AND TEST YOUR TRAINER, HEART RATE AND CONTROLLER");
 
         // Panel metrics: the left column holds the menu, with the test or hint text below it.
         const int col = 30, top = 62, width = 168;
@@ -190,7 +190,7 @@ public sealed class DevicesScreen : ModernScreen
         float below = top - 12 + used + 10f;
 
         ui.Panel(col - 14, top - 12, width + 28, used, radius: 8f);
-        _menu.DrawUi(ui, col, top, width, Ctx.Time, titleSize: 8);
+        _menu.DrawUi(ui, col, top, width, Ctx.Time, size: 8);
 
         float y = below;
         // Draw can run after the last step has passed but before Update ends the test; this bound
@@ -281,7 +281,7 @@ public sealed class DevicesScreen : ModernScreen
     /// right-aligned big and small values; the name narrows to w - 110 when a big value needs the
     /// right side.
     /// </summary>
-    private static void DrawCard(UiCanvas ui, float x, float y, float w, float h, string kind, bool on, string name, string more, string? big, string? small)
+    private static void DrawCard(UiCanvas ui, float x, float y, float w, float h, string kind, bool on, string name, string more, string? big, string? small = null)
     {
         ui.Panel(x, y, w, h, radius: 8);
         ui.Circle(x + 14f, y + 12f, 3, on ? UiColors.Good : UiColors.TextFaint);

@@ -1,5 +1,6 @@
 using PelveRen.Arcade.Engine;
 using PelveRen.Arcade.Games.OpenRoad;
+using PelveRen.Arcade.Games.Velodrome;
 using PelveRen.Arcade.Hud;
 using PelveRen.Arcade.Online;
 using Microsoft.Xna.Framework;
@@ -72,7 +73,7 @@ public sealed class HomeScreen : ModernScreen
             Ctx.Screens.Push(new ProfileScreen()));
 
         // The world ticking behind the page, slowly.
-        Ctx.Hub.SetSimulation(gradient: 0, speedMps: 0.004, weight: 0.51);
+        Ctx.Hub.SetSimulation(gradePercent: 0, crr: 0.004, windCoefficient: 0.51);
 
         // First launch with no name: they need to know there is a profile to set up.
         if (!Ctx.Online.Profile.HasName && Ctx.Online.Enabled)
@@ -236,7 +237,7 @@ public sealed class HomeScreen : ModernScreen
         DrawTrackCard(ui, Card("track"));
         (DateTimeOffset Starts, string Detail, int Riders)? race =
             _nextRace is { StartAt: var s } && s > ServerNow
-                ? (s, _nextRace.Terrain >= RideSettings.RaceSmart
+                ? (s, _nextRace.Terrain >= RideSettings.OldTerrains
                         ? $"{RideSettings.TerrainName(_nextRace.Terrain)} · " +
                           RideSettings.RaceText(_nextRace.Terrain, _nextRace.DistanceKm)
                         : $"{_nextRace.Title} · {_nextRace.DistanceKm} KM", _nextRace.Riders)

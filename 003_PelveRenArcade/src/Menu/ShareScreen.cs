@@ -88,7 +88,7 @@ public sealed class ShareScreen(RideShare share) : ModernScreen
         // The status where the item's hint sits, so a message is read without losing what the item does.
         var line = _line ?? _menu.Items[_menu.Selected].Hint;
         if (line != null)
-            ui.Paragraph(line, cx - 10, top - 12 + listH + 10, width + 20, 6.5f, _line == null ? UiColors.TextDim : UiColors.Bad, UiWeight.SemiBold, lines: 3);
+            ui.Paragraph(line, cx - 10, top - 12 + listH + 10, width + 20, 6.5f, _line == null ? UiColors.TextDim : UiColors.Bad, UiWeight.SemiBold, maxLines: 3);
         const float pw = 256f;
         // 256 × 9 / 16 = 144, a 16:9 frame.
         var ph = pw * 9f / 16f;
@@ -107,7 +107,7 @@ public sealed class ShareScreen(RideShare share) : ModernScreen
         ui.Paragraph(Ctx.SavePicture == null
             ? "ON STRAVA THE RIDE LINKS TO THIS PICTURE ON RIDES.EXAMPLE. TO SHOW IT IN THE RIDE ITSELF, ADD IT IN STRAVA'S APP (EDIT › ADD PHOTOS)."
             : "ON STRAVA THE RIDE LINKS TO THIS PICTURE. TO SHOW IT IN THE RIDE ITSELF: SAVE TO PHOTOS, THEN IN STRAVA'S APP THE RIDE › EDIT › ADD PHOTOS.",
-            px, py + ph + 10f, pw, 6f, UiColors.TextDim, UiWeight.SemiBold, lines: 3);
+            px, py + ph + 10f, pw, 6f, UiColors.TextDim, UiWeight.SemiBold, maxLines: 3);
         Hint(ui, Ctx.TouchFirst ? "" : "↑↓ CHOOSE   ENTER SELECT   ESC BACK");
     }
 }

@@ -54,12 +54,12 @@ public sealed class TrainingScreen : ModernScreen
 
         float x0 = 30, y0 = 58, panelW = 170;
         string? goalHint = _menu.Items[_menu.Selected].Hint;
-        float hintH = goalHint == null ? 0 : ui.ParagraphHeight(goalHint, panelW + 8, 6, wrapAt: 2) + 4;
+        float hintH = goalHint == null ? 0 : ui.ParagraphHeight(goalHint, panelW + 8, 6, maxLines: 2) + 4;
         ui.Panel(x0 - 14, y0 - 12, panelW + 28, _menu.Items.Count * _menu.RowHeight + 18 + hintH, 8);
         _menu.DrawUi(ui, x0, y0, panelW, Ctx.Time);
         float menuBottom = y0 + _menu.Items.Count * _menu.RowHeight + 4;
         if (goalHint != null) menuBottom += ui.Paragraph(goalHint, x0 - 4, menuBottom, panelW + 8,
-                                                         6, UiColors.TextDim, wrapAt: 2) + 6;
+                                                         6, UiColors.TextDim, maxLines: 2) + 6;
         // The body never starts above 128, so the panels keep their place when the hint is short.
         float bodyY = Math.Max(128, menuBottom + 4);   // the body row, pushed down when the goal wraps to a third line
 

@@ -13,7 +13,7 @@ public sealed class AppUpdates
 	public static readonly TimeSpan CheckEvery = TimeSpan.FromHours(6);
 
 	/// <summary>
-	/// Not used anywhere in this file.
+	/// How many times a download is tried, each try going on from where the last one stopped.
 	/// </summary>
 	public const int MaxAttempts = 8;
 
@@ -171,6 +171,63 @@ public sealed class AppUpdates
 
 	/// <summary>What the badge opens: the release's own address when it came without a digest, otherwise the install page.</summary>
 	public string Page => Latest is { Sha256: null } latest ? latest.Url : _server + "/#install";
+
+	/// <summary>
+	/// Downloads <paramref name="release"/> into the installer's download folder and returns the package's path. A try
+	/// that drops or stalls is followed by another from where it stopped (up to <see cref="MaxAttempts"/>); a package
+	/// whose digest is not the release's is thrown away.
+	/// </summary>
+	public async Task<string> DownloadAsync(AppRelease release, IProgress<float> progress, CancellationToken cancel)
+	{
+		if (Installer is null) throw new UpdateException("THIS VERSION CAN'T UPDATE ITSELF");
+		Directory.CreateDirectory(Installer.DownloadFolder);
+		var name = Path.GetFileName(new Uri(release.Url).LocalPath);
+		var package = Path.Combine(Installer.DownloadFolder, name.Length > 0 ? name : "update");
+		var buffer = new byte[81920];
+		long got = 0;
+		await using (var file = new FileStream(package, FileMode.Create))
+		{
+			for (var attempt = 1; ; attempt++)
+			{
+				try
+				{
+					using var request = new HttpRequestMessage(HttpMethod.Get, release.Url);
+					if (got > 0) request.Headers.Range = new System.Net.Http.Headers.RangeHeaderValue(got, null);
+					using var answer = await _http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancel);
+					if (!answer.IsSuccessStatusCode) throw new UpdateException($"THE SERVER SAID {(int)answer.StatusCode} - TRY AGAIN LATER");
+					// A server that ignores the range sends the whole package again.
+					if (got > 0 && answer.StatusCode != System.Net.HttpStatusCode.PartialContent) { got = 0; file.SetLength(0); }
+					long total = release.Size > 0 ? release.Size : got + (answer.Content.Headers.ContentLength ?? 0);
+					await using var body = await answer.Content.ReadAsStreamAsync(cancel);
+					int read;
+					while ((read = await ReadAsync(body, buffer, cancel)) > 0)
+					{
+						await file.WriteAsync(buffer.AsMemory(0, read), cancel);
+						got += read;
+						if (total > 0) progress.Report(Math.Min(1f, got / (float)total));
+					}
+					break;
+				}
+				catch (Exception error) when ((error is StalledException or HttpRequestException or IOException) && attempt < MaxAttempts && !cancel.IsCancellationRequested)
+				{
+					await Task.Delay(TimeSpan.FromSeconds(attempt), cancel);
+				}
+			}
+		}
+		if (!string.IsNullOrEmpty(release.Sha256))
+		{
+			await using var written = File.OpenRead(package);
+			var digest = Convert.ToHexString(await System.Security.Cryptography.SHA256.HashDataAsync(written, cancel));
+			if (!digest.Equals(release.Sha256, StringComparison.OrdinalIgnoreCase))
+			{
+				written.Close();
+				File.Delete(package);
+				throw new UpdateException("THE DOWNLOAD CAME DAMAGED - TRY AGAIN");
+			}
+		}
+		progress.Report(1);
+		return package;
+	}
 
 	/// <summary>
 	/// One read off a download, given up as stalled when nothing arrives for thirty seconds.

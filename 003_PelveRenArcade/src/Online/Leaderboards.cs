@@ -59,7 +59,7 @@ public static class Leaderboards
     [
         .. TowerSettings.LivesOptions.SelectMany(lives =>
             TowerSettings.EffortGrades.Select((grade, e) => new ScoreCategory(
-                TowerKey(lives, e), $"{LivesLabel(lives)} - {grade.Name} {grade.Ftp:0}%", ScoreFormat.Points)))
+                TowerKey(lives, e), $"{LivesLabel(lives)} - {grade.Name} {grade.Grade:0}%", ScoreFormat.Points)))
     ];
 
     /// category key of a Hexathlon run: qualifying or open, plus auto technique

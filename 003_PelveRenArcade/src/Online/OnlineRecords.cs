@@ -3,7 +3,7 @@ using System;
 namespace PelveRen.Arcade.Online;
 
 /// <summary>Auswertungsarten der Verein-Statistik.</summary>
-public enum TrainingMetric { Streak, Kj, Minutes }
+public enum TrainingMetric { Kj, Minutes, Streak }
 
 /// <summary>Eine Fahrt im Live-Feed (anonym, Dashboard).</summary>
 public sealed record RideRow(

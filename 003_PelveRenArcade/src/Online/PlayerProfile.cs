@@ -85,7 +85,7 @@ public sealed class PlayerProfile
         // or saved.
         set { if (new FtpBook(_settings).Auto) return;
             _settings.Set(FtpKey, Math.Clamp(value, MinFtp, MaxFtp));
-            Training.NoteFtp(_settings, Math.Clamp(value, MinFtp, MaxFtp));
+            Training.NoteFtp(_settings, Math.Clamp(value, MinFtp, MaxFtp), "YOU");
             _settings.Save(); }
     }
 

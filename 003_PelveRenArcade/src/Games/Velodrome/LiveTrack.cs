@@ -87,7 +87,7 @@ public sealed class LiveTrack : IDisposable
     /// </summary>
     public TrackRaceBase CreateRace(TrackSettings settings) => Event switch
     {
-        TrackEvent.KeirinSprint or TrackEvent.OmniumScratch =>
+        TrackEvent.Scratch or TrackEvent.Elimination or TrackEvent.Keirin or TrackEvent.Sprint =>
             new BunchRace(settings, Match.Seed ?? 1, new LiveBunch(Me, Match.Players)),
         TrackEvent.TeamPursuit =>
             new TeamPursuitRace(settings, null, Match.Seed ?? 1, new LiveTeams(Me, Match.Players)),
@@ -132,8 +132,8 @@ public sealed class LiveTrack : IDisposable
             payload["l"] = Math.Round(race.Player.Lane, 2);
             payload["w"] = (int)Math.Round(race.Player.Watts);
             // The robots as this race holds them, one array per robot slot.
-            payload["b"] = bunch.Bots.Select(b => new[] { b.id, Math.Round(b.d, 2), Math.Round(b.l + 3f, 2),
-                                                          Math.Round(b.d0, 2), Math.Round(b.D) }).ToArray();
+            payload["b"] = bunch.Bots.Select(b => new[] { b.Bot, Math.Round(b.S, 2), Math.Round(b.Lane + 3f, 2),
+                                                          Math.Round(b.Speed, 2), Math.Round(b.Watts) }).ToArray();
             // The riders that are out, and the host epoch while this rider hosts the robots.
             payload["o"] = bunch.OutIds.Select(id => id.ToString()).ToArray();
             // "e" is sent only while hosting, and receivers treat its presence as a host claim.

@@ -75,6 +75,40 @@ public sealed class TeamPursuitRace : TrackRaceBase
 
     sealed class LineWord { public double Speed; public RemoteMotion Motion = new(); public double Seen = double.NaN; }
 
+    /// <param name="ghost">Your team record, raced when the opponent chosen is the ghost.</param>
+    /// <param name="teams">The live match's two teams; without them, you and three robots against a robot team or your record.</param>
+    public TeamPursuitRace(TrackSettings settings, GhostTrack? ghost, int seed, LiveTeams? teams = null) : base(settings)
+    {
+        Player = new TrackRider("YOU", RideRules.PlayerColor, true, 0);
+        _teams = teams;
+        _dropped = new List<TrackRider>();
+        _ourWord = new LineWord();
+        _theirWord = new LineWord();
+        // Robot teammates pull at their share of your FTP; the robot rivals ride at theirs.
+        _leadWatts = settings.Ftp * settings.TeamPercent / 100.0;
+        _theirWatts = settings.RobotWatts;
+        _ghostTrack = teams is null && settings.Opponent == TrackOpponent.Ghost ? ghost : null;
+        AgainstGhost = _ghostTrack is not null;
+        if (teams is not null)
+        {
+            // Both teams start on opposite sides of the track, half a lap apart.
+            Us = new TeamLine(Line(teams, teams.MyTeam, 0));
+            Them = new TeamLine(Line(teams, 1 - teams.MyTeam, 125));
+        }
+        else
+        {
+            Us = new TeamLine([Player, .. new[] { "BOLT", "DYNAMO", "PISTON" }.Select(n => new TrackRider(n, Ours, false, 0) { RobotLook = true })]);
+            Them = new TeamLine(Enumerable.Range(1, 4).Select(i => AgainstGhost
+                ? new TrackRider("GHOST", GhostColour, false, 125) { IsGhost = true }
+                : new TrackRider($"RIVAL {i}", Theirs, false, 125) { RobotLook = true }).ToList());
+        }
+        RivalCaptain = Them.Order[0].IsRemote ? Them.Order[0].Name : "RIVAL";
+        // The third wheel, which the team is timed on, starts on the line.
+        foreach (var line in new[] { Us, Them }) line.Front = line.TurnFrom = 2 * TeamLine.Spacing;
+        _theirLine = (Them.Front, 0, double.NaN);
+        LineUp();
+    }
+
     void LineUp()
     {
         foreach (var line in new[] { Us, Them })

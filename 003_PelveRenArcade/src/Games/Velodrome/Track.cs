@@ -221,6 +221,8 @@ public abstract class TrackRaceBase
     public double Time { get; protected set; }
     public TrackOutcome Outcome { get; protected set; }
     public bool Over => Outcome != TrackOutcome.Open;
+    /// <summary>The whole distance ridden to a time of one's own - not ended early by a catch.</summary>
+    public bool FullDistance => ResultTime != null && Outcome is not (TrackOutcome.Caught or TrackOutcome.WasCaught);
     public GhostTrack Track { get; }
 
     /// <summary>The player's lap, read from distance.</summary>
@@ -379,7 +381,7 @@ public sealed class TrackRace(TrackSettings settings, GhostTrack? ghost, int see
                 if (!o.Finished && o.Distance >= Settings.GoalMetres) o.FinishTime = _ghostTrack.Result;
                 o.Crank = (o.Crank + (float)(o.Speed > 0.5 ? MathHelper.Pi * 3.2f * dt : 0)) % MathHelper.TwoPi;
             }
-            else if (!o.Finished) Ride(o, dt, o.Robot!.Next(dt) * (Time < 6 ? 1.35 : 1), false);
+            else if (!o.Finished) Ride(o, dt, o.Robot!.Next(dt, 0) * (Time < 6 ? 1.35 : 1), false);
         }
 
         // Splits, recording and judging run after all movement, so each sees this step's

@@ -107,7 +107,7 @@ public sealed class TrackCommentator
         if (!On) return;
         // The player going out gets its own line and sets no pending "safe".
         if (name == "YOU") { Say("yellowout", important: true); return; }
-        Say("out", new Commentary.Slots(Colour: _colours.GetValueOrDefault(name, Color.Red)), important: true);
+        Say("out", new Commentary.Slots(Jersey: _colours.GetValueOrDefault(name, Color.Red)), important: true);
         _nextChat = _clock + 4;
         _pendingSafe = true;
     }
@@ -239,7 +239,7 @@ public sealed class TrackCommentator
             && System.Math.Abs(gap) > 0.05 && System.Math.Sign(gap) != System.Math.Sign(prev))
         {
             Say(gap < 0 ? "turned" : "slipping",
-                new Commentary.Slots(Km: System.Math.Abs(gap)), important: true);
+                new Commentary.Slots(Gap: System.Math.Abs(gap)), important: true);
             _nextChat = _clock + 8;
             return;
         }
@@ -261,7 +261,7 @@ public sealed class TrackCommentator
     {
         if (instead is not null && _rng.Next(3) == 0) { Chat(instead, fill); return; }
         if (System.Math.Abs(behind) < 0.05) { Chat("level"); return; }
-        Chat(behind > 0 ? "behind" : "ahead", new Commentary.Slots(Km: System.Math.Abs(behind)));
+        Chat(behind > 0 ? "behind" : "ahead", new Commentary.Slots(Gap: System.Math.Abs(behind)));
     }
 
     private string Filler(TrackRaceBase race)
@@ -274,7 +274,7 @@ public sealed class TrackCommentator
     }
 
     private static Commentary.Slots Fill(TrackRaceBase race)
-        => new(Sec: race.Time, Speed: race.Player.Speed * 3.6);
+        => new(Time: race.Time, Kmh: race.Player.Speed * 3.6);
 
     private void Bunch(BunchRace race)
     {
@@ -313,7 +313,7 @@ public sealed class TrackCommentator
             }
             if (spoken == 1)
             {
-                Say("lostlead", new Commentary.Slots(Colour: order[0].Color));
+                Say("lostlead", new Commentary.Slots(Jersey: order[0].Color));
                 _lastRankSaid = _rank; _nextChat = _clock + 8;
                 return;
             }
@@ -335,7 +335,7 @@ public sealed class TrackCommentator
         if (race.MatchSprint && race.Player.Speed * 3.6 < 28 && _rng.Next(2) == 0)
             Chat("catmouse");
         else if (pos < _lastRankSaid && pos > 1)
-        { Chat("moveup", new Commentary.Slots(Rank: pos)); _lastRankSaid = pos; }
+        { Chat("moveup", new Commentary.Slots(Place: pos)); _lastRankSaid = pos; }
         else
         {
             // read a gap as seconds at the current pace, not metres
@@ -344,22 +344,22 @@ public sealed class TrackCommentator
             {
                 double ahead = (race.Player.Distance - order[1].Distance) / speed;
                 if (ahead > 1.5) Chat("yellowclear",
-                    new Commentary.Slots(Km: ahead, Colour: order[1].Color));
+                    new Commentary.Slots(Gap: ahead, Jersey: order[1].Color));
                 else if (_rng.Next(3) == 0) Chat(Filler(race), Fill(race));
-                else Chat("yellowfront", new Commentary.Slots(Colour: order[1].Color));
+                else Chat("yellowfront", new Commentary.Slots(Jersey: order[1].Color));
             }
             else
             {
                 double behind = (order[0].Distance - race.Player.Distance) / speed;
                 switch (_rng.Next(5))
                 {
-                    case 0: Chat("leader", new Commentary.Slots(Colour: order[0].Color)); break;
+                    case 0: Chat("leader", new Commentary.Slots(Jersey: order[0].Color)); break;
                     case 1: Chat(Filler(race), Fill(race)); break;
                     default:
                         Chat(pos <= 3 ? "positiongood"
                              : pos >= order.Count - 1 && order.Count > 3 ? "positionback"
                              : "position",
-                            new Commentary.Slots(Km: behind, Rank: pos));
+                            new Commentary.Slots(Gap: behind, Place: pos));
                         _lastRankSaid = pos;
                         break;
                 }
@@ -374,7 +374,7 @@ public sealed class TrackCommentator
             case BunchRace b when b.Place is { } place:
                 if (place == 1) Say("won", important: true);
                 else Say(place <= 3 && _rng.Next(2) == 0 ? "podium" : "place",
-                    new Commentary.Slots(Rank: place), important: true);
+                    new Commentary.Slots(Place: place), important: true);
                 return;
             case TrackRace or TeamPursuitRace when race.Outcome is TrackOutcome.Caught or TrackOutcome.WasCaught:
                 Say(race.Outcome == TrackOutcome.Caught ? "caught" : "wascaught",
@@ -382,19 +382,19 @@ public sealed class TrackCommentator
                 return;
             case TrackRace or TeamPursuitRace when race.Outcome == TrackOutcome.Won:
                 Say(race.ResultTime is { } t && _rng.Next(3) > 0 ? "wontime" : "won",
-                    new Commentary.Slots(Sec: race.ResultTime), important: true);
+                    new Commentary.Slots(Time: race.ResultTime), important: true);
                 return;
             case TrackRace tr when race.Outcome == TrackOutcome.Lost:
             {
                 // the gap - from the clocks - is the story
                 double opp = tr.OpponentTime ?? race.ResultTime ?? 0;
-                Say("lost", new Commentary.Slots(Km: System.Math.Abs((race.ResultTime ?? 0) - opp)),
+                Say("lost", new Commentary.Slots(Gap: System.Math.Abs((race.ResultTime ?? 0) - opp)),
                     important: true);
                 return;
             }
         }
         if (race.ResultTime is { } time)
-            Say("finished", new Commentary.Slots(Sec: time), important: true);
+            Say("finished", new Commentary.Slots(Time: time), important: true);
     }
 
     private void Chat(string kind, Commentary.Slots? slots = null)

@@ -49,7 +49,7 @@ public sealed class TrackScreen : Screen
     private SteeringMode _steering; // how much of the line the rider steers
     private float _manualFor; // seconds since the rider last steered; Assist gives it back to the machine after a beat
     private float _steerShown;
-    private bool AutoLineNow => _steering == SteeringMode.Off || (_steering == SteeringMode.Assist && _manualFor <= 0f);
+    private bool AutoLineNow => _steering == SteeringMode.Auto || (_steering == SteeringMode.Assist && _manualFor <= 0f);
     public override bool HasHighResLayer => true;
     private static readonly Rectangle CameraButton = new(338, 244, 34, 16);
     private TrackRider Player => _race.Player;
@@ -71,11 +71,11 @@ public sealed class TrackScreen : Screen
         _race = live?.CreateRace(settings) ?? (TrackRaceBase)(settings.Event switch
         {
             TrackEvent.TeamPursuit => new TeamPursuitRace(settings, ghost, seed),
-            TrackEvent.Scratch or TrackEvent.Elimination or TrackEvent.Keirin or TrackEvent.MatchSprint
+            TrackEvent.Scratch or TrackEvent.Elimination or TrackEvent.Keirin or TrackEvent.Sprint
                 => new BunchRace(settings, seed),
             _ => new TrackRace(settings, ghost, seed),
         });
-        _speaker = new TrackCommentator(settings, online: live != null, seed, Ctx.Voice) { On = TrackCommentator.Load(Ctx.Settings), Style = TrackCommentator.LoadStyle(Ctx.Settings) };
+        _speaker = new TrackCommentator(settings, live: live != null, seed, Ctx.Voice) { On = TrackCommentator.Load(Ctx.Settings), Style = TrackCommentator.LoadStyle(Ctx.Settings) };
         if (_race is BunchRace bunchRace)
         {
             // The race names the player "YOU", which becomes "YOU ARE OUT!" in the flash.
@@ -86,7 +86,7 @@ public sealed class TrackScreen : Screen
         }
         _renderer = new TrackRenderer(Ctx.Graphics)
         {
-            Kit = settings.Bunch ? RiderKit.Road : RiderKit.Bike,
+            Kit = settings.Bunch ? RiderKit.Road : RiderKit.TrackAero,
             Camera = (TrackCamera)Math.Clamp(Ctx.Settings.GetInt("track.camera", 0), 0, Enum.GetValues<TrackCamera>().Length - 1),
         };
         _renderer.Follow(Player, 0, true);
@@ -174,7 +174,7 @@ public sealed class TrackScreen : Screen
         // The same virtual gears as the road ride
         var road = _race is BunchRace;
         // The gears get the steering flag only in bunch races with steering not Off.
-        _gears.Update(Ctx, road && _steering != SteeringMode.Off);
+        _gears.Update(Ctx, road && _steering != SteeringMode.Auto);
         var stepped = ScreenControls.GearTapped(Ctx.Input);
         if (stepped != 0) _gears.Shift(Ctx, stepped);
 
@@ -187,7 +187,7 @@ public sealed class TrackScreen : Screen
             var toggled = ScreenControls.SteerSwitchTapped(Ctx.Input);
             if (Ctx.Input.Pressed(InputAction.ToggleAutoSteer) || toggled)
             {
-                _steering = toggled ? Steering.Toggle(Ctx.Settings, _steering) : Steering.Next(_steering);
+                _steering = toggled ? Steering.Toggle(Ctx.Settings, _steering) : Steering.Next(_steering, 1);
                 if (!toggled) Steering.Save(Ctx.Settings, _steering); // the switch saves where it was tapped, and Load agrees
                 _flash = ("STEERING: " + Steering.Names[(int)_steering], _clock + 1.5f);
                 Ctx.Sfx.Play("select");
@@ -200,7 +200,7 @@ public sealed class TrackScreen : Screen
             steer = Math.Clamp(steer + ScreenControls.ButtonSteer(Ctx.Input, Games.OpenRoad.RideScreen.SteerField) + Ctx.Input.PaddleSteer, -1f, 1f);
             // Off zeroes steering before it is stored for display, so the steer buttons show
             // nothing.
-            if (_steering == SteeringMode.Off) steer = 0;
+            if (_steering == SteeringMode.Auto) steer = 0;
             _steerShown = steer;
             // Any steering input holds the rider's control for 2.5 s. The timer then counts down
             // to 0, at which point Assist hands the line back.
@@ -236,7 +236,7 @@ public sealed class TrackScreen : Screen
                 }
                 if (_race is BunchRace bunch) bunch.Steer(steer, AutoLineNow, dt, PlayerWatts, DemoPower);
                 else _race.Step(dt, PlayerWatts, DemoPower);
-                _log.Add(dt, PlayerWatts, Ctx.Hub.CadenceRpm, Ctx.Hub.HeartRateBpm, speed: Player.Speed, distance: Math.Max(0, Player.Distance));
+                _log.Add(dt, PlayerWatts, Ctx.Hub.CadenceRpm, Ctx.Hub.HeartRateBpm, speed: Player.Speed, distance: Math.Max(0, Player.Distance), altitude: 0);
                 Live();
                 // Finish sets Done this frame, so the banner is ready before the next draw.
                 if (_race.Over) Finish();
@@ -290,7 +290,7 @@ public sealed class TrackScreen : Screen
         {
             _screenTimer = 0.2f;
             // The big board, five times a second, above the lowest detail
-            if (GraphicsDetail.Current > GraphicsDetail.Low)
+            if (GraphicsDetail.Current > GraphicsLevel.Low)
                 _renderer.DrawScreen(_race.Riders, ScreenFocus(), DrawBigScreen);
         }
     }
@@ -503,7 +503,7 @@ public sealed class TrackScreen : Screen
         ui.PauseButton();
         ui.SpeakerButton(_speaker.On);
         DrawCaption(ui, w);
-        if (_race is BunchRace && (_steering != SteeringMode.Off || _steerShown != 0))
+        if (_race is BunchRace && (_steering != SteeringMode.Auto || _steerShown != 0))
             ui.SteerButtons(Games.OpenRoad.RideScreen.SteerField, _steerShown);
         DrawMap(ui, w - 10 - 92, h - 10 - 54, 92, 54);
         ui.Round(CameraButton.X, CameraButton.Y, CameraButton.Width, CameraButton.Height, 4, UiColors.Glass);

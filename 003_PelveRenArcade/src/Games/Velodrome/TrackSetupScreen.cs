@@ -183,7 +183,7 @@ public sealed class TrackSetupScreen : ModernScreen
         {
             _rankFor = category;
             _rank = null;
-            if (category.Length > 0) _rankCall = Ctx.Online.PlayerRank("ride", category, Period.Day);
+            if (category.Length > 0) _rankCall = Ctx.Online.PlayerRank("ride", category, Period.Day, null);
         }
         if (_rankCall is { IsCompleted: true } rankCall)
         {
@@ -253,7 +253,7 @@ public sealed class TrackSetupScreen : ModernScreen
         // it.
         ui.Fill(mx - 4, my + 3 * _menu.RowHeight - 3.5f, rw + 8, 0.6f, UiColors.Line);
         if (_menu.Items[_menu.Selected].Hint is { } hint)
-            ui.Paragraph(hint, mx - 6, my + _menu.Items.Count * _menu.RowHeight + 12, rw + 12, 6.5f, UiColors.TextDim, UiWeight.SemiBold, lines: 2);
+            ui.Paragraph(hint, mx - 6, my + _menu.Items.Count * _menu.RowHeight + 12, rw + 12, 6.5f, UiColors.TextDim, UiWeight.SemiBold, maxLines: 2);
         DrawNextLive(ui, 290, 176, 172);
 
         const float px = 290, py = 50, pw = 172, ph = 118;

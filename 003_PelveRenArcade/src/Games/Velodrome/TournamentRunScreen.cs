@@ -13,7 +13,7 @@ namespace PelveRen.Arcade.Games.Velodrome;
 /// on: where the road stands, what the round just cost, and what next is.
 /// </summary>
 public sealed class TournamentRunScreen(
-    TrackEvent e, TrackTournament.Result result, int round, TrackSettings mine, int seed)
+    TrackEvent e, TrackTournament.Result result, int round, TrackSettings mine, int seed = 1)
     : ModernScreen
 {
     private readonly TrackEvent _event = e;

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework;
 
 namespace PelveRen.Arcade.Games.Velodrome;
 
-/// <summary>The track events you can enter.</summary>
 /// <summary>Everything you choose on the track screen, and where your ride starts.</summary>
 public sealed class TrackSettings
 {

@@ -49,7 +49,7 @@ public static partial class Circuits
         // front face at z = 4.
         for (float x = -10; x < 10.5f; x += 4) CityParts.ArchOpening(m, x - 1.2f, x + 1.2f, 71, 78, 4.05f, glass, false);
         // Eight piers, 3 wide, fill x -12..12 exactly.
-        for (int i = 0; i < 8; i++) { float x0 = -12 + i * 24f / 8, x1 = x0 + 3; m.Block([new Vector3(x0, asd(x0), -30), new Vector3(x1, asd(x1), -30), new Vector3(x1, asd(x1), 4), new Vector3(x0, asd(x0), 4), new Vector3(x0, 66, -30), new Vector3(x1, 66, -30), new Vector3(x1, 66, 4), new Vector3(x0, 66, 4)], col); }
+        for (int i = 0; i < 8; i++) { float x0 = -12 + i * 24f / 8, x1 = x0 + 3; m.Block([new Vector3(x0, BulgeWidth(x0), -30), new Vector3(x1, BulgeWidth(x1), -30), new Vector3(x1, BulgeWidth(x1), 4), new Vector3(x0, BulgeWidth(x0), 4), new Vector3(x0, 66, -30), new Vector3(x1, 66, -30), new Vector3(x1, 66, 4), new Vector3(x0, 66, 4)], col); }
         m.Box(new Vector3(-12, 2.5f, -30), new Vector3(12, 24, 2), cream);
         m.Quad(new Vector3(-9, 3, 2.05f), new Vector3(9, 3, 2.05f), new Vector3(9, 20, 2.05f), new Vector3(-9, 20, 2.05f), new Color(90, 130, 150), Vector3.UnitZ);
         CityParts.Dome(m, new Vector3(0, 86, -13), 8, 9, gold, 12, 3);

@@ -270,11 +270,12 @@ public static partial class Circuits
         Color glass = new(150, 180, 200);
         Color frame = new(45, 70, 95);
         float z = -26;
+        var c = new ke { zc = z };
 
         // Bulged height-field of quads, lightly latitude-banded.
         for (var h = 0; h < 16; h++)
             for (var r = 0; r < 16; r++)
-                m.Quad(P(h, r), P(h, r + 1), P(h + 1, r + 1), P(h + 1, r), (r + h) % 4 == 0 ? frame : glass,
-                       (P(h, r) + P(h + 1, r + 1)) / 2 - new Vector3(0, (h + 0.5f) / 16 * 180, z));
+                m.Quad(SpirePoint(h, r, ref c), SpirePoint(h, r + 1, ref c), SpirePoint(h + 1, r + 1, ref c), SpirePoint(h + 1, r, ref c), (r + h) % 4 == 0 ? frame : glass,
+                       (SpirePoint(h, r, ref c) + SpirePoint(h + 1, r + 1, ref c)) / 2 - new Vector3(0, (h + 0.5f) / 16 * 180, z));
     });
 }

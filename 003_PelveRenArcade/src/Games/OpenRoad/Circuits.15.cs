@@ -239,8 +239,8 @@ public static partial class Circuits
             foreach (var cz in new[] { -40f, 40 })
             {
                 var b = new Vector3(cx, 50, cz);
-                m.Box(b + new Vector3(-6, 0, -6), b + new(6, 4, 6), statue);
-                m.Box(b + new Vector3(-5, 4, -5), b + new(5, 7, 5), statue);
+                m.Box(b + new Vector3(-6, 0, -6), b + new Vector3(6, 4, 6), statue);
+                m.Box(b + new Vector3(-5, 4, -5), b + new Vector3(5, 7, 5), statue);
                 // The sections stack from y 7: 7+6 gives 13, and 13+38 gives 51. Each taper ends
                 // at the radius the next part starts with.
                 Props.Cylinder(m, b + new Vector3(0, 7, 0), 4.6f, 6, statue, 12, 3.8f);

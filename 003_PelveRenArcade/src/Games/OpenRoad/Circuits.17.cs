@@ -324,7 +324,7 @@ public static partial class Circuits
 
         // roof block, lattice mast and the ball on top
         m.Box(new Vector3(-8, 112, -16), new Vector3(8, 116, -2), new Color(180, 178, 172));
-        CityParts.Lattice(m, new Vector3(0, 116, -9), new Vector3(0, 140f, -9), 2.4f, 1.4f, new Color(150, 152, 158), corners: 6, rung: 0.14f);
+        CityParts.Lattice(m, new Vector3(0, 116, -9), new Vector3(0, 140f, -9), 2.4f, 1.4f, new Color(150, 152, 158), panels: 6, bar: 0.14f);
         Ball(m, new Vector3(0, DubaiAinHub, -9), 2.2f, new Color(225, 235, 250));
 
         // sign board on the roof's front edge

@@ -43,13 +43,13 @@ public static partial class Circuits
     public static float AlpeClimbFrom => AlpeData.Road.ClimbFrom;
 
     /// <summary>The climb's hairpins: km from the foot of the climb, and the winner each one is named for.</summary>
-    public static (float Km, string Rider)[] AlpeHairpins => [.. AlpeData.Road.Virages.Select((v, i) => ((v.Z - AlpeClimbFrom) / 1000f, AlpeWinners[i]))];
+    public static (float Km, string Rider)[] AlpeHairpins => [.. AlpeData.Road.Virages.Select((v, i) => ((v.At - AlpeClimbFrom) / 1000f, AlpeWinners[i]))];
 
     /// <summary>
     /// Each hairpin stretch starts 15 before the recorded Z of its virage. Num is passed through as
     /// given.
     /// </summary>
-    public static (float Z, int Num) AlpeHairpin(int i) => (AlpeData.Road.Virages[i].Z - 15f, AlpeData.Road.Virages[i].Num);
+    public static (float Z, int Num) AlpeHairpin(int i) => (AlpeData.Road.Virages[i].At - 15f, AlpeData.Road.Virages[i].Value);
 
     static City Alpe()
     {
@@ -198,10 +198,11 @@ public static partial class Circuits
         var glass = new Color(90, 98, 110);
         var steel = new Color(170, 175, 180);
         var at = new Vector3(0f, 0f, -45f);
-        CctvSlab(m, glass, at + new Vector3(-50f, 0f, 0f), at + new Vector3(50f, 0f, 0f), at + new Vector3(-50f, 48f, 0f), at + new Vector3(50f, 48f, 0f), 70f);
-        CctvSlab(m, glass, at + new Vector3(-50f, 48f, 0f), at + new Vector3(-20f, 48f, 0f), at + new Vector3(-36f, 160f, 0f), at + new Vector3(-6f, 160f, 0f), 34f);
-        CctvSlab(m, glass, at + new Vector3(20f, 48f, 0f), at + new Vector3(50f, 48f, 0f), at + new Vector3(6f, 160f, 0f), at + new Vector3(36f, 160f, 0f), 34f);
-        CctvSlab(m, glass, at + new Vector3(-36f, 160f, 0f), at + new Vector3(36f, 160f, 0f), at + new Vector3(-36f, 192f, 0f), at + new Vector3(36f, 192f, 0f), 34f);
+        var c = new kf { m = m, glass = glass };
+        GlassBlock(at + new Vector3(-50f, 0f, 0f), at + new Vector3(50f, 0f, 0f), at + new Vector3(-50f, 48f, 0f), at + new Vector3(50f, 48f, 0f), 70f, ref c);
+        GlassBlock(at + new Vector3(-50f, 48f, 0f), at + new Vector3(-20f, 48f, 0f), at + new Vector3(-36f, 160f, 0f), at + new Vector3(-6f, 160f, 0f), 34f, ref c);
+        GlassBlock(at + new Vector3(20f, 48f, 0f), at + new Vector3(50f, 48f, 0f), at + new Vector3(6f, 160f, 0f), at + new Vector3(36f, 160f, 0f), 34f, ref c);
+        GlassBlock(at + new Vector3(-36f, 160f, 0f), at + new Vector3(36f, 160f, 0f), at + new Vector3(-36f, 192f, 0f), at + new Vector3(36f, 192f, 0f), 34f, ref c);
         // The x values are -45, -27, -9, 9 and 27, so five crossed bays span -45 to 45. The z of
         // 35.2 is just past half the slab depth of 70.
         for (float x = -45f; x < 46f; x += 18f)
@@ -229,18 +230,19 @@ public static partial class Circuits
         var skin = new Color(150, 170, 190);
         var ribs = new Color(205, 215, 225);
         var at = new Vector3(0f, 0f, -32f);
+        var c = new kh { c = at };
         for (int row = 0; row < 16; row++)
         {
             for (int col = 0; col < 12; col++)
             {
-                m.Quad(ZunPoint(at, row, col), ZunPoint(at, row, col + 1), ZunPoint(at, row + 1, col + 1), ZunPoint(at, row + 1, col), skin,
-                    (ZunPoint(at, row, col) + ZunPoint(at, row + 1, col + 1)) / 2f - (at + new Vector3(0f, (row + 0.5f) / 16f * 370f, 0f)));
+                m.Quad(TowerPoint(row, col, ref c), TowerPoint(row, col + 1, ref c), TowerPoint(row + 1, col + 1, ref c), TowerPoint(row + 1, col, ref c), skin,
+                    (TowerPoint(row, col, ref c) + TowerPoint(row + 1, col + 1, ref c)) / 2f - (at + new Vector3(0f, (row + 0.5f) / 16f * 370f, 0f)));
             }
         }
         // Eight rings sit on every second row line. They are drawn at 0.85 of that radius and end
         // 1.2 below the line.
         for (int row = 2; row <= 16; row += 2)
-            Props.Cylinder(m, at + new Vector3(0f, row / 16f * 370f - 1.2f, 0f), ZunRadius(row / 16f) * 0.85f, 1.2f, ribs, 12, -1f);
+            Props.Cylinder(m, at + new Vector3(0f, row / 16f * 370f - 1.2f, 0f), TowerRadius(row / 16f) * 0.85f, 1.2f, ribs, 12, -1f);
     });
 
     /// <summary>The Bird's Nest: red bowl wall, the roof ring, and the woven steel lattice over it.</summary>
@@ -249,16 +251,17 @@ public static partial class Circuits
         var steel = new Color(180, 182, 178);
         var bowl = new Color(175, 45, 40);
         var at = new Vector3(0f, 0f, -95f);
+        var c = new ki { c = at };
         for (int i = 0; i < 32; i++)
         {
             float a0 = i * MathF.Tau / 32f;
             float a1 = (i + 1) * MathF.Tau / 32f;
             // The sum of the two rim points minus twice the centre points out through the middle
             // of the segment. Dropping Y keeps the wall normal horizontal.
-            Vector3 outward = NestPoint(at, a0, 0f, 0f) + NestPoint(at, a1, 0f, 0f) - at * 2f;
+            Vector3 outward = OvalPoint(a0, 0f, 0f, ref c) + OvalPoint(a1, 0f, 0f, ref c) - at * 2f;
             outward.Y = 0f;
-            m.Quad(NestPoint(at, a0, 0f, -6f), NestPoint(at, a1, 0f, -6f), NestPoint(at, a1, NestHeight(a1) - 4f, -8f), NestPoint(at, a0, NestHeight(a0) - 4f, -8f), bowl, outward);
-            m.Quad(NestPoint(at, a0, NestHeight(a0), 0f), NestPoint(at, a1, NestHeight(a1), 0f), NestPoint(at, a1, NestHeight(a1) - 2f, -30f), NestPoint(at, a0, NestHeight(a0) - 2f, -30f), new Color(200, 200, 195), Vector3.Up);
+            m.Quad(OvalPoint(a0, 0f, -6f, ref c), OvalPoint(a1, 0f, -6f, ref c), OvalPoint(a1, CornerWidth(a1) - 4f, -8f, ref c), OvalPoint(a0, CornerWidth(a0) - 4f, -8f, ref c), bowl, outward);
+            m.Quad(OvalPoint(a0, CornerWidth(a0), 0f, ref c), OvalPoint(a1, CornerWidth(a1), 0f, ref c), OvalPoint(a1, CornerWidth(a1) - 2f, -30f, ref c), OvalPoint(a0, CornerWidth(a0) - 2f, -30f, ref c), new Color(200, 200, 195), Vector3.Up);
         }
         // A fixed seed makes the lattice come out the same on every build.
         var rng = new Random(8);
@@ -268,7 +271,7 @@ public static partial class Circuits
             // Each pair of beams fans out 0.25 to 0.5 radians on either side of its foot.
             float spread = 0.25f + 0.25f * (float)rng.NextDouble();
             foreach (float side in new[] { -1f, 1f })
-                Props.Beam(m, NestPoint(at, angle, 0f, 4f), NestPoint(at, angle + side * spread, NestHeight(angle + side * spread), 0f), 1.6f, steel);
+                Props.Beam(m, OvalPoint(angle, 0f, 4f, ref c), OvalPoint(angle + side * spread, CornerWidth(angle + side * spread), 0f, ref c), 1.6f, steel);
         }
         for (int ring = 0; ring < 3; ring++)
         {
@@ -279,7 +282,7 @@ public static partial class Circuits
                 // The three rings sit at 30, 60 and 90% of the rim height. They move in from 2.4
                 // to 1.2 as they rise.
                 float t = 0.3f + ring * 0.3f;
-                Props.Beam(m, NestPoint(at, a0, NestHeight(a0) * t, 3f - 2f * t), NestPoint(at, a1, NestHeight(a1) * t, 3f - 2f * t), 1.1f, steel);
+                Props.Beam(m, OvalPoint(a0, CornerWidth(a0) * t, 3f - 2f * t, ref c), OvalPoint(a1, CornerWidth(a1) * t, 3f - 2f * t, ref c), 1.1f, steel);
             }
         }
     });

@@ -46,42 +46,42 @@ public static partial class Circuits
             // Each end's height is evaluated at its own x, so neighbouring segments share x0/x1
             // heights and the deck has no steps or gaps; the slab is 0.3 thick below the walking
             // surface.
-            m.Block(new[] { new Vector3(x0, Ast(x0, ref b) - 0.3f, -40.4f), new Vector3(x1, Ast(x1, ref b) - 0.3f, -40.4f), new Vector3(x1, Ast(x1, ref b) - 0.3f, -35.6f), new Vector3(x0, Ast(x0, ref b) - 0.3f, -35.6f),
-                                  new Vector3(x0, Ast(x0, ref b),          -40.4f), new Vector3(x1, Ast(x1, ref b),          -40.4f), new Vector3(x1, Ast(x1, ref b),          -35.6f), new Vector3(x0, Ast(x0, ref b),          -35.6f) },
+            m.Block(new[] { new Vector3(x0, ParabolaHigh(x0, ref b) - 0.3f, -40.4f), new Vector3(x1, ParabolaHigh(x1, ref b) - 0.3f, -40.4f), new Vector3(x1, ParabolaHigh(x1, ref b) - 0.3f, -35.6f), new Vector3(x0, ParabolaHigh(x0, ref b) - 0.3f, -35.6f),
+                                  new Vector3(x0, ParabolaHigh(x0, ref b),          -40.4f), new Vector3(x1, ParabolaHigh(x1, ref b),          -40.4f), new Vector3(x1, ParabolaHigh(x1, ref b),          -35.6f), new Vector3(x0, ParabolaHigh(x0, ref b),          -35.6f) },
                 stone, new Color(150, 118, 88));
             foreach (float z in new[] { -40.4f, -35.6f })
             {
                 // The deck's centre line is z = -38, so the sign gives -1 for the face at -40.4
                 // and +1 for the face at -35.6, and each normal points away from the deck.
                 var n = new Vector3(0, 0, MathF.Sign(z - -38));
-                m.Quad(new Vector3(x0, Asu(x0, ref b), z), new Vector3(x1, Asu(x1, ref b), z), new Vector3(x1, Ast(x1, ref b) - 0.3f, z), new Vector3(x0, Ast(x0, ref b) - 0.3f, z), Color.Lerp(stone, Color.Black, 0.12f), n);
+                m.Quad(new Vector3(x0, ParabolaLow(x0, ref b), z), new Vector3(x1, ParabolaLow(x1, ref b), z), new Vector3(x1, ParabolaHigh(x1, ref b) - 0.3f, z), new Vector3(x0, ParabolaHigh(x0, ref b) - 0.3f, z), Color.Lerp(stone, Color.Black, 0.12f), n);
                 // Pushed 0.1 outward along the normal so the moulding does not share the plane of
                 // the face quad.
-                Props.Beam(m, new Vector3(x0, Asu(x0, ref b), z + n.Z * 0.1f), new Vector3(x1, Asu(x1, ref b), z + n.Z * 0.1f), 0.35f, stone);
-                Props.Beam(m, new Vector3(x0, Ast(x0, ref b) + 1.1f, z), new Vector3(x1, Ast(x1, ref b) + 1.1f, z), 0.16f, stone);
+                Props.Beam(m, new Vector3(x0, ParabolaLow(x0, ref b), z + n.Z * 0.1f), new Vector3(x1, ParabolaLow(x1, ref b), z + n.Z * 0.1f), 0.35f, stone);
+                Props.Beam(m, new Vector3(x0, ParabolaHigh(x0, ref b) + 1.1f, z), new Vector3(x1, ParabolaHigh(x1, ref b) + 1.1f, z), 0.16f, stone);
                 // A post stands only at x0 of each segment; the two ends of the span get the
                 // larger posts set on the abutments.
-                Props.Beam(m, new Vector3(x0, Ast(x0, ref b), z), new Vector3(x0, Ast(x0, ref b) + 1.1f, z), 0.16f, stone);
+                Props.Beam(m, new Vector3(x0, ParabolaHigh(x0, ref b), z), new Vector3(x0, ParabolaHigh(x0, ref b) + 1.1f, z), 0.16f, stone);
                 // This diagonal and the next cross in an X between the top rail and the deck.
-                Props.Beam(m, new Vector3(x0, Ast(x0, ref b) + 0.1f, z), new Vector3(x1, Ast(x1, ref b) + 1f, z), 0.07f, stone);
-                Props.Beam(m, new Vector3(x0, Ast(x0, ref b) + 1, z), new Vector3(x1, Ast(x1, ref b) + 0.1f, z), 0.07f, stone);
+                Props.Beam(m, new Vector3(x0, ParabolaHigh(x0, ref b) + 0.1f, z), new Vector3(x1, ParabolaHigh(x1, ref b) + 1f, z), 0.07f, stone);
+                Props.Beam(m, new Vector3(x0, ParabolaHigh(x0, ref b) + 1, z), new Vector3(x1, ParabolaHigh(x1, ref b) + 0.1f, z), 0.07f, stone);
             }
         }
         foreach (float x in new[] { -40f, 6f })
         {
             // The abutment runs 6 outward from each end, away from xc: -46..-40 on the west and
             // 6..12 on the east, and is 1 wider than the deck on each side.
-            m.Box(new Vector3(x - (x < b.xc ? 6 : 0), -0.5f, -41.4f), new Vector3(x + (x < b.xc ? 0 : 6), Ast(x, ref b) - 0.3f, -34.6f), stoneD);
+            m.Box(new Vector3(x - (x < b.xc ? 6 : 0), -0.5f, -41.4f), new Vector3(x + (x < b.xc ? 0 : 6), ParabolaHigh(x, ref b) - 0.3f, -34.6f), stoneD);
             foreach (float z in new[] { -40.4f, -35.6f })
             {
-                Props.Beam(m, new Vector3(x, Ast(x, ref b), z), new Vector3(x, Ast(x, ref b) + 1.2f, z), 0.3f, stone);
-                Props.Cylinder(m, new Vector3(x, Ast(x, ref b) + 1.2f, z), 0.3f, 0.7f, new Color(60, 66, 62), 8, 0.6f);
-                m.Blob(new Vector3(x, Ast(x, ref b) + 2, z), new Vector3(0.6f, 0.4f, 0.6f), new Color(70, 130, 60), rng.Next());
+                Props.Beam(m, new Vector3(x, ParabolaHigh(x, ref b), z), new Vector3(x, ParabolaHigh(x, ref b) + 1.2f, z), 0.3f, stone);
+                Props.Cylinder(m, new Vector3(x, ParabolaHigh(x, ref b) + 1.2f, z), 0.3f, 0.7f, new Color(60, 66, 62), 8, 0.6f);
+                m.Blob(new Vector3(x, ParabolaHigh(x, ref b) + 2, z), new Vector3(0.6f, 0.4f, 0.6f), new Color(70, 130, 60), rng.Next());
             }
         }
-        NyPerson(m, new Vector3(-20, Ast(-20, ref b), -37.2f), 0.4f, 6, riderLocked: false);
-        NyPerson(m, new Vector3(-19.4f, Ast(-19.4f, ref b), -37.4f), 0.2f, 13, riderLocked: false);
-        NyPerson(m, new Vector3(-8, Ast(-8, ref b), -39), 2.6f, 22, riderLocked: false);
+        NyPerson(m, new Vector3(-20, ParabolaHigh(-20, ref b), -37.2f), 0.4f, 6, sitting: false);
+        NyPerson(m, new Vector3(-19.4f, ParabolaHigh(-19.4f, ref b), -37.4f), 0.2f, 13, sitting: false);
+        NyPerson(m, new Vector3(-8, ParabolaHigh(-8, ref b), -39), 2.6f, 22, sitting: false);
         foreach (var (x, z, a) in new[] { (-22f, -16f, 0.4f), (-4f, -64f, 2.2f), (-36f, -60f, 1.1f) })
         {
             // Rotation comes before translation, so the boat turns about its own centre and then
@@ -90,7 +90,7 @@ public static partial class Circuits
             var d = new Color(60, 110, 80);
             NyBox(m, wm, new Vector3(-1.6f, -0.2f, -0.6f), new Vector3(1.6f, 0.35f, 0.6f), d);
             // The rower's seed comes from the boat's x, for example x = -22 gives 34.
-            NyPerson(m, Vector3.Transform(new Vector3(0, 0.25f, 0), wm), a + MathHelper.PiOver2, (int)(x * 3 + 100), riderLocked: true);
+            NyPerson(m, Vector3.Transform(new Vector3(0, 0.25f, 0), wm), a + MathHelper.PiOver2, (int)(x * 3 + 100), sitting: true);
         }
         var dk = new Color(214, 194, 160);
         var cu = new Color(82, 112, 96);
@@ -99,16 +99,16 @@ public static partial class Circuits
         // Centre of the terrace slab: x (14 + 40) / 2 = 27, z (-28 + -2) / 2 = -15, y at its top
         // 0.14.
         var c = new Vector3(27, 0.14f, -15);
-        Props.Cylinder(m, c, 6.4f, 0.7f, dk, 18, localUp: -1);
+        Props.Cylinder(m, c, 6.4f, 0.7f, dk, 18, topRadius: -1);
         // The water sits at 0.74, just under the basin rim at 0.84, and its 5.9 radius stays
         // inside the 6.4 wall.
         NyFlat(m, c + new Vector3(0, 0.6f, 0), 5.9f, 5.9f, new Color(90, 140, 150), 18);
-        Props.Cylinder(m, c, 1.4f, 2.4f, dk, 10, localUp: -1);
+        Props.Cylinder(m, c, 1.4f, 2.4f, dk, 10, topRadius: -1);
         // Each statue piece starts where the one below ends: 2.4 + 0.6 = 3.0, 3.0 + 1.9 = 4.9, 4.9
         // + 0.4 = 5.3.
-        Props.Cylinder(m, c + new Vector3(0, 2.4f, 0), 0.6f, 0.6f, cu, 10, localUp: 3.2f);
-        Props.Cylinder(m, c + new Vector3(0, 3.0f, 0), 0.45f, 1.9f, cu, 8, localUp: -1);
-        Props.Cylinder(m, c + new Vector3(0, 4.9f, 0), 0.4f, 0.4f, cu, 8, localUp: 1.6f);
+        Props.Cylinder(m, c + new Vector3(0, 2.4f, 0), 0.6f, 0.6f, cu, 10, topRadius: 3.2f);
+        Props.Cylinder(m, c + new Vector3(0, 3.0f, 0), 0.45f, 1.9f, cu, 8, topRadius: -1);
+        Props.Cylinder(m, c + new Vector3(0, 4.9f, 0), 0.4f, 0.4f, cu, 8, topRadius: 1.6f);
         m.Block(new[] { c + new Vector3(-0.45f, 5.3f, -.4f), c + new Vector3(0.45f, 5.3f, -.4f), c + new Vector3(0.45f, 5.3f, .4f), c + new Vector3(-0.45f, 5.3f, .4f),
                         c + new Vector3(-0.25f, 7, -.22f), c + new Vector3(.25f, 7, -.22f), c + new Vector3(.25f, 7, .22f), c + new Vector3(-.25f, 7, .22f) }, cu);
         m.Blob(c + new Vector3(0, 7.3f, 0), new Vector3(.22f, .28f, .22f), cu, 3);
@@ -116,7 +116,7 @@ public static partial class Circuits
             m.Triangle(c + new Vector3(0, 6.6f, s * .15f), c + new Vector3(0, 8.4f, s * 1.3f), c + new Vector3(0, 5.6f, s * 1.1f), cu, Vector3.UnitX);
         Props.Beam(m, c + new Vector3(.2f, 6.6f, 0), c + new Vector3(1, 6.9f, 0), .14f, cu);
         for (int i = 0; i < 6; i++)
-            NyPerson(m, new Vector3(16 + i * 4.1f, 0.14f, -5 - (i % 3) * 3), (float)rng.NextDouble() * 6.3f, rng.Next(100), riderLocked: false);
+            NyPerson(m, new Vector3(16 + i * 4.1f, 0.14f, -5 - (i % 3) * 3), (float)rng.NextDouble() * 6.3f, rng.Next(100), sitting: false);
     });
 
     // BULL: the bronze charging bull on its granite plinth, with passers-by
@@ -130,28 +130,28 @@ public static partial class Circuits
         // The anchor sits on the plinth top (y 0.3) at the plinth's z centre, (-3.6 + -0.6) / 2 =
         // -2.1.
         var at = new Anchor { o = new Vector3(0, .3f, -2.1f) };
-        m.Block(new[] { P(-2.1f, 1.2f, -.7f, ref at), P(1, 1, -.95f, ref at), P(1, 1, .95f, ref at), P(-2.1f, 1.2f, .7f, ref at),
-                        P(-2.1f, 2.5f, -.55f, ref at), P(1, 3.1f, -.8f, ref at), P(1, 3.1f, .8f, ref at), P(-2.1f, 2.5f, .55f, ref at) }, brick);
-        m.Block(new[] { P(1, 1, -.95f, ref at), P(1.9f, 1, -.6f, ref at), P(1.9f, 1, .6f, ref at), P(1, 1, .95f, ref at),
-                        P(1, 3.1f, -.8f, ref at), P(1.9f, 2.2f, -.55f, ref at), P(1.9f, 2.2f, .55f, ref at), P(1, 3.1f, .8f, ref at) }, brick);
-        m.Block(new[] { P(1.85f, .9f, -.5f, ref at), P(2.75f, .6f, -.32f, ref at), P(2.75f, .6f, .32f, ref at), P(1.85f, .9f, .5f, ref at),
-                        P(1.85f, 2.05f, -.5f, ref at), P(2.8f, 1.1f, -.3f, ref at), P(2.8f, 1.1f, .3f, ref at), P(1.85f, 2.05f, .5f, ref at) }, brick);
-        m.Box(P(2.7f, .55f, -.28f, ref at), P(2.95f, .95f, .28f, ref at), brickH);
+        m.Block(new[] { Offset(-2.1f, 1.2f, -.7f, ref at), Offset(1, 1, -.95f, ref at), Offset(1, 1, .95f, ref at), Offset(-2.1f, 1.2f, .7f, ref at),
+                        Offset(-2.1f, 2.5f, -.55f, ref at), Offset(1, 3.1f, -.8f, ref at), Offset(1, 3.1f, .8f, ref at), Offset(-2.1f, 2.5f, .55f, ref at) }, brick);
+        m.Block(new[] { Offset(1, 1, -.95f, ref at), Offset(1.9f, 1, -.6f, ref at), Offset(1.9f, 1, .6f, ref at), Offset(1, 1, .95f, ref at),
+                        Offset(1, 3.1f, -.8f, ref at), Offset(1.9f, 2.2f, -.55f, ref at), Offset(1.9f, 2.2f, .55f, ref at), Offset(1, 3.1f, .8f, ref at) }, brick);
+        m.Block(new[] { Offset(1.85f, .9f, -.5f, ref at), Offset(2.75f, .6f, -.32f, ref at), Offset(2.75f, .6f, .32f, ref at), Offset(1.85f, .9f, .5f, ref at),
+                        Offset(1.85f, 2.05f, -.5f, ref at), Offset(2.8f, 1.1f, -.3f, ref at), Offset(2.8f, 1.1f, .3f, ref at), Offset(1.85f, 2.05f, .5f, ref at) }, brick);
+        m.Box(Offset(2.7f, .55f, -.28f, ref at), Offset(2.95f, .95f, .28f, ref at), brickH);
         foreach (float s in new[] { -1f, 1f })
         {
-            Props.Beam(m, P(2.0f, 1.85f, s * .4f, ref at), P(2.2f, 2.1f, s * 1.0f, ref at), .2f, brickH);
-            Props.Beam(m, P(2.2f, 2.1f, s * 1.0f, ref at), P(2.65f, 2.55f, s * 1.1f, ref at), .14f, brickH);
-            Props.Beam(m, P(1.3f, 1.4f, s * .5f, ref at), P(2.15f, 0, s * .55f, ref at), .36f, brick);
-            Props.Beam(m, P(-1.7f, 1.6f, s * .42f, ref at), P(-2.7f, 0, s * .48f, ref at), .38f, brick);
+            Props.Beam(m, Offset(2.0f, 1.85f, s * .4f, ref at), Offset(2.2f, 2.1f, s * 1.0f, ref at), .2f, brickH);
+            Props.Beam(m, Offset(2.2f, 2.1f, s * 1.0f, ref at), Offset(2.65f, 2.55f, s * 1.1f, ref at), .14f, brickH);
+            Props.Beam(m, Offset(1.3f, 1.4f, s * .5f, ref at), Offset(2.15f, 0, s * .55f, ref at), .36f, brick);
+            Props.Beam(m, Offset(-1.7f, 1.6f, s * .42f, ref at), Offset(-2.7f, 0, s * .48f, ref at), .38f, brick);
             // The seeds are 4 and 6 for the two sides.
-            m.Blob(P(-1.6f, 1.5f, s * .42f, ref at), new Vector3(.6f, .5f, .3f), brick, 5 + (int)s);
+            m.Blob(Offset(-1.6f, 1.5f, s * .42f, ref at), new Vector3(.6f, .5f, .3f), brick, 5 + (int)s);
         }
-        Props.Beam(m, P(-2.1f, 2.3f, 0, ref at), P(-2.65f, 2.9f, .25f, ref at), .16f, brick);
-        Props.Beam(m, P(-2.65f, 2.9f, .25f, ref at), P(-2.4f, 3.45f, .55f, ref at), .14f, brick);
-        Props.Beam(m, P(-2.4f, 3.45f, .55f, ref at), P(-1.95f, 3.3f, .8f, ref at), .12f, brick);
+        Props.Beam(m, Offset(-2.1f, 2.3f, 0, ref at), Offset(-2.65f, 2.9f, .25f, ref at), .16f, brick);
+        Props.Beam(m, Offset(-2.65f, 2.9f, .25f, ref at), Offset(-2.4f, 3.45f, .55f, ref at), .14f, brick);
+        Props.Beam(m, Offset(-2.4f, 3.45f, .55f, ref at), Offset(-1.95f, 3.3f, .8f, ref at), .12f, brick);
         var rng = new Random(3);
         foreach (var (x, z) in new[] { (4.6f, -1.2f), (5.3f, -3.4f), (-3.8f, -5.2f), (1.2f, -5.6f), (-5.2f, -1.4f), (.2f, 1.2f) })
-            NyPerson(m, new Vector3(x, .05f, z), MathF.Atan2(-x, -2.1f - z), rng.Next(100), riderLocked: false);      // facing the bull
+            NyPerson(m, new Vector3(x, .05f, z), MathF.Atan2(-x, -2.1f - z), rng.Next(100), sitting: false);      // facing the bull
     });
 
     // VESSEL: ten flights of copper-toned stairs wound round a common centre,
@@ -169,12 +169,12 @@ public static partial class Circuits
                 // s & 1 is 1 only for odd flights, so their steps sit at 0.5, 1.5, ... instead of
                 // 0, 1, ...
                 float v = i + .5f * (s & 1);
-                var o = Spine(v, s, ref core);
+                var o = FlaredPoint(v, s, ref core);
                 foreach (float side in new[] { -.5f, .5f })
                 {
                     // Each tread bridges this flight and the next one (s + 1), running half a step
                     // either side of v.
-                    var edge = Spine(v + side, s + 1, ref core);
+                    var edge = FlaredPoint(v + side, s + 1, ref core);
                     var mid = (o + edge) / 2;
                     var outward = Vector3.Normalize(new Vector3(mid.X - core.c.X, 0, mid.Z - core.c.Z));
                     // Scaled by 1, so each tread is 2 wide, rim to rim.
@@ -191,7 +191,7 @@ public static partial class Circuits
         {
             float a = (float)rng.NextDouble() * MathHelper.TwoPi, r = 13 + (float)rng.NextDouble() * 14;
             NyPerson(m, core.c + new Vector3(MathF.Cos(a) * r, .06f, MathF.Sin(a) * r),
-                (float)rng.NextDouble() * 6.3f, rng.Next(100), riderLocked: false);
+                (float)rng.NextDouble() * 6.3f, rng.Next(100), sitting: false);
         }
     });
 

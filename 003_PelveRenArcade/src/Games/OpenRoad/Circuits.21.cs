@@ -70,9 +70,8 @@ namespace PelveRen.Arcade.Games.OpenRoad
             var stone = new Color(205, 198, 182);
             var stripe = new Color(105, 108, 112);
             float zc = -22f;
-            // zc is passed by ref, so the mast uses whatever value the setbacks leave in it. The
-            // mast calls must stay after the last setback.
-            void Setback(float halfX, float halfZ, float y0, float y1) => AddSetback(m, halfX, halfZ, 0f, y0, y1, stone, stripe, ref zc);
+            var c = new kq { m = m, stone = stone, stripe = stripe, zc = zc };
+            void Setback(float w, float d, float y0, float y1) => StripedSlab(w, d, y0, y1, ref c);
             Setback(56f, 42f, 0f, 22f);
             Setback(46f, 34f, 22f, 72f);
             Setback(36f, 26f, 72f, 220f);
@@ -239,25 +238,25 @@ namespace PelveRen.Arcade.Games.OpenRoad
             m.Box(new Vector3(-14f, 34f, -14f), new Vector3(14f, 37f, 14f), Color.Lerp(stone, Color.Black, 0.1f)); // cap course
             m.Box(new Vector3(-10, 37, -10), new Vector3(10, 52, 10), stone);
             // robed body tapering upward, with a darker drape at the front
-            m.Block(new[] { PY(-6, 0, -5), PY(6, 0, -5), PY(6, 0, 5), PY(-6, 0, 5), PY(-3.6f, 30f, -2.8f), PY(3.6f, 30f, -2.8f), PY(3.6f, 30f, 3f), PY(-3.6f, 30f, 3f) }, green);
+            m.Block(new[] { Stretch(-6, 0, -5), Stretch(6, 0, -5), Stretch(6, 0, 5), Stretch(-6, 0, 5), Stretch(-3.6f, 30f, -2.8f), Stretch(3.6f, 30f, -2.8f), Stretch(3.6f, 30f, 3f), Stretch(-3.6f, 30f, 3f) }, green);
             // The drape stays just ahead of the body's sloping front: at height 22 the body front
             // is at about 3.53 and the drape at 3.6.
-            m.Block(new[] { PY(-6.2f, 0, 2), PY(2, 0, 2), PY(2, 0, 5.5f), PY(-6.2f, 0, 5.5f), PY(-3.4f, 22, 2.5f), PY(1, 22, 2.5f), PY(1, 22, 3.6f), PY(-3.4f, 22, 3.6f) }, greenDeep);
-            Props.Cylinder(m, PY(0, 30, 0), 1.69f, 3.9f, green, 8, -1f); // neck
-            m.Blob(PY(0, 35.5f, 0.3f), new Vector3(2.6f, 3.2f, 2.8f) * 1.3f, green, 5); // head
+            m.Block(new[] { Stretch(-6.2f, 0, 2), Stretch(2, 0, 2), Stretch(2, 0, 5.5f), Stretch(-6.2f, 0, 5.5f), Stretch(-3.4f, 22, 2.5f), Stretch(1, 22, 2.5f), Stretch(1, 22, 3.6f), Stretch(-3.4f, 22, 3.6f) }, greenDeep);
+            Props.Cylinder(m, Stretch(0, 30, 0), 1.69f, 3.9f, green, 8, -1f); // neck
+            m.Blob(Stretch(0, 35.5f, 0.3f), new Vector3(2.6f, 3.2f, 2.8f) * 1.3f, green, 5); // head
             for (int i = 0; i < 7; i++)
             {
                 // The seven rays spread ±1.26 rad around +Z and rise outward from radius 2.2 to 6.
                 float a = (i - 3) * 0.42f;
-                Props.Beam(m, PY(MathF.Sin(a) * 2.2f, 37.5f, MathF.Cos(a) * 2.2f), PY(MathF.Sin(a) * 6f, 39.5f, MathF.Cos(a) * 6f), 0.65f, green);
+                Props.Beam(m, Stretch(MathF.Sin(a) * 2.2f, 37.5f, MathF.Cos(a) * 2.2f), Stretch(MathF.Sin(a) * 6f, 39.5f, MathF.Cos(a) * 6f), 0.65f, green);
             }
             // right arm raised to the hand and torch above the head
-            Props.Beam(m, PY(3, 28, 0), PY(5, 48, 1), 2.73f, green);
-            Props.Cylinder(m, PY(5.1f, 48, 1), 1.82f, 3.25f, green, 8, 2.6f);
-            m.Blob(PY(5.1f, 52.5f, 1), new Vector3(1.6f, 2.6f, 1.6f) * 1.3f, new Color(240, 195, 80), 7); // torch flame
+            Props.Beam(m, Stretch(3, 28, 0), Stretch(5, 48, 1), 2.73f, green);
+            Props.Cylinder(m, Stretch(5.1f, 48, 1), 1.82f, 3.25f, green, 8, 2.6f);
+            m.Blob(Stretch(5.1f, 52.5f, 1), new Vector3(1.6f, 2.6f, 1.6f) * 1.3f, new Color(240, 195, 80), 7); // torch flame
             // left arm holding the tablet
-            m.Box(PY(-6.5f, 19, 1), PY(-3.5f, 27, 3.5f), green);
-            Props.Beam(m, PY(-3, 27, 1.5f), PY(-5, 20, 2.5f), 2.08f, green);
+            m.Box(Stretch(-6.5f, 19, 1), Stretch(-3.5f, 27, 3.5f), green);
+            Props.Beam(m, Stretch(-3, 27, 1.5f), Stretch(-5, 20, 2.5f), 2.08f, green);
         });
     }
 }

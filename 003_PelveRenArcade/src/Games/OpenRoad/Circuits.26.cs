@@ -153,24 +153,24 @@ public static partial class Circuits
         m.Box(new(-76, 10.8f, -15), new(76, 11.8f, 15), concrete);
         // Each segment runs from one sample to the next, so the segments join end to end from -105
         // to 105.
-        for (float x = -105; x < 104; x += 15) Props.Beam(m, atc(x), atc(x + 15), 2.2f, concrete);
+        for (float x = -105; x < 104; x += 15) Props.Beam(m, ArchSpan(x), ArchSpan(x + 15), 2.2f, concrete);
         for (float x = -96; x <= 96; x += 6)
         {
-            // At x = ±96, t = 0.96. The tip then rises about 17.7 above atc and reaches z 13.3,
+            // At x = ±96, t = 0.96. The tip then rises about 17.7 above ArchSpan and reaches z 13.3,
             // against 3 and 20 at x = 0.
             float t = System.MathF.Abs(x) / 100f; // 0 in the middle, rising towards the ends
             foreach (int sz in new[] { -1, 1 })
             {
-                var root = atc(x) + new Vector3(0, -.5f, sz * 1.2f);
+                var root = ArchSpan(x) + new Vector3(0, -.5f, sz * 1.2f);
                 // Sign(0) is 0, so the rib at x = 0 does not lean.
-                var tip = new Vector3(x + System.MathF.Sign(x) * 4, atc(x).Y + 3 + 16 * t * t, sz * (20 - 7 * t));
+                var tip = new Vector3(x + System.MathF.Sign(x) * 4, ArchSpan(x).Y + 3 + 16 * t * t, sz * (20 - 7 * t));
                 var left = new Vector3(1.6f, 0, 0);
                 // Root corners, then tip corners in the same order. The tip is 0.6 of the root
                 // width.
                 m.Block(new[] { root - left, root + left, root + left + new Vector3(0, -.3f, 0), root - left + new Vector3(0, -.3f, 0), tip - left * .6f, tip + left * .6f, tip + left * .6f + new Vector3(0, -.25f, 0), tip - left * .6f + new Vector3(0, -.25f, 0) }, concrete);
             }
         }
-        foreach (int sz in new[] { -1, 1 }) m.Block(new[] { new Vector3(76 * sz, 10.8f, -12), new Vector3(76 * sz, 10.8f, 12), new(76 * sz, 11.8f, 12), new(76 * sz, 11.8f, -12), atc(105 * sz) + new Vector3(0, -1, -.5f), atc(105 * sz) + new Vector3(0, -1, .5f), atc(105 * sz) + new Vector3(0, .5f, .5f), atc(105 * sz) + new Vector3(0, .5f, -.5f) }, concrete);
+        foreach (int sz in new[] { -1, 1 }) m.Block(new[] { new Vector3(76 * sz, 10.8f, -12), new Vector3(76 * sz, 10.8f, 12), new(76 * sz, 11.8f, 12), new(76 * sz, 11.8f, -12), ArchSpan(105 * sz) + new Vector3(0, -1, -.5f), ArchSpan(105 * sz) + new Vector3(0, -1, .5f), ArchSpan(105 * sz) + new Vector3(0, .5f, .5f), ArchSpan(105 * sz) + new Vector3(0, .5f, -.5f) }, concrete);
         var rng = new System.Random(19);
         for (int i = 0; i < 12; i++) RioFigure(m, new Vector3(-100 + i * 17 + (float)rng.NextDouble() * 6, RioPromenade, 22 + (float)rng.NextDouble() * 12), (float)rng.NextDouble() * 6.3f, rng);
     });

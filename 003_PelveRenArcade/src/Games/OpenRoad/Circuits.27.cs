@@ -14,13 +14,13 @@ public static partial class Circuits
             var g = new Color(120, 112, 100);
             var pA = new Vector3(-70f, -15f, -90f);
             var pB = new Vector3(110f, -15f, -60f);
-            CityParts.Dome(m, pA, 105f, 265f, g, lon: 14, lat: 6);
-            CityParts.Dome(m, pB, 85f, 205f, Color.Lerp(g, Forest, 0.25f), lon: 12, lat: 5);
-            m.Blob(pA + new Vector3(10f, 35f, 25f), new Vector3(125f, 65f, 100f), Forest, lon: 7);
-            m.Blob(pB + new Vector3(-10f, 30f, 20f), new Vector3(100f, 65f, 85f), Forest, lon: 8);
+            CityParts.Dome(m, pA, 105f, 265f, g, sides: 14, rings: 6);
+            CityParts.Dome(m, pB, 85f, 205f, Color.Lerp(g, Forest, 0.25f), sides: 12, rings: 5);
+            m.Blob(pA + new Vector3(10f, 35f, 25f), new Vector3(125f, 65f, 100f), Forest, seed: 7);
+            m.Blob(pB + new Vector3(-10f, 30f, 20f), new Vector3(100f, 65f, 85f), Forest, seed: 8);
             // low forest ridge between the peaks
             m.Blob((pA + pB) / 2f + new Vector3(0f, 30f, 10f), new Vector3(110f, 60f, 80f),
-                Color.Lerp(Forest, Color.Black, 0.1f), lon: 9);
+                Color.Lerp(Forest, Color.Black, 0.1f), seed: 9);
             // sandy ground strip
             m.Box(new Vector3(-190f, -15f, 10f), new Vector3(220f, 1.5f, 60f), new Color(160, 150, 120),
                 new Color(225, 212, 170));
@@ -216,7 +216,7 @@ public static partial class Circuits
                 // Corner towers stand on the cornice top at 27.4; the finial base is at 38.
                 var c = new Vector3(s * 21f, 27.4f, 20f);
                 m.Box(c - new Vector3(4f, 0f, 4f), c + new Vector3(4f, 5f, 4f), cream);
-                CityParts.Dome(m, c + new Vector3(0f, 5f, 0f), 4f, 6f, dome, lon: 12, lat: 4);
+                CityParts.Dome(m, c + new Vector3(0f, 5f, 0f), 4f, 6f, dome, sides: 12, rings: 4);
                 Props.Cylinder(m, c + new Vector3(0, 10.6f, 0), 0.8f, 2f, gold, 8, 0.2f);
             }
             // main dome on a drum with windows, gold ribs, lantern and finial
@@ -234,7 +234,7 @@ public static partial class Circuits
                        rb + side * 0.9f + new Vector3(0f, 3.6f, 0f), rb - side * 0.9f + new Vector3(0f, 3.6f, 0f),
                        shadow, dir);
             }
-            CityParts.Dome(m, dc + new Vector3(0f, 7f, 0f), 11.5f, 14f, dome, lon: 20, lat: 6);
+            CityParts.Dome(m, dc + new Vector3(0f, 7f, 0f), 11.5f, 14f, dome, sides: 20, rings: 6);
             for (int i = 0; i < 8; i++)
             {
                 float a = i * MathF.PI * 2f / 8f;
@@ -244,8 +244,8 @@ public static partial class Circuits
                               dc + new Vector3(MathF.Cos(a) * 2f, 20.5f, MathF.Sin(a) * 2f), 0.35f, gold);
             }
             Props.Cylinder(m, dc + new Vector3(0f, 21f, 0f), 2f, 3f, cream, 10, -1f);
-            CityParts.Dome(m, dc + new Vector3(0f, 24f, 0f), 2.2f, 2.4f, dome, lon: 10, lat: 3);
-            m.Blob(dc + new Vector3(0f, 28f, 0f), new Vector3(0.7f, 1.6f, 0.7f), gold, lon: 2);
+            CityParts.Dome(m, dc + new Vector3(0f, 24f, 0f), 2.2f, 2.4f, dome, sides: 10, rings: 3);
+            m.Blob(dc + new Vector3(0f, 28f, 0f), new Vector3(0.7f, 1.6f, 0.7f), gold, seed: 2);
             Props.Beam(m, dc + new Vector3(-1.8f, 28.8f, 0f), dc + new Vector3(1.8f, 28.8f, 0f), 0.35f, gold);
         });
 
@@ -257,10 +257,10 @@ public static partial class Circuits
             var rail = new Color(205, 202, 195);
             // white blocks along the arc
             for (int i = 0; i < 32; i++)
-                m.Block(new[] { atd(-1f + i / 16f) + new Vector3(0, -1.6f, -3.5f), atd(-1f + (i + 1) / 16f) + new Vector3(0, -1.6f, -3.5f),
-                    atd(-1f + (i + 1) / 16f) + new Vector3(0, -1.6f, 3.5f), atd(-1f + i / 16f) + new Vector3(0, -1.6f, 3.5f),
-                    atd(-1f + i / 16f) + new Vector3(0, 1.6f, -3.5f), atd(-1f + (i + 1) / 16f) + new Vector3(0, 1.6f, -3.5f),
-                    atd(-1f + (i + 1) / 16f) + new Vector3(0, 1.6f, 3.5f), atd(-1f + i / 16f) + new Vector3(0, 1.6f, 3.5f) },
+                m.Block(new[] { BridgeProfile(-1f + i / 16f) + new Vector3(0, -1.6f, -3.5f), BridgeProfile(-1f + (i + 1) / 16f) + new Vector3(0, -1.6f, -3.5f),
+                    BridgeProfile(-1f + (i + 1) / 16f) + new Vector3(0, -1.6f, 3.5f), BridgeProfile(-1f + i / 16f) + new Vector3(0, -1.6f, 3.5f),
+                    BridgeProfile(-1f + i / 16f) + new Vector3(0, 1.6f, -3.5f), BridgeProfile(-1f + (i + 1) / 16f) + new Vector3(0, 1.6f, -3.5f),
+                    BridgeProfile(-1f + (i + 1) / 16f) + new Vector3(0, 1.6f, 3.5f), BridgeProfile(-1f + i / 16f) + new Vector3(0, 1.6f, 3.5f) },
                     asphalt);
             // low grey plinths at both ends
             foreach (int side in new[] { -1, 1 })

@@ -122,7 +122,7 @@ public static partial class Circuits
         }
         // x lies in [−36, 36) and z in [−25, −1). y 0.4 is the plaza top, and the heading spans
         // just over a full turn.
-        for (int i = 0; i < 18; i++) NyPerson(m, new(-36 + (float)rng.NextDouble() * 72, 0.4f, -25 + (float)rng.NextDouble() * 24), (float)rng.NextDouble() * 6.3f, rng.Next(100), tourist: false);
+        for (int i = 0; i < 18; i++) NyPerson(m, new(-36 + (float)rng.NextDouble() * 72, 0.4f, -25 + (float)rng.NextDouble() * 24), (float)rng.NextDouble() * 6.3f, rng.Next(100), sitting: false);
     });
 
     // Trevi-Brunnen: Becken vor einer Palastfassade mit Mittelbogen, Figuren und Felsen.
@@ -153,7 +153,7 @@ public static partial class Circuits
             // The sums are twice the segment midpoint and 6 is twice the basin centre z of 3. The
             // factor cancels in Atan2, so the heading is the direction from (0, 3) to the
             // midpoint, x first.
-            if (i % 2 == 0) NyPerson(m, (p1 + p2) / 2 + new Vector3(0, 0.3f, 0), MathF.Atan2(p1.X + p2.X, p1.Z + p2.Z - 6), rng.Next(100), tourist: true);
+            if (i % 2 == 0) NyPerson(m, (p1 + p2) / 2 + new Vector3(0, 0.3f, 0), MathF.Atan2(p1.X + p2.X, p1.Z + p2.Z - 6), rng.Next(100), sitting: true);
         }
 
         // Palastfassade mit Attika, Fenstern und Pilastern.
@@ -219,7 +219,7 @@ public static partial class Circuits
             m.Quad(new Vector3(wx - 0.8f, 3, -0.6f), new Vector3(wx + 0.8f, 3, -0.6f), new Vector3(wx + 0.9f, 0.7f, 1.2f), new Vector3(wx - 0.9f, 0.7f, 1.2f), new Color(205, 235, 240), new Vector3(0, 0.6f, 1));
         // z 13.6..15.6 keeps the crowd behind the rim's far point at 12.9 and on the plaza, which
         // ends at z 16. y 0.6 is the plaza top.
-        for (int i = 0; i < 12; i++) NyPerson(m, new(-24 + (float)rng.NextDouble() * 48, 0.6f, 13.6f + (float)rng.NextDouble() * 2), (float)rng.NextDouble() * 6.3f, rng.Next(100), tourist: false); // nah am Becken.
+        for (int i = 0; i < 12; i++) NyPerson(m, new(-24 + (float)rng.NextDouble() * 48, 0.6f, 13.6f + (float)rng.NextDouble() * 2), (float)rng.NextDouble() * 6.3f, rng.Next(100), sitting: false); // nah am Becken.
 
         // Häuser an den Seiten, mit Fenstern auch auf der Innenseite und Ziegeldach.
         foreach (var (x0, x1, z0, hz, col) in new[] { (-44f,-27f,-18f, 4f, RomeOchre), (26f,34f,-18f,-7f, new Color(200,112,78)) })

@@ -28,6 +28,7 @@ public static partial class Circuits
         var tufa = new Color(70, 62, 55);
         var terra = new Color(170, 110, 75);
         var centre = new Vector3(0, 0, -42);   // ellipse centre
+        var ring = new la { c = centre };
         // Four superimposed stories of arcades.
         for (int i = 0; i < 40; i++)
         {
@@ -39,13 +40,13 @@ public static partial class Circuits
             // The two base points minus twice the centre give twice the vector from the centre to
             // the segment midpoint, so the normal points outward. Y is then zeroed to keep it
             // horizontal.
-            var normal = At(i, 0, 0) + At(i + 1, 0, 0) - centre * 2;
+            var normal = InnerOvalStation(i, 0, 0, ref ring) + InnerOvalStation(i + 1, 0, 0, ref ring) - centre * 2;
             normal.Y = 0;
-            m.Quad(At(i, 0, 0), At(i + 1, 0, 0), At(i + 1, h, 0), At(i, h, 0),
+            m.Quad(InnerOvalStation(i, 0, 0, ref ring), InnerOvalStation(i + 1, 0, 0, ref ring), InnerOvalStation(i + 1, h, 0, ref ring), InnerOvalStation(i, h, 0, ref ring),
                 gap ? terra : Travertine, normal);
-            m.Quad(At(i, 0, -8), At(i + 1, 0, -8), At(i + 1, h - 4, -8), At(i, h - 4, -8),
+            m.Quad(InnerOvalStation(i, 0, -8, ref ring), InnerOvalStation(i + 1, 0, -8, ref ring), InnerOvalStation(i + 1, h - 4, -8, ref ring), InnerOvalStation(i, h - 4, -8, ref ring),
                 Color.Lerp(Travertine, Color.Black, 0.2f), -normal);
-            m.Quad(At(i, h, 0), At(i + 1, h, 0), At(i + 1, h - 4, -8), At(i, h - 4, -8),
+            m.Quad(InnerOvalStation(i, h, 0, ref ring), InnerOvalStation(i + 1, h, 0, ref ring), InnerOvalStation(i + 1, h - 4, -8, ref ring), InnerOvalStation(i, h - 4, -8, ref ring),
                 Color.Lerp(Travertine, Color.Black, 0.1f), Vector3.Up);
             for (int story = 0; story < 4; story++)
             {
@@ -56,8 +57,8 @@ public static partial class Circuits
                 if (top > h) break;
                 // The 0.05 offset lifts the openings just off the outer wall face so they are not
                 // coplanar with it.
-                var mid0 = Vector3.Lerp(At(i, base_, .05f), At(i + 1, base_, .05f), .2f);
-                var mid1 = Vector3.Lerp(At(i, base_, .05f), At(i + 1, base_, .05f), .8f);
+                var mid0 = Vector3.Lerp(InnerOvalStation(i, base_, .05f, ref ring), InnerOvalStation(i + 1, base_, .05f, ref ring), .2f);
+                var mid1 = Vector3.Lerp(InnerOvalStation(i, base_, .05f, ref ring), InnerOvalStation(i + 1, base_, .05f, ref ring), .8f);
                 // Order matters here. mid1 is lerped from the already-moved mid0, so the top-story
                 // opening spans 0.38 to 0.632 of the bay instead of 0.2 to 0.8.
                 if (story == 3) { mid0 = Vector3.Lerp(mid0, mid1, .3f); mid1 = Vector3.Lerp(mid0, mid1, .6f); }
@@ -74,7 +75,7 @@ public static partial class Circuits
             float a = -10 - r * 6;
             float w = 30 - r * 7;
             for (int i = 0; i < 40; i++)
-                m.Quad(At(i, w, a), At(i + 1, w, a), At(i + 1, w - 7, a - 6), At(i, w - 7, a - 6),
+                m.Quad(InnerOvalStation(i, w, a, ref ring), InnerOvalStation(i + 1, w, a, ref ring), InnerOvalStation(i + 1, w - 7, a - 6, ref ring), InnerOvalStation(i, w - 7, a - 6, ref ring),
                     Color.Lerp(Travertine, terra, 0.3f + r * 0.1f), Vector3.Up);
         }
     });

@@ -24,9 +24,10 @@ public static partial class Circuits
             m.Blob(new Vector3(pillar, 16.2f, -4), new Vector3(1f, 1.3f, 1.1f), ShanghaiGold, (int)pillar + 30);
             m.Blob(new Vector3(pillar, 17.5f, -3.6f), new Vector3(.6f, .6f, .6f), ShanghaiGold, (int)pillar + 31);
         }
-        atp(-18, 18, -9, -21, 1.6f, 8, 8);
+        var hall = new ld { m = m, wall = wall, wood = wood };
+        atp(-18, 18, -9, -21, 1.6f, 8, 8, ref hall);
         m.Box(new Vector3(-22, 1.6f, -60), new Vector3(22, 4, -30), plaster);
-        atp(-20, 20, -33, -56, 4, 11, 11);
+        atp(-20, 20, -33, -56, 4, 11, 11, ref hall);
         Props.Cylinder(m, new Vector3(0, 1.6f, -26), 1.4f, 1.6f, trim, 8, 1.8f);
         CityParts.Roof(m, -1.6f, 1.6f, -27.6f, -24.4f, 4.2f, 1.4f, .4f, trim, .3f);
         foreach (float xx in new float[] { -1.2f, 1.2f })

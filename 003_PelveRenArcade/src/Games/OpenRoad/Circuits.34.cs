@@ -148,6 +148,7 @@ public static partial class Circuits
         var marble = new Color(236, 240, 244);
         var org = new Vector3(0, 0, -30);
         m.Box(org + new Vector3(-45, 0, -40), org + new Vector3(45, 14, 40), new Color(200, 196, 188));
+        var crown = new lf { c = org };
         // The dome drawn meridian by meridian as a terrace that closes on its apex.
         for (int m_ = 0; m_ < 18; m_++)
         {
@@ -156,15 +157,15 @@ public static partial class Circuits
                 // The quad's midpoint less the dome's origin, with Y zeroed, gives a horizontal
                 // normal pointing straight out from the dome's axis, so each band is lit as a
                 // vertical wall.
-                var cc = (ats(m_, p) + ats(m_ + 1, p + 1)) / 2 - org;
+                var cc = (ats(m_, p, ref crown) + ats(m_ + 1, p + 1, ref crown)) / 2 - org;
                 cc.Y = 0;
-                m.Quad(ats(m_, p), ats(m_, p + 1), ats(m_ + 1, p + 1), ats(m_ + 1, p),
+                m.Quad(ats(m_, p, ref crown), ats(m_, p + 1, ref crown), ats(m_ + 1, p + 1, ref crown), ats(m_ + 1, p, ref crown),
                     p % 4 == 0 ? marble : basalt, cc);
             }
         }
         var apex = org + new Vector3(0, 270, 0);
         // The last ring closes on the apex with triangles, lit straight up.
-        for (int p = 0; p < 24; p++) m.Triangle(ats(18, p), ats(18, p + 1), apex, basalt, Vector3.Up);
+        for (int p = 0; p < 24; p++) m.Triangle(ats(18, p, ref crown), ats(18, p + 1, ref crown), apex, basalt, Vector3.Up);
         Props.Cylinder(m, apex, 3f, 10f, marble, 8, 0.5f);
     });
 

@@ -74,6 +74,7 @@ public static partial class Circuits
     {
         Color stone = new(200, 195, 186), water = new(110, 180, 215), w = new(236, 246, 252);
         Vector3 f = new(0f, 0f, -6f);
+        var foot = new lg { c = f };
         Props.Cylinder(m, f, 11f, 1.1f, stone, 22, -1f);
         // The water disc is 0.8 narrower and 0.1 taller than the stone basin. This leaves a stone
         // rim with the water surface just above it.
@@ -104,8 +105,9 @@ public static partial class Circuits
         {
             float a = j * MathF.Tau / 10f + 0.3f;
             var dir = new Vector3(MathF.Cos(a), 0f, MathF.Sin(a));
+            var jet = new lh { dir = dir };
             for (int i = 0; i < 4; i++)
-                Props.Beam(m, att(i / 4f, f, dir), att((i + 1) / 4f, f, dir), 0.22f, w);
+                Props.Beam(m, att(i / 4f, ref foot, ref jet), att((i + 1) / 4f, ref foot, ref jet), 0.22f, w);
             // Radius 9.6 keeps the piece inside the water disc (10.2), at its surface height of
             // 1.2.
             m.Blob(f + dir * 9.6f + new Vector3(0f, 1.2f, 0f), new Vector3(0.5f, 0.3f, 0.6f), SydneyBronze, j);

@@ -36,11 +36,9 @@ public static partial class Circuits
         // Tafel vorne am Sockel
         m.Box(new Vector3(-0.4f, 1.2f, 1.09f), new Vector3(0.4f, 1.9f, 1.14f), new Color(70, 60, 45));
 
-        Vector3 o = new(0, 2.5f, 0);
+        var o = new ll { o = new(0, 2.5f, 0) };
 
-        // Only o.X and o.Z reach O; o.Y = 2.5, the top of the cap plate, is not passed through
-        // this helper.
-        Vector3 Q(float u, float v, float w) => O(u, v, w, o.X, o.Z);
+        Vector3 Q(float u, float v, float w) => atz(u, v, w, ref o);
 
         // Bronzefigur auf der Deckplatte
         {
@@ -222,7 +220,7 @@ public static partial class Circuits
         m.Box(new(-5, 0, -98), new(5, 0.12f, 2), new(208, 202, 190)); // Weg vom Eingang zum Schrein (in die Tiefe, -z)
         foreach (float cx in new[] { -4.8f, 4.8f })
         {
-            Props.Cylinder(m, new Vector3(cx, 0, -4), 0.62f, 12, vermillion, sides: 10, taper: 0.55f); // Torpfosten
+            Props.Cylinder(m, new Vector3(cx, 0, -4), 0.62f, 12, vermillion, sides: 10, topRadius: 0.55f); // Torpfosten
             Props.Cylinder(m, new Vector3(cx, 0, -4), 0.85f, 1.1f, TokyoDark, sides: 10);            // Pfostensockel
         }
         m.Box(new Vector3(-7.2f, 9, -4.35f), new Vector3(7.2f, 9.8f, -3.65f), vermillion); // unterer Querbalken

@@ -205,7 +205,7 @@ public static partial class Circuits
             {
                 // Eight 0.65 strips cover -2.6 to +2.6. With an even count, each side starts red
                 // and ends white.
-                var a = stall + side * 2.65f + flat * (-2.6f + s * 0.65f), b = a + flat * 0.65f;
+                Vector3 a = stall + side * 2.65f + flat * (-2.6f + s * 0.65f), b = a + flat * 0.65f;
                 m.Quad(a + new Vector3(0, 0.4f, 0), b + new Vector3(0, 0.4f, 0), b + new Vector3(0, 3.8f, 0), a + new Vector3(0, 3.8f, 0), s % 2 == 0 ? red : white, side);
             }
             // Rails run ±2.9 at 2.9 out, so the four of them meet at the corners.
@@ -241,12 +241,13 @@ public static partial class Circuits
 
         // food stalls along the back and down both sides, awnings in festival colours
         var awnings = new[] { red, new Color(40, 90, 170), new Color(230, 140, 30), red, new Color(40, 130, 80) };
+        var stalls = new ln { m = m, rng = rng, white = white, red = red };
         for (int w = 0; w < 4; w++)
-            MatsuriStall(m, new Vector3(-6.75f + w * 4.5f, 0, -26f), Vector3.UnitZ, awnings[w % awnings.Length], white, rng);
+            MatsuriStall(new Vector3(-6.75f + w * 4.5f, 0, -26f), Vector3.UnitZ, awnings[w % awnings.Length], ref stalls);
         for (int row = 0; row < 3; row++)
         {
-            MatsuriStall(m, new Vector3(-12f, 0, -7f - row * 5.5f), Vector3.UnitX, awnings[(row + 1) % awnings.Length], white, rng);
-            MatsuriStall(m, new Vector3(12f, 0, -7f - row * 5.5f), -Vector3.UnitX, awnings[(row + 3) % awnings.Length], white, rng);
+            MatsuriStall(new Vector3(-12f, 0, -7f - row * 5.5f), Vector3.UnitX, awnings[(row + 1) % awnings.Length], ref stalls);
+            MatsuriStall(new Vector3(12f, 0, -7f - row * 5.5f), -Vector3.UnitX, awnings[(row + 3) % awnings.Length], ref stalls);
         }
 
         // a portable shrine resting on trestles and its carrying poles, a gold bird on the roof

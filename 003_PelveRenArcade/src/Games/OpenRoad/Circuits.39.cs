@@ -172,7 +172,7 @@ public static partial class Circuits
             }
             TokyoWindowRows(m, -13, 13, 4f, 3.25f, 1.6f, 3.2f, stone, trim, [7.2f, 12.4f]);
             // z 4.05 puts the arch 0.05 in front of the entrance block face at z 4.
-            CityParts.ArchOpening(m, -3, 3, 0.2f, 3.2f, 4.05f, new Color(40, 40, 44), lintel: false);
+            CityParts.ArchOpening(m, -3, 3, 0.2f, 3.2f, 4.05f, new Color(40, 40, 44), pointed: false);
             CityParts.Roof(m, -13.4f, 13.4f, -24.4f, 4.4f, 19f, 9f, 0.6f, dark);
             foreach (float rx in new[] { -55f, 55f })
             {
@@ -185,7 +185,7 @@ public static partial class Circuits
                 }
                 TokyoWindowRows(m, rx - 11, rx + 11, 5f, 3.6f, 1.6f, 3.2f, stone, trim, [7.2f, 12.4f]);
                 // The rotunda front is at -6 + 11 = 5, so 5.06 lifts the arch just clear of it.
-                CityParts.ArchOpening(m, rx - 4.5f, rx + 4.5f, 0.2f, 5.2f, 5.06f, new Color(40, 40, 44), lintel: false);
+                CityParts.ArchOpening(m, rx - 4.5f, rx + 4.5f, 0.2f, 5.2f, 5.06f, new Color(40, 40, 44), pointed: false);
                 Props.Cylinder(m, c + new Vector3(0, 21, 0), 12.4f, 2.4f, stone, 8);
                 CityParts.Dome(m, c + new Vector3(0, 23.4f, 0), 12f, 13f, dark, 8, 4);
                 for (int i = 0; i < 8; i++)

@@ -211,9 +211,9 @@ public static partial class Circuits
         l.m.Box(new(-60.2f, 0, -120.2f), new(60.2f, 3.5f, .2f), new Color(40, 60, 80));
         l.rng = new(77);
         // Cells over the front, both sides and the roof
-        ark(new(-60, 3.5f, 0), Vector3.UnitX, Vector3.UnitY, 120, 27.5f, Vector3.UnitZ, 110, ref l);
-        ark(new(-60, 3.5f, 0), -Vector3.UnitZ, Vector3.UnitY, 120, 27.5f, -Vector3.UnitX, 90, ref l);
-        ark(new(60, 3.5f, 0), -Vector3.UnitZ, Vector3.UnitY, 120, 27.5f, Vector3.UnitX, 90, ref l);
-        ark(new(-60, 31, 0), Vector3.UnitX, -Vector3.UnitZ, 120, 120, Vector3.UnitY, 70, ref l);
+        ScatterDiscs(new(-60, 3.5f, 0), Vector3.UnitX, Vector3.UnitY, 120, 27.5f, Vector3.UnitZ, 110, ref l);
+        ScatterDiscs(new(-60, 3.5f, 0), -Vector3.UnitZ, Vector3.UnitY, 120, 27.5f, -Vector3.UnitX, 90, ref l);
+        ScatterDiscs(new(60, 3.5f, 0), -Vector3.UnitZ, Vector3.UnitY, 120, 27.5f, Vector3.UnitX, 90, ref l);
+        ScatterDiscs(new(-60, 31, 0), Vector3.UnitX, -Vector3.UnitZ, 120, 120, Vector3.UnitY, 70, ref l);
     });
 }

@@ -91,7 +91,7 @@ public static partial class Circuits
             new Sight(Along: 3700f, Lateral: -95f, Field: () => Favela, Height: 75f),
             new Sight(Along: 4400f, Lateral: 110f, Field: () => Maracana, Height: 85f),
             // Copacabana's calçadão
-            .. new[] { 330f, 490f, 650f, 810f }.Select(at => new Sight(at, 7f, () => RioCalcadao, 0, 0.5f, AlongRoad: true)),
+            .. new[] { 330f, 490f, 650f, 810f }.Select(at => new Sight(at, 7f, () => RioCalcadao, 0, 0.5f, true)),
             // the beach huts at Copacabana's postos
             new Sight(Along: 300f,  Lateral: 42f, Field: () => RioPosto, Height: 4f, AlongRoad: true),
             new Sight(Along: 860f,  Lateral: 42f, Field: () => RioPosto, Height: 4f, AlongRoad: true),

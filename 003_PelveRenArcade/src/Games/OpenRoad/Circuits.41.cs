@@ -141,13 +141,13 @@ public static partial class Circuits
     static Vector3 ToWorld(float x, float y, float z, ref kb c)
         => Vector3.Transform(new Vector3(x, y, z), c.at);
 
-    internal static float GroundHeight(float z)
+    internal static float HisarGround(float z)
         => 1 + 27 * MathF.Min(1, MathF.Max(0, -z / 95));
 
     static void Tower(float x, float z, float r, float h, int sides, ref kc c)
     {
         // The cylinder starts 3 below ground height, so its base is never left above the surface.
-        float g = GroundHeight(z) - 3;
+        float g = HisarGround(z) - 3;
         Props.Cylinder(c.m, new Vector3(x, g, z), r, h, c.stone, sides, -1);
         Props.Cylinder(c.m, new Vector3(x, g + h, z), r + 0.6f, 1.2f,
             Color.Lerp(c.stone, Color.Black, 0.12f), sides, -1);
@@ -176,7 +176,7 @@ public static partial class Circuits
         for (int i = 0; i < n; i++)
         {
             Vector2 p = a + d * (i / (float)n), q = a + d * ((i + 1) / (float)n);
-            float g = GroundHeight(p.Y), gb = GroundHeight(q.Y);
+            float g = HisarGround(p.Y), gb = HisarGround(q.Y);
             c.m.Block(new[]
             {
                 new Vector3(p.X - u.X, g - 3, p.Y - u.Y), new Vector3(q.X - u.X, gb - 3, q.Y - u.Y),

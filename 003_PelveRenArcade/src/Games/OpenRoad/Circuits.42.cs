@@ -7,7 +7,7 @@ public static partial class Circuits
 {
     /// <summary>Brick warehouse block with two string courses and a pitched roof;
     /// optionally fronted by arched loading doors with shuttered windows above.</summary>
-    static void atl(float x0, float x1, float z0, float z1, bool doors, ref LaneCtx a)
+    static void Lane(float x0, float x1, float z0, float z1, bool doors, ref LaneCtx a)
     {
         a.m.Box(new Vector3(x0, 0, z1), new Vector3(x1, 7.6f, z0), a.brick);
         foreach (float y in new[] { 3.6f, 7.2f })
@@ -50,19 +50,19 @@ public static partial class Circuits
             }
         }
     }
-    internal static float atm(float x)
+    internal static float Arch(float x)
     {
         // 42025 = 205²: 102.8 at x = 0, falling to 2.8 at x = ±205.
         return 2.8f + 100f * (1 - x * x / 42025f);
     }
 
-    internal static float atn(float x)
+    internal static float Roadway(float x)
     {
         // 62500 = 250²: 39 at x = 0, 15 at x = ±250.
         return 15 + 24f * (1 - x * x / 62500f);
     }
 
-    internal static float ato(float x, int s)
+    internal static float ArchOff(float x, int s)
     {
         // With s = 1: −19 at x = 0, −11 at x = ±205.
         return s * (9 + 8f * x * x / 42025f) - 28;
@@ -112,12 +112,12 @@ public static partial class Circuits
         return a.c + b.dir * (9.5f - 5.5f * t) + new Vector3(0, 1.3f + 4 * t * (1 - t) * 3.2f, 0);
     }
 
-    internal static float atu(float y)
+    internal static float Taper(float y)
     {
         return 70 * MathF.Pow(1 - y / 250, RioPromenade) + 7;
     }
 
-    internal static float atv(float y)
+    internal static float SkytreeRadius(float y)
     {
         // Falls from 30 at y = 0 to 10 at y = 300, then stays 10.
         return y < 300 ? 30 - 20 * y / 300 : 10;
@@ -132,7 +132,7 @@ public static partial class Circuits
         return a.o + new Vector3(x, y, z) * 2.2f;
     }
     // Eight corners of a block between y0 and y1 that flares outward along -z, widened by grow.
-    internal static Vector3[] aua(float y0, float y1, float grow)
+    internal static Vector3[] RioSpan(float y0, float y1, float grow = 0)
         => new[] { new Vector3(-7 - grow, y0, -9), new Vector3(7 + grow, y0, -9),
             new Vector3(27 + grow, y0, -48 - grow), new Vector3(-27 - grow, y0, -48 - grow),
             new Vector3(-7 - grow, y1, -9), new Vector3(7 + grow, y1, -9),
@@ -157,7 +157,7 @@ public static partial class Circuits
 
     /// <summary>Market stall in front of a building face: a counter, a back board,
     /// two crates of goods, four posts, a striped awning with a valance and a lantern.</summary>
-    static void aue(Vector3 at, Vector3 f, Color awning, ref ln a)
+    static void MatsuriStall(Vector3 at, Vector3 f, Color awning, ref ln a)
     {
         lq b = new();
         // f turned a quarter turn about Y, so it has f's length. For f = (0,0,1), r = (1,0,0).

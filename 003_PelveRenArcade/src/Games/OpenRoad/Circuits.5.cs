@@ -105,6 +105,13 @@ public static partial class Circuits
         }
     });
 
+    /// <summary>The point at t on the cubic Bézier curve from a to d with control points b and c.</summary>
+    static Vector3 Bezier(Vector3 a, Vector3 b, Vector3 c, Vector3 d, float t)
+    {
+        float u = 1f - t;
+        return a * (u * u * u) + b * (3f * u * u * t) + c * (3f * u * t * t) + d * (t * t * t);
+    }
+
     private static List<VertexPositionColorNormal> Borsen => _borsen ??= Make(m =>
     {
         // the Stock Exchange: long brick front with granite pilasters, a row of gables, and four intertwined dragon tails spiralling a tall copper spire

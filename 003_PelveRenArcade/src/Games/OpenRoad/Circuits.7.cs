@@ -16,7 +16,7 @@ public static partial class Circuits
             Color win = new(235, 235, 232);
             for (int i = 0; i < 36; i++)
             {
-                Vector3 a = ArsP3(i / 36f), b = ArsP3((i + 1) / 36f);
+                Vector3 a = BarrelPath(i / 36f), b = BarrelPath((i + 1) / 36f);
                 // Only the horizontal part of the step is used, which keeps the deck level. Two
                 // samples with the same X and Z would give a zero vector and a NaN direction.
                 Vector3 f = Vector3.Normalize(new Vector3(b.X - a.X, 0, b.Z - a.Z));
@@ -44,7 +44,7 @@ public static partial class Circuits
             foreach ((float s, bool right) in new[] { (.22f, false), (.47f, true), (.62f, false), (.8f, true) })
             {
                 // The heading comes from a second sample 0.01 further along the path.
-                Vector3 p = ArsP3(s), n = ArsP3(s + .01f);
+                Vector3 p = BarrelPath(s), n = BarrelPath(s + .01f);
                 // Right-lane riders are turned half round. Atan2(f.X, f.Z) is the yaw that turns
                 // the rider's local +Z onto f.
                 Vector3 f = Vector3.Normalize(new Vector3(n.X - p.X, 0, n.Z - p.Z)) * (right ? -1 : 1);
@@ -158,17 +158,18 @@ public static partial class Circuits
         {
             // A drum of pale and patina panels under a conical roof, with low blocks beside it.
             var C = new Vector3(0, 0, -16);
+            var c = new jx { c = C };
             Color pale = new(196, 176, 150), patina = new(150, 130, 112);
             for (int i = 0; i < 24; i++)
             {
                 float a0 = i * MathHelper.TwoPi / 24, a1 = (i + 1) * MathHelper.TwoPi / 24;
                 // Offsets from the drum centre C serve as outward directions, and their sum points
                 // through the middle of the panel.
-                Vector3 o0 = A(i, 0) - C, o1 = A(i + 1, 0) - C;
-                m.Quad(A(i, -3), A(i + 1, -3), A(i + 1, RimY(a1)), A(i, RimY(a0)),
+                Vector3 o0 = ColumnRingPoint(i, 0, ref c) - C, o1 = ColumnRingPoint(i + 1, 0, ref c) - C;
+                m.Quad(ColumnRingPoint(i, -3, ref c), ColumnRingPoint(i + 1, -3, ref c), ColumnRingPoint(i + 1, LoopWidth(a1), ref c), ColumnRingPoint(i, LoopWidth(a0), ref c),
                     i % 3 == 0 ? patina : pale, o0 + o1);
                 // the roof rising from the rim to its apex
-                m.Triangle(C + new Vector3(0, 26, 0), A(i, RimY(a0)), A(i + 1, RimY(a1)), new Color(60, 72, 86), new Vector3(0, 1, .3f));
+                m.Triangle(C + new Vector3(0, 26, 0), ColumnRingPoint(i, LoopWidth(a0), ref c), ColumnRingPoint(i + 1, LoopWidth(a1), ref c), new Color(60, 72, 86), new Vector3(0, 1, .3f));
             }
             m.Box(new Vector3(-12, -3, 0), new Vector3(12, 2.5f, 8), new Color(170, 165, 158));
             m.Box(new Vector3(-8, 2.5f, -1), new Vector3(8, 9, 5), new Color(120, 150, 170));

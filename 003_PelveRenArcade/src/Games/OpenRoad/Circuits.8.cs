@@ -243,7 +243,7 @@ public static partial class Circuits
             {
                 // Eight strips of 0.25 cover t from -1 to 1. Bands of 15 from 9 reach 239.
                 float t0 = -1 + seg / 4f, t1 = t0 + 0.25f;
-                m.Quad(CrestPoint(t0, y), CrestPoint(t1, y), CrestPoint(t1, y + 15), CrestPoint(t0, y + 15), skin, Vector3.UnitZ);
+                m.Quad(FunnelPoint(t0, y), FunnelPoint(t1, y), FunnelPoint(t1, y + 15), FunnelPoint(t0, y + 15), skin, Vector3.UnitZ);
             }
         // the wing walls rising from the base to the crest
         m.Block(new Vector3[]

@@ -74,15 +74,15 @@ public static partial class Circuits {
             // shop arch through each wall, facing into the alley
             foreach (float sign in new[] { 2.05f, -2.05f }) {
                 m.Quad(new Vector3(cx - 1.1f, 1.6f, sign), new Vector3(cx + 1.1f, 1.6f, sign), new Vector3(cx + 1.1f, 4.6f, sign), new Vector3(cx - 1.1f, 4.6f, sign), DubaiGold, new Vector3(0, 0, sign));
-                CityParts.ArchOpening(m, cx - 0.6f, cx + 0.6f, 6.5f, 8.5f, sign, metal, arched: true);
+                CityParts.ArchOpening(m, cx - 0.6f, cx + 0.6f, 6.5f, 8.5f, sign, metal, pointed: true);
             }
         }
         m.Box(new Vector3(-9.3f, 10, -1.6f), new Vector3(9.3f, 13.5f, 1.6f), stone); // lintel bridging the gap
         // Six equal slices of 12.2/6 ≈ 2.03 fill the gap between the inner pier faces at x = ±6.1.
-        // Each slice runs from asc at its two ends down to y 10, the lintel's underside.
+        // Each slice runs from BulgeHeight at its two ends down to y 10, the lintel's underside.
         for (int i = 0; i < 6; i++) {
             float x = -6.1f + i * 12.2f / 6, x2 = x + 12.2f / 6;
-            m.Block(new[] { new Vector3(x, asc(x), -1.4f), new Vector3(x2, asc(x2), -1.4f), new Vector3(x2, asc(x2), 1.4f), new Vector3(x, asc(x), 1.4f),
+            m.Block(new[] { new Vector3(x, BulgeHeight(x), -1.4f), new Vector3(x2, BulgeHeight(x2), -1.4f), new Vector3(x2, BulgeHeight(x2), 1.4f), new Vector3(x, BulgeHeight(x), 1.4f),
                 new Vector3(x, 10, -1.4f), new Vector3(x2, 10, -1.4f), new Vector3(x2, 10, 1.4f), new Vector3(x, 10, 1.4f) }, stone);
         }
         // The board runs from the lintel face at z 1.6 out to RioPromenade, and the text sits on
@@ -151,7 +151,7 @@ public static partial class Circuits {
             if (MathF.Abs(x) > 4) m.Quad(new Vector3(x - 0.2f, 4, 16.05f), new Vector3(x + 0.2f, 4, 16.05f), new Vector3(x + 0.2f, 6, 16.05f), new Vector3(x - 0.2f, 6, 16.05f), dark, Vector3.UnitZ);
         // A round tower with a crenellated top and the flag.
         var dhad = new Vector3(20, 0, 15);
-        Props.Cylinder(m, dhad, 5, 15, cool, lidDish: 4.3f);
+        Props.Cylinder(m, dhad, 5, 15, cool, topRadius: 4.3f);
         // The ring is placed at y 15 and the merlons and flag at 15.6, 0.6 higher, so each piece
         // stacks on the one below.
         Props.Cylinder(m, dhad + new Vector3(0, 15, 0), 4.5f, 0.6f, wall);
@@ -182,7 +182,7 @@ public static partial class Circuits {
             Props.Beam(m, new Vector3(bx, 1.05f, 18.6f), new Vector3(bx, 1.35f, 22f), 0.42f, new Color(45, 45, 48));
         }
         // An abra moored beside the fort.
-        DubaiHull(m, new Vector3(35, 3, 10), 16, 4.6f, 1.4f, DubaiTeak, new Color(170, 125, 80), rounded: true);
+        DubaiHull(m, new Vector3(35, 3, 10), 16, 4.6f, 1.4f, DubaiTeak, new Color(170, 125, 80), dhow: false);
         m.Box(new Vector3(29, 0, 8), new Vector3(41, 1.6f, 12), new Color(150, 145, 135)); // a skipper's platform to moor by
         Props.Beam(m, new Vector3(36, 4.5f, 10), new Vector3(37, 14, 10), 0.25f, DubaiTeak);
     });

@@ -115,7 +115,7 @@ public static partial class Circuits
             // the crest and dropping back behind it.
             (float z, float top)[] rows =
                 { (-22f, 6f), (-10f, 11f), (2f, 15.5f), (12f, 18f), (20f, 17.8f), (25f, 15.5f) };
-            // Four column spans across the stand. Each corner takes ash() at its own x, with the
+            // Four column spans across the stand. Each corner takes BowlDepth() at its own x, with the
             // same value added to top and underside, so the shell stays s thick wherever it bends.
             float[] edges = { -46, -24, 0, 24, 46 };
             // Six row heights give five spans, times four columns, for 20 blocks. The crest row (z
@@ -128,14 +128,14 @@ public static partial class Circuits
                 // order.
                 m.Block(new[]
                 {
-                    new Vector3(edges[c2], rows[r].top + ash(edges[c2]) - s, rows[r].z),
-                    new Vector3(edges[c2 + 1], rows[r].top + ash(edges[c2 + 1]) - s, rows[r].z),
-                    new Vector3(edges[c2 + 1], rows[r + 1].top + ash(edges[c2 + 1]) - s, rows[r + 1].z),
-                    new Vector3(edges[c2], rows[r + 1].top + ash(edges[c2]) - s, rows[r + 1].z),
-                    new Vector3(edges[c2], rows[r].top + ash(edges[c2]), rows[r].z),
-                    new Vector3(edges[c2 + 1], rows[r].top + ash(edges[c2 + 1]), rows[r].z),
-                    new Vector3(edges[c2 + 1], rows[r + 1].top + ash(edges[c2 + 1]), rows[r + 1].z),
-                    new Vector3(edges[c2], rows[r + 1].top + ash(edges[c2]), rows[r + 1].z),
+                    new Vector3(edges[c2], rows[r].top + BowlDepth(edges[c2]) - s, rows[r].z),
+                    new Vector3(edges[c2 + 1], rows[r].top + BowlDepth(edges[c2 + 1]) - s, rows[r].z),
+                    new Vector3(edges[c2 + 1], rows[r + 1].top + BowlDepth(edges[c2 + 1]) - s, rows[r + 1].z),
+                    new Vector3(edges[c2], rows[r + 1].top + BowlDepth(edges[c2]) - s, rows[r + 1].z),
+                    new Vector3(edges[c2], rows[r].top + BowlDepth(edges[c2]), rows[r].z),
+                    new Vector3(edges[c2 + 1], rows[r].top + BowlDepth(edges[c2 + 1]), rows[r].z),
+                    new Vector3(edges[c2 + 1], rows[r + 1].top + BowlDepth(edges[c2 + 1]), rows[r + 1].z),
+                    new Vector3(edges[c2], rows[r + 1].top + BowlDepth(edges[c2]), rows[r + 1].z),
                 }, white);
             }
             // What the stand stands on: a podium.
@@ -144,8 +144,8 @@ public static partial class Circuits
             for (int r = 0; r + 3 < rows.Length; r++)
                 foreach (float fx in new[] { -44f, 44f })
                     m.Quad(new(fx, 0, rows[r].z), new(fx, 0, rows[r + 1].z),
-                        new(fx, rows[r + 1].top + ash(fx) - 1.2f, rows[r + 1].z),
-                        new(fx, rows[r].top + ash(fx) - 1.2f, rows[r].z), white, new(fx, 0, 0));
+                        new(fx, rows[r + 1].top + BowlDepth(fx) - 1.2f, rows[r + 1].z),
+                        new(fx, rows[r].top + BowlDepth(fx) - 1.2f, rows[r].z), white, new(fx, 0, 0));
             // The tinted back wall and its steel ribs.
             m.Quad(new(-44, 0, 14), new(44, 0, 14), new(44, 16.5f, 19), new(-44, 16.5f, 19),
                 tent, Vector3.UnitZ);

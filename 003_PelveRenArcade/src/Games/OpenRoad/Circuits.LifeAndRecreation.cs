@@ -22,11 +22,11 @@ public static partial class Circuits
                                   new Color(118, 124, 90), new Color(92, 112, 72)];
             for (int i = 0; i < 54; i++)
             {
-                Vector3[] segA = arn(-660f + i * step);
-                Vector3[] segB = arn(-660f + (i + 1) * step);
+                Vector3[] segA = RidgeProfile(-660f + i * step);
+                Vector3[] segB = RidgeProfile(-660f + (i + 1) * step);
                 for (int c = 0; c < 4; c++)
                 {
-                    // Strip c joins points c and c+1, so arn must return at least five points. The
+                    // Strip c joins points c and c+1, so RidgeProfile must return at least five points. The
                     // two strips with c < 2 face +Z and the other two face -Z.
                     m.Quad(segA[c], segB[c], segB[c + 1], segA[c + 1], northSouth[c],
                         c < 2 ? new Vector3(0, 1, 1) : new Vector3(0, 1, -1));
@@ -35,9 +35,9 @@ public static partial class Circuits
             // Inner walls + crenellations.
             for (int i = 0; i < 54; i++)
             {
-                Vector3 center = aro(-660f + i * step);
-                Vector3 next = aro(-660f + (i + 1) * step);
-                // Consecutive aro points must differ in X or Z, or this normalizes a zero vector.
+                Vector3 center = RidgeCrest(-660f + i * step);
+                Vector3 next = RidgeCrest(-660f + (i + 1) * step);
+                // Consecutive RidgeCrest points must differ in X or Z, or this normalizes a zero vector.
                 Vector3 edge = Vector3.Normalize(new Vector3(next.X - center.X, 0f, next.Z - center.Z));
                 // This is the horizontal perpendicular to the run, scaled so the band is 7.2 wide.
                 // With the offsets below, the band spans from 4 under the centreline to 8 over it,
@@ -142,7 +142,7 @@ public static partial class Circuits
                 m.Box(new Vector3(cx - 1.5f, 0f, -3f), new Vector3(cx + 1.5f, 10f, 0f), stucco);
             }
             m.Box(new Vector3(-7.5f, 10f, -3f), new Vector3(7.5f, 13f, 0f), stucco);
-            CityParts.Dome(m, new Vector3(0f, 13f, -1.5f), 4f, 4f, Copper, segments: 12, axis: 3); // clock dome
+            CityParts.Dome(m, new Vector3(0f, 13f, -1.5f), 4f, 4f, Copper, sides: 12, rings: 3); // clock dome
             // String of lamps over the gate (the "4,000 light bulbs").
             for (int i = 0; i <= 12; i++)
             {
@@ -218,7 +218,7 @@ public static partial class Circuits
             }
             // The lantern runs from 35 to 38, and the dome starts at its top, 0.1 wider.
             Props.Cylinder(m, foot + new Vector3(0, 35f, 0), 3f, 3f, new Color(240, 238, 230), 12);
-            CityParts.Dome(m, foot + new Vector3(0, 38f, 0), 3.1f, 2.6f, Copper, segments: 12, axis: 3);
+            CityParts.Dome(m, foot + new Vector3(0, 38f, 0), 3.1f, 2.6f, Copper, sides: 12, rings: 3);
             // Tickets hall to one side.
             m.Box(new Vector3(-30f, 0f, -40f), new Vector3(-7f, 22f, -10f), DanishBrick);
             CityParts.Roof(m, -30f, -7f, -40f, -10f, 22f, 7f, 0.4f, Copper);
@@ -273,7 +273,7 @@ public static partial class Circuits
             // Drum and the famous copper dome with its lantern.
             Props.Cylinder(m, foot + new Vector3(0, 20f, 0), 17f, 10f, marble, 24);
             // The dome runs from y 30, the drum top, up to 48, where the lantern starts.
-            CityParts.Dome(m, foot + new Vector3(0, 30f, 0), 17.5f, 18f, Copper, segments: 24, axis: 6);
+            CityParts.Dome(m, foot + new Vector3(0, 30f, 0), 17.5f, 18f, Copper, sides: 24, rings: 6);
             for (int i = 0; i < 12; i++) // 12 gilt dome ribs
             {
                 float a = i * MathF.PI * 2f / 12f;

@@ -287,18 +287,19 @@ public static partial class Circuits
         // Maracanã: a stadium bowl with coloured bands running along the seats.
         var wall = new Color(215, 214, 208);
         var c = new Vector3(0, 0, -95);
+        var ring = new kt { c = c };
         var flags = new[] { new Color(40, 90, 180), new Color(250, 210, 40), new Color(40, 150, 80), new Color(240, 240, 240) };
         for (var i = 0; i < 36; i++)
         {
             // Twice the segment midpoint minus the centre, flattened, gives an outward horizontal
             // normal. It is not normalised here.
-            var p0 = Atb(i, 0, 0) + Atb(i + 1, 0, 0) - c * 2; p0.Y = 0;
-            m.Quad(Atb(i, 0, 0), Atb(i + 1, 0, 0), Atb(i + 1, 30, 0), Atb(i, 30, 0), wall, p0);
-            Props.Beam(m, Atb(i, 0, 1), Atb(i, 33, 1), 1.2f, Color.Lerp(wall, Color.White, 0.3f)); // pillars
-            m.Quad(Atb(i, 33, 2), Atb(i + 1, 33, 2), Atb(i + 1, 34, -32), Atb(i, 34, -32), new Color(245, 245, 242), Vector3.Up); // roof
+            var p0 = OvalStation(i, 0, 0, ref ring) + OvalStation(i + 1, 0, 0, ref ring) - c * 2; p0.Y = 0;
+            m.Quad(OvalStation(i, 0, 0, ref ring), OvalStation(i + 1, 0, 0, ref ring), OvalStation(i + 1, 30, 0, ref ring), OvalStation(i, 30, 0, ref ring), wall, p0);
+            Props.Beam(m, OvalStation(i, 0, 1, ref ring), OvalStation(i, 33, 1, ref ring), 1.2f, Color.Lerp(wall, Color.White, 0.3f)); // pillars
+            m.Quad(OvalStation(i, 33, 2, ref ring), OvalStation(i + 1, 33, 2, ref ring), OvalStation(i + 1, 34, -32, ref ring), OvalStation(i, 34, -32, ref ring), new Color(245, 245, 242), Vector3.Up); // roof
             // The colour changes every 3 segments and cycles every 12, so it repeats three times
             // around the 36.
-            m.Quad(Atb(i, 28, -4), Atb(i + 1, 28, -4), Atb(i + 1, 4, -40), Atb(i, 4, -40), flags[i / 3 % flags.Length], Vector3.Up); // seat band
+            m.Quad(OvalStation(i, 28, -4, ref ring), OvalStation(i + 1, 28, -4, ref ring), OvalStation(i + 1, 4, -40, ref ring), OvalStation(i, 4, -40, ref ring), flags[i / 3 % flags.Length], Vector3.Up); // seat band
         }
         m.Box(c + new Vector3(-55, .3f, -40), c + new Vector3(55, .5f, 40), new Color(60, 150, 60)); // field
     });

@@ -62,7 +62,7 @@ public sealed class City
 	/// <summary>
 	/// Traffic and Kerbside default to one entry each unless overridden.
 	/// </summary>
-	public Vehicle[] Traffic { get; init; } = [Vehicle.Auto];
+	public Vehicle[] Traffic { get; init; } = [Vehicle.Car];
 	public Furniture[] Kerbside { get; init; } = [Furniture.Bench];
 	public float StartHeight { get; init; } = 35f;
 	public float?

@@ -70,6 +70,25 @@ public static class Props
         }, color);
     }
 
+    /// <summary>A fountain's basin, rx by rz round at: a marble kerb 1 high along its rim and
+    /// the water standing 0.8 up inside it.</summary>
+    public static void FountainTier(Vector3 at, float rx, float rz, MeshBuilder m)
+    {
+        var marble = new Color(244, 242, 236);
+        var water = new Color(80, 168, 186);
+        const int sides = 24;
+        for (int i = 0; i < sides; i++)
+        {
+            float a = i * MathHelper.TwoPi / sides, b = (i + 1) * MathHelper.TwoPi / sides;
+            Vector3 oa = new(MathF.Cos(a) * rx, 0, MathF.Sin(a) * rz), ob = new(MathF.Cos(b) * rx, 0, MathF.Sin(b) * rz);
+            // The kerb is 0.7 thick, measured inward along each rim point's radius.
+            Vector3 ia = oa * (1 - 0.7f / oa.Length()), ib = ob * (1 - 0.7f / ob.Length());
+            var up = new Vector3(0, 1, 0);
+            m.Block(new[] { at + oa, at + ob, at + ib, at + ia, at + oa + up, at + ob + up, at + ib + up, at + ia + up }, marble);
+            m.Triangle(at + new Vector3(0, 0.8f, 0), at + ia + new Vector3(0, 0.8f, 0), at + ib + new Vector3(0, 0.8f, 0), water, Vector3.UnitY);
+        }
+    }
+
     /// <summary>A tapered tower of one to three boxes, each wall painted with
     /// windows (lit ones at night go to the glow mesh) and a ledge between tiers.</summary>
     public static void Building(MeshBuilder lit, MeshBuilder glow, float w, float d, float h,

@@ -325,7 +325,7 @@ public static class Surfaces
     /// </summary>
     private static Texture2D Mipmapped(GraphicsDevice device, Color[] pixels, int size)
     {
-        var tex = new Texture2D(device, size, size, mipMap: true, SurfaceFormat.Color);
+        var tex = new Texture2D(device, size, size, mipmap: true, SurfaceFormat.Color);
         for (var level = 0; level < tex.LevelCount; level++)
         {
             // Halving must reach 1 exactly, so size should be a power of two: 256 gives 9 levels.

@@ -72,10 +72,10 @@ public static partial class Circuits
                          (float)rng.NextDouble() * 6.3f, rng.Next(100), false);
             // Flags round the plaza, each pole taking the next kind in turn.
             var kinds = System.Enum.GetValues<FlagKind>();
-            var c = new kk { m = m, kinds = kinds };
-            // FlagPole advances c.f on every call, so the order of the calls below
+            var poles = new kk { m = m, kinds = kinds };
+            // FlagPole advances poles.f on every call, so the order of the calls below
             // decides which kind each pole gets, cycling through all kinds.
-            void Flag(float x, float z) => FlagPole(x, z, ref c);
+            void Flag(float x, float z) => FlagPole(x, z, ref poles);
             // The 18.1 bound lets x = 18 through despite float drift. x = -2 and 2 are skipped,
             // leaving eight front poles.
             for (float x = -18; x <= 18.1f; x += 4)

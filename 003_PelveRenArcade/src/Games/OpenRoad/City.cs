@@ -20,7 +20,7 @@ public sealed class City
 	/// <summary>
 	/// Peak, FarSide and SnowFrom are optional and stay null unless set.
 	/// </summary>
-	public (float X, float Y)?
+	public (float heading, float height)?
 		Peak
 	{
 		get;
@@ -56,8 +56,8 @@ public sealed class City
 
 	public float Hills { get; init; } = 1f;
 	public float Backdrop { get; init; } = 0.25f;
-	public (int Min, int Max) Floors { get; init; } = (4, 6);
-	public (int Min, int Max) OldFloors { get; init; } = (2, 4);
+	public (int fewest, int most) Floors { get; init; } = (4, 6);
+	public (int fewest, int most) OldFloors { get; init; } = (2, 4);
 	public float Towers { get; init; } = 1f;
 	/// <summary>
 	/// Traffic and Kerbside default to one entry each unless overridden.

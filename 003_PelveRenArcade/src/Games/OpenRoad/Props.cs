@@ -92,7 +92,7 @@ public static class Props
     /// <summary>A tapered tower of one to three boxes, each wall painted with
     /// windows (lit ones at night go to the glow mesh) and a ledge between tiers.</summary>
     public static void Building(MeshBuilder lit, MeshBuilder glow, float w, float d, float h,
-                               Random rng, bool night, bool street, Color? neon = null)
+                               Random rng, bool night, bool street = false, Color? neon = null)
     {
         // Some tall towers are glass showcases; the rest take a wall colour.
         bool showcase = h > 45 && rng.NextDouble() < 0.55 && neon == null;

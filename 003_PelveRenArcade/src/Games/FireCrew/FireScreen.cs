@@ -309,7 +309,7 @@ public sealed class FireScreen : CoopGameScreen
             var fwd = new Vector2(MathF.Cos(a), -MathF.Sin(a));
             _particles.Add(new Particle
             {
-                Kind = Kind.Water, Pos = new(108, 200) + fwd * 6f, Vel = fwd * v,
+                Kind = Kind.Water, Pos = new Vector2(108, 200) + fwd * 6f, Vel = fwd * v,
                 Life = 4f, MaxLife = 4f, Size = 2f
             });
         }

@@ -22,7 +22,7 @@ public sealed class TowerResultsScreen : PartyScreen
     public override void OnEnter()
     {
         // Drops the trainer to a low grade for the results screen.
-        Ctx.Hub.SetSimulation(0, trainerGrade: 0.004, resistanceScale: 0.51);
+        Ctx.Hub.SetSimulation(0, 0.004, 0.51);
         // The comparison is strict, so tying the stored high score does not count as new or
         // rewrite it.
         if (_result.Score > TowerSettings.HighScore(Ctx.Settings))
@@ -48,20 +48,20 @@ public sealed class TowerResultsScreen : PartyScreen
         DrawResults(ui, _menu, _online, _result.OutOfLives ? "Game over" : "Workout done",
             _newHighScore ? $"NEW HIGH SCORE: {_result.Score}!" : $"SCORE {_result.Score}",
             _newHighScore ? UiColors.Gold : UiColors.Text,
-            stats: [
+            left: [
                 ("LEVELS CLEARED", _result.LevelsCleared.ToString()),
                 ("JUMPS / BOTTLES", $"{_result.Jumps} / {_result.Bottles}"),
                 ("TIME", FormatTime(p.Elapsed)),
                 ("ENERGY", $"{p.KiloJoules:0} KJ"),
             ],
-            extraStats: [
+            right: [
                 ("AVERAGE", $"{p.Average:0} W"),
                 ("MAX", $"{p.Max} W"),
                 ("RIDING AVG", $"{_result.Ride.Average:0} W"),
                 ("CLIMBING AVG", $"{_result.Climb.Average:0} W"),
                 ("CLIMBING TIME", FormatTime(_result.Climb.Elapsed) + " OF " + FormatTime(p.Elapsed)),
             ],
-            watts: p.History, average: p.Average);
+            history: p.History, average: p.Average);
     }
 
     /// <summary>

@@ -90,11 +90,11 @@ public sealed class TowerSetupScreen : PartyScreen
         // PosterX).
         float bestW = ui.Measure(best, BestScale, UiWeight.Bold) + 16f;
         Hud.HudUi.Pill(ui, 372f - bestW / 2f, 158f, best, UiColors.Gold, BestScale);
-        PartyScreen.TextPanel(ui, 18f, 176f, 446f,
+        PartyScreen.TextPanel(ui, 18f, 176f, 446f, [
             "!10 LEVELS: TIRES, CONES, GAPS, SPARKS, BELTS, WIND.",
             "PEDAL TO MOVE FORWARD - YOU CAN'T GO BACK. LADDERS, BELTS AND WIND: PUSH HARD!",
             "ANY BUTTON, SPACE OR TAP = JUMP. SHIFTERS = GEARS.",
-            $"TRAINER: 1% RIDING, {_settings.ClimbTrainerGrade:0}% CLIMBING. SPEED IS SCALED TO YOUR FTP.");
+            $"TRAINER: 1% RIDING, {_settings.ClimbTrainerGrade:0}% CLIMBING. SPEED IS SCALED TO YOUR FTP."]);
         Hud.HudUi.Devices(ui, Ctx.Hub, 24, 244);
     }
 }
@@ -138,7 +138,7 @@ public sealed class TowerSettings
         ClimbEffort = Math.Clamp(s.GetInt("tower.effort", 1), 0, EffortGrades.Length - 1),
         Tires = Math.Clamp(s.GetInt("tower.tires", 1), 0, TireNames.Length - 1),
         Lives = Math.Clamp(s.GetInt("tower.lives", 0), 0, LivesOptions.Length - 1),
-        AutoJump = s.GetBool("tower.autoJump"),
+        AutoJump = s.GetBool("tower.autoJump", false),
         DemoWatts = s.GetInt("tower.demoWatts", 200),
         StartLevel = Math.Clamp(s.GetInt("tower.startLevel", 1), 1, LevelDefs.All.Count),
     };
@@ -157,7 +157,7 @@ public sealed class TowerSettings
         s.Save();
     }
 
-    public static int HighScore(SettingsStore s) => s.GetInt("tower.highScore");
+    public static int HighScore(SettingsStore s) => s.GetInt("tower.highScore", 0);
     /// <summary>
     /// Writes and flushes the store at once, independent of Save.
     /// </summary>

@@ -1,4 +1,5 @@
 using PelveRen.Arcade.Engine;
+using PelveRen.Core;
 using Microsoft.Xna.Framework;
 
 namespace PelveRen.Arcade.Games.Hexathlon;

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 namespace PelveRen.Arcade.Games.Hexathlon;
 
 /// <summary>The 100 metre sprint, or the 110 metre hurdles with ten hurdles to jump, against a rival.</summary>
-public sealed class SprintEvent(Meet meet, bool hurdles) : EventScreen(meet, hurdles ? EventKind.Hurdles : EventKind.Sprint)
+public sealed class SprintEvent(Meet meet, bool hurdles) : EventScreen(meet, hurdles ? EventKind.Hurdles110 : EventKind.Sprint100)
 {
     double Distance => hurdles ? 110 : 100;
 

@@ -44,6 +44,7 @@ public sealed class Car(string name, Color color, bool isPlayer)
 
     /// <summary>Time this car crossed the finish line; null until it does.</summary>
     public double? FinishTime;
+    public bool Finished => FinishTime.HasValue;
 
     /// <summary>Power at the last update, for the HUD.</summary>
     public double Watts;

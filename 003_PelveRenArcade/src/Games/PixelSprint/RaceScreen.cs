@@ -180,9 +180,9 @@ public sealed class RaceScreen : Screen
         // The virtual gearing offsets what the slope feels like.
         double terrainOffset = _gears.GradeOffset;
         Ctx.Hub.SetSimulation(
-            terrain: _trainerTerrain + terrainOffset,
-            friction: _grassTime > 0.8f ? 0.012 : 0.004,
-            drag: _draftTime > 0.8f ? 0.36 : 0.51);
+            gradePercent: _trainerTerrain + terrainOffset,
+            crr: _grassTime > 0.8f ? 0.012 : 0.004,
+            windCoefficient: _draftTime > 0.8f ? 0.36 : 0.51);
     }
 
     private void StepCars(float dt)

@@ -39,5 +39,5 @@ public sealed class RaceSetup
     public static List<OpponentSpec> CreateOpponents(SprintSettings settings, Random rng) =>
         settings.OpponentTargets(rng)
             .Select((w, i) => new OpponentSpec(
-                SprintRules.OpponentLivery[i].Name, SprintRules.OpponentLivery[i].Color, w)).ToList();
+                SprintRules.OpponentLivery[i].Name, SprintRules.OpponentLivery[i].Colour, w)).ToList();
 }

@@ -146,7 +146,7 @@ public sealed class SprintSetupScreen : PartyScreen
         Title(ui, "Pixel Sprint", "TOP-DOWN RACER - YOUR WATTS ARE THE THROTTLE");
         HudUi.Devices(ui, Ctx.Hub, 320, 15);
 
-        HudUi.Menu(ui, _menu, 30, 62, panelWidth: 210, Ctx.Time, 8);
+        HudUi.Menu(ui, _menu, 30, 62, w: 210, Ctx.Time, 8);
 
         DrawTrackInfo(ui, 266, 46, 198);
 
@@ -218,7 +218,7 @@ public sealed class SprintSetupScreen : PartyScreen
         {
             ui.Text($"{track.Length:0} M  ·  CLIMB {track.Climb:0} M  ·  MAX {track.MaxGrade:0}%",
                 px + innerW, y2 + 1.5f, 6f, UiColors.TextDim, UiWeight.SemiBold, UiAlign.Right);
-            ElevationProfile.DrawUi(ui, px, y2 + 13, innerW, 20, track);
+            ElevationProfile.DrawUi(ui, px, y2 + 13, innerW, 20, track, 1);
         }
         else
         {

@@ -629,7 +629,7 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
     private void ShowResults()
     {
         var result = new InvaderResult(_score, _wavesCleared, _killed, _shots, _hits, _overdrives, _power,
-            GameOver: _state == State.GameOver);
+            OutOfLives: _state == State.GameOver);
         Ctx.Screens.Replace(new InvaderResultsScreen(settings, result));
     }
 

@@ -243,6 +243,58 @@ public sealed class DiscusEvent(Meet meet) : EventScreen(meet, EventKind.Discus)
 	private static float ToScreenX(double x, ref StadiumView view)
 		=> Stadium.ScreenX(x, view.camera, view.px);
 
-	// WORK IN PROGRESS: the party-games issue draws the discus here.
-	protected override void DrawScene(Canvas c) => throw new NotImplementedException();
+	protected override void DrawScene(Canvas c)
+	{
+		// The circle close up while the thrower spins (and after a foul); once the discus flies,
+		// the field at its own scale, following the discus past 60 m.
+		bool closeUp = _phase is Phase.Ready or Phase.Spin || (double.IsNaN(_landX) && _phase == Phase.Landed);
+		var view = closeUp
+			? new StadiumView { camera = -10, px = PxPerMeter }
+			: new StadiumView { camera = Math.Max(-5, _x - 60), px = FieldPx };
+		const int ground = Stadium.FieldFeet;
+		Stadium.Draw(c, view.camera, view.px, Clock, false, 10, 0, PanelX);
+
+		// The concrete circle, 2.5 m across, with the thrower in it.
+		float cx = ToScreenX(0, ref view);
+		c.Fill((int)(cx - 1.25f * view.px), ground + 1, (int)(2.5f * view.px), 2, new Color(150, 150, 160));
+
+		// The rival's flag, and your best throw as a stick.
+		float rx = ToScreenX(_rivalMark, ref view);
+		if (rx > -5 && rx < PanelX + 5)
+		{
+			c.Batch.Draw(Stadium.Flag, new Vector2(MathF.Round(rx), 187f), Color.White);
+		}
+		if (_best is { } best)
+		{
+			c.Fill((int)ToScreenX(best, ref view), 190, 1, 6, Palette.Accent);
+		}
+
+		switch (_phase)
+		{
+			case Phase.Ready:
+				DrawAthlete(c, Me.Set, cx, ground);
+				DrawDial(c, cx, 120);
+				break;
+			// Side on, the turning thrower faces the sector, then away from it.
+			case Phase.Spin:
+				DrawAthlete(c, Me.Throw, cx, ground, 0, Math.Cos(_phi) < 0);
+				DrawDial(c, cx, 120);
+				break;
+			default:
+				DrawAthlete(c, Me.Throw, cx, ground);
+				break;
+		}
+
+		if (_phase == Phase.Flight)
+		{
+			c.Fill((int)ToScreenX(_x, ref view) - 1, ground - (int)(_y * view.px) - 1, 3, 2, new Color(230, 230, 240));
+		}
+		else if (!closeUp && _phase == Phase.Landed)
+		{
+			// Where it came down: the discus flat on the grass and the mark beside it.
+			int lx = (int)ToScreenX(_landX, ref view);
+			c.Fill(lx - 1, ground + 1, 3, 1, new Color(230, 230, 240));
+			c.Fill(lx, ground - 5, 1, 6, Palette.TextBright);
+		}
+	}
 }

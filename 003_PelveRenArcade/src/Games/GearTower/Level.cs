@@ -75,7 +75,7 @@ public sealed class Hazard
     /// counts as jumpable.
     /// </summary>
     public bool IsJumpable => Kind <= HazardKind.Conveyor;
-    public bool IsZone => Kind == HazardKind.Spark || Kind == HazardKind.Fan;
+    public bool IsZone => Kind == HazardKind.Conveyor || Kind == HazardKind.Fan;
 }
 
 /// <summary>

@@ -27,8 +27,8 @@ public sealed class InvaderSettings
 
     public static InvaderSettings Load(SettingsStore s) => new()
     {
-        // A first run borrows the FTP saved by Hexathlon or Gear Tower.
-        Ftp = Math.Clamp(s.GetInt("invaders.ftp", s.GetInt("hex.ftp", s.GetInt("tower.ftp", 200))), 80, 500),
+        // The profile's FTP, shared with the other games (and kept by the FTP book when it is automatic).
+        Ftp = Math.Clamp(Online.PlayerProfile.LoadFtp(s), 80, 500),
         Lives = Math.Clamp(s.GetInt("invaders.lives", 0), 0, LivesOptions.Length - 1),
         AutoPilot = s.GetBool("invaders.autoPilot", false),
         DemoWatts = s.GetInt("invaders.demoWatts", 220),
@@ -39,7 +39,7 @@ public sealed class InvaderSettings
 
     public void Save(SettingsStore s)
     {
-        s.Set("invaders.ftp", Ftp);
+        if (!new Online.FtpBook(s).Auto) s.Set("profile.ftp", Ftp);
         s.Set("invaders.lives", Lives);
         s.Set("invaders.autoPilot", AutoPilot);
         s.Set("invaders.demoWatts", DemoWatts);

@@ -134,7 +134,10 @@ public class PartyGamesTests
         Assert.Equal(6, box.Vertices.Count(v => v.Color == Color.White));
         var cone = new MeshBuilder();
         cone.Cone(Vector3.Zero, 1, 2, 6, Color.Green);
-        Assert.Equal(6 * 9, cone.Vertices.Count);
+        Assert.Equal(6 * 6, cone.Vertices.Count);
+        var cap = new MeshBuilder();
+        cap.Cone(Vector3.Zero, MathF.Sqrt(2), 1, 4, Color.Gray, MathF.PI / 4);   // square on a 2 x 2 box
+        Assert.True(Vector3.Distance(new Vector3(1, 0, 1), cap.Vertices[0].Position) < 1e-4f);
         foreach (var (mesh, centre) in new[] { (box, new Vector3(0.5f)), (cone, new Vector3(0, 0.5f, 0)) })
             for (int i = 0; i < mesh.Vertices.Count; i += 3)
             {

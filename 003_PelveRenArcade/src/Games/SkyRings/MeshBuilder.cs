@@ -70,21 +70,20 @@ public sealed class MeshBuilder
         }
     }
 
-    /// <summary>An upright cone on its base's centre: <paramref name="radius"/> round the foot,
-    /// <paramref name="top"/> round the head (0 comes to a point).</summary>
-    public void Cone(Vector3 @base, float radius, float height, int sides, Color color, float top = 0)
+    /// <summary>An upright cone on its base's centre, coming to a point. <paramref name="turn"/> turns
+    /// its sides about the upright, in radians: four sides turned by π/4 sit square on a box.</summary>
+    public void Cone(Vector3 @base, float radius, float height, int sides, Color color, float turn = 0)
     {
         var apex = @base + new Vector3(0, height, 0);
         for (var i = 0; i < sides; i++)
         {
-            float a0 = MathHelper.TwoPi * i / sides, a1 = MathHelper.TwoPi * (i + 1) / sides;
-            Vector3 Round(float angle, float r, Vector3 at) => at + new Vector3(MathF.Cos(angle) * r, 0, MathF.Sin(angle) * r);
+            float a0 = turn + MathHelper.TwoPi * i / sides, a1 = turn + MathHelper.TwoPi * (i + 1) / sides;
+            Vector3 Round(float angle) => @base + new Vector3(MathF.Cos(angle) * radius, 0, MathF.Sin(angle) * radius);
             var mid = (a0 + a1) / 2;
             // The side leans in by the slope, so its light follows the cone's flank.
-            var normal = Vector3.Normalize(new Vector3(MathF.Cos(mid) * height, radius - top, MathF.Sin(mid) * height));
-            Quad(Round(a0, radius, @base), Round(a1, radius, @base), Round(a1, top, apex), Round(a0, top, apex), color, normal);
-            Triangle(@base, Round(a0, radius, @base), Round(a1, radius, @base), color, Vector3.Down);
-            if (top > 0) Triangle(apex, Round(a0, top, apex), Round(a1, top, apex), color, Vector3.Up);
+            var normal = Vector3.Normalize(new Vector3(MathF.Cos(mid) * height, radius, MathF.Sin(mid) * height));
+            Triangle(Round(a0), Round(a1), apex, color, normal);
+            Triangle(@base, Round(a0), Round(a1), color, Vector3.Down);
         }
     }
 

@@ -265,6 +265,7 @@ sealed partial class Db
     {
         var size = a.Int("p_size");
         if (size is <= 0 or > MaxRider) throw new Refused(413, "54000", "a rider is 1 to 8000000 bytes");
+        foreach (var old in _uploads.Where(u => u.Value.Until < now).Select(u => u.Key).ToList()) _uploads.Remove(old);
         var id = Guid.NewGuid().ToString("N");
         _uploads[id] = new Upload(size, now + CodeLasts, []);
         return new[] { new { Id = id, PartSize } };

@@ -138,7 +138,7 @@ public sealed class ArcadeGame : Game
             Input = new InputState(),
             Settings = settings,
             Profiles = profiles,
-            Online = new OnlineService(settings),
+            Online = new OnlineService(settings, null, _options.UpdateServer),
             Badges = new BadgeBook(settings, GameCatalog.All.Where(g => g.Id != "ride").Select(g => g.Id).ToList()),
             Sfx = new Sfx(),
             Games = GameCatalog.All,

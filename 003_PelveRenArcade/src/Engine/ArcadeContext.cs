@@ -42,7 +42,7 @@ public sealed class ArcadeContext
         // over it.
         Profiles.SetActive(id);
         Settings = Profiles.Open(id);
-        Online = new OnlineService(Settings, null);
+        Online = new OnlineService(Settings, null, Server);
         Badges = Badges.For(Settings);
     }
 

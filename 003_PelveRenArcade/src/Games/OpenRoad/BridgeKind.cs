@@ -14,4 +14,5 @@ public enum BridgeKind
     StoneSuspension,
     Bascule,
     SteelArch,
+    None,
 }

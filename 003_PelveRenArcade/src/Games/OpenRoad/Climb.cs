@@ -8,6 +8,8 @@ namespace PelveRen.Arcade.Games.OpenRoad;
 public sealed record Climb(float Start, float Length, float Gain)
 {
     public float End => Start + Length;
+    /// <summary>Where the climb stands on the road, in metres: its foot.</summary>
+    public float AtM => Start;
     /// <summary>
     /// Grade in percent, negative when the road falls. For example, a Gain of 6 over a Length of
     /// 200 gives 3.

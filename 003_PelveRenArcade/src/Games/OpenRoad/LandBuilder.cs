@@ -16,11 +16,11 @@ public sealed partial class LandBuilder
     private LandPiece building = null!;
     private List<VertexPositionColorTexture> shadows = null!;
 
-    private Route _route;
-    private SkyTheme _theme;
-    private float _distance;
-    private RideStyle _style;
-    private GraphicsLevel? _levelOverride;
+    private Route aus;
+    private SkyTheme aut;
+    private float auu;
+    private RideStyle auv;
+    private GraphicsLevel? auw;
     private readonly LandPiece _piece;
     private const float FarTree = 24f, BarriersBefore = 24f, BarriersAfter = 72f;
     private const float FinishBefore = 160f, FinishAfter = 24f, BoardLength = 6f;
@@ -31,7 +31,7 @@ public sealed partial class LandBuilder
         float R(float a, float b) => a + (float)rng.NextDouble() * (b - a);
         // g7 is s0 measured from the start of the lap and g6 is the route distance where that lap
         // starts, so g6 plus a lap distance gives a route distance in this ride.
-        float g7 = _route.LapAt(s0).Item2, g6 = s0 - g7;
+        float g7 = aus.LapAt(s0).Item2, g6 = s0 - g7;
         // Share of the climb done, 0 at its foot and 1 at 13800 m; halfway, the crowd density
         // below is 2.4 - 0.6 = 1.8.
         var e125 = Math.Clamp((g7 - Circuits.AlpeClimbFrom) / 13800f, 0f, 1f);
@@ -62,9 +62,9 @@ public sealed partial class LandBuilder
             // Kept 10 m inside both ends of the piece.
             var u = s0 + R(10f, 90f);
             var v = (rng.Next(2) == 0 ? -1 : 1) * R(9f, 12f);
-            if (_route.Free(u, v, 7f))
+            if (aus.Free(u, v, 7f))
                 Put(piece.Lit, Camper(rng.Next(4)), u, v,
-                    Facing(_route.Forward(u)) + (rng.Next(2) == 0 ? 0f : MathF.PI), 1f);
+                    Facing(aus.Forward(u)) + (rng.Next(2) == 0 ? 0f : MathF.PI), 1f);
         }
         for (var i = 0; i < hairpins.Length; i++)
         {
@@ -74,7 +74,7 @@ public sealed partial class LandBuilder
             // The range is half open, so a sign is built only by the one piece that holds it.
             if (u < s0 || u >= s0 + PieceLength) continue;
             var v = -side * 5.4f;
-            if (!_route.Free(u, v, 2f)) continue;
+            if (!aus.Free(u, v, 2f)) continue;
             var sign = new MeshBuilder();
             // Numbers count down the climb: with 21 hairpins the first gets 21 and the last gets
             // 1.
@@ -97,9 +97,9 @@ public sealed partial class LandBuilder
                 // not free is skipped.
                 var u2 = g6 + finishWorld + R(-60f, 60f);
                 var v2 = -finishSide * R(7f, 11f);
-                if (_route.Free(u2, v2, 9f))
-                    CityParts.FlagPole(piece.Lit, _route.World(u2, v2, 0f),
-                        Facing(_route.Forward(u2)) - MathF.PI / 2f, FlagKind.Netherlands);
+                if (aus.Free(u2, v2, 9f))
+                    CityParts.FlagPole(piece.Lit, aus.World(u2, v2, 0f),
+                        Facing(aus.Forward(u2)) - MathF.PI / 2f, FlagKind.Netherlands);
             }
         }
         if (zone.Name == "ALPE D'HUEZ")
@@ -261,9 +261,9 @@ public sealed partial class LandBuilder
     // a point on the deck, u metres out to the side, up above it
     private Vector3 OverRoad(float s, float u, float up)
     {
-        var p = _route.World(s, u, 0f);
+        var p = aus.World(s, u, 0f);
         // The height comes from the road at s, not from the ground under the side offset.
-        p.Y = _route.HeightAt(s) + up;
+        p.Y = aus.HeightAt(s) + up;
         return p;
     }
 
@@ -301,13 +301,13 @@ public sealed partial class LandBuilder
         {
             // A tower is built only by the piece that holds its station.
             if (s < from || s >= to) continue;
-            var right = _route.Right(s);
-            var forward = _route.Forward(s);
-            var footing = _route.World(s, 0f, 0f);
+            var right = aus.Right(s);
+            var forward = aus.Forward(s);
+            var footing = aus.World(s, 0f, 0f);
             // The footing sits on floor, so heights below add deck + height - floor to reach the
             // tower top.
             footing.Y = floor;
-            var deck = _route.HeightAt(s);
+            var deck = aus.HeightAt(s);
             if (stone)
             {
                 // two legs joined by a crossbeam with small gables on it
@@ -340,8 +340,8 @@ public sealed partial class LandBuilder
                         new(60, 55, 50), forward * z);
                 }
                 // a cap on top of the tower and a beam across it
-                m.Box(new(-0.5f, 0, -0.5f) + footing + new Vector3(0, deck + height - floor - .5f, 0),
-                    new(0.5f, 0, 0.5f) + footing + new Vector3(0, deck + height - floor + 1.2f, 0),
+                m.Box(new Vector3(-0.5f, 0, -0.5f) + footing + new Vector3(0, deck + height - floor - .5f, 0),
+                    new Vector3(0.5f, 0, 0.5f) + footing + new Vector3(0, deck + height - floor + 1.2f, 0),
                     steel);
                 Props.Beam(m, footing + new Vector3(0, deck + height - floor + .4f, 0) - right * 13.5f,
                     footing + new Vector3(0, deck + height - floor + .4f, 0) + right * 13.5f, 1.6f,
@@ -398,7 +398,7 @@ public sealed partial class LandBuilder
             // Piers start 20 m past anchorA and keep 20 m clear of the towers on the span between
             // them.
             if (s < from || s >= to || (s > towers[0] - 20 && s < towers[1] + 20)) continue;
-            Props.Beam(m, _route.World(s, 0, 0) with { Y = floor }, OverRoad(s, 0, -depth),
+            Props.Beam(m, aus.World(s, 0, 0) with { Y = floor }, OverRoad(s, 0, -depth),
                 3f, new(170, 168, 162));
         }
     }

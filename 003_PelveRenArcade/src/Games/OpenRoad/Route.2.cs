@@ -156,6 +156,10 @@ public sealed class Route
     }
 
     public float GradeAt(float s) => Sample(_grade, s);
+
+    /// <summary>The route position of a point <paramref name="metres"/> from the start, or null
+    /// where that lies off either end of the road.</summary>
+    public float? DistanceAlong(float metres) => metres >= 0 && metres <= Length ? metres : null;
     public float HeadingAt(float s) => Sample(_heading, s);
 
     /// <summary>Centreline point at route position <paramref name="s"/>. Before

@@ -35,6 +35,9 @@ public enum Scene
     CityBeach,
     CityBridge,
     CityDesert,
+    Outskirts = Farmland,
+    GreenValley = Woods,
+    LakeForest = Lakeside,
 }
 
 /// <summary>The course a ride follows.</summary>

@@ -18,6 +18,17 @@ public sealed record River(float S, float WaterLevel, float HalfWidth = 9, float
 {
     /// <summary>How far the water and its banks reach on each side of <see cref="S"/>.</summary>
     public float Reach => HalfWidth + BankWidth;
+
+    /// <summary>How high a suspension bridge's main cable hangs above the deck at station
+    /// <paramref name="s"/>: up from the anchorages to the tower tops, then down in a parabola
+    /// to 1 m above the deck at mid-span. The towers stand where LandBuilder builds them.</summary>
+    public float CableHeight(float s)
+    {
+        float half = HalfWidth * 0.62f, top = Math.Clamp(HalfWidth * 0.32f, 35f, 95f);
+        float d = MathF.Abs(s - S);
+        if (d <= half) return 1f + (top - 1f) * (d / half) * (d / half);
+        return top * Math.Clamp((Reach - d) / (Reach - half), 0f, 1f);
+    }
 }
 
 /// <summary>A stretch where the line curves to one side, from the air.</summary>

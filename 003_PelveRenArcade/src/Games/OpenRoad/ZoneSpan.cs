@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 
 namespace PelveRen.Arcade.Games.OpenRoad;
 
-public sealed record ZoneSpan(Zone Kind, float Start, float End, string Name, int LakeSide, float WaterLevel,
+public sealed record ZoneSpan(Zone Kind, float Start, float End, string Name, int LakeSide, float WaterLevel = 0,
     Scene? Look = null, float Across = 0)
 {
     /// <summary>

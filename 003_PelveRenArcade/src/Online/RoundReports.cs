@@ -1,6 +1,8 @@
 using PelveRen.Arcade.Games.Coop;
 using PelveRen.Arcade.Games.GearTower;
+using PelveRen.Arcade.Badges;
 using PelveRen.Arcade.Games.Hexathlon;
+using PelveRen.Arcade.Games.OpenRoad;
 using PelveRen.Arcade.Games.PixelSprint;
 using PelveRen.Arcade.Games.WattInvaders;
 
@@ -67,6 +69,25 @@ public static class RoundReports {
         NotRanked = r.PlayerBestLap is null ? "NO LAP TIME" : null,
         Score = r.PlayerBestLap is double lap ? (int)Math.Round(lap * 1000) : 0,
     };
+
+    /// <summary>
+    /// An Open Road ride: a timed ride scores the metres ridden, a set distance the finishing
+    /// time in milliseconds. An unfinished distance ride and a workout are not ranked.
+    /// </summary>
+    public static RoundReport Ride(RideSettings s, RideRace race, bool live, bool beatGhost) {
+        var me = race.Results().First(r => r.IsPlayer);
+        return new RoundReport {
+            Game = "ride",
+            Riders = [race.Player.Power],
+            Ride = race.Player.Power,
+            Category = s.Workout != null || me.Estimated ? null : Leaderboards.RideKey(s),
+            NotRanked = s.Workout != null ? "WORKOUTS ARE NOT RANKED" : me.Estimated ? "NOT FINISHED - NOT RANKED" : null,
+            Score = race.TimedRide ? (int)me.Distance : (int)(me.Time * 1000),
+            Ftp = s.Ftp,
+            OpenRoad = new OpenRoadFacts(Math.Max(0, me.Distance) / 1000, race.Player.Climbed, me.Time, me.Position,
+                race.Riders.Count, !me.Estimated, s.Daily != null, live, beatGhost),
+        };
+    }
 
     /// <summary>
     /// A team round: every player's power, the profile's own player as the

@@ -489,7 +489,7 @@ public sealed partial class LandBuilder
         // Negative stations are skipped, as are rivers, occupied ground and reserved spots.
         if (s < 0 || aus.RiverAt(s) is not null || !aus.Free(s, u, 9) || Reserved(s, u, 2, true)) return;   // a tree in the sea is no parkland
         // The tint is the first tree colour moved a quarter of the way toward the grass.
-        Color? tint = Color.Lerp(aut.Trees[0], aut.Grass, 0.25f);
+        Color tint = Color.Lerp(aut.Trees[0], aut.Grass, 0.25f);
         CityParts.Tree(piece.Lit, aus.World(s, u, -0.1f), kind, size, rng, tint);
         var (rx, h) = CityParts.TreeSize(kind);
         Shadow(s, u, rx * size, h * size);

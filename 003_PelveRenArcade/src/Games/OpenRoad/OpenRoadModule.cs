@@ -48,13 +48,13 @@ public sealed class OpenRoadModule : IGameModule
                 const Games.Velodrome.TrackEvent ev = Games.Velodrome.TrackEvent.Pursuit;
                 var legs = Games.Velodrome.TrackTournament.RunLog(Ctx.Settings, ev);
                 // An empty log starts at round 1 and counts as won. Only a lost last leg yields
-                // Eliminated.
+                // LostALife.
                 int nextRound = legs.Count > 0 ? legs[^1].Round : 1;
                 var prior = legs.Count > 0 && !legs[^1].Won
-                    ? Games.Velodrome.TrackTournament.Result.Eliminated
-                    : Games.Velodrome.TrackTournament.Result.Won;
+                    ? Games.Velodrome.TrackTournament.Result.LostALife
+                    : Games.Velodrome.TrackTournament.Result.Advanced;
                 Ctx.Screens.Replace(new Games.Velodrome.TournamentRunScreen(
-                    ev, prior, nextRound, Games.Velodrome.TrackSettings.Load(Ctx.Settings)));
+                    ev, prior, nextRound, Games.Velodrome.TrackSettings.Load(Ctx.Settings), 1));
                 return;
             }
             // "tourrace": the current pursuit round raced as a tour leg with the tour's settings.

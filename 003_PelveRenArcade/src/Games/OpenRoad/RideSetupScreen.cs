@@ -95,21 +95,21 @@ public sealed class RideSetupScreen : ModernScreen
             {
                 items.Add(MenuItem.Choice("TIME", RideSettings.Minutes.Select(m => $"{m} MIN").ToArray(),
                     () => Array.IndexOf(RideSettings.Minutes, s.Duration), i => s.Duration = RideSettings.Minutes[i],
-                    hint: () => $"{s.Duration} MIN"));
+                    value: () => $"{s.Duration} MIN"));
             }
             else if (Circuits.For(s.Terrain) is { } city)
             {
                 // A city circuit: how many laps, with the distance each comes to.
                 items.Add(MenuItem.Choice("LAPS", RideSettings.LapChoices.Select(n => $"{RideSettings.LapsText(n)} · {(n * city.Lap / s.MetresPerUnit):0.#} {s.DistanceUnit}").ToArray(),
                     () => Array.IndexOf(RideSettings.LapChoices, s.Laps), i => s.Laps = RideSettings.LapChoices[i],
-                    hint: () => $"{RideSettings.LapsText(s.Laps)} · {s.GoalMetres / s.MetresPerUnit:0.#} {s.DistanceUnit}",
+                    value: () => $"{RideSettings.LapsText(s.Laps)} · {s.GoalMetres / s.MetresPerUnit:0.#} {s.DistanceUnit}",
                     description: $"{RideSettings.TerrainName((int)s.Terrain)}: A LAP IS {city.Lap / s.MetresPerUnit:0.#} {s.DistanceUnit}, AND THE FINISH IS ON THE LINE WHERE YOU STARTED"));
             }
             else
             {
                 items.Add(MenuItem.Choice("DISTANCE", () => RideSettings.Distances.Select(k => $"{k} {s.DistanceUnit}").ToArray(),
                     () => Array.IndexOf(RideSettings.Distances, s.Distance), i => s.Distance = RideSettings.Distances[i],
-                    hint: () => $"{s.Distance} {s.DistanceUnit}"));
+                    value: () => $"{s.Distance} {s.DistanceUnit}"));
             }
             items.Add(new MenuItem("WORLD")
             {
@@ -138,7 +138,7 @@ public sealed class RideSetupScreen : ModernScreen
                 () => s.WorldSpeed, i => s.WorldSpeed = i, description: "HOW FAST THE WORLD GOES BY. YOUR WATTS STAY REAL"));
             items.Add(MenuItem.Choice("TRAINER HILLS", RideSettings.TrainerHillsSteps.Select(h => $"{h}%").ToArray(),
                 () => Array.IndexOf(RideSettings.TrainerHillsSteps, s.TrainerHills), i => s.TrainerHills = RideSettings.TrainerHillsSteps[i],
-                hint: () => $"{s.TrainerHills}%", description: "HOW MUCH OF THE ROAD'S GRADE YOUR TRAINER FEELS"));
+                value: () => $"{s.TrainerHills}%", description: "HOW MUCH OF THE ROAD'S GRADE YOUR TRAINER FEELS"));
             items.Add(MenuItem.Choice("STEERING", Steering.Names, () => (int)s.Steering, i => s.Steering = (SteeringMode)i,
                 wrap: true, description: "AUTO: JUST RIDE, THE SHIFTERS CHANGE GEAR. AUTO + STEER: STEER TO TAKE OVER. MANUAL: YOU STEER"));
             items.Add(new MenuItem("GHOST") { Value = () => s.Ghost ? "ON" : "OFF", Change = _ => s.Ghost = !s.Ghost, Hint = "RACE A SEE-THROUGH COPY OF YOUR BEST RIDE ON THE SAME ROUTE" });
@@ -212,7 +212,7 @@ public sealed class RideSetupScreen : ModernScreen
                 ui.Fill(Left - 4, Top + row * _menu.RowHeight - 3.5f, Width + 8, 0.6f, UiColors.Line);
         // The hint tells the rider what the highlighted control does.
         if (_menu.Items[_menu.Selected].Hint is { } hint)
-            ui.Paragraph(hint, Left - 6, Top + _menu.Items.Count * _menu.RowHeight + 12, 220, 6.5f, UiColors.TextDim, wrap: 2);
+            ui.Paragraph(hint, Left - 6, Top + _menu.Items.Count * _menu.RowHeight + 12, 220, 6.5f, UiColors.TextDim, maxLines: 2);
 
         DrawRoute(ui, 258, 46, 206);
         // Touch-first devices get no keyboard hint.

@@ -13,15 +13,15 @@ public static class RideThemes
     /// </summary>
     public static readonly SkyTheme SpringMorning = new(
         "SPRING MORNING",
-        L: new Color(95, 160, 235), H: new Color(215, 232, 245), Sun: new Color(255, 250, 230),
-        SunDir: Vector3.Normalize(new Vector3(70, 35, 60)),
-        SunDisc: new Color(255, 248, 235), Cloud: new Color(135, 145, 160),
-        Cactus: [new Color(245, 215, 40), new Color(130, 195, 80), new Color(110, 180, 70), new Color(160, 205, 95), new Color(140, 110, 80)], Ground: new Color(120, 190, 80),
-        Bed: new Color(95, 160, 70),
-        Pole: new Color(140, 140, 135), PoleHead: new Color(250, 250, 255), PoleHeight: 175,
+        SkyTop: new Color(95, 160, 235), Horizon: new Color(215, 232, 245), SunColor: new Color(255, 250, 230),
+        SunDirection: Vector3.Normalize(new Vector3(70, 35, 60)),
+        Light: new Color(255, 248, 235), Ambient: new Color(135, 145, 160),
+        Fields: [new Color(245, 215, 40), new Color(130, 195, 80), new Color(110, 180, 70), new Color(160, 205, 95), new Color(140, 110, 80)], Grass: new Color(120, 190, 80),
+        HighGrass: new Color(95, 160, 70),
+        Rock: new Color(140, 140, 135), Snow: new Color(250, 250, 255), SnowLine: 175,
         Trees: [new Color(70, 150, 60), new Color(90, 165, 70), new Color(60, 135, 55)],
-        Water: new Color(80, 150, 225), Bank: new Color(220, 205, 160), Reflective: false, SignStyle: "spring",
-        Confetti: [Color.White, new Color(255, 220, 60), new Color(240, 140, 190), new Color(180, 140, 230)],
+        Water: new Color(80, 150, 225), Sand: new Color(220, 205, 160), Night: false, Season: "spring",
+        Flowers: [Color.White, new Color(255, 220, 60), new Color(240, 140, 190), new Color(180, 140, 230)],
         0.45f, 1f);
 
     /// <summary>
@@ -29,15 +29,15 @@ public static class RideThemes
     /// </summary>
     public static readonly SkyTheme HighSummer = new(
         "HIGH SUMMER",
-        L: new Color(40, 110, 220), H: new Color(175, 210, 245), Sun: new Color(255, 252, 235),
-        SunDir: Vector3.Normalize(new Vector3(-0.2f, 0.85f, 0.4f)),
-        SunDisc: new Color(255, 250, 235), Cloud: new Color(125, 135, 155),
-        Cactus: [new Color(220, 190, 70), new Color(110, 170, 55), new Color(200, 160, 60), new Color(90, 150, 50), new Color(235, 205, 90)],
-        Ground: new Color(85, 155, 55), Bed: new Color(70, 130, 50),
-        Pole: new Color(135, 128, 120), PoleHead: new Color(245, 248, 255), PoleHeight: 180,
+        SkyTop: new Color(40, 110, 220), Horizon: new Color(175, 210, 245), SunColor: new Color(255, 252, 235),
+        SunDirection: Vector3.Normalize(new Vector3(-0.2f, 0.85f, 0.4f)),
+        Light: new Color(255, 250, 235), Ambient: new Color(125, 135, 155),
+        Fields: [new Color(220, 190, 70), new Color(110, 170, 55), new Color(200, 160, 60), new Color(90, 150, 50), new Color(235, 205, 90)],
+        Grass: new Color(85, 155, 55), HighGrass: new Color(70, 130, 50),
+        Rock: new Color(135, 128, 120), Snow: new Color(245, 248, 255), SnowLine: 180,
         Trees: [new Color(35, 105, 40), new Color(50, 120, 45), new Color(30, 90, 45)],
-        Water: new Color(40, 120, 210), Bank: new Color(225, 210, 160), Reflective: false, SignStyle: "",
-        Confetti: [new Color(255, 230, 60), new Color(230, 60, 50), Color.White],
+        Water: new Color(40, 120, 210), Sand: new Color(225, 210, 160), Night: false, Season: "",
+        Flowers: [new Color(255, 230, 60), new Color(230, 60, 50), Color.White],
         0.2f, 1f);
 
     /// <summary>
@@ -45,15 +45,15 @@ public static class RideThemes
     /// </summary>
     public static readonly SkyTheme LavenderCoast = new(
         "LAVENDER COAST",
-        L: new Color(70, 130, 215), H: new Color(230, 220, 215), Sun: new Color(255, 240, 210),
-        SunDir: Vector3.Normalize(new Vector3(50, 55, -30)),
-        SunDisc: new Color(255, 238, 215), Cloud: new Color(130, 125, 145),
-        Cactus: [new Color(150, 110, 200), new Color(165, 125, 210), new Color(215, 185, 90), new Color(140, 100, 190), new Color(225, 190, 50)],
-        Ground: new Color(150, 165, 85), Bed: new Color(125, 135, 80),
-        Pole: new Color(195, 180, 160), PoleHead: new Color(250, 250, 250), PoleHeight: 200,
+        SkyTop: new Color(70, 130, 215), Horizon: new Color(230, 220, 215), SunColor: new Color(255, 240, 210),
+        SunDirection: Vector3.Normalize(new Vector3(50, 55, -30)),
+        Light: new Color(255, 238, 215), Ambient: new Color(130, 125, 145),
+        Fields: [new Color(150, 110, 200), new Color(165, 125, 210), new Color(215, 185, 90), new Color(140, 100, 190), new Color(225, 190, 50)],
+        Grass: new Color(150, 165, 85), HighGrass: new Color(125, 135, 80),
+        Rock: new Color(195, 180, 160), Snow: new Color(250, 250, 250), SnowLine: 200,
         Trees: [new Color(100, 130, 80), new Color(85, 115, 70), new Color(120, 140, 90)],
-        Water: new Color(40, 150, 190), Bank: new Color(235, 220, 180), Reflective: false, SignStyle: "lavender",
-        Confetti: [new Color(170, 120, 220), Color.White, new Color(250, 210, 80)],
+        Water: new Color(40, 150, 190), Sand: new Color(235, 220, 180), Night: false, Season: "lavender",
+        Flowers: [new Color(170, 120, 220), Color.White, new Color(250, 210, 80)],
         0.15f, 1f);
 
     /// <summary>
@@ -61,15 +61,15 @@ public static class RideThemes
     /// </summary>
     public static readonly SkyTheme MistyHighlands = new(
         "MISTY HIGHLANDS",
-        L: new Color(120, 135, 160), H: new Color(200, 205, 210), Sun: new Color(255, 250, 240),
-        SunDir: Vector3.Normalize(new Vector3(-0.3f, 0.6f, 0.6f)),
-        SunDisc: new Color(225, 228, 235), Cloud: new Color(140, 145, 160),
-        Cactus: [new Color(120, 140, 80), new Color(105, 125, 75), new Color(140, 120, 95), new Color(95, 115, 70)],
-        Ground: new Color(110, 135, 75), Bed: new Color(125, 100, 105),
-        Pole: new Color(110, 112, 118), PoleHead: new Color(240, 242, 248), PoleHeight: 170,
+        SkyTop: new Color(120, 135, 160), Horizon: new Color(200, 205, 210), SunColor: new Color(255, 250, 240),
+        SunDirection: Vector3.Normalize(new Vector3(-0.3f, 0.6f, 0.6f)),
+        Light: new Color(225, 228, 235), Ambient: new Color(140, 145, 160),
+        Fields: [new Color(120, 140, 80), new Color(105, 125, 75), new Color(140, 120, 95), new Color(95, 115, 70)],
+        Grass: new Color(110, 135, 75), HighGrass: new Color(125, 100, 105),
+        Rock: new Color(110, 112, 118), Snow: new Color(240, 242, 248), SnowLine: 170,
         Trees: [new Color(45, 85, 55), new Color(55, 95, 60), new Color(40, 75, 55)],
-        Water: new Color(80, 100, 120), Bank: new Color(180, 170, 150), Reflective: false, SignStyle: "",
-        Confetti: [new Color(170, 110, 170), new Color(240, 240, 240)],
+        Water: new Color(80, 100, 120), Sand: new Color(180, 170, 150), Night: false, Season: "",
+        Flowers: [new Color(170, 110, 170), new Color(240, 240, 240)],
         0.7f, 0.55f);
 
     /// <summary>
@@ -77,15 +77,15 @@ public static class RideThemes
     /// </summary>
     public static readonly SkyTheme RedCanyon = new(
         "RED CANYON",
-        L: new Color(60, 120, 210), H: new Color(240, 215, 180), Sun: new Color(255, 235, 200),
-        SunDir: Vector3.Normalize(new Vector3(0.4f, 0.5f, 0.6f)),
-        SunDisc: new Color(255, 230, 200), Cloud: new Color(140, 115, 110),
-        Cactus: [new Color(200, 150, 90), new Color(185, 135, 80), new Color(170, 150, 90), new Color(210, 170, 110)],
-        Ground: new Color(180, 150, 85), Bed: new Color(160, 110, 70),
-        Pole: new Color(190, 95, 60), PoleHead: new Color(250, 240, 235), PoleHeight: 400,
+        SkyTop: new Color(60, 120, 210), Horizon: new Color(240, 215, 180), SunColor: new Color(255, 235, 200),
+        SunDirection: Vector3.Normalize(new Vector3(0.4f, 0.5f, 0.6f)),
+        Light: new Color(255, 230, 200), Ambient: new Color(140, 115, 110),
+        Fields: [new Color(200, 150, 90), new Color(185, 135, 80), new Color(170, 150, 90), new Color(210, 170, 110)],
+        Grass: new Color(180, 150, 85), HighGrass: new Color(160, 110, 70),
+        Rock: new Color(190, 95, 60), Snow: new Color(250, 240, 235), SnowLine: 400,
         Trees: [new Color(90, 110, 55), new Color(110, 120, 60), new Color(80, 100, 50)],
-        Water: new Color(60, 140, 190), Bank: new Color(225, 185, 130), Reflective: false, SignStyle: "dry",
-        Confetti: [new Color(240, 200, 70), new Color(230, 110, 60)],
+        Water: new Color(60, 140, 190), Sand: new Color(225, 185, 130), Night: false, Season: "dry",
+        Flowers: [new Color(240, 200, 70), new Color(230, 110, 60)],
         0.1f, 1f);
 
     // The first five shared skies, then the five outdoor worlds.

@@ -129,7 +129,7 @@ public sealed class WorkoutsScreen : ModernScreen
 		// The sheet on the right: scan it before choosing.
 		const float sx = 236f, sy = 46f, sw = 228f, sh = 190f;
 		ui.Panel(sx, sy, sw, sh, 10f, UiColors.GlassLight);
-		ui.Text(w2.Name, sx + 12f, sy + 10f, 13f, weight: UiWeight.Bold);
+		ui.Text(w2.Name, sx + 12f, sy + 10f, 13f, UiColors.Text, UiWeight.Bold);
 		ui.Text($"{w2.Minutes} MIN  ·  STRESS {w2.Stress}", sx + sw - 12f, sy + 14f,
 			7f, UiColors.TextDim, UiWeight.Bold, UiAlign.Right);
 		string level = Workout.LevelNames[w2.Level];

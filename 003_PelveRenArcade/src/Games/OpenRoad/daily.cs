@@ -117,7 +117,7 @@ public sealed class DailyChallengeScreen : ModernScreen
         // When offline, both tasks stay null and the panel shows "ONLINE IS OFF".
         if (!Ctx.Online.Enabled) return;
         _board = Ctx.Online.Leaderboard("ride", DailyChallenge.Category, Period.Day, null, limit: 8);
-        _rank = Ctx.Online.PlayerRank("ride", DailyChallenge.Category, Period.Day);
+        _rank = Ctx.Online.PlayerRank("ride", DailyChallenge.Category, Period.Day, null);
     }
 
     public override void Update(float dt)

@@ -227,7 +227,7 @@ public sealed partial class LandBuilder
                     }
                     for (float s = Grid(s0, 24f) + 4f; s < s0 + PieceLength; s += 24f)
                         if (aus.Free(s, sd * 8, 9) && !Reserved(s, sd * 8, 2)) CityParts.FlagPole(piece.Lit, aus.World(s, sd * 8, 0), Facing(aus.Forward(s)) - MathF.PI / 2f, city.Flag);
-                    CityBlocks(piece, rng, s0, sd, 24f, city.Street, city.Floors.Min + 1, city.Floors.Max + 1);
+                    CityBlocks(piece, rng, s0, sd, 24f, city.Street, city.Floors.fewest + 1, city.Floors.most + 1);
                 }
                 Barriers(piece, s0);
                 break;
@@ -237,7 +237,7 @@ public sealed partial class LandBuilder
                 // shops and flats either side, crowd, lamps, kerbside clutter, parked cars
                 foreach (int sd in new[] { -1, 1 })
                 {
-                    CityBlocks(piece, rng, s0, sd, 10.5f, city.Street, city.Floors.Min, city.Floors.Max);
+                    CityBlocks(piece, rng, s0, sd, 10.5f, city.Street, city.Floors.fewest, city.Floors.most);
                     Crowd(piece, rng, s0, sd, 5f, 1, scene == Scene.CityBridge ? 4f : 2.2f, city.Flag);
                     Lamps(piece, s0, sd, 4.8f, 20f);
                     Kerbside(piece, rng, s0, sd, 7.6f, city);
@@ -250,7 +250,7 @@ public sealed partial class LandBuilder
                 foreach (int sd in new[] { -1, 1 })
                 {
                     Crowd(piece, rng, s0, sd, 5.2f, deco, 0.75f, city.Flag);
-                    CityBlocks(piece, rng, s0, sd, 9.5f, city.Old, city.OldFloors.Min, city.OldFloors.Max);
+                    CityBlocks(piece, rng, s0, sd, 9.5f, city.Old, city.OldFloors.fewest, city.OldFloors.most);
                     Lamps(piece, s0, sd, 8.2f, 18f);
                     for (float s = Grid(s0, 30f) + 15f; s < s0 + PieceLength; s += 30f)
                         if (aus.Free(s, sd * 7.8f, 9) && !Reserved(s, sd * 7.8f, 2)) CityParts.FlagPole(piece.Lit, aus.World(s, sd * 7.8f, 0), Facing(aus.Forward(s)) - MathF.PI / 2f, city.Flag);
@@ -301,7 +301,7 @@ public sealed partial class LandBuilder
             case Scene.CityOldTown:
                 foreach (int sd in new[] { -1, 1 })
                 {
-                    CityBlocks(piece, rng, s0, sd, 7.5f, city.Old, city.OldFloors.Min, city.OldFloors.Max);
+                    CityBlocks(piece, rng, s0, sd, 7.5f, city.Old, city.OldFloors.fewest, city.OldFloors.most);
                     Crowd(piece, rng, s0, sd, 5f, 1, 2.4f, city.Flag);
                     Lamps(piece, s0, sd, 5.6f, 18f);
                     Parked(piece, rng, s0, sd, 6.4f, city, 0.4f);
@@ -333,7 +333,7 @@ public sealed partial class LandBuilder
                     if (city.Towers > 0.5f)
                         for (float s = s0 + R(0, 30); s < s0 + PieceLength; s += R(35, 60))
                             if (!Reserved(s, sd * 200, 40)) TowerAt(piece, rng, s, sd, R(150, 260), R(22, 36), R(22, 34), R(60, 220) * city.Towers, 4);
-                            else CityBlocks(piece, rng, s0, sd, 130f, city.Street, city.Floors.Min, city.Floors.Max);
+                            else CityBlocks(piece, rng, s0, sd, 130f, city.Street, city.Floors.fewest, city.Floors.most);
                 }
                 break;
 
@@ -345,7 +345,7 @@ public sealed partial class LandBuilder
                 Crowd(piece, rng, s0, side, 5f, 1, 3f, city.Flag);
                 Crowd(piece, rng, s0, -side, 5f, 1, 2.5f, city.Flag);
                 Lamps(piece, s0, side, 5.6f, 24f);
-                CityBlocks(piece, rng, s0, -side, 13f, city.Front, city.Floors.Min, city.Floors.Max + 1);
+                CityBlocks(piece, rng, s0, -side, 13f, city.Front, city.Floors.fewest, city.Floors.most + 1);
                 FarBank(piece, rng, s0, zone, side, city);
                 if (rng.NextDouble() < 0.5)
                 {
@@ -372,7 +372,7 @@ public sealed partial class LandBuilder
                 Crowd(piece, rng, s0, side, 5f, 1, 2.2f, city.Flag);
                 Crowd(piece, rng, s0, -side, 5f, 1, 3f, city.Flag);
                 Lamps(piece, s0, -side, 5f, 30f);
-                CityBlocks(piece, rng, s0, -side, 12f, city.Front, city.Floors.Min + 2, city.Floors.Max + 4);
+                CityBlocks(piece, rng, s0, -side, 12f, city.Front, city.Floors.fewest + 2, city.Floors.most + 4);
                 if (rng.NextDouble() < 0.4) Afloat(piece, Props.Boat, s0 + R(10, 90), side * R(120, 400), zone.WaterLevel, R(0f, 6.3f), R(1.5f, 3f));
                 break;
 

@@ -479,19 +479,19 @@ public sealed class RideRenderer : IDisposable
         // NOT drawn on a real stage: that is the ski area itself — see RealBackdrop.
         if (route.Circuit?.Peak is { } peak)
         {
-            var direction = new Vector3(MathF.Sin(peak.X), 0, -MathF.Cos(peak.X));
+            var direction = new Vector3(MathF.Sin(peak.heading), 0, -MathF.Cos(peak.heading));
             // The cone's base sits 150 m down at .9 of the ring's distance, slightly inside it.
             var centre = direction * mountainDistance * .9f + new Vector3(0, -150, 0);
-            var radius = (peak.Y + 150) * 1.9f;
+            var radius = (peak.height + 150) * 1.9f;
             var body = XColor.Lerp(XColor.Lerp(theme.Rock, new XColor(90, 100, 125), .5f), theme.Horizon, .45f);
             var snow = XColor.Lerp(theme.Snow, theme.Horizon, .2f);
-            m.Cone(centre, radius, peak.Y + 150, 14, body);
+            m.Cone(centre, radius, peak.height + 150, 14, body);
             // A snow cap on the top of the cone, nudged toward the ride.
             const float snowline = .32f;
             // The cap starts just under the cone's top third and is pulled 6 m toward the ride, so
             // it sits in front of the body.
-            m.Cone(centre + new Vector3(0, (peak.Y + 150) * (1 - snowline) + .5f, 0) - direction * 6,
-                radius * snowline + 6, (peak.Y + 150) * snowline + 1, 14, snow);
+            m.Cone(centre + new Vector3(0, (peak.height + 150) * (1 - snowline) + .5f, 0) - direction * 6,
+                radius * snowline + 6, (peak.height + 150) * snowline + 1, 14, snow);
         }
 
         return m;

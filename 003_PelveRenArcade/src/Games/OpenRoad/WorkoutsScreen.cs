@@ -157,7 +157,7 @@ public sealed class WorkoutsScreen : ModernScreen
 				: $"{key.From * _settings.Ftp:0}-{key.To * _settings.Ftp:0} W";
 			ui.Round(sx + 12f, sy2 + 1f, 3f, 7f, 1.5f, Workout.ZoneColour((key.From + key.To) / 2f));
 			ui.Text((count > 1 ? $"{count} x " : "") + RideScreen.FormatTime(key.Seconds) + "  " +
-				key.Kind, sx + 20f, sy2, 7f);
+				key.Kind, sx + 20f, sy2, 7f, UiColors.Text);
 			ui.Text($"{watts}  ({key.From * 100:0}{(key.From == key.To ? "" : $"-{key.To * 100:0}")}%)",
 				sx + sw - 12f, sy2, 7f, UiColors.TextDim, UiWeight.SemiBold, UiAlign.Right);
 			sy2 += 11f;

@@ -361,15 +361,15 @@ public sealed class RideScreen : Screen
         ui.Round(10, 10, 150, 50, 8, UiColors.Glass);
         ui.Fill(10, 18, 3, 34, UiColors.Accent);
         // On a city circuit the lap on the right, the ride's short title fitted beside it
-        var lapped = settings.Lapped && !_race.TimedRide;
-        var lap = Math.Clamp(_route.LapAt((float)Math.Max(0, Player.S)).lap + 1, 1, settings.Laps);
-        var mid = lapped ? ui.Text($"LAP {lap} OF {settings.Laps}", 151, 17, 7.5f, UiColors.Text, UiWeight.SemiBold, UiAlign.Right) : 0;
+        var mid = settings.Lapped && !_race.TimedRide
+            ? ui.Text($"LAP {Math.Min(_route.LapAt((float)Math.Max(0, Player.S)).lap + 1, settings.Laps)} OF {settings.Laps}", 151, 17, 7.5f, UiColors.Text, UiWeight.SemiBold, UiAlign.Right)
+            : 0;
         var title = settings.Workout?.Name ?? (_race.TimedRide ? settings.GoalText + " RIDE" : settings.GoalText);
         ui.Text(ui.Fit(title, 124 - mid, 7.5f, UiWeight.Bold), 21, 16, 7.5f, UiColors.TextDim, UiWeight.Bold, UiAlign.Left);
         ui.Text(FormatTime(_race.TimedRide ? _race.TimeLeft : _race.Time), 20, 25, 21, UiColors.Text, UiWeight.Bold, UiAlign.Left);
         var ridden = Math.Max(0, Player.S);
-        var goal = _race.TimedRide ? "LEFT  ·  " + settings.FormatDistance(ridden, 2)
-            : $"{ridden / settings.MetresPerUnit:0.00} / {settings.FormatDistance(settings.GoalMetres)}";
+        var goal = _race.TimedRide ? "TIME LEFT  ·  " + settings.FormatDistance(ridden, 2)
+            : $"{Math.Min(ridden, settings.GoalMetres) / settings.MetresPerUnit:0.00} / {settings.FormatDistance(settings.GoalMetres)}";
         ui.Text(goal, 151, 47, 7, UiColors.TextFaint, UiWeight.SemiBold, UiAlign.Right);
     }
 
@@ -402,8 +402,13 @@ public sealed class RideScreen : Screen
         SponsorCard.Draw(ui, "road", w / 2, 152, 176, Math.Clamp(_doneTimer * 2, 0, 1), true);
     }
 
-    /// <summary>Seconds to a rider: "+" ahead of you, "-" behind.</summary>
-    private static string GapText(double g) => (g >= 0 ? "+" : "-") + Math.Abs(g).ToString("0.0") + " S";
+    /// <summary>Seconds to a rider: "+" ahead of you, "-" behind; rounded first, so a gap that
+    /// rounds to nothing prints unsigned.</summary>
+    private static string GapText(double g)
+    {
+        var off = Math.Round(Math.Abs(g), 1);
+        return off == 0 ? "0.0 S" : (g > 0 ? "+" : "-") + off.ToString("0.0") + " S";
+    }
 
     /// <summary>Up to eight riders around yours, each with the time to you.</summary>
     private void DrawStandings(UiCanvas ui)

@@ -49,10 +49,17 @@ public class MacTests
         await DevicesTests.Until(() => hub.ControllerConnected && hub.ControllerBatteryPercent != null, 15000);
         Assert.Equal((80, "1.2.0"), (hub.ControllerBatteryPercent, hub.ControllerFirmware));
 
+        // The ride's A selects, as the controls screen says.
         SimulatedDevices.Controller.Push((uint)RideButtons.A);
-        List<PadEvent> events = [];
-        await DevicesTests.Until(() => { while (hub.TryReadPadEvent(out var e)) events.Add(e); return events.Count == 2; });
-        Assert.Equal([new(PadButton.BigLeft, true), new(PadButton.BigLeft, false)], events);
+        var input = new PelveRen.Arcade.Engine.InputState();
+        var confirmed = false;
+        await DevicesTests.Until(() => confirmed |= Frame(input, hub));
+    }
+
+    static bool Frame(PelveRen.Arcade.Engine.InputState input, BikeHub hub)
+    {
+        input.Update(hub, 1 / 60f, false);
+        return input.Pressed(PelveRen.Arcade.Engine.InputAction.Confirm);
     }
 
     [Fact]

@@ -273,12 +273,12 @@ public sealed class DiscusEvent(Meet meet) : EventScreen(meet, EventKind.Discus)
 		{
 			case Phase.Ready:
 				DrawAthlete(c, Me.Set, cx, ground);
-				DrawDial(c, cx, 120);
+				DrawDial(c, cx, 112);
 				break;
 			// Side on, the turning thrower faces the sector, then away from it.
 			case Phase.Spin:
 				DrawAthlete(c, Me.Throw, cx, ground, 0, Math.Cos(_phi) < 0);
-				DrawDial(c, cx, 120);
+				DrawDial(c, cx, 112);
 				break;
 			default:
 				DrawAthlete(c, Me.Throw, cx, ground);

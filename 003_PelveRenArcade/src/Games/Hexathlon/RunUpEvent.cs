@@ -217,9 +217,9 @@ public abstract class RunUpEvent : EventScreen
     }
 
     /// <summary>The runner...</summary>
-    protected void DrawRunUpAthlete(Canvas c, double camera)
+    protected void DrawRunUpAthlete(Canvas c, double camera, float px = PxPerMeter)
     {
-        float sx = Stadium.ScreenX(Athlete.X, camera, PxPerMeter);
+        float sx = Stadium.ScreenX(Athlete.X, camera, px);
         Texture2D frame = State == Phase.Ready ? Me.Set
             : Holding ? Me.Throw
             : Me.Running(Athlete.X);
@@ -231,9 +231,9 @@ public abstract class RunUpEvent : EventScreen
     }
 
     /// <summary>The rival's flag or yours...</summary>
-    protected void DrawFlag(Canvas c, double camera, double mark, bool rival)
+    protected void DrawFlag(Canvas c, double camera, double mark, bool rival, float px = PxPerMeter)
     {
-        float sx = Stadium.ScreenX(mark, camera, PxPerMeter);
+        float sx = Stadium.ScreenX(mark, camera, px);
         if (sx < -5 || sx > 357)
         {
             return;
@@ -377,11 +377,11 @@ public sealed class JavelinEvent(Meet meet) : RunUpEvent(meet, EventKind.Javelin
         var a = (camera, px: FieldPx);
         float Sx(double m) => Stadium.ScreenX(m, a.camera, a.px);
 
-        Stadium.Draw(c, camera, FieldPx, Clock, false, 2, 0, PanelX);
-        DrawFlag(c, camera, RivalMark, rival: true);
+        Stadium.Draw(c, camera, FieldPx, Clock, false, 5, 0, PanelX);
+        DrawFlag(c, camera, RivalMark, rival: true, FieldPx);
         if (Best is { } best)
         {
-            DrawFlag(c, camera, best, rival: false);
+            DrawFlag(c, camera, best, rival: false, FieldPx);
         }
         switch (State)
         {
@@ -394,7 +394,7 @@ public sealed class JavelinEvent(Meet meet) : RunUpEvent(meet, EventKind.Javelin
                 break;
             default:
                 DrawPlantZone(c, camera, FieldPx);
-                DrawRunUpAthlete(c, camera);
+                DrawRunUpAthlete(c, camera, FieldPx);
                 break;
         }
     }

@@ -246,9 +246,9 @@ public sealed class TrackResultsScreen : ModernScreen
 
     private string BigLabel => _race switch
     {
-        TeamPursuitRace => "TEAM TIME",
         BunchRace => "YOUR PLACE",
         _ when _race.ResultTime is null => "DISTANCE",
+        TeamPursuitRace => "TEAM TIME",
         _ => "YOUR TIME",
     };
 

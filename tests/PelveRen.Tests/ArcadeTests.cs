@@ -149,37 +149,10 @@ public class ArcadeTests
         Assert.Equal(("week", "CLUB", 5), (rpc.GetProperty("p_period").GetString(), rpc.GetProperty("p_group").GetString(), rpc.GetProperty("p_limit").GetInt32()));
     }
 
-    sealed class Pad(params PadEvent[] events) : IBikeHub
-    {
-        readonly Queue<PadEvent> _events = new(events);
-        public bool TryReadPadEvent(out PadEvent e) => _events.TryDequeue(out e);
-        public void Push(params PadEvent[] events) { foreach (var e in events) _events.Enqueue(e); }
-        public string TrainerStatus => "";
-        public string ControllerStatus => "";
-        public bool TrainerConnected => false;
-        public bool ControllerConnected => true;
-        public int? ControllerBatteryPercent => null;
-        public string? ControllerFirmware => null;
-        public int? PowerW => null;
-        public double? CadenceRpm => null;
-        public int? HeartRateBpm => null;
-        public string? HeartRateMonitor => null;
-        public bool ControllerSteersWithPaddles => false;
-        public IReadOnlyList<string> Events => [];
-        public int EventsNoted => 0;
-        public string? TrainerProtocol => null;
-        public bool TrainerControllable => false;
-        public float PaddleLeft => 0;
-        public float PaddleRight => 0;
-        public void SearchAgain() { }
-        public void SetSimulation(double gradePercent, double crr = 0.004, double windCoefficient = 0.51) { }
-        public void SetErg(int watts) { }
-    }
-
     [Fact]
     public void ControllerButtonsMoveChangeAndActivateTheMenu()
     {
-        var pad = new Pad();
+        var pad = new TestHub();
         var ctx = Context(pad);
         int units = 0, picked = -1;
         var started = false;

@@ -1,3 +1,4 @@
+using PelveRen.Core;
 using PelveRen.Devices;
 
 namespace PelveRen.Tests;
@@ -39,4 +40,35 @@ sealed class FakeCharacteristic(Guid uuid, GattProperties properties, byte[]? va
         if (OnWrite?.Invoke(data) is { } answer) Task.Run(() => Notify(answer));
         return Task.FromResult(true);
     }
+}
+
+/// <summary>The arcade's hub in the tests: no trainer's power (so the demo watts ride), every
+/// resistance the games ask for, and the controller's buttons a test pushes.</summary>
+sealed class TestHub : IBikeHub
+{
+    readonly Queue<PadEvent> _events = new();
+    public List<double> Grades { get; } = [];
+    public List<int> Ergs { get; } = [];
+    public void Push(params PadEvent[] events) { foreach (var e in events) _events.Enqueue(e); }
+    public bool TryReadPadEvent(out PadEvent e) => _events.TryDequeue(out e);
+    public string TrainerStatus => "";
+    public string ControllerStatus => "";
+    public bool TrainerConnected => false;
+    public bool ControllerConnected => false;
+    public int? ControllerBatteryPercent => null;
+    public string? ControllerFirmware => null;
+    public int? PowerW => null;
+    public double? CadenceRpm => null;
+    public int? HeartRateBpm => null;
+    public string? HeartRateMonitor => null;
+    public bool ControllerSteersWithPaddles => false;
+    public IReadOnlyList<string> Events => [];
+    public int EventsNoted => 0;
+    public string? TrainerProtocol => null;
+    public bool TrainerControllable => true;
+    public float PaddleLeft => 0;
+    public float PaddleRight => 0;
+    public void SearchAgain() { }
+    public void SetSimulation(double gradePercent, double crr = 0.004, double windCoefficient = 0.51) => Grades.Add(gradePercent);
+    public void SetErg(int watts) => Ergs.Add(watts);
 }

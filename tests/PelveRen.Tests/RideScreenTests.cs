@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using PelveRen.Arcade.Badges;
 using PelveRen.Arcade.Engine;
 using PelveRen.Arcade.Games.OpenRoad;
 using PelveRen.Arcade.Online;
@@ -10,49 +9,6 @@ namespace PelveRen.Tests;
 /// <summary>Open Road's ride screen, stepped as the arcade steps it, without a window.</summary>
 public class RideScreenTests
 {
-    /// <summary>No trainer's power (so the demo watts ride), and every resistance the ride asks for.</summary>
-    sealed class TrainerLog : IBikeHub
-    {
-        public List<double> Grades { get; } = [];
-        public List<int> Ergs { get; } = [];
-        public string TrainerStatus => "";
-        public string ControllerStatus => "";
-        public bool TrainerConnected => false;
-        public bool ControllerConnected => false;
-        public int? ControllerBatteryPercent => null;
-        public string? ControllerFirmware => null;
-        public int? PowerW => null;
-        public double? CadenceRpm => null;
-        public int? HeartRateBpm => null;
-        public string? HeartRateMonitor => null;
-        public bool ControllerSteersWithPaddles => false;
-        public IReadOnlyList<string> Events => [];
-        public int EventsNoted => 0;
-        public string? TrainerProtocol => null;
-        public bool TrainerControllable => true;
-        public float PaddleLeft => 0;
-        public float PaddleRight => 0;
-        public void SearchAgain() { }
-        public bool TryReadPadEvent(out PadEvent e) { e = default; return false; }
-        public void SetSimulation(double gradePercent, double crr = 0.004, double windCoefficient = 0.51) => Grades.Add(gradePercent);
-        public void SetErg(int watts) => Ergs.Add(watts);
-    }
-
-    static ArcadeContext Arcade(IBikeHub hub)
-    {
-        var settings = new SettingsStore(null);
-        var ctx = new ArcadeContext
-        {
-            Graphics = null!, Hub = hub, Input = new InputState(), Sfx = new Sfx(), Settings = settings,
-            Online = new OnlineService(settings), Badges = new BadgeBook(settings, []), Profiles = null!,
-            Games = [], Exit = () => { },
-        };
-        var screens = new ScreenStack(ctx);
-        // As the game sets it, once, for every screen to reach the others by.
-        typeof(ArcadeContext).GetProperty(nameof(ArcadeContext.Screens))!.SetValue(ctx, screens);
-        return ctx;
-    }
-
     /// <summary>Steps the arcade until the ride has handed on.</summary>
     static void RideOut(ScreenStack screens, RideScreen ride, float dt = 0.1f)
     {
@@ -66,8 +22,8 @@ public class RideScreenTests
     [Fact]
     public void ShortRideOnDemoWattsReachesItsFinishAndShowsTheResults()
     {
-        var hub = new TrainerLog();
-        var screens = Arcade(hub).Screens!;
+        var hub = new TestHub();
+        var screens = ArcadeTests.Context(hub).Screens!;
         var settings = new RideSettings { Distance = 2, Terrain = TerrainKind.Hilly, Robots = 2, DemoWatts = 300, WorldSpeed = 2 };
         var ride = new RideScreen(settings, 5);
         screens.Push(ride);
@@ -84,8 +40,8 @@ public class RideScreenTests
     [Fact]
     public void WorkoutRideSendsItsTargetsInErgAndTheDemoRiderRidesThem()
     {
-        var hub = new TrainerLog();
-        var screens = Arcade(hub).Screens!;
+        var hub = new TestHub();
+        var screens = ArcadeTests.Context(hub).Screens!;
         var workout = new Workout("TEST", WorkoutKind.Mixed, "", [new WorkoutStep(60, 0.5f, 0.5f, "REST"), new WorkoutStep(60, 1.2f, 1.2f, "WORK")]);
         var ride = new RideScreen(WorkoutsScreen.SettingsFor(new RideSettings { Ftp = 250 }, workout), 3);
         screens.Push(ride);
@@ -101,7 +57,7 @@ public class RideScreenTests
     [Fact]
     public void LiveHeatMovesTheOtherRiderAndSendsOurs()
     {
-        var ctx = Arcade(new TrainerLog());
+        var ctx = ArcadeTests.Context(new TestHub());
         var me = ctx.Online.Profile.PlayerId;
         var bo = Guid.NewGuid();
         var race = new LiveRaceState(7, DateTimeOffset.UtcNow.AddSeconds(-1), 0, "LIVE RACE", 9, 10, 1, 0, DateTimeOffset.UtcNow,

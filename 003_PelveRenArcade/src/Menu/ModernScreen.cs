@@ -233,7 +233,7 @@ public abstract class PartyScreen : ModernScreen
 
         // What the upload said, along the bottom - only when it said something: where the rider
         // placed, or why not. Right-aligned so it shares the foot with the menu's column.
-        Online.OnlineLine.DrawUi(ui, Ctx.Online, online, Ui.W - 14, Ui.H - 14);
+        if (online != null) Online.OnlineLine.DrawUi(ui, Ctx.Online, online, Ui.W - 14, Ui.H - 14);
     }
 }
 
@@ -448,7 +448,7 @@ public sealed class PictureScreen : ModernScreen
         }
 
         // What it looks like: drawn the same way the leaderboards draw it.
-        const float cx = (Ui.W / 2f) + 20;
+        const float cx = (Ui.W / 2f) + 100;
         const float cy = 130f;
         const float size = 110f;
         ui.Panel(cx - 80, cy - 76, 160, 168, 10, UiColors.GlassLight);

@@ -169,6 +169,7 @@ public sealed class InputState
         _previousTouch = _touch;
         _padPressed.Clear();
         _repeatFired.Clear();
+        Typed = "";
     }
 
     /// <summary>True while anything bound to the action is down; callers that mean

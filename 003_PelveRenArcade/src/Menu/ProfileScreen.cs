@@ -128,8 +128,8 @@ public sealed class ProfileScreen : ModernScreen
             new MenuItem("DONE") { Activate = () => Ctx.Screens.Pop() }
         ])
         { RowHeight = 16 };
-        // 176 / 16 = 11 visible rows for the 13 items, so the list scrolls.
-        _menu.VisibleRows = 176 / _menu.RowHeight;
+        // 160 / 16 = 10 visible rows for the 13 items, so the list scrolls and a two-line hint fits under it.
+        _menu.VisibleRows = 160 / _menu.RowHeight;
 
         // First run: straight into typing the name.
         if (!Profile.HasName && Ctx.AskText is null) Edit(0);
@@ -236,8 +236,8 @@ public sealed class ProfileScreen : ModernScreen
         var scrolling = _menu.Items.Count > _menu.VisibleRows;
 
         var rows = Math.Min(_menu.Items.Count, _menu.VisibleRows);
-        // The extra 8 pixels when scrolling leave room under the rows. With 11 rows that is 176 +
-        // 28 = 204.
+        // The extra 8 pixels when scrolling leave room under the rows. With 10 rows that is 160 +
+        // 28 = 188.
         ui.Panel(left - 14, Top - 14, list + 28, rows * _menu.RowHeight + (scrolling ? 28 : 20),
             8, null);
         _menu.DrawUi(ui, left, Top, list, Ctx.Time, 8.5f);

@@ -1,4 +1,5 @@
 using PelveRen.Arcade.Engine;
+using PelveRen.Arcade.Games.Velodrome;
 using PelveRen.Core;
 
 namespace PelveRen.Tests;
@@ -17,5 +18,17 @@ public class OnlineJobsTests
         Assert.Equal("v", input.Typed);
         input.EndFirstStep();
         Assert.Equal("", input.Typed);
+    }
+
+    [Fact]
+    public void ALiveTrackRaceAgainstAPersonEndsOnItsResults()
+    {
+        var ctx = ArcadeTests.Context();
+        var settings = new TrackSettings { Event = TrackEvent.Pursuit, Metres = 2000, Ftp = 200 };
+        var race = new TrackRace(settings, null, 7, "BENT");
+        while (!race.Over && race.Time < 600) race.Step(0.05, 300);
+
+        ctx.Screens!.Push(new TrackResultsScreen(settings, race, 7, live: true));
+        Assert.IsType<TrackResultsScreen>(ctx.Screens.Top);
     }
 }

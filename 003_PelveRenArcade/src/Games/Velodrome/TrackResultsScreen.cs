@@ -236,7 +236,7 @@ public sealed class TrackResultsScreen : ModernScreen
             var prefix = _settings.Title;
             var suffix = _race switch
             {
-                TrackRace { Opponent: { IsGhost: false } rival } => $"  ·  VS ROBOT {rival.Robot.TargetWatts:0} W",
+                TrackRace { Opponent: { IsGhost: false, Robot: { } robot } } => $"  ·  VS ROBOT {robot.TargetWatts:0} W",
                 TeamPursuitRace team => $"  ·  YOU LED {team.TurnsLed} TURN{(team.TurnsLed == 1 ? "" : "S")}" + (team.Dropped ? "  ·  DROPPED" : ""),
                 _ => "",
             };

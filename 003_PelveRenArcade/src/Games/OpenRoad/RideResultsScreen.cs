@@ -208,7 +208,7 @@ public sealed class RideResultsScreen : ModernScreen
 
 
         // Live races offer no ride-again or new-route items. A new route draws a seed from 1 to
-        // 999999.
+        // 999999; the daily challenge is the day's own route, so it has none.
         var items = live ? new List<MenuItem>() : new List<MenuItem>
 
         {
@@ -217,11 +217,13 @@ public sealed class RideResultsScreen : ModernScreen
 
                 Ctx.Screens.Replace(new RideScreen(settings, seed)) },
 
-            new("NEW ROUTE") { Activate = () =>
-
-                Ctx.Screens.Replace(new RideScreen(settings, Ctx.Random.Next(1, 1_000_000))) },
-
         };
+
+        if (!live && settings.Daily == null)
+
+            items.Add(new("NEW ROUTE") { Activate = () =>
+
+                Ctx.Screens.Replace(new RideScreen(settings, Ctx.Random.Next(1, 1_000_000))) });
 
         if (live)
 

@@ -6,17 +6,17 @@ namespace PelveRen.Core;
 /// </summary>
 public static class CyclingPhysics
 {
-    public const double Gravity = 9.81;
+    private const double Gravity = 9.81;
     /// <summary>Air density at sea level, kg/m³.</summary>
-    public const double AirDensity = 1.225;
+    private const double AirDensity = 1.225;
     /// <summary>What the bike adds to the rider's weight.</summary>
-    public const double BikeKg = 8;
+    private const double BikeKg = 8;
 
     public static double MassFor(double weightKg) => weightKg + BikeKg;
 
     /// <summary>The force against the rider at this speed, in newtons: the slope and the tyres
     /// whatever the speed, the air growing with its square.</summary>
-    public static double Resistance(double speed, double gradePercent, double crr, double cda, double mass)
+    private static double Resistance(double speed, double gradePercent, double crr, double cda, double mass)
     {
         var angle = Math.Atan(gradePercent / 100);
         return mass * Gravity * (Math.Sin(angle) + crr * Math.Cos(angle)) + 0.5 * AirDensity * cda * speed * speed;

@@ -35,7 +35,7 @@ public sealed class RideScreen : Screen
     /// <summary>The quick start's look from above: the camera starts pulled right back.</summary>
     public bool FromHelicopter { get; init; }
     /// <summary>The race being ridden, from OnEnter on.</summary>
-    public RideRace Race => _race;
+    internal RideRace Race => _race;
 
     private Phase _phase = Phase.Countdown;
     /// <summary>

@@ -53,6 +53,20 @@ public class ArcadeTests
     }
 
     [Fact]
+    public void BroughtRiderTakesTheFreshProfileButNeverOneInUse()
+    {
+        // The first start writes the player's id and secret and whether the last start drew.
+        var ctx = Context();
+        ctx.Settings.Set("app.drawn", "1");
+        Dictionary<string, string> Rider(string name) => new() { ["online.name"] = name, ["online.playerId"] = Guid.NewGuid().ToString() };
+
+        Assert.Equal(Profiles.First, ctx.Profiles.Bring(Rider("CARL")));
+        Assert.Equal([Profiles.First], ctx.Profiles.Ids);
+        Assert.Equal("p2", ctx.Profiles.Bring(Rider("DEE")));
+        Assert.Equal("CARL", ctx.Profiles.Open(Profiles.First).GetString("online.name", ""));
+    }
+
+    [Fact]
     public void FinishedRoundsLearnTheFtpAndMeetTheWeeklyGoal()
     {
         var ctx = Context();

@@ -85,6 +85,14 @@ public class OnlineServerTests(StandInServer server) : IClassFixture<StandInServ
         var race = await anna.LiveHeartbeat(started.RaceId!.Value);
         Assert.Equal((10, 1, 2), (race!.DistanceKm, race.Terrain, race.Players.Count));
         Assert.Equal("live-race-" + race.RaceId + "-h0", LiveRide.ChannelName(race));
+
+        // A track party race has a match and no road race: it is a race too.
+        await anna.PartyPing("PARTY2", 200);
+        await bo.PartyPing("PARTY2", 260);
+        var pursuit = await anna.PartyStart("PARTY2", 200, true, 2, 0, 0);
+        Assert.True(pursuit!.HasRace);
+        var match = await bo.PartyTrackState(pursuit.MatchId!.Value);
+        Assert.Equal((2, 2), (match!.Km, match.Players.Count));
     }
 
     [Fact]

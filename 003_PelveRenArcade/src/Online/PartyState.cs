@@ -16,8 +16,7 @@ public sealed record PartyState(
     DateTimeOffset? StartAt)
 {
     /// <summary>
-    /// Depends only on RaceId, so a snapshot with MatchId or StartAt set but no RaceId reports
-    /// false.
+    /// True once the party has a race to join: a road race (RaceId) or a track match (MatchId).
     /// </summary>
-    public bool HasRace => RaceId is not null;
+    public bool HasRace => RaceId is not null || MatchId is not null;
 }

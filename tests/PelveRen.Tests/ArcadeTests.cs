@@ -55,9 +55,11 @@ public class ArcadeTests
     [Fact]
     public void BroughtRiderTakesTheFreshProfileButNeverOneInUse()
     {
-        // The first start writes the player's id and secret and whether the last start drew.
+        // The first start writes the player's id and secret and whether the last start drew; the
+        // rider may have chosen a graphics level before bringing a rider.
         var ctx = Context();
         ctx.Settings.Set("app.drawn", "1");
+        ctx.Settings.Set(GraphicsDetail.Key, 3);
         Dictionary<string, string> Rider(string name) => new() { ["online.name"] = name, ["online.playerId"] = Guid.NewGuid().ToString() };
 
         Assert.Equal(Profiles.First, ctx.Profiles.Bring(Rider("CARL")));

@@ -105,9 +105,9 @@ public sealed class Profiles
     {
         var s = Open(id);
         if (s.GetString("online.name", "").Length > 0) return false;
-        // Only setup keys, and what the program writes at every start, may be present; any other
-        // key means the profile is in use.
-        string[] setup = ["ride.", "profile.", "goal.", "online.playerId", "online.secret", "online.name", "online.group", "app.drawn"];
+        // Only setup keys, the graphics level among them, and what the program writes at every start
+        // may be present; any other key means the profile is in use.
+        string[] setup = ["ride.", "profile.", "goal.", "online.playerId", "online.secret", "online.name", "online.group", "app.drawn", GraphicsDetail.Key];
         return s.All().Keys.All(key => setup.Any(key.StartsWith));
     }
     public void SetActive(string id) { _index.Set("active", id); _index.Save(); }

@@ -285,8 +285,8 @@ public static partial class Circuits
             float nw = w / 5, nd = d / 5;
             for (float a = z0; a <= z1; a += nd * 2)
             {
-                if (0 < a + nd && a < 34) m.Box(new Vector3(x - w / 2 - 0.4f, fy + h, a), new Vector3(x - w / 2, fy + h + 1.3f, a + nd), stone);
-                if (0 < a + nd && a < 34) m.Box(new Vector3(x + w / 2, fy + h, a), new Vector3(x + w / 2 + 0.4f, fy + h + 1.3f, a + nd), stone);
+                if (!(0 < a + nd && a < 34)) m.Box(new Vector3(x - w / 2 - 0.4f, fy + h, a), new Vector3(x - w / 2, fy + h + 1.3f, a + nd), stone);
+                if (!(0 < a + nd && a < 34)) m.Box(new Vector3(x + w / 2, fy + h, a), new Vector3(x + w / 2 + 0.4f, fy + h + 1.3f, a + nd), stone);
             }
             // The a + nw bound keeps the last merlon inside the tower's width. Merlons are a fifth
             // of the width, with a gap of the same size between them.

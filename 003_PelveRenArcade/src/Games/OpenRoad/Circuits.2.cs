@@ -205,13 +205,13 @@ public static partial class Circuits
         GlassBlock(at + new Vector3(-36f, 160f, 0f), at + new Vector3(36f, 160f, 0f), at + new Vector3(-36f, 192f, 0f), at + new Vector3(36f, 192f, 0f), 34f, ref c);
         // The x values are -45, -27, -9, 9 and 27, so five crossed bays span -45 to 45. The z of
         // 35.2 is just past half the slab depth of 70.
-        for (float x = -45f; x < 46f; x += 18f)
+        for (float x = -45f; x < 44f; x += 18f)
         {
             Props.Beam(m, at + new Vector3(x, 0f, 35.2f), at + new Vector3(x + 18f, 48f, 35.2f), 0.6f, steel);
             Props.Beam(m, at + new Vector3(x + 18f, 0f, 35.2f), at + new Vector3(x, 48f, 35.2f), 0.6f, steel);
         }
         // Bays start at 48, 70, 92, 114 and 136. The last one ends at 158, just under the bridge.
-        for (float y = 48f; y < 160f; y += 22f)
+        for (float y = 48f; y < 158f; y += 22f)
         {
             foreach (float side in new[] { -1f, 1f })
             {

@@ -213,7 +213,7 @@ namespace PelveRen.Arcade.Games.OpenRoad
             m.Block(new[] { new Vector3(-30, 45, zc - 30), new Vector3(30, 45, zc - 30), new Vector3(30, 45, zc + 30), new Vector3(-30, 45, zc + 30),
                 new Vector3(0, 380, zc - 22), new Vector3(22, 380, zc), new Vector3(0, 380, zc + 22), new Vector3(-22, 380, zc) }, glass);
             // Scaling by 1.005 and 1.01 places each beam just outside the glass faces.
-            foreach (var (cx, cz, tex, tz) in new[] { (-30f, -30f, -22f, 0f), (30f, -30f, 0f, -22f), (30f, 30f, 22f, 0f), (-30f, 30f, 0f, 22f) })
+            foreach (var (cx, cz, tex, tz) in new[] { (-30f, -30f, 0f, -22f), (30f, -30f, 22f, 0f), (30f, 30f, 0f, 22f), (-30f, 30f, -22f, 0f) })
                 Props.Beam(m, new Vector3(cx * 1.005f, 45, zc + cz * 1.005f), new Vector3(tex * 1.01f, 380, zc + tz * 1.01f), 0.6f, window);
             // roof parapet, a drum and the spire
             m.Block(new[] { new Vector3(0, 380, zc - 22), new Vector3(22, 380, zc), new Vector3(0, 380, zc + 22), new Vector3(-22, 380, zc),

@@ -220,9 +220,9 @@ public static partial class Circuits
         // apex toward the middle of the quad.
         for (int s = 0; s < 6; s++) for (int i = 0; i < 20; i++) // gilt scales
             m.Quad(ata(s, i), ata(s, i + 1), ata(s + 1, i + 1), ata(s + 1, i), i % 2 == 0 ? gold : new Color(196, 152, 52), (ata(s, i) + ata(s + 1, i + 1)) / 2 - apex);
-        // Ring si has radius 16 - 2.4·si and height 24 - 0.7·si above c, so ring 0 is 16 and ring
+        // Ring si has radius 16 - 2.4·si and height 24 + 3.25·si above c, so ring 0 is 16 and ring
         // 6 is 1.6. An index of 20 gives angle 2π, the same point as index 0.
-        Vector3 ata(int si, int ji) => c + new Vector3(MathF.Cos(ji * MathF.PI * 2 / 20) * (16 - 2.4f * si), 24 - 0.7f * si, MathF.Sin(ji * MathF.PI * 2 / 20) * (16 - 2.4f * si));
+        Vector3 ata(int si, int ji) => c + new Vector3(MathF.Cos(ji * MathF.PI * 2 / 20) * (16 - 2.4f * si), 24 + 3.25f * si, MathF.Sin(ji * MathF.PI * 2 / 20) * (16 - 2.4f * si));
         // Ribs on every second column, 10 in all; s stops at 4 so they reach ring 5.
         for (int i = 0; i < 20; i += 2) // gilt ribs
             for (int s = 0; s < 5; s++)

@@ -242,7 +242,7 @@ public static partial class Circuits
             // Piers sit 8.8 apart from -52.8 to 52.8 and are each 3.4 wide, leaving 5.4 gaps for
             // the arches.
             float x = -52.8f + i * 8.8f;
-            float h = i < 10 ? 15 : i == 11 ? 11 : 6.5f;
+            float h = i <= 10 ? 15 : i == 11 ? 11 : 6.5f;
             // Each pier shifts up to 35% toward brickDeep, and its footing is the same colour
             // darkened by 15%.
             var brk = Color.Lerp(brick, brickDeep, (float)rng.NextDouble() * 0.35f);

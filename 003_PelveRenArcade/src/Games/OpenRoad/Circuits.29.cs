@@ -145,7 +145,7 @@ public static partial class Circuits
     var rng3 = new Random(15);
     void Flight(float x0, float x1, float z0, float z1, float y0, float y1, int n)
     {
-      float rise = 0.2f;
+      float rise = y1 - y0;
       for (int i = 0; i < n; i++)
       {
         float t = i / (float)n;

@@ -122,13 +122,13 @@ public static partial class Circuits
         {
             float h = 0f;
             foreach (var (hx, hw, hz) in hills)
-                if (hz > 0 && MathF.Abs(z - zc - hz) < 10)
+                if (hz > 0 && MathF.Abs(z - zc) < hz)
                 {
                     float w = (x - hx) / hw;
                     // Overlapping hills keep the higher value rather than adding. At w = 0 the
                     // height is Depth, and from |w| = 1 outward a hill adds nothing.
                     if (MathF.Abs(w) < 0.8f) h = MathF.Max(h, hz * (float)Math.Exp(-w * w * 2.6f));
-                    else if (MathF.Abs(w) < 1f) h = MathF.Max(h, hz * (1f - MathF.Abs(w)) * 5f);
+                    else if (MathF.Abs(w) < 1f) h = MathF.Max(h, hz * (float)Math.Exp(-0.8f * 0.8f * 2.6f) * (1f - MathF.Abs(w)) * 5f);
                 }
             return h;
         }

@@ -140,7 +140,7 @@ public static partial class Circuits
                 // where a = 15/16.
                 Props.Beam(m, Twist(a, strand), Twist(c, strand), .7f * (1f - a) + .15f, Copper);
             }
-        Props.Beam(m, at + new Vector3(0f, 36f, 0f), at + new Vector3(0f, 40f, 0f), .2f, Gilt);
+        Props.Beam(m, at + new Vector3(0f, 18f, 0f), at + new Vector3(0f, 22f, 0f), .2f, Gilt);
 
         Vector3 Twist(float t, int strand)
         {

@@ -143,7 +143,9 @@ public static partial class Circuits
         Vector3 V(int i, int j, Vector3 cc)
         {
             float a = (i + 0.5f) * MathF.PI * 2 / 24f;
-            return cc + new Vector3(MathF.Cos(a) * 30f * 1.15f, MathF.Sin(a) * 30f, 0f);
+            float t = j * MathF.PI * 2 / 8f;
+            return cc + new Vector3(MathF.Cos(a) * (30f * 1.15f + MathF.Cos(t) * 8f),
+                MathF.Sin(a) * (30f + MathF.Cos(t) * 8f), MathF.Sin(t) * 8f);
         }
         var ring = new Vector3(0f, 40f, -15f);
         for (int i = 0; i < 24; i++)

@@ -86,4 +86,22 @@ public class OpenRoadTests
         Assert.True(rows[0].IsPlayer && !rows[0].Estimated);
         Assert.True(rows[1].Estimated && rows[1].Time > rows[0].Time);
     }
+
+    [Fact]
+    public void ARobotKeepsThePacersWheel()
+    {
+        var race = new RideRace(Route.Flat(2500), new RideSettings { Distance = 2, WorldSpeed = 0 }, [200], 5);
+        var robot = race.Riders.First(r => r.Robot != null);
+        var pacer = new Rider("DERNY", Microsoft.Xna.Framework.Color.Black, false) { Lane = robot.Lane };
+        race.Pacer = pacer;
+        // The robot looks for a wheel at once.
+        robot.LaneTimer = 0;
+        for (int i = 0; i < 40; i++)
+        {
+            // The pacer holds 5 m ahead of the robot, at its speed.
+            (pacer.S, pacer.Speed) = (robot.S + 5, robot.Speed);
+            race.Step(0.05, 0, 0, true);
+        }
+        Assert.Same(pacer, robot.Wheel);
+    }
 }

@@ -403,10 +403,10 @@ public sealed class RideRace
                 : r.Blocked || (r.Robot?.TargetWatts ?? r.Watts) > (held.Robot?.TargetWatts ?? held.Watts) * 1.04);
         r.Passing = passing;
         // The wheel is dropped once nearly level with it (within 0.5 m), once it is more than 16 m
-        // ahead, or once it has left the field. The ghost is the one rider kept even though it is
+        // ahead, or once it has left the field. The pacer is the one rider kept even though it is
         // outside the field.
         if (r.Wheel is { } w && (w.S <= r.S + 0.5 || w.S - r.S > 16
-                                 || (!ReferenceEquals(w, Ghost) && !_riders.Contains(w))))
+                                 || (!ReferenceEquals(w, Pacer) && !_riders.Contains(w))))
             r.Wheel = null;
 
         if (held is not null && passing && MathF.Abs(r.LaneTarget - held.Lane) < 0.45f)

@@ -274,6 +274,10 @@ public sealed class RideRenderer : IDisposable
         _backdrop = route.Real ? null : BuildBackdrop(theme, route).Build(_device);
         // NaN, so the first Draw on a mapped stage always starts a backdrop build.
         _backdropAt = new Vector3(float.NaN);
+        // A build still running for the previous stage writes into the shared builder, so it is
+        // waited out before the next one can start.
+        try { _nextBackdrop?.Wait(); }
+        catch (AggregateException) { }
         _nextBackdrop = null;
     }
 

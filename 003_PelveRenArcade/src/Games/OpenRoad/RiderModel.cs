@@ -414,7 +414,7 @@ public sealed class RiderModel : IDisposable
                 Tube(m, hip + new Vector3(side * 0.10f, 0.01f, 0.03f), shoulders + new Vector3(side * 0.115f, -0.03f, 0), 0.040f, 0.035f, k.Dark, 8);
         Ball(m, hip + new Vector3(0, -0.01f, 0.03f), new(0.14f, 0.1f, 0.12f), k.Shorts, 5);
         // Collar
-        var forward = Vector3.Normalize(Vector3.Cross(Vector3.UnitX, shoulders - hip));
+        var forward = Vector3.Normalize(Vector3.Cross(shoulders - hip, Vector3.UnitX));
         Tube(m, shoulders + new Vector3(0, 0.005f, -0.015f), shoulders + pose.Neck * 0.45f + new Vector3(0, 0.005f, -0.015f), 0.068f, 0.06f, k.Robot ? k.Metal : k.Trim, 10);
         if (!k.Robot && k.Design == 2)      // a stripe down the front
             Tube(m, Vector3.Lerp(hip, shoulders, 0.05f) + forward * 0.105f,

@@ -115,7 +115,7 @@ public sealed class SkyRenderer : IDisposable
         DrawPlane(flight, roll, time);
         // Shadows go last. They blend with depth read only, testing against everything opaque
         // without occluding it.
-        DrawShadows(flight, rings, states);
+        DrawShadows(flight, rings, states, time);
     }
 
     void DrawSky(Rectangle area, Matrix view, Matrix projection, float time)
@@ -321,7 +321,7 @@ public sealed class SkyRenderer : IDisposable
         _device.DepthStencilState = DepthStencilState.Default;
     }
 
-    void DrawShadows(Flight flight, IReadOnlyList<Ring> rings, IReadOnlyList<RingState> states)
+    void DrawShadows(Flight flight, IReadOnlyList<Ring> rings, IReadOnlyList<RingState> states, float time)
     {
         _device.BlendState = BlendState.AlphaBlend;
         _device.DepthStencilState = DepthStencilState.DepthRead;
@@ -341,7 +341,7 @@ public sealed class SkyRenderer : IDisposable
             float ahead = ring.Distance - flight.Distance;
             // Only pending rings up to 500 ahead cast shadows.
             if (ahead < 0 || ahead > 500f || states[i] == RingState.Hit || states[i] == RingState.Missed) continue;
-            float x = ring.X;
+            float x = ring.XAt(time);
             Draw(_disc, Matrix.CreateScale(ring.Radius, 1f, ring.Radius * 0.35f) *
                         Matrix.CreateTranslation(x, Landscape.Height(x, ring.Distance, _seed) + 0.4f, -ring.Distance));
         }

@@ -107,7 +107,7 @@ public static class SkyRules
 
     /// <summary>How close to a ring's power fraction the rider has to be: the assist's reach with a fifth more, as a fraction.</summary>
     public static double FractionTolerance(Ring ring) =>
-        ring.Radius * AssistReach * 1.2 / 100;
+        ring.Radius * AssistReach * 1.2 * 1.20 / AltitudeRange;
 
     /// <summary>Score multiplier for a streak of rings, from one to five.</summary>
     public static int Multiplier(int streak) => Math.Clamp(streak, 1, 5);

@@ -126,5 +126,5 @@ public sealed class TeamLine
 	/// <summary>3e place (l'ordre fait foi : en TTT tous les fronts sont égaux, le tri ne veut rien dire) : 3e coureur de la marche.</summary>
 	public double Third => Order.Count < 3
 		? Order.Select(DistanceOf).DefaultIfEmpty(Front).Min()
-		: Order.Select(DistanceOf).OrderByDescending(d => d).ElementAt(2);
+		: DistanceOf(Order[2]);
 }

@@ -22,7 +22,7 @@ public sealed class SponsorStrip(string place = "app", bool count = true)
         Microsoft.Xna.Framework.Graphics.Texture2D image;
         if (sponsor is null || (image = AdBoards.Picture(ui.Device, sponsor)!) is null) return false;
         // HashSet.Add is true only the first time, which is what limits the report to once.
-        if (_count && _seen.Add(sponsor.Id)) ctx.Ads.Seen("app", [sponsor.Id]);
+        if (_count && _seen.Add(sponsor.Id)) ctx.Ads.Seen(_place, [sponsor.Id]);
 
         var pad = 10f;
         // 32 px are reserved for the "SPONSOR" tile. The plate shrinks to the logo's width and is

@@ -249,7 +249,7 @@ public sealed class DevicesScreen : ModernScreen
         DrawCard(ui, x, 118, rx, 46, "HEART RATE", Ctx.Hub.HeartRateBpm is not null || Ctx.Hub.HeartRateMonitor is not null,
             hrRight,
             more: Ctx.Hub.HeartRateBpm is null ? "PUT THE STRAP ON (WET ITS PADS): IT'S LOOKED FOR NOW AND THEN" : "",
-            big: Ctx.Hub.HeartRateBpm is { } hr ? $"{hr} BPM" : null);
+            big: Ctx.Hub.HeartRateBpm is { } hr ? $"{hr} BPM" : null, small: null);
 
         string pad = Ctx.Input.GamePadConnected ? "  ·  XBOX PAD CONNECTED" : "";
         // The controller's firmware and battery are shown on its card.
@@ -281,7 +281,7 @@ public sealed class DevicesScreen : ModernScreen
     /// right-aligned big and small values; the name narrows to w - 110 when a big value needs the
     /// right side.
     /// </summary>
-    private static void DrawCard(UiCanvas ui, float x, float y, float w, float h, string kind, bool on, string name, string more, string? big, string? small = null)
+    private static void DrawCard(UiCanvas ui, float x, float y, float w, float h, string kind, bool on, string name, string more, string? big, string? small)
     {
         ui.Panel(x, y, w, h, radius: 8);
         ui.Circle(x + 14f, y + 12f, 3, on ? UiColors.Good : UiColors.TextFaint);

@@ -333,6 +333,7 @@ public sealed class FriendsScreen : ModernScreen
             if (state.StartAt is { } startAt && (startAt - ServerNow).TotalSeconds < 5)
             {
                 _error = "YOU CAME IN TOO LATE FOR THAT ONE";
+                if (wasRacing != Racing) BuildMenu();
                 return;
             }
             // A road race is identified by RaceId, a track match by MatchId. RaceId wins if both

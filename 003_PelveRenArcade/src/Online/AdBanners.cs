@@ -134,7 +134,6 @@ var received = Parse(await response.Content.ReadAsStringAsync());
 // Records compare by value, so an unchanged index is not written again. Ready is still replaced,
 // so Version rises after every successful fetch.
 var changed = !Same(Ready, received);
-Ready = received;
 if (changed)
 {
 try
@@ -152,6 +151,7 @@ var path = PathOf(banner);
 // is.
 if (!File.Exists(path)) await DownloadAsync(banner, path);
 }
+Ready = [.. received.Where(b => File.Exists(PathOf(b)))];
 }
 catch (Exception)
 {

@@ -89,6 +89,12 @@ public class ArcadeTests
         var demo = Ride(20 * 60, 400, demo: true);
         ctx.FinishRound(new RoundReport { Game = "tower", Riders = [demo], Ride = demo });
         Assert.Equal(247, ctx.Ftp.Ftp);
+
+        // A test result stands against the rides before it: a weaker ride after it changes nothing.
+        ctx.Ftp.TestResult(220);
+        var after = Ride(20 * 60, 200);
+        ctx.FinishRound(new RoundReport { Game = "tower", Riders = [after], Ride = after });
+        Assert.Equal(220, ctx.Ftp.Ftp);
     }
 
     [Fact]

@@ -167,6 +167,7 @@ public sealed class FtpBook(SettingsStore settings)
         // Same order as in Record: Auto and source first, since Set reads Source.
         settings.Set(AutoKey, true);
         settings.Set(SourceKey, "TEST");
+        settings.Set(EffortsKey, "[]");
         Set(ftp, $"FTP TEST: {old} → {Clamp(ftp)} W");
         settings.Save();
     }

@@ -36,14 +36,14 @@ public static class FitFile
         foreach (FitLap l in laps) climbed += Climbed(l.Samples);
 
         // file_id — type = activity (4); serial 1; created = ride begin
-        w.Define(0, 0, (0, 1, Enum), (1, 2, UInt16), (2, 2, UInt16), (3, 4, UInt32Z), (4, 4, UInt32));
+        w.Define(0, FileId, (0, 1, Enum), (1, 2, UInt16), (2, 2, UInt16), (3, 4, UInt32Z), (4, 4, UInt32));
         w.Data(0, b => { b.U8(4); b.U16(255); b.U16(1); b.U32(1); b.U32(first); });
 
         // event, record and lap layouts; one lap per split
-        w.Define(1, 21, (253, 4, UInt32), (0, 1, Enum), (1, 1, Enum));
-        w.Define(2, 20, (253, 4, UInt32), (2, 2, UInt16), (3, 1, UInt8), (4, 1, UInt8), (5, 4, UInt32),
+        w.Define(1, Event, (253, 4, UInt32), (0, 1, Enum), (1, 1, Enum));
+        w.Define(2, Record, (253, 4, UInt32), (2, 2, UInt16), (3, 1, UInt8), (4, 1, UInt8), (5, 4, UInt32),
                  (6, 2, UInt16), (7, 2, UInt16));
-        w.Define(3, 19, (253, 4, UInt32), (254, 2, UInt16), (0, 1, Enum), (1, 1, Enum), (2, 4, UInt32),
+        w.Define(3, Lap, (253, 4, UInt32), (254, 2, UInt16), (0, 1, Enum), (1, 1, Enum), (2, 4, UInt32),
                  (7, 4, UInt32), (8, 4, UInt32), (9, 4, UInt32), (15, 1, UInt8), (16, 1, UInt8), (19, 2, UInt16),
                  (20, 2, UInt16), (25, 1, Enum));
 
@@ -86,7 +86,7 @@ public static class FitFile
         // Only samples with a cadence count toward the average. With none, it writes 0xFF.
         byte cadAvg = cads.Count > 0 ? (byte)Math.Clamp(Math.Round(cads.Average()), 0, 254) : (byte)0xFF;
         // session
-        w.Define(4, 18, (253, 4, UInt32), (254, 2, UInt16), (0, 1, Enum), (1, 1, Enum), (2, 4, UInt32),
+        w.Define(4, Session, (253, 4, UInt32), (254, 2, UInt16), (0, 1, Enum), (1, 1, Enum), (2, 4, UInt32),
                  (5, 1, Enum), (6, 1, Enum), (7, 4, UInt32), (8, 4, UInt32), (9, 4, UInt32), (16, 1, UInt8), (17, 1, UInt8),
                  (18, 1, UInt8), (20, 2, UInt16), (21, 2, UInt16), (22, 2, UInt16), (25, 2, UInt16), (26, 2, UInt16));
         // Elapsed time (last − first) includes gaps between laps, but timer time counts samples
@@ -98,7 +98,7 @@ public static class FitFile
             b.U16((ushort)Math.Clamp(Math.Round(climbed), 0, 65534));
             b.U16(0); b.U16((ushort)laps.Count); }); // first lap index, lap count
         // activity — type manual (0), 1 session
-        w.Define(5, 34, (253, 4, UInt32), (0, 4, UInt32), (1, 2, UInt16), (2, 1, Enum), (3, 1, Enum), (4, 1, Enum)); // timer time, num sessions, type, event, event type
+        w.Define(5, Activity, (253, 4, UInt32), (0, 4, UInt32), (1, 2, UInt16), (2, 1, Enum), (3, 1, Enum), (4, 1, Enum)); // timer time, num sessions, type, event, event type
         w.Data(5, b => { b.U32(last); b.U32((uint)seconds * 1000); b.U16(1); b.U8(0); b.U8(26); b.U8(1); });
 
         // header

@@ -178,18 +178,18 @@ namespace PelveRen.Devices
         public float PaddleRight => Math.Clamp((float)Math.Max(Math.Abs(_ride?.AnalogRight ?? 0), Math.Abs(_half?.AnalogRight ?? 0)) / 100f, 0, 1);
 
         /// <summary>Typen på den anden side af en Play.</summary>
-        private static byte OtherHalf(byte? type) => type == 3 ? (byte)2 : (byte)3;
+        private static byte OtherHalf(byte? type) => type == ZwiftUuids.PlayLeft ? ZwiftUuids.PlayRight : ZwiftUuids.PlayLeft;
 
         private bool MissingHalf => _ride is { } r && ZwiftUuids.IsHalf(r.Type) && _half == null;
 
         private string ControllerName(RideController ride) => ride.Type switch
         {
             _ when _half != null => "Zwift Play",
-            2 or 3 => "Zwift Play (one side)",   // Only one side answers
-            14 => "Zwift Play",
+            ZwiftUuids.PlayRight or ZwiftUuids.PlayLeft => "Zwift Play (one side)",   // Only one side answers
+            ZwiftUuids.PlayFw2 => "Zwift Play",
             _ when ride.IsPlay => "Zwift Play",                      // fundet som et Play
-            7 or 8 => "Zwift Ride",
-            9 => "Zwift Click",
+            ZwiftUuids.RideRight or ZwiftUuids.RideLeft => "Zwift Ride",
+            ZwiftUuids.Click => "Zwift Click",
             _ => "Zwift controller",
         };
 
@@ -413,7 +413,7 @@ namespace PelveRen.Devices
                 (_rideLostAt, _halfLostAt) = (_halfLostAt, null);
                 (_halfScanWait, _nextHalfScan) = (HalfScanEvery, DateTime.UtcNow);
                 (_rideScanWait, _nextRideScan) = (MainScanEvery, DateTime.UtcNow);
-                ControllerStatus = _ride is { } right ? ControllerName(right) : "Asleep - press a button";
+                ControllerStatus = _ride is { } remaining ? ControllerName(remaining) : "Asleep - press a button";
                 Note(_ride == null ? "CONTROLLER LOST (" + (ride.DropReason ?? "ASLEEP? PRESS A BUTTON") + ")" : "CONTROLLER: ONE SIDE LOST (" + (ride.DropReason ?? "ASLEEP? PRESS A BUTTON ON IT") + ")");
             }
         }
@@ -475,7 +475,7 @@ namespace PelveRen.Devices
             // Nok set: alt det vi mangler er dukket op - en Ride, eller begge sider af en Play.
             bool Enough(IReadOnlyCollection<SeenDevice> all) =>
                 (!needTrainer || all.Any(d => d.IsTrainer)) &&
-                (!needRide || all.Any(d => d.ZwiftType == 8) || all.Any(d => d.ZwiftType == 3) && all.Any(d => d.ZwiftType == 2)) &&
+                (!needRide || all.Any(d => d.ZwiftType == ZwiftUuids.RideLeft) || all.Any(d => d.ZwiftType == ZwiftUuids.PlayLeft) && all.Any(d => d.ZwiftType == ZwiftUuids.PlayRight)) &&
                 (!needHalf || all.Any(IsOtherHalf)) &&
                 (!needHeart || all.Any(d => d.IsHeartRateMonitor));
 
@@ -541,7 +541,7 @@ namespace PelveRen.Devices
             {
                 // En Ride før en enkelt Play-side.
                 var ride = seen.Values.Where(d => d.IsZwiftController)
-                    .OrderByDescending(d => d.ZwiftType == 8)
+                    .OrderByDescending(d => d.ZwiftType == ZwiftUuids.RideLeft)
                     .ThenByDescending(d => d.Rssi).FirstOrDefault();
 
                 if (ride is not null)

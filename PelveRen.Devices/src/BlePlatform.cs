@@ -107,7 +107,7 @@ public sealed class SeenDevice {
     /// <summary>
     /// First byte of Zwift's manufacturer data (company id 0x094A). null when no Zwift data.
     /// </summary>
-    public byte? ZwiftType => Manufacturer.TryGetValue(0x094A, out byte[]? m) && m.Length > 0 ? m[0] : null;
+    public byte? ZwiftType => Manufacturer.TryGetValue(ZwiftUuids.ManufacturerId, out byte[]? m) && m.Length > 0 ? m[0] : null;
     /// <summary>
     /// The name test catches trainers that advertise neither FTMS nor Cycling Power; it ignores
     /// case.

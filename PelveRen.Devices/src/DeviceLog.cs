@@ -34,7 +34,7 @@ public static class DeviceLog {
 /// <summary>
 /// A heart-rate monitor. Kept apart from the trainer on purpose: incoming
 /// messages add ZERO load here, otherwise the FTMS parser runs inside the BLE
-/// callback and halts the Task.Run laps (the v0.17.0->0.17.1 trap).
+/// callback and halts the Task.Run laps.
 /// </summary>
 public sealed class HeartRateMonitor : IDisposable {
     private readonly IGattLink _link;
@@ -71,7 +71,7 @@ public sealed class HeartRateMonitor : IDisposable {
     }
 
     private void OnValue(byte[] value) {
-        // no per-packet logging (freeze lesson #4) — just store, the log loop reads it
+        // no per-packet logging — just store, the log loop reads it
         if (HeartRateData.Parse(value) is not { } bpm) return;
         _bpm = bpm;
         LastDataUtc = DateTime.UtcNow;

@@ -149,7 +149,7 @@ public sealed class RideController : IDisposable {
         // Heartbeats are kept out of the raw log to limit its volume.
         if (msg.Kind != RideMessageKind.Idle) DeviceLog.Raw("ride " + source, data);
         switch (msg.Kind) {
-            // no logging on the hot notification path (1.5.0 input-stall lesson)
+            // no logging on the hot notification path
             case RideMessageKind.RideOnAck:
                 // TrySetResult, so a second ack (e.g. after NudgeAsync) does nothing instead of
                 // throwing.
@@ -177,16 +177,16 @@ public sealed class RideController : IDisposable {
     private void OnKeyPad(RideMessage msg) {
         // A 0x07 keypad message while the half is not known yet: the location of the
         // first paddle tells the side.
-        if (msg.OpCode == 7 && !ZwiftUuids.IsHalf(Type)) {
+        if (msg.OpCode == ZwiftRideProtocol.PlayKeyPadOp && !ZwiftUuids.IsHalf(Type)) {
             // location 1 is what the RIGHT one sends
             bool right = msg.Analog is [{ Location: 1 }, ..];
             // Set from the first paddle: 2 when it reports location 1, otherwise 3.
-            _type = right ? 2 : 3;
+            _type = right ? ZwiftUuids.PlayRight : ZwiftUuids.PlayLeft;
             DeviceLog.Info($"{Name}: en Zwift Play, {(right ? "højre" : "venstre")} side (af knapperne)");
         }
         // A Play's buttons come in negotiated: 0x23 carries the pressed bit NUMBERS. Only
         // the Play uses this code.
-        RideButtons pressed = IsPlay && msg.OpCode == 35
+        RideButtons pressed = IsPlay && msg.OpCode == ZwiftRideProtocol.KeyPadOp
             ? ZwiftRideProtocol.PlayShifting(msg.Pressed) : msg.Pressed;
         // Edge detection against the previous state: held A|B, now B|C -> pressedNow C,
         // releasedNow A.

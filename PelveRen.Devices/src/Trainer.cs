@@ -110,17 +110,17 @@ public sealed class Trainer : IDisposable
 
         // Modstandsområde
         if (Find(GattUuids.SupportedResistanceRange) is { } rr && await rr.ReadAsync() is { } rrb
-            && RawRange.Parse(rrb) is { } rng)
+            && RawRange.Parse(rrb) is { } resistanceRange)
         {
-            ResistanceRange = rng;
-            DeviceLog.Info($"  Modstandsområde: {rng.Min}..{rng.Max} (trin {rng.Increment})");
+            ResistanceRange = resistanceRange;
+            DeviceLog.Info($"  Modstandsområde: {resistanceRange.Min}..{resistanceRange.Max} (trin {resistanceRange.Increment})");
         }
 
         if (Find(GattUuids.SupportedPowerRange) is { } pr && await pr.ReadAsync() is { } prb
-            && RawRange.Parse(prb) is { } prng)
+            && RawRange.Parse(prb) is { } powerRange)
         {
-            PowerRange = prng;
-            DeviceLog.Info($"  Watt-område (ERG): {prng.Min}..{prng.Max} W (trin {prng.Increment})");
+            PowerRange = powerRange;
+            DeviceLog.Info($"  Watt-område (ERG): {powerRange.Min}..{powerRange.Max} W (trin {powerRange.Increment})");
         }
 
         if (Find(GattUuids.IndoorBikeData) is { } bike)

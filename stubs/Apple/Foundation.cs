@@ -1,6 +1,6 @@
-// Stand-in for Apple's Foundation: the object, string, number, data and collection types that 004 and
-// the CoreBluetooth stand-in pass around, with the members 004 calls. The Apple events are in
-// Foundation.AppleEvents.cs.
+// Stand-in for Apple's Foundation: the object, string, number, data and collection types that
+// the macOS program and the CoreBluetooth stand-in pass around, with the members the program
+// calls. The Apple events are in Foundation.AppleEvents.cs.
 using ObjCRuntime;
 
 namespace Foundation;

@@ -1,5 +1,5 @@
 // Stand-in for Apple's ObjCRuntime (the bridge between .NET and the Objective-C runtime): the
-// registrar interface and the handle types that 004's registrar (Program.Registrar.cs) names. No
+// registrar interface and the handle types that the macOS program's registrar (Program.Registrar.cs) names. No
 // Objective-C runtime runs here, so nothing asks the registrar anything.
 namespace ObjCRuntime;
 

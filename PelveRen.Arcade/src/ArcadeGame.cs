@@ -102,7 +102,7 @@ public sealed class ArcadeGame : Game
         pixel.SetData(new[] { Color.White });
         _canvas = new Canvas(_batch, pixel, new PixelFont(GraphicsDevice));
         // The games' own size; Destination, pictures and screenshots all scale from 480x270.
-        _target = new RenderTarget2D(GraphicsDevice, 480, 270);
+        _target = new RenderTarget2D(GraphicsDevice, ArcadeContext.Width, ArcadeContext.Height);
         var screen = GraphicsDevice.PresentationParameters;
         _options.Log?.Invoke($"Graphics: {GraphicsDevice.Adapter.Description}, profile {GraphicsDevice.GraphicsProfile}, " +
             $"{screen.BackBufferWidth}x{screen.BackBufferHeight}, depth {screen.DepthStencilFormat}, {screen.MultiSampleCount} samples");
@@ -233,8 +233,8 @@ public sealed class ArcadeGame : Game
         // Letterbox: for a 1920x1200 window the scale is min(4, 4.44) = 4, so the picture is
         // 1920x1080 placed at (0, 60).
         var scale = Math.Min(bounds.Width / 480f, bounds.Height / 270f);
-        var w = (int)(480f * scale);
-        var h = (int)(270f * scale);
+        var w = (int)(ArcadeContext.Width * scale);
+        var h = (int)(ArcadeContext.Height * scale);
         return new Rectangle((bounds.Width - w) / 2, (bounds.Height - h) / 2, w, h);
     }
 
@@ -299,9 +299,9 @@ public sealed class ArcadeGame : Game
             _ctx.Input.TapBack();
         }
         // A slow frame is spent in several small steps so the physics meets the same durations as 60 fps
-        var extra = Math.Max(1, (int)Math.Ceiling(dt * _ctx.TimeScale / MaxStep - 0.0001f));
-        var delta = dt * _ctx.TimeScale / extra;
-        for (var step = 0; step < extra; step++)
+        var steps = Math.Max(1, (int)Math.Ceiling(dt * _ctx.TimeScale / MaxStep - 0.0001f));
+        var delta = dt * _ctx.TimeScale / steps;
+        for (var step = 0; step < steps; step++)
         {
             _ctx.Time += delta;
             _ctx.Screens.Update(delta);
@@ -578,7 +578,7 @@ public sealed class ArcadeGame : Game
         try
         {
             // 1280x720 has the same 16:9 shape as the 480x270 game picture.
-            using var target = new RenderTarget2D(GraphicsDevice, 1280, 720, false, SurfaceFormat.Color, DepthFormat.Depth24);
+            using var target = new RenderTarget2D(GraphicsDevice, PictureCard.Width, PictureCard.Height, false, SurfaceFormat.Color, DepthFormat.Depth24);
             GraphicsDevice.SetRenderTarget(target);
             GraphicsDevice.Clear(Color.Black);
             // The whole scene fills the picture; the card drawn over it says what the ride was.
@@ -588,8 +588,8 @@ public sealed class ArcadeGame : Game
             _pictureUi.Begin(size);
             var player = _ctx.Online.Profile;
             // The sponsor of the place the picture was taken, shown on the card.
-            var bag = picture.Place != null ? AdBoards.Sponsor(picture.Place) : null;
-            var sponsored = bag != null ? AdBoards.Picture(GraphicsDevice, bag) : null;
+            var sponsor = picture.Place != null ? AdBoards.Sponsor(picture.Place) : null;
+            var sponsored = sponsor != null ? AdBoards.Picture(GraphicsDevice, sponsor) : null;
             PictureCard.Draw(_pictureUi, picture, player.HasName ? player.Name : "", player.Country, sponsored);
             _pictureUi.End();
             GraphicsDevice.SetRenderTarget(null);
@@ -609,8 +609,8 @@ public sealed class ArcadeGame : Game
     private void SaveScreenshot(string path, Screen? highRes)
     {
         // Always three times the game's own size, whatever the window's shape.
-        const int width = 480 * 3;
-        const int height = 270 * 3;
+        const int width = ArcadeContext.Width * 3;
+        const int height = ArcadeContext.Height * 3;
         using var target = new RenderTarget2D(GraphicsDevice, width, height, false, SurfaceFormat.Color, DepthFormat.Depth24);
         GraphicsDevice.SetRenderTarget(target);
         GraphicsDevice.Clear(Color.Black);

@@ -249,7 +249,7 @@ public sealed class BadgeBook
         const float width = 200;
         const float height = 34;
         // Centred on a 480-wide layout: the left edge sits at 140.
-        var left = (480 - width) / 2;
+        var left = (Ui.W - width) / 2;
         // Slides down with the fade, from -34 (just out of sight) to 10.
         var top = -height + (height + 10) * alpha;
         ui.Panel(left, top, width, height, 10, UiColors.GlassLight);

@@ -17,7 +17,7 @@ public static class AdBoards
     /// </summary>
     public const int Rows = 8;
     public const int Width = 1024;
-    public const int RowHeight = Width / 8;
+    public const int RowHeight = Width / Rows;
     public const int Height = Rows * RowHeight;
 
     // A picture narrower than this many times its height is drawn as a tile rather than a strip.
@@ -199,7 +199,7 @@ public static class AdBoards
         // Saved apart from the targets because setting render targets resets the viewport to the
         // target's size.
         Viewport previousViewport = device.Viewport;
-        using RenderTarget2D target = new(device, Width, Rows * RowHeight);
+        using RenderTarget2D target = new(device, Width, Height);
         using SpriteBatch batch = new(device);
         using Texture2D white = new(device, 1, 1);
         white.SetData([Color.White]);
@@ -208,7 +208,7 @@ public static class AdBoards
         device.Clear(Color.White);
         batch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, SamplerState.LinearClamp, null, null, effect: null);
         // The backdrop stretched across the whole atlas.
-        batch.Draw(_backdrop, new Rectangle(0, 0, Width, Rows * RowHeight), Color.White);
+        batch.Draw(_backdrop, new Rectangle(0, 0, Width, Height), Color.White);
         // Filled rather than listed: a banner that cannot be shown - deleted since sync, no longer
         // on disk - leaves its row empty instead of every banner after it shifting up a row, which
         // would put the wrong image against the wrong cell in every turn.

@@ -40,10 +40,10 @@ public sealed class DemoWattsControl
         if (input.PointerDown)
         {
             var p = input.Pointer.ToPoint();
-            var m = Minus; m.Inflate(4, 4);
-            var l = Plus; l.Inflate(4, 4);
+            var minusHit = Minus; minusHit.Inflate(4, 4);
+            var plusHit = Plus; plusHit.Inflate(4, 4);
             // Where the two slack areas overlap, minus wins.
-            pressed = m.Contains(p) ? -1 : l.Contains(p) ? 1 : 0;
+            pressed = minusHit.Contains(p) ? -1 : plusHit.Contains(p) ? 1 : 0;
         }
         // Release, a first press or a switch to the other button restarts the hold and gives its
         // single step this frame, or 0 on release.

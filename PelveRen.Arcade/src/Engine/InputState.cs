@@ -66,7 +66,7 @@ public sealed class InputState
 
     /// <summary>Where the game's 480x270 is drawn in the window; the arcade is centred
     /// in the window inside black bars.</summary>
-    private Rectangle _viewport = new(0, 0, 480, 270);
+    private Rectangle _viewport = new(0, 0, ArcadeContext.Width, ArcadeContext.Height);
 
     public IReadOnlyCollection<PadButton> PadPressedNow => _padPressed;
 
@@ -315,8 +315,8 @@ public sealed class InputState
     /// </summary>
     private Vector2 ToVirtual(float x, float y) => _viewport.Width == 0
         ? Vector2.Zero
-        : new Vector2((x - _viewport.X) * 480f / _viewport.Width,
-                      (y - _viewport.Y) * 270f / _viewport.Height);
+        : new Vector2((x - _viewport.X) * ArcadeContext.Width / _viewport.Width,
+                      (y - _viewport.Y) * ArcadeContext.Height / _viewport.Height);
 
     #region Pointer - one cursor for a mouse and a finger
 

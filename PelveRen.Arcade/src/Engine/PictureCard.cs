@@ -34,9 +34,9 @@ public static class PictureCard
     public static void Draw(UiCanvas ui, RidePicture p, string rider, string country, Texture2D? sponsor = null)
     {
         // Background.
-        ui.Fill(0, 0, 480, 270, Color.Black * 0.25f);
-        ui.Gradient(0, 0, 480, 90, Color.Black * 0.65f, Color.Transparent);
-        ui.Gradient(0, 150, 480, 120, Color.Transparent, Color.Black * 0.8f);
+        ui.Fill(0, 0, Ui.W, Ui.H, Color.Black * 0.25f);
+        ui.Gradient(0, 0, Ui.W, 90, Color.Black * 0.65f, Color.Transparent);
+        ui.Gradient(0, 150, Ui.W, 120, Color.Transparent, Color.Black * 0.8f);
 
         // Top bar: mark, kind pill and rider's name.
         ui.TextShadow("FitRace", 18, 12, 18f, UiColors.Text, UiWeight.Bold);

@@ -115,7 +115,7 @@ public static class ScreenControls
     /// y = 234.
     /// </summary>
     public static DemoWattsControl PanelDemoControl(int panelX)
-        => new(new(panelX + 5, 234, 480 - panelX - 10, 14));
+        => new(new(panelX + 5, 234, ArcadeContext.Width - panelX - 10, 14));
 
     public static string PauseHint(ArcadeContext ctx)
         => ctx.TouchFirst ? "PAUSE: II OR ON/OFF" : "ON/OFF / ESC = PAUSE";

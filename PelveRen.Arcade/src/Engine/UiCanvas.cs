@@ -186,14 +186,14 @@ public sealed class UiCanvas : IDisposable
     public void Ring(float cx, float cy, float radius, float thickness, Color color)
     {
         // The full turn, divided among the segments below.
-        const float step = MathF.Tau;
+        const float fullTurn = MathF.Tau;
         // About 0.7 segments per pixel of radius, kept between 16 and 72, e.g. radius 20 at scale
         // 4 is 80 pixels, giving 56 segments.
         var segments = Math.Clamp((int)(radius * _scale * 0.7f), 16, 72);
         for (var i = 0; i < segments; i++)
         {
-            var a0 = i * step / segments;
-            var a1 = (i + 1) * step / segments;
+            var a0 = i * fullTurn / segments;
+            var a1 = (i + 1) * fullTurn / segments;
             Line(cx + MathF.Cos(a0) * radius, cy + MathF.Sin(a0) * radius,
                  cx + MathF.Cos(a1) * radius, cy + MathF.Sin(a1) * radius, thickness, color);
         }

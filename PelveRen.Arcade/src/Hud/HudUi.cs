@@ -143,18 +143,18 @@ public static class HudUi
         float fade = 1)
     {
         // This holds the screen's centre x, and everything below is centred on it.
-        const float width = Arcade.Width * 0.5f;
+        const float centerX = Arcade.Width * 0.5f;
         // The card fits the wider of title and subtitle, plus 40 px.
         var wide = Math.Max(ui.Measure(title, 16, UiWeight.Bold),
             subtitle is null ? 0 : ui.Measure(subtitle, 9, UiWeight.SemiBold)) + 40;
         var height = subtitle is null ? 30 : 44;
         // Every colour is multiplied by fade, so 0 to 1 fades the whole card, alpha included.
-        ui.Round(width - wide / 2, y, wide, height, 10, Glass * fade);
-        ui.Fill(width - wide / 2 + 10, y, wide - 20, 2.5f, colour * fade);
-        ui.Text(title, width, y + 6, 16, Color.Lerp(Color.White, colour, 0.25f) * fade, UiWeight.Bold,
+        ui.Round(centerX - wide / 2, y, wide, height, 10, Glass * fade);
+        ui.Fill(centerX - wide / 2 + 10, y, wide - 20, 2.5f, colour * fade);
+        ui.Text(title, centerX, y + 6, 16, Color.Lerp(Color.White, colour, 0.25f) * fade, UiWeight.Bold,
             UiAlign.Center);
         if (subtitle is not null)
-            ui.Text(subtitle, width, y + 28, 9, TextDim * fade, UiWeight.SemiBold, UiAlign.Center);
+            ui.Text(subtitle, centerX, y + 28, 9, TextDim * fade, UiWeight.SemiBold, UiAlign.Center);
     }
 
     /// <summary>The shared "3 2 1 GO!" for both race screens.</summary>

@@ -83,9 +83,9 @@ public sealed class PowerAverage
         // absorbs rounding in the summed dt.
         while (_samples.Count > 1 && _time - _samples.Peek().dt >= Seconds - 1e-6)
         {
-            var (peakDt, peakWatts) = _samples.Dequeue();
-            _time -= peakDt;
-            _energy -= peakDt * peakWatts;
+            var (oldestDt, oldestWatts) = _samples.Dequeue();
+            _time -= oldestDt;
+            _energy -= oldestDt * oldestWatts;
         }
         _sinceShown += dt;
         // A Hold of 0 refreshes on every Add; a Hold of 1 changes the held figure about once a

@@ -20,7 +20,7 @@ public static class Synthwave
         // Integer division. Each band is drawn one row taller so neighbouring bands overlap
         // without a gap.
         var band = horizon / Sky.Length;
-        for (var i = 0; i < Sky.Length; i++) c.Fill(0, i * band, 480, band + 1, Sky[i]);
+        for (var i = 0; i < Sky.Length; i++) c.Fill(0, i * band, Ui.W, band + 1, Sky[i]);
 
         var cx = 240;
         // Sun radius 48, since sqrt(2304) = 48.
@@ -38,7 +38,7 @@ public static class Synthwave
                 c.Fill(cx - r, y, r * 2, 1, Color.Lerp(new Color(255, 230, 90), new Color(255, 60, 150), k));
             }
         }
-        c.Fill(0, horizon, 480, 270 - horizon, new Color(18, 6, 36));           // the ground
+        c.Fill(0, horizon, Ui.W, Ui.H - horizon, new Color(18, 6, 36));         // the ground
 
         var glow = new Color(255, 60, 200);
         // Scroll repeats every 1/0.6 ≈ 1.67 s. A full cycle moves each line one slot, so the loop
@@ -50,12 +50,12 @@ public static class Synthwave
             // With horizon 150, row 5 lands at 150 + 44 − 14 = 180, while row 1 at 356 falls off
             // screen.
             var y = horizon + (int)(220 / row) - 14;
-            if (y > horizon && y < 270)
-                c.Fill(0, y, 480, 1, glow * (float)Math.Clamp((y - horizon) / 60.0, 0.25, 1));
+            if (y > horizon && y < Ui.H)
+                c.Fill(0, y, Ui.W, 1, glow * (float)Math.Clamp((y - horizon) / 60.0, 0.25, 1));
         }
         for (var i = -12; i <= 12; i++)                                         // perspective lines fanning in
-            c.Line(new Vector2(cx + i * 12, horizon), new Vector2(cx + i * 90, 270f), glow * 0.7f);
+            c.Line(new Vector2(cx + i * 12, horizon), new Vector2(cx + i * 90, Ui.H), glow * 0.7f);
         // Drawn last so the horizon line stays on top of the sun and the grid.
-        c.Fill(0, horizon, 480, 1, new Color(255, 120, 220));
+        c.Fill(0, horizon, Ui.W, 1, new Color(255, 120, 220));
     }
 }

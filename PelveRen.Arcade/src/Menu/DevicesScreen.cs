@@ -132,7 +132,7 @@ public sealed class DevicesScreen : ModernScreen
         foreach (var b in Ctx.Input.PadPressedNow)
             _pressed.Add((ButtonName(b), Ctx.Time));
         // Example: with presses 1 s, 3 s and 5 s old, only the first two remain.
-        _pressed.RemoveAll(p => Ctx.Time - p.Item2 > 4);
+        _pressed.RemoveAll(p => Ctx.Time - p.at > 4);
         // Presses are appended in time order, so trimming the front drops the oldest: seven
         // presses within 4 seconds leave the last five.
         if (_pressed.Count > 5) _pressed.RemoveRange(0, _pressed.Count - 5);
@@ -223,9 +223,9 @@ public sealed class DevicesScreen : ModernScreen
         }
 
         // ---- right column: the current connection statuses.
-        float x = 230, rx = 234;
+        float x = 230, cardW = 234;
 
-        DrawCard(ui, x, 50, rx, 62, "TRAINER", Ctx.Hub.TrainerConnected, Ctx.Hub.TrainerStatus,
+        DrawCard(ui, x, 50, cardW, 62, "TRAINER", Ctx.Hub.TrainerConnected, Ctx.Hub.TrainerStatus,
             more: !Ctx.Hub.TrainerConnected ? "PEDAL TO WAKE IT, CLOSE OTHER APPS"
                 : (Ctx.Hub.TrainerProtocol ?? "?") + "  ·  RESISTANCE: " + (Ctx.Hub.TrainerControllable ? "FITRACE SETS IT" : "NOT SET BY FITRACE"),
             big: Ctx.Hub.TrainerConnected ? $"{Ctx.Hub.PowerW ?? 0} W" : null,
@@ -235,7 +235,7 @@ public sealed class DevicesScreen : ModernScreen
         {
             // Example: 150 W fills 0.25 of the bar; 600 W or more fills it; no reading counts as
             // 0.
-            float barW = rx - 24, frac = Math.Clamp((Ctx.Hub.PowerW ?? 0f) / 600f, 0f, 1f);
+            float barW = cardW - 24, frac = Math.Clamp((Ctx.Hub.PowerW ?? 0f) / 600f, 0f, 1f);
             ui.Round(x + 12, 102, barW, 4, 2, UiColors.Line);
             // The track is always drawn; the fill appears only above 0 W and is at least 4 wide so
             // a low reading still shows.
@@ -246,7 +246,7 @@ public sealed class DevicesScreen : ModernScreen
         // from the trainer.
         string hrRight = Ctx.Hub.HeartRateMonitor ?? (Ctx.Hub.HeartRateBpm is not null ? "FROM THE TRAINER" : "NONE FOUND YET");
         // The card shows as connected when either a heart rate or a monitor name is present.
-        DrawCard(ui, x, 118, rx, 46, "HEART RATE", Ctx.Hub.HeartRateBpm is not null || Ctx.Hub.HeartRateMonitor is not null,
+        DrawCard(ui, x, 118, cardW, 46, "HEART RATE", Ctx.Hub.HeartRateBpm is not null || Ctx.Hub.HeartRateMonitor is not null,
             hrRight,
             more: Ctx.Hub.HeartRateBpm is null ? "PUT THE STRAP ON (WET ITS PADS): IT'S LOOKED FOR NOW AND THEN" : "",
             big: Ctx.Hub.HeartRateBpm is { } hr ? $"{hr} BPM" : null, small: null);
@@ -261,16 +261,16 @@ public sealed class DevicesScreen : ModernScreen
             : (Ctx.Hub.ControllerConnected ? "PRESS ITS BUTTONS TO TEST THEM" : "PRESS A BUTTON TO WAKE IT");
         // With no big or small value, the status name gets the wider width; the press line is
         // drawn separately, at card top + 39.
-        DrawCard(ui, x, 170, rx, 54, "CONTROLLER", Ctx.Hub.ControllerConnected, Ctx.Hub.ControllerStatus + pad, more: small,
+        DrawCard(ui, x, 170, cardW, 54, "CONTROLLER", Ctx.Hub.ControllerConnected, Ctx.Hub.ControllerStatus + pad, more: small,
             big: null, small: null);
-        ui.Text(ui.Fit(presses, rx - 24, 6.5f, UiWeight.Bold), x + 12, 209, 6.5f, _pressed.Count > 0 ? UiColors.Good : UiColors.TextDim, UiWeight.Bold);
+        ui.Text(ui.Fit(presses, cardW - 24, 6.5f, UiWeight.Bold), x + 12, 209, 6.5f, _pressed.Count > 0 ? UiColors.Good : UiColors.TextDim, UiWeight.Bold);
 
         // Shown only for controller firmware whose buttons Zwift locks after a while, with the steps that free them.
         if (ZwiftFirmware.LockedFirmware(fw))
         {
-            ui.Panel(x, 228, rx, 30, 8, UiColors.Bad * 0.25f);
-            ui.Text(ui.Fit($"FIRMWARE {fw}: ZWIFT LOCKS THE BUTTONS AFTER A WHILE", rx - 20, 6.5f, UiWeight.Bold), x + 10, 232, 6.5f, UiColors.Gold, UiWeight.Bold);
-            ui.Text(ui.Fit("ONCE A DAY: PAIR IT IN THE ZWIFT APP, PRESS A BUTTON, CLOSE ZWIFT, SEARCH AGAIN", rx - 20, 5.8f, UiWeight.SemiBold), x + 10, 244, 5.8f, UiColors.Text, UiWeight.SemiBold);
+            ui.Panel(x, 228, cardW, 30, 8, UiColors.Bad * 0.25f);
+            ui.Text(ui.Fit($"FIRMWARE {fw}: ZWIFT LOCKS THE BUTTONS AFTER A WHILE", cardW - 20, 6.5f, UiWeight.Bold), x + 10, 232, 6.5f, UiColors.Gold, UiWeight.Bold);
+            ui.Text(ui.Fit("ONCE A DAY: PAIR IT IN THE ZWIFT APP, PRESS A BUTTON, CLOSE ZWIFT, SEARCH AGAIN", cardW - 20, 5.8f, UiWeight.SemiBold), x + 10, 244, 5.8f, UiColors.Text, UiWeight.SemiBold);
         }
 
         Hint(ui, Ctx.TouchFirst ? "" : "↑↓ CHOOSE   ENTER SELECT   ESC BACK");

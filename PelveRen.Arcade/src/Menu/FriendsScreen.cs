@@ -70,16 +70,16 @@ public sealed class FriendsScreen : ModernScreen
 
     public override void OnEnter()
     {
-        var S = Ctx.Settings;
-        _onTrack = S.GetBool("friends.track", false);
+        var s = Ctx.Settings;
+        _onTrack = s.GetBool("friends.track", false);
         // A stored distance that is not one of RoadKm falls back to 10. For example, a stored 15
         // becomes 10, so Array.IndexOf on the menu never gets -1.
-        _km = RoadKm.Contains(S.GetInt("friends.km", 10)) ? S.GetInt("friends.km", 10) : 10;
-        _terrain = Math.Clamp(S.GetInt("friends.terrain", 1), 0, RideSettings.TerrainNames.Length - 1);
+        _km = RoadKm.Contains(s.GetInt("friends.km", 10)) ? s.GetInt("friends.km", 10) : 10;
+        _terrain = Math.Clamp(s.GetInt("friends.terrain", 1), 0, RideSettings.TerrainNames.Length - 1);
         // Any stored event outside Events falls back to Scratch.
-        _event = (TrackEvent)S.GetInt("friends.event", 3);
+        _event = (TrackEvent)s.GetInt("friends.event", 3);
         if (!Events.Contains(_event)) _event = TrackEvent.Scratch;
-        _trackKm = S.GetInt("friends.trackkm", 4);
+        _trackKm = s.GetInt("friends.trackkm", 4);
         // Runs after the event is loaded, because the valid distances depend on it.
         FitTrackKm();
         // The ping yields null while racing live or with no group, so no party ping is made then.
@@ -99,13 +99,13 @@ public sealed class FriendsScreen : ModernScreen
 
     void Save()
     {
-        var S = Ctx.Settings;
-        S.Set("friends.track", _onTrack);
-        S.Set("friends.km", _km);
-        S.Set("friends.terrain", _terrain);
-        S.Set("friends.event", (int)_event);
-        S.Set("friends.trackkm", _trackKm);
-        S.Save();
+        var s = Ctx.Settings;
+        s.Set("friends.track", _onTrack);
+        s.Set("friends.km", _km);
+        s.Set("friends.terrain", _terrain);
+        s.Set("friends.event", (int)_event);
+        s.Set("friends.trackkm", _trackKm);
+        s.Save();
     }
 
     /// <summary>The distances a track event is offered at, in whole kilometres up to 10; an elimination has none.</summary>
@@ -116,46 +116,46 @@ public sealed class FriendsScreen : ModernScreen
     /// <summary>Refits the distance when the event changes: an elimination is settled by counting down to one, so it has none of its own.</summary>
     void FitTrackKm()
     {
-        var All = TrackKms;
+        var offered = TrackKms;
         // An unoffered distance snaps to the longest one offered. For example, with 1, 2 and 4
         // offered, a stored 10 becomes 4.
-        if (!All.Contains(_trackKm)) _trackKm = All[^1];
+        if (!offered.Contains(_trackKm)) _trackKm = offered[^1];
     }
 
     void BuildMenu(int selected = 0)
     {
-        var I = new List<MenuItem>();
+        var items = new List<MenuItem>();
         if (Code == null)
         {
-            I.Add(new("INVITE A FRIEND") { Activate = Invite, Hint = "MAKES A GROUP CODE FOR YOU AND SENDS YOUR FRIENDS A LINK TO IT" });
-            I.Add(new("SET GROUP CODE") { Activate = EditCode, Hint = "THE SAME CODE AS YOUR FRIENDS (A CLUB, A FAMILY): THEN YOU MEET HERE" });
+            items.Add(new("INVITE A FRIEND") { Activate = Invite, Hint = "MAKES A GROUP CODE FOR YOU AND SENDS YOUR FRIENDS A LINK TO IT" });
+            items.Add(new("SET GROUP CODE") { Activate = EditCode, Hint = "THE SAME CODE AS YOUR FRIENDS (A CLUB, A FAMILY): THEN YOU MEET HERE" });
         }
         else if (Racing)
         {
             // A race in the air belongs to the lobby: nobody may start a second one over it.
-            I.Add(new("OK") { Activate = () => Ctx.Screens.Pop(), Hint = "THE OTHERS RACE ON WITHOUT YOU" });
+            items.Add(new("OK") { Activate = () => Ctx.Screens.Pop(), Hint = "THE OTHERS RACE ON WITHOUT YOU" });
         }
         else
         {
-            I.Add(new("START RACE") { Activate = Start, Hint = "FOR EVERYONE IN THE LOBBY: IT STARTS 20 SECONDS LATER" });
+            items.Add(new("START RACE") { Activate = Start, Hint = "FOR EVERYONE IN THE LOBBY: IT STARTS 20 SECONDS LATER" });
             // Each row index passed to BuildMenu keeps the cursor on the row just changed after a
             // rebuild, since the rows below it differ.
-            I.Add(new("WHERE") { Value = () => _onTrack ? "TRACK" : "OPEN ROAD", Change = _ => { _onTrack = !_onTrack; Save(); BuildMenu(1); } });
+            items.Add(new("WHERE") { Value = () => _onTrack ? "TRACK" : "OPEN ROAD", Change = _ => { _onTrack = !_onTrack; Save(); BuildMenu(1); } });
             if (_onTrack)
             {
-                I.Add(MenuItem.Choice("RACE", Events.Select(e => TrackSettings.EventNames[(int)e]).ToArray(),
+                items.Add(MenuItem.Choice("RACE", Events.Select(e => TrackSettings.EventNames[(int)e]).ToArray(),
                     () => Array.IndexOf(Events, _event), i => { _event = Events[i]; FitTrackKm(); Save(); BuildMenu(2); }, true,
                     hint: "A PURSUIT IS FOR TWO; THE OTHERS UP TO 8 (ROBOTS FILL THE FIELD)"));
                 if (_event != TrackEvent.Elimination)
-                    I.Add(MenuItem.Choice("DISTANCE", () => TrackKms.Select(k => $"{k} KM").ToArray(),
+                    items.Add(MenuItem.Choice("DISTANCE", () => TrackKms.Select(k => $"{k} KM").ToArray(),
                         () => Array.IndexOf(TrackKms, _trackKm), i => { _trackKm = TrackKms[i]; Save(); },
                         false, () => $"{_trackKm} KM"));
             }
             else
             {
-                I.Add(MenuItem.Choice("DISTANCE", () => RoadKm.Select(DistanceText).ToArray(), () => Array.IndexOf(RoadKm, _km), i => { _km = RoadKm[i]; Save(); },
+                items.Add(MenuItem.Choice("DISTANCE", () => RoadKm.Select(DistanceText).ToArray(), () => Array.IndexOf(RoadKm, _km), i => { _km = RoadKm[i]; Save(); },
                     false, () => DistanceText(_km)));
-                I.Add(new("WHERE") { Value = () => RideSettings.TerrainName(_terrain), Activate = () => Ctx.Screens.Push(new WhereScreen((TerrainKind)_terrain, t => { _terrain = (int)t; Save(); })), Change = d =>
+                items.Add(new("WHERE") { Value = () => RideSettings.TerrainName(_terrain), Activate = () => Ctx.Screens.Push(new WhereScreen((TerrainKind)_terrain, t => { _terrain = (int)t; Save(); })), Change = d =>
                 {
                     // Adding the length before the modulo keeps stepping back from 0 on the wheel.
                     // For example, (0 - 1 + N) % N gives N - 1.
@@ -164,11 +164,11 @@ public sealed class FriendsScreen : ModernScreen
                 }, Hint = "AN OPEN ROAD, A GREAT CITY OR THE ALPE D'HUEZ" + (Ctx.TouchFirst ? " (TAP: SEE THEM ALL)" : " (ENTER: SEE THEM ALL)") });
             }
             // The caret toggles every third of a second.
-            I.Add(new("GROUP CODE") { Value = () => _editing ? _typing + ((int)(Ctx.Time * 3) % 2 == 0 ? "|" : " ") : Code, Activate = EditCode, Hint = "CHANGE IT TO MEET ANOTHER GROUP" });
-            I.Add(new("INVITE A FRIEND") { Activate = Invite, Hint = InviteHint() });
+            items.Add(new("GROUP CODE") { Value = () => _editing ? _typing + ((int)(Ctx.Time * 3) % 2 == 0 ? "|" : " ") : Code, Activate = EditCode, Hint = "CHANGE IT TO MEET ANOTHER GROUP" });
+            items.Add(new("INVITE A FRIEND") { Activate = Invite, Hint = InviteHint() });
         }
         // The clamp lets callers pass int.MaxValue to land on the last row.
-        _menu = new(I) { Selected = Math.Clamp(selected, 0, I.Count - 1), RowHeight = 16 };
+        _menu = new(items) { Selected = Math.Clamp(selected, 0, items.Count - 1), RowHeight = 16 };
     }
 
     string InviteHint() => Code is { } c ? "SENDS A LINK: " + Invites.Link(Ctx.Server, c, "").Replace("https://", "").ToUpperInvariant() : "";
@@ -226,7 +226,7 @@ public sealed class FriendsScreen : ModernScreen
     {
         UpdateWorld(dt);
         _keepAlive?.Touch();
-        var I = Ctx.Input;
+        var input = Ctx.Input;
 
         // The code typed into the platform's own keyboard comes back here.
         if (_answer is { } typed) { _answer = null; SetCode(typed); }
@@ -234,16 +234,16 @@ public sealed class FriendsScreen : ModernScreen
         if (_editing)
         {
             // Uppercase ASCII letters and digits only, at most 16 characters.
-            foreach (var c in I.Typed.ToUpperInvariant())
+            foreach (var c in input.Typed.ToUpperInvariant())
                 if (char.IsAsciiLetterOrDigit(c) && _typing.Length < 16) _typing += c;
-            if (I.KeyPressed(Keys.Back) && _typing.Length > 0) _typing = _typing[..^1];
-            if (I.KeyPressed(Keys.Enter) || I.GamePadPressed(Buttons.A)) { _editing = false; SetCode(_typing); }
-            else if (I.KeyPressed(Keys.Escape)) _editing = false;
+            if (input.KeyPressed(Keys.Back) && _typing.Length > 0) _typing = _typing[..^1];
+            if (input.KeyPressed(Keys.Enter) || input.GamePadPressed(Buttons.A)) { _editing = false; SetCode(_typing); }
+            else if (input.KeyPressed(Keys.Escape)) _editing = false;
             // While typing, Back and the menu get no input, so Escape cancels the edit instead of
             // leaving the screen.
             return;
         }
-        if (I.Pressed(InputAction.Back))
+        if (input.Pressed(InputAction.Back))
         {
             Ctx.Screens.Pop();
             return;
@@ -376,17 +376,17 @@ public sealed class FriendsScreen : ModernScreen
         _menu.DrawUi(ui, X, Y, Width, Ctx.Time);
         var hintY = Y + _menu.Items.Count * _menu.RowHeight + 14;
 
-        float nameWidth = 12;
+        float hintHeight = 12;
         if (_editing) ui.Text("TYPE, THEN ENTER TO SAVE (ESC CANCELS)", X - 6, hintY, 7, UiColors.Accent, UiWeight.SemiBold);
         else if (_menu.Items[_menu.Selected].Hint is { } hint)
         {
             ui.Paragraph(hint, X - 6, hintY, Width + 12, 7, UiColors.TextDim, UiWeight.SemiBold);
             // Holds the drawn hint's height plus 3, so the error line sits under it; it is 12 when
             // there is no hint.
-            nameWidth = ui.ParagraphHeight(hint, Width + 12, 7, UiWeight.SemiBold) + 3;
+            hintHeight = ui.ParagraphHeight(hint, Width + 12, 7, UiWeight.SemiBold) + 3;
         }
         if (_error != null)
-            ui.Text(ui.Fit(_error, Width + 12, 7, UiWeight.Bold), X - 6, hintY + nameWidth, 7, UiColors.Bad, UiWeight.Bold);
+            ui.Text(ui.Fit(_error, Width + 12, 7, UiWeight.Bold), X - 6, hintY + hintHeight, 7, UiColors.Bad, UiWeight.Bold);
 
         const float px = 262;
         const float py = 50;
@@ -427,11 +427,11 @@ public sealed class FriendsScreen : ModernScreen
         DrawRiders(ui, members.Select(m => (m.PlayerId, m.Name, m.Ftp, m.Country)).ToList(), px, py + 28, pw);
 
         // Say by name who can't ride the chosen terrain yet.
-        var out_ = _onTrack || _terrain < 4 ? new List<string>() : members.Where(m => m.Terrains <= _terrain).Select(m => m.Name).ToList();
+        var needUpdate = _onTrack || _terrain < 4 ? new List<string>() : members.Where(m => m.Terrains <= _terrain).Select(m => m.Name).ToList();
         // A member is named when their Terrains is at or below the chosen index. Terrains below 4
         // and the track are never flagged.
-        if (out_.Count > 0)
-            ui.Text(ui.Fit(string.Join(", ", out_) + ": UPDATE FITRACE TO RIDE " + RideSettings.TerrainName(_terrain), pw - 24, 7, UiWeight.Bold), px + 12, py + 176, 7, UiColors.Bad, UiWeight.Bold);
+        if (needUpdate.Count > 0)
+            ui.Text(ui.Fit(string.Join(", ", needUpdate) + ": UPDATE FITRACE TO RIDE " + RideSettings.TerrainName(_terrain), pw - 24, 7, UiWeight.Bold), px + 12, py + 176, 7, UiColors.Bad, UiWeight.Bold);
         if (_state != null && members.Count <= 1)
         {
             ui.Text("NOBODY ELSE YET.", px + 12, py + 140, 7.5f, UiColors.Text, UiWeight.Bold);

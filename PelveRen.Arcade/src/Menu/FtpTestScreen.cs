@@ -36,13 +36,13 @@ public sealed partial class FtpTestScreen : ModernScreen
     const double StopAgainSeconds = 4;
 
     /// <summary>Where we start: 45% of the rider's own FTP, rounded to 10 W, but at least 60 W.</summary>
-    public static int StartWatts(int ftp) => Math.Max(StepSeconds, (int)Math.Round(ftp * 0.45 / 10.0) * 10);
+    public static int StartWatts(int ftp) => Math.Max(60, (int)Math.Round(ftp * 0.45 / 10.0) * 10);
 
     /// <summary>
     /// Whole minutes only, so the target jumps at each minute mark. With start 110 W and 125 s
     /// ridden, the target is 110 + 20 × 2 = 150 W.
     /// </summary>
-    public static int TargetAt(int start, double seconds) => start + StepWatts * (int)(seconds / 60.0);
+    public static int TargetAt(int start, double seconds) => start + StepWatts * (int)(seconds / StepSeconds);
 
     /// <summary>The best minute of the test × <see cref="Factor"/>, rounded; null = fewer than three minutes or no
     /// best minute, no result. Static and side-effect free so it is testable on its own.</summary>
@@ -139,12 +139,12 @@ public sealed partial class FtpTestScreen : ModernScreen
         // Still pedalling? The last five seconds against what the trainer asks: you can't keep up → the test is over.
         var seconds = _power.History;
         // With fewer than five seconds of history, the current reading stands in for the average.
-        var recent = seconds.Count >= 5 ? ((System.Collections.Generic.IEnumerable<float>)seconds).Skip(seconds.Count - 5).Average() : watts;
+        var recent = seconds.Count >= 5 ? seconds.Skip(seconds.Count - 5).Average() : watts;
         // The counter only grows while the five-second average stays under 90% of the target, and
         // any second at or above it resets it to zero, so the 6 seconds must be unbroken. Nothing
         // counts before 180 s. With a target of 300 W, an average under 270 W for more than 6 s in
         // a row ends the test.
-        _below = _time > 180 && recent < Target * GiveUpBelow ? _below + dt : 0;
+        _below = _time > MinSeconds && recent < Target * GiveUpBelow ? _below + dt : 0;
         if (_below > GiveUpSeconds) Finish();
     }
 

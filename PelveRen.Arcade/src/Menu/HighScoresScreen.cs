@@ -146,7 +146,7 @@ public sealed class HighScoresScreen : ModernScreen
     void DrawList(UiCanvas ui, float x, float y, float w)
     {
         // The panel ends 10 above 270. For y = 46 that gives h = 214.
-        float h = 270f - y - 10f;
+        float h = Ui.H - y - 10f;
         ui.Panel(x, y, w, h, 8f);
         string header = Training
             ? "TRAINING: " + _metric switch { 0 => "MOST KJ", 1 => "MOST MINUTES", _ => "LONGEST STREAK (DAYS)" }

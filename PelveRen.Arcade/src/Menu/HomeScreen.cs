@@ -299,7 +299,7 @@ public sealed class HomeScreen : ModernScreen
         };
 
         // Power per kilo sits beside the figure, and the note's slot narrows by whatever that takes.
-        float pkg = ui.Text($"{PlayerProfile.PerKilo(Ctx.Online.Profile.Ftp, Ctx.Online.Profile.Weight)} W/KG",
+        float perKiloW = ui.Text($"{PlayerProfile.PerKilo(Ctx.Online.Profile.Ftp, Ctx.Online.Profile.Weight)} W/KG",
             r.X + 14 + num, r.Y + 13, 6f, UiColors.Text, UiWeight.Bold);
 
         // The chip is never narrower than 62.
@@ -307,12 +307,12 @@ public sealed class HomeScreen : ModernScreen
         // The note gets whatever is left between the W/KG figure and the chip. If the full note
         // does not fit and more than 24 is left, it is cut down, or shown as "AUTO" when auto;
         // with 24 or less it is dropped.
-        float noteMax = chipX - 6 - (r.X + 22 + num + pkg);
+        float noteMax = chipX - 6 - (r.X + 22 + num + perKiloW);
         if (ui.Measure(note, 6, UiWeight.SemiBold) <= noteMax)
-            ui.Text(note, r.X + 22 + num + pkg, r.Y + 13, 6, ftp.Auto ? UiColors.Good : UiColors.TextDim, UiWeight.SemiBold);
+            ui.Text(note, r.X + 22 + num + perKiloW, r.Y + 13, 6, ftp.Auto ? UiColors.Good : UiColors.TextDim, UiWeight.SemiBold);
         else if (noteMax > 24)
             ui.Text(ftp.Auto ? "AUTO" : ui.Fit(note, noteMax, 6, UiWeight.SemiBold),
-                r.X + 22 + num + pkg, r.Y + 13, 6, ftp.Auto ? UiColors.Good : UiColors.TextDim, UiWeight.SemiBold);
+                r.X + 22 + num + perKiloW, r.Y + 13, 6, ftp.Auto ? UiColors.Good : UiColors.TextDim, UiWeight.SemiBold);
 
         ui.Round(chipX, r.Y + 5, chipW, r.H - 10, (r.H - 10) / 2, sel ? UiColors.Accent : UiColors.AccentDark);
         ui.Text("FTP TEST ›", chipX + chipW / 2, r.Y + 8.5f, 6.5f, Color.White, UiWeight.Bold, UiAlign.Center);
@@ -333,8 +333,8 @@ public sealed class HomeScreen : ModernScreen
         ui.Text($"{settings.GoalText} · {RideSettings.TerrainNames[(int)settings.Terrain]}",
             r.X + 10, r.Y + 61, 6.5f, UiColors.Text, UiWeight.SemiBold);
         float pillR = 13, pcx = r.X + r.W - 24, pcy = r.Y + 30;
-        bool onP = IsSelected(tile);
-        ui.Circle(pcx, pcy, pillR, onP ? UiColors.Accent : UiColors.AccentDark);
+        bool sel = IsSelected(tile);
+        ui.Circle(pcx, pcy, pillR, sel ? UiColors.Accent : UiColors.AccentDark);
         ui.Text("▶", pcx + 1, pcy - 6.5f, 11, Color.White, UiWeight.Bold, UiAlign.Center);
     }
 
@@ -350,14 +350,14 @@ public sealed class HomeScreen : ModernScreen
         var ts = Games.Velodrome.TrackSettings.Load(Ctx.Settings);
         // The best time is stored in milliseconds, with zero for none. It is shown only for solo
         // rides, not bunch ones.
-        int tb = Ctx.Settings.GetInt(Games.Velodrome.TrackSetupScreen.BestKey(ts), 0);
-        ui.Text(tb > 0 && !ts.Bunch
-                ? $"{ts.Title} · BEST {Games.Velodrome.TrackScreen.TrackTime(tb / 1000.0)}"
+        int bestMs = Ctx.Settings.GetInt(Games.Velodrome.TrackSetupScreen.BestKey(ts), 0);
+        ui.Text(bestMs > 0 && !ts.Bunch
+                ? $"{ts.Title} · BEST {Games.Velodrome.TrackScreen.TrackTime(bestMs / 1000.0)}"
                 : ts.Title,
             r.X + 10, r.Y + 61, 6.5f, UiColors.Text, UiWeight.SemiBold);
         float pillR = 13, pcx = r.X + r.W - 24, pcy = r.Y + 30;
-        bool onP = IsSelected(tile);
-        ui.Circle(pcx, pcy, pillR, onP ? hi : new Color(96, 60, 150));
+        bool sel = IsSelected(tile);
+        ui.Circle(pcx, pcy, pillR, sel ? hi : new Color(96, 60, 150));
         ui.Text("▶", pcx + 1, pcy - 6.5f, 11, Color.White, UiWeight.Bold, UiAlign.Center);
     }
 

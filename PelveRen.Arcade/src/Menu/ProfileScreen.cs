@@ -70,7 +70,7 @@ public sealed class ProfileScreen : ModernScreen
                 Change   = d => Profile.Ftp += d * 5,
                 Activate = () => Ctx.Screens.Push(new FtpTestScreen()),
                 Hint     = !Ctx.Ftp.Auto
-                    ? $"YOUR BEST HOUR'S POWER, UNTIL {3} RIDES OR AN FTP TEST ({(Ctx.TouchFirst ? "TAP" : "ENTER")}) WORK IT OUT"
+                    ? $"YOUR BEST HOUR'S POWER, UNTIL {FtpBook.RidesToLearn} RIDES OR AN FTP TEST ({(Ctx.TouchFirst ? "TAP" : "ENTER")}) WORK IT OUT"
                     : Ctx.TouchFirst ? "WORKED OUT FROM YOUR RIDES. TAP: TAKE THE FTP TEST"
                     : "WORKED OUT FROM YOUR RIDES. ENTER: TAKE THE FTP TEST",
             },
@@ -174,7 +174,7 @@ public sealed class ProfileScreen : ModernScreen
     public override void Update(float dt)
     {
         UpdateWorld(dt);
-        var i = Ctx.Input;
+        var input = Ctx.Input;
         if (_asked is { } answer)
         {
             // Cleared before storing, so each answer is saved only once.
@@ -187,28 +187,28 @@ public sealed class ProfileScreen : ModernScreen
             // The name holds up to 12 characters and the group code up to 16. Both take only
             // letters and digits, upper-cased. Spaces are allowed in the name only.
             var max = _editing == 0 ? 12 : 16;
-            foreach (char c in i.Typed.ToUpperInvariant())
+            foreach (char c in input.Typed.ToUpperInvariant())
                 if (char.IsLetterOrDigit(c) || (c == ' ' && _editing == 0))
                     if (_typing.Length < max) _typing += c;
-            if (i.KeyPressed(Microsoft.Xna.Framework.Input.Keys.Back) && _typing.Length > 0)
+            if (input.KeyPressed(Microsoft.Xna.Framework.Input.Keys.Back) && _typing.Length > 0)
                 _typing = _typing[..^1];
-            if (i.KeyPressed(Microsoft.Xna.Framework.Input.Keys.Enter)
-                || i.GamePadPressed(Microsoft.Xna.Framework.Input.Buttons.A))
+            if (input.KeyPressed(Microsoft.Xna.Framework.Input.Keys.Enter)
+                || input.GamePadPressed(Microsoft.Xna.Framework.Input.Buttons.A))
             {
                 Store(_editing, _typing);
                 _editing = -1;
             }
-            else if (i.KeyPressed(Microsoft.Xna.Framework.Input.Keys.Escape)) _editing = -1;
+            else if (input.KeyPressed(Microsoft.Xna.Framework.Input.Keys.Escape)) _editing = -1;
             // While typing, the menu and Back get no input, so Escape only ends the typing and
             // does not leave the screen.
             return;
         }
 
-        if (i.Pressed(InputAction.Back)) { Ctx.Screens.Pop(); return; }
+        if (input.Pressed(InputAction.Back)) { Ctx.Screens.Pop(); return; }
 
         // A country row picks by typed letters too.
         if (_menu.Items[_menu.Selected].Label == "COUNTRY")
-            foreach (var c in i.Typed.ToUpperInvariant().Where(char.IsAsciiLetterUpper))
+            foreach (var c in input.Typed.ToUpperInvariant().Where(char.IsAsciiLetterUpper))
             {
                 // Each press of a letter steps through the countries with that initial. When the
                 // current country is not among them, at is -1 and the first match is picked. With

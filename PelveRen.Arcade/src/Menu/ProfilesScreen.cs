@@ -26,7 +26,7 @@ public sealed class ProfilesScreen : ModernScreen
         var profiles = Ctx.Profiles;
         // In remove mode the "main" rider is left out, so the first rider is never offered for
         // removal, as the hint promises.
-        _riders = profiles.Ids.Where(id => !_removeMode || id != "main")
+        _riders = profiles.Ids.Where(id => !_removeMode || id != Profiles.First)
             .Select(id => (id, new PlayerProfile(profiles.Open(id)))).ToList();
         var again = Ctx.TouchFirst ? "TAP AGAIN TO REMOVE" : "PRESS AGAIN TO REMOVE";
         var items = _riders.Select(r => new MenuItem(r.Profile.HasName ? r.Profile.Name : "NEW RIDER") with

@@ -48,9 +48,9 @@ public sealed class StravaAskScreen : Screen
 
     public override void DrawUi(UiCanvas ui)
     {
-        ui.Fill(0, 0, 480, 270, Color.Black * 0.65f);
+        ui.Fill(0, 0, Ui.W, Ui.H, Color.Black * 0.65f);
         const float cw = 300, ch = 236;
-        float cx = (480 - cw) / 2f, cy = (270 - ch) / 2f;
+        float cx = (Ui.W - cw) / 2f, cy = (Ui.H - ch) / 2f;
         ui.Panel(cx, cy, cw, ch, 10);
         ui.Fill(cx + 10, cy, cw - 20, 2.5f, StravaScreen.Orange);
         ui.Text("Post this ride to Strava?", cx + cw / 2, cy + 10, 11, UiColors.Text, UiWeight.Bold, UiAlign.Center);

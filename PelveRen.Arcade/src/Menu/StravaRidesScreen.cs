@@ -199,37 +199,37 @@ public sealed class StravaRidesScreen : ModernScreen
             return;
         }
 
-        const float pw = 292, ph = 50;
+        const float px = 292, py = 50;
         // ih = 172 × 9 / 16 = 96.75.
         const float iw = 172, ih = iw * 9 / 16;
         var entry = _entries[Math.Min(_menu.Selected, _entries.Count - 1)];
-        if (_preview is not null) ui.Image(_preview, pw, ph, iw, ih);
+        if (_preview is not null) ui.Image(_preview, px, py, iw, ih);
         else
         {
-            ui.Panel(pw, ph, iw, ih, 6);
+            ui.Panel(px, py, iw, ih, 6);
             // There is no picture yet: a tournament sitting is not saved until asked
             // for, and a discipline ride before its screen has been opened — so show
             // the run it will picture rather than a blank wait.
             if (entry.Sitting is { } t)
             {
-                ui.Text("ROUNDS", pw + 10, ph + 8, 6, UiColors.Accent, UiWeight.Bold);
+                ui.Text("ROUNDS", px + 10, py + 8, 6, UiColors.Accent, UiWeight.Bold);
                 int row = 0;
                 // Seven rows 9.5 apart, starting 19 down, end inside the 96.75-high box.
                 foreach (var r in t.Rides.TakeLast(7))
                 {
-                    float ry = ph + 19 + row++ * 9.5f;
-                    ui.Text($"{r.Round}  {TrackTournament.RoundName(r.Round)}", pw + 10, ry, 6, UiColors.Text, UiWeight.SemiBold);
-                    ui.Text((r.Won ? "WON" : "LOST") + " " + r.Result, pw + iw - 10, ry, 6,
+                    float ry = py + 19 + row++ * 9.5f;
+                    ui.Text($"{r.Round}  {TrackTournament.RoundName(r.Round)}", px + 10, ry, 6, UiColors.Text, UiWeight.SemiBold);
+                    ui.Text((r.Won ? "WON" : "LOST") + " " + r.Result, px + iw - 10, ry, 6,
                         r.Won ? UiColors.Good : UiColors.Bad, UiWeight.Bold, UiAlign.Right);
                 }
             }
-            else ui.Text("NO PICTURE", pw + iw / 2, ph + ih / 2 - 4, 7, UiColors.TextFaint, UiWeight.Bold, UiAlign.Center);
+            else ui.Text("NO PICTURE", px + iw / 2, py + ih / 2 - 4, 7, UiColors.TextFaint, UiWeight.Bold, UiAlign.Center);
         }
         // The invariant culture keeps month names the same on every device.
         ui.Text(entry.When.ToString("d MMM yyyy  ·  HH:mm", CultureInfo.InvariantCulture).ToUpperInvariant(),
-            pw, ph + ih + 8, 7, UiColors.Text, UiWeight.Bold);
+            px, py + ih + 8, 7, UiColors.Text, UiWeight.Bold);
         ui.Paragraph(entry.Label.ToUpperInvariant() + (entry.Sitting is not null ? ": ALL ITS ROUNDS GO AS ONE RIDE" : ""),
-            pw, ph + ih + 20, iw, 6.5f, UiColors.TextDim, UiWeight.SemiBold, 3);
+            px, py + ih + 20, iw, 6.5f, UiColors.TextDim, UiWeight.SemiBold, 3);
         Hint(ui, Ctx.TouchFirst ? "" : "↑↓ CHOOSE   ENTER POST   ESC BACK");
     }
 }

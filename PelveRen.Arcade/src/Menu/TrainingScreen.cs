@@ -110,30 +110,30 @@ public sealed class TrainingScreen : ModernScreen
         double max = Math.Max(
             goal.Kind == GoalKind.None ? 1 : goal.Amount * 1.25,
             weeks.Max(asGoal.Of));
-        // The bars stand on `top`, the larger y, and grow up toward `bottom`.
-        float left = x + 10, bottom = y + 22, right = x + w - 10, top = y + h - 18;
+        // The bars stand on `baseline`, the larger y, and grow up toward `chartTop`.
+        float left = x + 10, chartTop = y + 22, right = x + w - 10, baseline = y + h - 18;
         float slot = (right - left) / (float)WeeksShown;
 
         for (int i = 0; i < weeks.Count; i++)
         {
             double value = asGoal.Of(weeks[i]);
-            float barH = (float)(value / max) * (top - bottom);
+            float barH = (float)(value / max) * (baseline - chartTop);
             bool hit = goal.Kind != GoalKind.None && value >= goal.Amount;
             bool current = i == weeks.Count - 1;
             // The 1.5 minimum leaves a visible stub for a week with nothing in it. A met goal
             // takes colour over the current week.
-            ui.Round(left + i * slot + 2, bottom + (top - bottom) - Math.Max(barH, 1.5f),
+            ui.Round(left + i * slot + 2, chartTop + (baseline - chartTop) - Math.Max(barH, 1.5f),
                      slot - 4, Math.Max(barH, 1.5f), 1.5f,
                      hit ? UiColors.Good : current ? UiColors.Live : Color.White * 0.3f);
             // Labels weeks 2, 5 and 8. Week 11 is the current one and reads NOW.
             if (i % 3 == 2 || current)
-                ui.Text(current ? "NOW" : weeks[i].Day.ToString("d/M"), left + i * slot + slot / 2, bottom + (top - bottom) + 4,
+                ui.Text(current ? "NOW" : weeks[i].Day.ToString("d/M"), left + i * slot + slot / 2, chartTop + (baseline - chartTop) + 4,
                         5.5f, UiColors.TextFaint, UiWeight.SemiBold, UiAlign.Center);
         }
 
         if (goal.Kind != GoalKind.None)
         {
-            float gy = bottom + (top - bottom) - (float)(goal.Amount / max) * (top - bottom);
+            float gy = chartTop + (baseline - chartTop) - (float)(goal.Amount / max) * (baseline - chartTop);
             ui.Fill(left, gy, right - left, 0.8f, UiColors.Gold * 0.8f);
             ui.Text("GOAL", right, gy - 7, 5.5f, UiColors.Gold, align: UiAlign.Right);
         }

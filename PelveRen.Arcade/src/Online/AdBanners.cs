@@ -177,14 +177,14 @@ var image = element.TryGetProperty("image", out var imageValue) && imageValue.Va
 // The image rule allows only letters, digits, _ and - in the file name, so File has no separators
 // and PathOf stays inside the folder.
 if (id is null || image is null || !IdRule().IsMatch(id) || !ImageRule().IsMatch(image)) continue;
-var track = element.TryGetProperty(Track, out var on) && on.ValueKind == JsonValueKind.True;
-var road = element.TryGetProperty(Road, out var to) && to.ValueKind == JsonValueKind.True;
+var track = element.TryGetProperty(Track, out var trackValue) && trackValue.ValueKind == JsonValueKind.True;
+var road = element.TryGetProperty(Road, out var roadValue) && roadValue.ValueKind == JsonValueKind.True;
 // Out-of-range weights are clamped: 0 or -3 becomes 1, and 25 becomes 10.
-var weight = element.TryGetProperty("weight", out var raw) && raw.TryGetInt32(out var value)
+var weight = element.TryGetProperty("weight", out var weightValue) && weightValue.TryGetInt32(out var value)
 ? Math.Clamp(value, 1, 10) : 1;
-var main = element.TryGetProperty("main", out var pin) && pin.ValueKind == JsonValueKind.True;
-var name = element.TryGetProperty("name", out var who) && who.ValueKind == JsonValueKind.String
-? (who.GetString() ?? "").Trim() : "";
+var main = element.TryGetProperty("main", out var mainValue) && mainValue.ValueKind == JsonValueKind.True;
+var name = element.TryGetProperty("name", out var nameValue) && nameValue.ValueKind == JsonValueKind.String
+? (nameValue.GetString() ?? "").Trim() : "";
 if (name.Length > 60) name = name[..60];
 // A banner shown on neither the track nor the road is dropped.
 if (track || road) list.Add(new(id, image, track, road, weight, main, name));
@@ -261,20 +261,20 @@ var got = new AdBanner?[rows];
 if (banners.Count == 0) return got;
 // Take(rows) drops the lightest non-main banners when there are fewer rows than banners. Turns
 // never passes fewer rows than banners.
-var statements = banners.OrderByDescending(b => b.Main)
+var chosen = banners.OrderByDescending(b => b.Main)
 .ThenByDescending(b => b.Weight).Take(rows).ToList();
-var counts = statements.Select(_ => 1).ToArray();
-var total = statements.Sum(b => b.Weight);
-for (var left = rows - statements.Count; left > 0; left--)
+var counts = chosen.Select(_ => 1).ToArray();
+var total = chosen.Sum(b => b.Weight);
+for (var left = rows - chosen.Count; left > 0; left--)
 {
 var best = 0;
 var arrears = double.MinValue;
-for (var i = 0; i < statements.Count; i++)
+for (var i = 0; i < chosen.Count; i++)
 {
 // Shortfall against the fair share. For weights 3 and 1 over 4 rows, each starts with one row and
 // the 3 is behind by 2, so both spare rows go to it and the counts end 3 and 1. The strict > gives
 // ties to the earlier banner, so main and heavier banners win.
-var arrear = (double)statements[i].Weight / total * rows - counts[i];
+var arrear = (double)chosen[i].Weight / total * rows - counts[i];
 if (arrear > arrears) (best, arrears) = (i, arrear);
 }
 counts[best]++;
@@ -283,8 +283,8 @@ counts[best]++;
 // always add up to rows, so every slot is filled and the loop ends.
 var slot = 0;
 while (slot < rows)
-for (var i = 0; i < statements.Count && slot < rows; i++)
-if (counts[i] > 0) { counts[i]--; got[slot++] = statements[i]; }
+for (var i = 0; i < chosen.Count && slot < rows; i++)
+if (counts[i] > 0) { counts[i]--; got[slot++] = chosen[i]; }
 return got;
 }
 /// <summary>Reports the banners seen on a placement to the server, in the background.

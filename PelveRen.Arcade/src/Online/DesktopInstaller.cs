@@ -161,7 +161,7 @@ public sealed class DesktopInstaller(string platform, string workFolder) : IAppI
         // robocopy retries each file 20 times, a second apart, for files still locked after the
         // wait and the half-second pause. An empty argument list gets its own Start-Process
         // because -ArgumentList won't take an empty array.
-        string path = Write("update.ps1", $$"""
+        return Write("update.ps1", $$"""
             # FitRace's update: once FitRace has closed, its new files over the old, then FitRace again.
             $ErrorActionPreference = 'Continue'
             Wait-Process -Id {{Environment.ProcessId}} -ErrorAction SilentlyContinue
@@ -171,7 +171,6 @@ public sealed class DesktopInstaller(string platform, string workFolder) : IAppI
             if ($arguments.Count -gt 0) { Start-Process -FilePath {{Ps(_program)}} -ArgumentList $arguments } else { Start-Process -FilePath {{Ps(_program)}} }
             Remove-Item -Recurse -Force {{Ps(staging)}}, {{Ps(package)}} -ErrorAction SilentlyContinue
             """);
-        return path;
     }
 
     private string UnixScript(string from, string staging, string package)
@@ -179,7 +178,7 @@ public sealed class DesktopInstaller(string platform, string workFolder) : IAppI
         // kill -0 only tests whether the process still exists. "from/." copies the contents,
         // hidden files included, and -a keeps modes. chmod runs only if the copy succeeded.
         // Cleanup comes before exec, because exec never returns.
-        string path = Write("update.sh", $"""
+        return Write("update.sh", $"""
             #!/bin/sh
             # FitRace's update: once FitRace has closed, its new files over the old, then FitRace again.
             while kill -0 {Environment.ProcessId} 2>/dev/null; do sleep 0.3; done
@@ -187,7 +186,6 @@ public sealed class DesktopInstaller(string platform, string workFolder) : IAppI
             rm -rf {Sh(staging)} {Sh(package)}
             cd {Sh(_app)} && exec {Sh(_program)} {string.Join(" ", Arguments.Select(Sh))} >/dev/null 2>&1
             """);
-        return path;
     }
 
     /// <summary>

@@ -116,7 +116,7 @@ public sealed class FtpBook(SettingsStore settings)
         var ride = report.Ride ?? (report.Riders.Count == 1 ? report.Riders[0] : null);
         // A ride counts only if it is solo, at least five minutes long, and has no more than three
         // seconds of demo.
-        if (ride == null || report.Riders.Count > 1 || ride.Elapsed < MinRideSeconds || ride.DemoSeconds > 3)
+        if (ride == null || report.Riders.Count > 1 || ride.Elapsed < MinRideSeconds || ride.DemoSeconds > OnlineRules.MaxDemoSeconds)
             return;
 
         Record(ride.History, today ?? DateOnly.FromDateTime(DateTime.Now));
@@ -175,11 +175,11 @@ public sealed class FtpBook(SettingsStore settings)
     /// <summary>
     /// Example: 700 W is stored as 600, and 40 W as 60.
     /// </summary>
-    private static int Clamp(int watts) => Math.Clamp(watts, 60, 600);
+    private static int Clamp(int watts) => Math.Clamp(watts, PlayerProfile.MinFtp, PlayerProfile.MaxFtp);
 
     private void Set(int watts, string notice)
     {
-        settings.Set("profile.ftp", Clamp(watts));
+        settings.Set(PlayerProfile.FtpKey, Clamp(watts));
         settings.Set(NoticeKey, notice);
         Training.NoteFtp(settings, Clamp(watts), Source);
     }

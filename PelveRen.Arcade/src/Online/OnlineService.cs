@@ -101,7 +101,7 @@ public sealed class OnlineService
         {
             score = new QueuedEntry
             {
-                Kind = "score", Game = report.Game, Category = category, Score = report.Score,
+                Kind = QueuedEntry.ScoreKind, Game = report.Game, Category = category, Score = report.Score,
                 LowerIsBetter = board.LowerIsBetter, AvgWatts = report.AverageWatts, Ftp = report.Ftp,
                 PctFtp = RoundReports.PctFtp(report), Team = report.Team, PlayedAt = report.PlayedAt,
             };
@@ -109,11 +109,11 @@ public sealed class OnlineService
         }
 
         // Rides shorter than 60 seconds are not queued at all.
-        bool counted = report.Ride is { Elapsed: >= 60 };
+        bool counted = report.Ride is { Elapsed: >= OnlineRules.MinRideSeconds };
         if (counted)
             Enqueue(new QueuedEntry
             {
-                Kind = "ride", Game = report.Game, PlayedAt = report.PlayedAt,
+                Kind = QueuedEntry.RideKind, Game = report.Game, PlayedAt = report.PlayedAt,
                 Seconds = (int)Math.Round(report.Ride!.Elapsed), Kj = (int)Math.Round(report.Ride.KiloJoules),
                 AvgWatts = (int)Math.Round(report.Ride.Average),
             });
@@ -304,7 +304,7 @@ public sealed class OnlineService
     private Task<List<AvatarRow>> FetchAvatars(IReadOnlyList<Guid> players) => _client!
         .RpcAsync<AvatarRow>("avatars", new Dictionary<string, object?> { ["p_players"] = players.ToArray() });
 
-    private Task Send(QueuedEntry e, Guid player, string name, string? group) => e.Kind == "ride"
+    private Task Send(QueuedEntry e, Guid player, string name, string? group) => e.Kind == QueuedEntry.RideKind
         ? _client!.InsertAsync("rides", new RideRow(e.Id, player, name, group, e.Game, e.Seconds, e.Kj, e.AvgWatts, e.PlayedAt))
         : _client!.InsertAsync("scores", new ScoreRow(e.Id, e.Game, e.Category!, player, name, group, e.Score,
             e.LowerIsBetter, e.AvgWatts, e.Ftp, e.PctFtp, e.Team, OnlineConfig.AppVersion, e.PlayedAt));
@@ -413,10 +413,9 @@ public sealed class OnlineService
         // 4464 bytes.
         for (var from = 0; from < packed.Length; from += part)
         {
-            var index = sentParts;
             var arguments = new Dictionary<string, object?>
             {
-                ["p_upload"] = upload.Id, ["p_index"] = index,
+                ["p_upload"] = upload.Id, ["p_index"] = sentParts,
                 ["p_data"] = Convert.ToBase64String(packed, from, Math.Min(part, packed.Length - from)),
             };
             // A blip on one part is tried once more rather than ending the whole send.
@@ -484,8 +483,8 @@ public sealed class OnlineService
         // The inner exception is checked too, for faults that arrive wrapped. Anything that is not
         // an OnlineException falls through to the last arm. MissingFunction is matched first, so
         // it wins whatever the status.
-        var io = e as OnlineException ?? e?.InnerException as OnlineException;
-        return io switch
+        var online = e as OnlineException ?? e?.InnerException as OnlineException;
+        return online switch
         {
             { MissingFunction: true } => "THE SERVER CAN'T MOVE RIDERS YET",
             { Status: System.Net.HttpStatusCode.TooManyRequests } => "TOO MANY TRIES - WAIT A FEW MINUTES",

@@ -70,7 +70,7 @@ public sealed class PlayerProfile
         get => _settings.GetString(AvatarKey, "");
         // An avatar over 24,000 characters is stored as empty rather than cut, since a shortened
         // base64 string would not decode to the picture.
-        set { _settings.Set(AvatarKey, value.Length <= 24_000 ? value : ""); _settings.Save(); }
+        set { _settings.Set(AvatarKey, value.Length <= Avatars.MaxBase64 ? value : ""); _settings.Save(); }
     }
 
     public bool HasName  => Name.Length > 0;

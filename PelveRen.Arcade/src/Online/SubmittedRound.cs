@@ -43,8 +43,7 @@ public sealed class SubmittedRound
     /// </summary>
     public string StatusText(OnlineService online)
     {
-        string? local = NotSent;
-        if (local is not null) { return local; }
+        if (NotSent is not null) { return NotSent; }
 
         if (ScoreId is null)
         {

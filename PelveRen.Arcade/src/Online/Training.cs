@@ -46,7 +46,7 @@ public sealed class Training(SettingsStore settings)
     {
         var ride = report.Ride;
         // Rides under a minute or with more than 3 demo seconds are not logged.
-        if (ride is null || ride.Elapsed < 60 || ride.DemoSeconds > 3) return false;
+        if (ride is null || ride.Elapsed < OnlineRules.MinRideSeconds || ride.DemoSeconds > OnlineRules.MaxDemoSeconds) return false;
         return Record((today ?? DateOnly.FromDateTime(DateTime.Now)), ride.Elapsed / 60,
                       report.OpenRoad?.Km ?? 0, ride.KiloJoules);
     }

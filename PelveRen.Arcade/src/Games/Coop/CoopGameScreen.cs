@@ -235,7 +235,7 @@ public abstract class CoopGameScreen : Screen
     protected void DrawTeamBar(UiCanvas ui, params (string Label, string Value)[] middle)
     {
         // The bar spans the 480-wide UI canvas, the same width the swap screen shades.
-        const float W = 480;
+        const float W = ArcadeContext.Width;
         ui.Fill(0, 0, W, TeamBarHeight, new Color(10, 12, 22) * 0.84f);
         ui.Fill(0, TeamBarHeight, W, 0.6f, UiColors.Line);
 

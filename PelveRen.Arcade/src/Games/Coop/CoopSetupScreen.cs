@@ -45,7 +45,7 @@ public sealed class CoopSetupScreen(
             new("PLAYERS")
             {
                 Value = () => s.PlayerCount == 1 ? "1 (CPU PARTNER)" : s.PlayerCount.ToString(),
-                Change = d => { s.PlayerCount = Math.Clamp(s.PlayerCount + d, 1, 4); _menu = BuildMenu(1); }
+                Change = d => { s.PlayerCount = Math.Clamp(s.PlayerCount + d, 1, CoopSettings.MaxPlayers); _menu = BuildMenu(1); }
             }
         };
 
@@ -125,7 +125,7 @@ public sealed class CoopSetupScreen(
             // "LAN 2".
             string shown = new string(name.ToUpperInvariant()
                 .Where(ch => (char.IsLetterOrDigit(ch) || ch == ' ') && ch < 128).ToArray()).Trim();
-            _settings.Names[player] = shown.Length == 0 ? $"PLAYER {player + 1}" : shown[..Math.Min(shown.Length, 10)];
+            _settings.Names[player] = shown.Length == 0 ? $"PLAYER {player + 1}" : shown[..Math.Min(shown.Length, CoopSettings.MaxNameLength)];
         }
 
         if (_editing >= 0)
@@ -133,7 +133,7 @@ public sealed class CoopSetupScreen(
             // This is a ref into the array, so every edit lands in the settings directly.
             ref string name = ref _settings.Names[_editing];
             foreach (char ch in input.Typed.ToUpperInvariant())
-                if ((char.IsLetterOrDigit(ch) || ch == ' ') && name.Length < 10 && ch < 128)
+                if ((char.IsLetterOrDigit(ch) || ch == ' ') && name.Length < CoopSettings.MaxNameLength && ch < 128)
                     name += ch;
             if (input.KeyPressed(Keys.Back) && name.Length > 0) name = name[..^1];
             if (input.KeyPressed(Keys.Enter) || input.KeyPressed(Keys.Escape) || input.GamePadPressed(Buttons.A))

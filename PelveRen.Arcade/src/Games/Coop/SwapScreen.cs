@@ -59,7 +59,7 @@ public sealed class SwapScreen(Team team, Action done) : Screen
 
     public override void DrawUi(UiCanvas ui)
     {
-        ui.Fill(0, 0, 480, 270, Color.Black * 0.65f);
+        ui.Fill(0, 0, ArcadeContext.Width, ArcadeContext.Height, Color.Black * 0.65f);
         // The swap has not happened yet, so the next rider is the one getting on.
         CoopPlayer onBike = _team.NextRider;
         CoopPlayer offBike = _team.Rider;
@@ -67,7 +67,7 @@ public sealed class SwapScreen(Team team, Action done) : Screen
         // A centred panel.
         float w = 300;
         float h = 160;
-        float x = (480 - w) / 2;
+        float x = (ArcadeContext.Width - w) / 2;
 
         // Two player cards stacked in the panel, left-main + right-tag.
         void Player(float py, CoopPlayer p, string role, string what, Color colour)
@@ -79,7 +79,7 @@ public sealed class SwapScreen(Team team, Action done) : Screen
             ui.Text(what, x + w - 26, py + 9, 5.5f, UiColors.TextDim, UiWeight.SemiBold, UiAlign.Right);
         }
 
-        float py0 = (270 - h) / 2;
+        float py0 = (ArcadeContext.Height - h) / 2;
         float cx = x + w / 2;
 
         ui.Panel(x, py0, w, h, 12, new Color(14, 18, 32) * 0.96f);

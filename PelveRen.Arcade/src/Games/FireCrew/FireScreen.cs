@@ -44,7 +44,7 @@ public sealed class FireScreen : CoopGameScreen
     /// The ground is at y 236, each floor is 36 px tall, and 8 px are added for the roof coping.
     /// For example, 6 floors put the roof at 236 - 216 - 8 = 12.
     /// </summary>
-    private int BuildingTop => 236 - _floors * 36 - 8;
+    private int BuildingTop => FireRules.Ground - _floors * FireRules.CellH - 8;
 
     private readonly record struct Tower(int X, int W, int H, Color Color, int Seed);
 
@@ -54,7 +54,7 @@ public sealed class FireScreen : CoopGameScreen
     /// Indexed [column, floor], with floor 0 at street level. StartLevel replaces this array with
     /// one sized to the level's floor count.
     /// </summary>
-    private float[,] _fire = new float[5, 6];
+    private float[,] _fire = new float[FireRules.Cols, 6];
     private int _floors;
     private float _timer = 3f;
     private int _level = 1;
@@ -77,7 +77,7 @@ public sealed class FireScreen : CoopGameScreen
     {
         // The fixed seed keeps the skyline the same in every game.
         var rng = new Random(5);
-        for (int x = -10; x < 480;)
+        for (int x = -10; x < ArcadeContext.Width;)
         {
             int w = 16 + rng.Next(26), h = 40 + rng.Next(90);
             _skyline.Add(new Tower(x, w, h,
@@ -98,7 +98,7 @@ public sealed class FireScreen : CoopGameScreen
         var rng = Ctx.Random;
         _target = null;
         _floors = FireRules.Floors(_level);
-        _fire = new float[5, _floors];
+        _fire = new float[FireRules.Cols, _floors];
         _people.Clear();
         _particles.Clear();
         _damage = 0;
@@ -108,9 +108,9 @@ public sealed class FireScreen : CoopGameScreen
 
         // Starting fires grow by one per level, but never cover more than half the cells. Level 1
         // gives 3 fires. Two picks can land on the same cell, which leaves fewer distinct fires.
-        int starts = Math.Min(2 + _level, 5 * _floors / 2);
+        int starts = Math.Min(2 + _level, FireRules.Cols * _floors / 2);
         for (int i = 0; i < starts; i++)
-            _fire[rng.Next(5), rng.Next(_floors)] = 0.35f + 0.3f * (float)rng.NextDouble();
+            _fire[rng.Next(FireRules.Cols), rng.Next(_floors)] = 0.35f + 0.3f * (float)rng.NextDouble();
 
         // This gives 1 trapped person at level 1, 2 at levels 2 and 3, and 4 from level 6 on. Each
         // one is placed in an unburnt, unoccupied window next to a fire. If no such window exists,
@@ -144,7 +144,7 @@ public sealed class FireScreen : CoopGameScreen
 
     private IEnumerable<Point> Cells()
     {
-        for (int c = 0; c < 5; c++)
+        for (int c = 0; c < FireRules.Cols; c++)
             for (int f = 0; f < _floors; f++)
                 yield return new Point(c, f);
     }
@@ -152,7 +152,7 @@ public sealed class FireScreen : CoopGameScreen
     private IEnumerable<Point> Neighbors(int c, int f)
     {
         if (c > 0) yield return new Point(c - 1, f);
-        if (c < 4) yield return new Point(c + 1, f);
+        if (c < FireRules.Cols - 1) yield return new Point(c + 1, f);
         if (f > 0) yield return new Point(c, f - 1);
         if (f < _floors - 1) yield return new Point(c, f + 1);
     }
@@ -163,7 +163,7 @@ public sealed class FireScreen : CoopGameScreen
     /// 208, 30, 20).
     /// </summary>
     private static Rectangle Window(int col, int floor) =>
-        new(238 + col * 46 + 8, 236 - (floor + 1) * 36 + 8, 30, 20);
+        new(FireRules.BuildingLeft + col * FireRules.CellW + 8, FireRules.Ground - (floor + 1) * FireRules.CellH + 8, 30, 20);
 
     protected override void UpdateGame(float dt)
     {
@@ -227,7 +227,7 @@ public sealed class FireScreen : CoopGameScreen
                 // The angle runs from the nozzle to the pointer. Capping dx at 1 makes a pointer
                 // left of the nozzle read as almost straight up, not backward, and the clamp below
                 // then limits it to 88°.
-                _angle = MathHelper.ToDegrees(MathF.Atan2(200 - i.Pointer.Y, Math.Max(1f, i.Pointer.X - 108f)));
+                _angle = MathHelper.ToDegrees(MathF.Atan2(FireRules.NozzleY - i.Pointer.Y, Math.Max(1f, i.Pointer.X - FireRules.NozzleX)));
             }
         }
         if (shift != 0)
@@ -248,9 +248,9 @@ public sealed class FireScreen : CoopGameScreen
 
     private Point? WindowAt(Vector2 p)
     {
-        int col = (int)MathF.Floor((p.X - 238f) / 46f);
-        int floor = (int)MathF.Floor((236f - p.Y) / 36f);
-        if (col < 0 || col >= 5 || floor < 0 || floor >= _floors)
+        int col = (int)MathF.Floor((p.X - FireRules.BuildingLeft) / FireRules.CellW);
+        int floor = (int)MathF.Floor((FireRules.Ground - p.Y) / FireRules.CellH);
+        if (col < 0 || col >= FireRules.Cols || floor < 0 || floor >= _floors)
             return null;
         return new Point(col, floor);
     }
@@ -261,10 +261,10 @@ public sealed class FireScreen : CoopGameScreen
     {
         // dx is always positive for a window, because windows start at x 246 and the nozzle sits
         // at 108, so the division below never sees zero.
-        float dx = target.X - 108f;
-        float dy = 200f - target.Y;
+        float dx = target.X - FireRules.NozzleX;
+        float dy = FireRules.NozzleY - target.Y;
         float v = Math.Max(WaterSpeed, 1f);
-        const float g = 300f;
+        const float g = FireRules.Gravity;
         float v2 = v * v;
         // Solves the launch angle for a projectile from the nozzle at (108, 200) under gravity
         // 300, with dy measured upward because screen y grows downward. Taking the minus root
@@ -298,7 +298,7 @@ public sealed class FireScreen : CoopGameScreen
 
         // This emits 60 droplets a second whatever the frame rate. The fractional remainder
         // carries over to the next frame.
-        _emit += dt * 60f;
+        _emit += dt * FireRules.ParticlesPerSecond;
         while (_emit >= 1f)
         {
             _emit -= 1f;
@@ -309,7 +309,7 @@ public sealed class FireScreen : CoopGameScreen
             var fwd = new Vector2(MathF.Cos(a), -MathF.Sin(a));
             _particles.Add(new Particle
             {
-                Kind = Kind.Water, Pos = new Vector2(108, 200) + fwd * 6f, Vel = fwd * v,
+                Kind = Kind.Water, Pos = new Vector2(FireRules.NozzleX, FireRules.NozzleY) + fwd * 6f, Vel = fwd * v,
                 Life = 4f, MaxLife = 4f, Size = 2f
             });
         }
@@ -439,12 +439,12 @@ public sealed class FireScreen : CoopGameScreen
             switch (p.Kind)
             {
                 case Kind.Water:
-                    p.Vel.Y += 300f * dt;
+                    p.Vel.Y += FireRules.Gravity * dt;
                     p.Vel.X += _wind * dt;
                     HitWater(p, spawned, rng);
                     break;
                 case Kind.Splash:
-                    p.Vel.Y += 300f * dt;
+                    p.Vel.Y += FireRules.Gravity * dt;
                     break;
                 case Kind.Smoke:
                     p.Size += dt * 2.5f;
@@ -473,20 +473,20 @@ public sealed class FireScreen : CoopGameScreen
         }
 
         // Water reaching the street dies there, and one droplet in three leaves a splash.
-        if (p.Pos.Y >= 236)
+        if (p.Pos.Y >= FireRules.Ground)
         {
             p.Life = 0;
-            if (rng.Next(3) == 0) Splash(new Vector2(p.Pos.X, 236), 1);
+            if (rng.Next(3) == 0) Splash(new Vector2(p.Pos.X, FireRules.Ground), 1);
             return;
         }
         // Points left of the building or above its roof are dropped before the division below. The
         // street case has already returned above, so the integer casts only ever truncate
         // non-negative values.
-        if (p.Pos.X < 238 || p.Pos.Y < BuildingTop)
+        if (p.Pos.X < FireRules.BuildingLeft || p.Pos.Y < BuildingTop)
             return;
-        int col = (int)((p.Pos.X - 238f) / 46f);
-        int floor = (int)((236f - p.Pos.Y) / 36f);
-        if (col < 0 || col >= 5 || floor < 0 || floor >= _floors)
+        int col = (int)((p.Pos.X - FireRules.BuildingLeft) / FireRules.CellW);
+        int floor = (int)((FireRules.Ground - p.Pos.Y) / FireRules.CellH);
+        if (col < 0 || col >= FireRules.Cols || floor < 0 || floor >= _floors)
             return;
         var w = Window(col, floor);
         // A 3 px margin lets droplets grazing the frame still count as hitting the window.
@@ -499,7 +499,7 @@ public sealed class FireScreen : CoopGameScreen
         p.Life = 0;
         // Each droplet takes 0.03 off the fire, so a full fire needs about 34 hits. At 60 droplets
         // a second that is a little over half a second of steady aim.
-        f -= 0.03f;
+        f -= FireRules.WaterPerDrop;
         if (rng.Next(3) == 0)
             spawned.Add(new Particle
             {
@@ -562,15 +562,15 @@ public sealed class FireScreen : CoopGameScreen
         // Night sky with a low smoky horizon.
         var night = new Color(8, 8, 30);
         var dawn = new Color(60, 30, 80);
-        for (int y = 0; y < 236; y += 4)
-            c.Fill(0, y, 480, 4, Color.Lerp(night, dawn, y / 236f));
+        for (int y = 0; y < FireRules.Ground; y += 4)
+            c.Fill(0, y, ArcadeContext.Width, 4, Color.Lerp(night, dawn, y / 236f));
 
         // Reseeding every frame keeps the stars in place. Only the twinkle below changes over
         // time.
         var rng = new Random(9);
         for (int i = 0; i < 60; i++)
         {
-            int x = rng.Next(480), y = rng.Next(140);
+            int x = rng.Next(ArcadeContext.Width), y = rng.Next(140);
             c.Fill(x, y, 1, 1, (int)(Clock * 1.5 + i) % 9 == 0 ? Color.White : new Color(140, 140, 190));
         }
         // Moon with a faint glow.
@@ -581,7 +581,7 @@ public sealed class FireScreen : CoopGameScreen
         // Distant skyline.
         foreach (var t in _skyline)
         {
-            int bt = 236 - t.H;
+            int bt = FireRules.Ground - t.H;
             c.Fill(t.X, bt, t.W, t.H, t.Color);
             // A per-tower seed keeps each tower's lit windows the same from frame to frame.
             var wr = new Random(t.Seed);
@@ -632,9 +632,9 @@ public sealed class FireScreen : CoopGameScreen
 
     private void DrawStreet(Canvas c)
     {
-        c.Fill(0, 236, 480, 34, new Color(40, 40, 50));
-        c.Fill(0, 236, 480, 2, new Color(90, 90, 100));
-        for (int x = 10; x < 480; x += 40)
+        c.Fill(0, FireRules.Ground, ArcadeContext.Width, 34, new Color(40, 40, 50));
+        c.Fill(0, FireRules.Ground, ArcadeContext.Width, 2, new Color(90, 90, 100));
+        for (int x = 10; x < ArcadeContext.Width; x += 40)
             c.Fill(x, 254, 20, 2, new Color(200, 200, 120) * 0.6f);
 
         // Fire alarm box and the hose on the ground.
@@ -670,8 +670,8 @@ public sealed class FireScreen : CoopGameScreen
         c.Fill(102, 200, 12, 6, new Color(90, 90, 100));
         float a = MathHelper.ToRadians(_angle);
         var dir = new Vector2(MathF.Cos(a), -MathF.Sin(a));
-        var tip = new Vector2(108, 200) + dir * 10f;
-        c.Line(new Vector2(108, 200), tip, new Color(220, 200, 80), 3f);
+        var tip = new Vector2(FireRules.NozzleX, FireRules.NozzleY) + dir * 10f;
+        c.Line(new Vector2(FireRules.NozzleX, FireRules.NozzleY), tip, new Color(220, 200, 80), 3f);
     }
 
     private void DrawParticles(Canvas c)
@@ -736,7 +736,7 @@ public sealed class FireScreen : CoopGameScreen
     private (bool Hits, Vector2 End) TraceArc(Action<Vector2>? dot = null)
     {
         float a = MathHelper.ToRadians(_angle);
-        var pos = new Vector2(108, 200);
+        var pos = new Vector2(FireRules.NozzleX, FireRules.NozzleY);
         // Speed is at least 60 here, so a dim arc is still drawn with no pressure. Gravity 300 and
         // the wind match the water particles. The trace covers 70 steps of 0.025 s, 1.75 s in all,
         // with a dot on every other step.
@@ -744,13 +744,13 @@ public sealed class FireScreen : CoopGameScreen
         for (int i = 0; i < 70; i++)
         {
             pos += vel * 0.025f;
-            vel.Y += 300f * 0.025f;
+            vel.Y += FireRules.Gravity * 0.025f;
             vel.X += _wind * 0.025f;
-            if (pos.Y >= 236)
+            if (pos.Y >= FireRules.Ground)
                 break;
             // Any point past the building's left edge and below its roof counts as a hit, whether
             // or not it lands on a window.
-            if (pos.X >= 238 && pos.Y >= BuildingTop)
+            if (pos.X >= FireRules.BuildingLeft && pos.Y >= BuildingTop)
                 return (true, pos);
             if (i % 2 == 0)
                 dot?.Invoke(pos);
@@ -846,7 +846,7 @@ public sealed class FireScreen : CoopGameScreen
     {
         // The texture is 238 px wide for five 46 px columns plus 8. Its height is floors * 36 + 8,
         // and it is drawn at x 234, which is why the windows are offset by -234 below.
-        int w = 5 * 46 + 8, h = 236 - BuildingTop;
+        int w = FireRules.Cols * FireRules.CellW + 8, h = FireRules.Ground - BuildingTop;
         var px = new Color[w * h];
         // Seeding with the level gives the same brickwork every time a level is replayed.
         var rng = new Random(_level);

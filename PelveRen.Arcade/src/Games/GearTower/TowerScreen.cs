@@ -27,7 +27,7 @@ public sealed class TowerScreen : Screen
 
     private sealed record Popup(string Text, Vector2 Position, float Born);
 
-    private readonly TowerSettings _def;
+    private readonly TowerSettings _settings;
     private const int PanelX = 352;
 
     private readonly DemoWattsControl _demoControl = ScreenControls.PanelDemoControl(PanelX);
@@ -61,7 +61,7 @@ public sealed class TowerScreen : Screen
     private float _invulnerable;
     private int _lives;
     private int _score;
-    private int _bonus = 5000;
+    private int _bonus = TowerRules.StartBonus;
     private float _bonusTimer;
 
     private float _spawnTimer;
@@ -77,7 +77,7 @@ public sealed class TowerScreen : Screen
     private int _bottles;
     private int _levelsCleared;
 
-    public TowerScreen(TowerSettings settings) => _def = settings;
+    public TowerScreen(TowerSettings settings) => _settings = settings;
 
     private Floor CurrentFloor => _level.Floors[_floor];
     private int Dir => CurrentFloor.PlayerDir;
@@ -88,7 +88,7 @@ public sealed class TowerScreen : Screen
     /// <summary>
     /// StartLives of 0 means endless lives, not an instant game over.
     /// </summary>
-    private bool Infinite => _def.StartLives == 0;
+    private bool Infinite => _settings.StartLives == 0;
     private float TireSpeed => _level.Def.TireSpeed * _speedMultiplier;
     private float SparkSpeed => _level.Def.SparkSpeed * _speedMultiplier;
 
@@ -96,9 +96,9 @@ public sealed class TowerScreen : Screen
     {
         _tex = new TowerTextures(Ctx!.Graphics);
         _heartUi = PixelArt.CreateLarge(Ctx.Graphics, TowerSprites.Heart, TowerSprites.Colors, 8);
-        _lives = _def.StartLives;
-        _demoWatts = _def.DemoWatts;
-        _levelNumber = _def.StartLevel;
+        _lives = _settings.StartLives;
+        _demoWatts = _settings.DemoWatts;
+        _levelNumber = _settings.StartLevel;
         LoadLevel();
     }
 
@@ -128,7 +128,7 @@ public sealed class TowerScreen : Screen
         _x = _level.StartX;
         _jumpY = 0;
         _bikeSpeed = 0;
-        _bonus = 5000;
+        _bonus = TowerRules.StartBonus;
         _bonusTimer = 0;
         // UpdateTires does not run in Ready, so the first throw starts 2 s into play, then lands
         // 0.5 s later.
@@ -171,7 +171,7 @@ public sealed class TowerScreen : Screen
                 Record(dt);
                 UpdateBonus(dt);
                 // && binds tighter than ||, so auto-jump is checked only when AutoJump is set.
-                UpdatePlayer(dt, input.Pressed(InputAction.Jump) || ScreenControls.ActionPressed(input, _demoControl) || _def.AutoJump && ShouldAutoJump());
+                UpdatePlayer(dt, input.Pressed(InputAction.Jump) || ScreenControls.ActionPressed(input, _demoControl) || _settings.AutoJump && ShouldAutoJump());
                 UpdateTires(dt);
                 UpdateSparks(dt);
                 CheckCollisions();
@@ -219,22 +219,22 @@ public sealed class TowerScreen : Screen
     {
         // The remainder is kept, so the bonus falls exactly 100 every 2 s. From 5000 it reaches
         // zero after 100 s and stays there.
-        if ((_bonusTimer += dt) < 2.0f) return;
-        _bonusTimer -= 2.0f;
-        _bonus = Math.Max(0, _bonus - 100);
+        if ((_bonusTimer += dt) < TowerRules.BonusInterval) return;
+        _bonusTimer -= TowerRules.BonusInterval;
+        _bonus = Math.Max(0, _bonus - TowerRules.BonusStep);
     }
 
     /// <summary>
     /// Scales power so riding at FTP always feeds the physics 250 W, whatever the rider's FTP.
     /// Example: FTP 200 at 300 W gives 375.
     /// </summary>
-    private double EffectiveWatts => _watts * 250.0 / _def.Ftp;
+    private double EffectiveWatts => _watts * TowerRules.ReferenceWatts / _settings.Ftp;
     private IEnumerable<Hazard> OnFloor(int floor) => _level.Hazards.Where(h => h.Floor == floor);
 
     /// <summary>
     /// Each fan blows for 2.5 s of every 4.5 s cycle. Phase offsets fans from one another.
     /// </summary>
-    private bool FanBlowing(Hazard fan) => (_clock + fan.Phase) % 4.5f < 2.5f;
+    private bool FanBlowing(Hazard fan) => (_clock + fan.Phase) % TowerRules.FanCycle < TowerRules.FanOn;
 
     /// <summary>
     /// The strict inequalities leave a zone's exact edges outside it.
@@ -247,8 +247,8 @@ public sealed class TowerScreen : Screen
     /// </summary>
     private float ZoneAssist(Hazard? zone) => zone?.Kind switch
     {
-        HazardKind.Conveyor => zone.Param * 16 * _speedMultiplier,
-        HazardKind.Fan => FanBlowing(zone) ? -22 * _speedMultiplier : 0,
+        HazardKind.Conveyor => zone.Param * TowerRules.ConveyorSpeed * _speedMultiplier,
+        HazardKind.Fan => FanBlowing(zone) ? -TowerRules.FanPush * _speedMultiplier : 0,
         _ => 0,
     };
 
@@ -256,16 +256,16 @@ public sealed class TowerScreen : Screen
     {
         // Physics grade for on-screen speed only. The trainer's grade is set separately in
         // UpdateTrainer.
-        double grade = _state == State.Climbing ? 12 : 2;
+        double grade = _state == State.Climbing ? TowerRules.ClimbGrade : TowerRules.WalkGrade;
         // Below a quarter of FTP the rider stands still. Example: FTP 200 means under 50 W gives
         // no speed.
-        double trueSpeed = _watts < _def.Ftp * 0.25 ? 0
+        double trueSpeed = _watts < _settings.Ftp * TowerRules.StandStillFtpFraction ? 0
             : CyclingPhysics.SteadySpeed(EffectiveWatts, grade, 0.004, 0.32, 85.0);
         // Slowing eases with a 0.1 s time constant and speeding up with 0.3 s. The 1 - exp form
         // keeps the easing the same at any frame rate.
-        double tau = trueSpeed < _bikeSpeed ? 0.1 : 0.3;
+        double tau = trueSpeed < _bikeSpeed ? TowerRules.SlowDownSeconds : TowerRules.SpeedUpSeconds;
         _bikeSpeed += (trueSpeed - _bikeSpeed) * (1 - Math.Exp(-dt / tau));
-        float gameSpeed = (float)_bikeSpeed * 3f;
+        float gameSpeed = (float)_bikeSpeed * TowerRules.PixelsPerMeter;
 
         if (_state == State.Climbing)
         {
@@ -278,31 +278,31 @@ public sealed class TowerScreen : Screen
                 _floor++;
                 _x = ladder.X;
                 _state = State.Walking;
-                AddScore(50, new Vector2(_x, CurrentFloor.YAt(_x) - 20));
+                AddScore(TowerRules.LadderPoints, new Vector2(_x, CurrentFloor.YAt(_x) - 20));
             }
             return;
         }
 
-        float jumpBonus = _state == State.Jumping && gameSpeed > 1 ? 8 : 0;
+        float jumpBonus = _state == State.Jumping && gameSpeed > 1 ? TowerRules.JumpLeap : 0;
         // Belts and fans can push the player backwards, but never faster than 8 px/s.
         float speed = Math.Max(gameSpeed + jumpBonus + ZoneAssist(ZoneAt(_x)), -8);
 
         // Girder ends are soft walls; the target is where this floor hands off to the next ladder.
-        float back = _level.TargetX(_floor), frontL = _level.EntryX(_floor);
+        float target = _level.TargetX(_floor), entry = _level.EntryX(_floor);
         _x += Dir * speed * dt;
         _walked += gameSpeed * dt;
         // Dir is +1 or -1, so these products test "behind the entry" and "past the target" for
-        // either walking direction. The second clamp assigns back exactly, which is what lets the
-        // _x == back tests below use equality.
-        if ((_x - frontL) * Dir < 0) _x = frontL;
-        if ((_x - back) * Dir > 0) _x = back;
+        // either walking direction. The second clamp assigns target exactly, which is what lets the
+        // _x == target tests below use equality.
+        if ((_x - entry) * Dir < 0) _x = entry;
+        if ((_x - target) * Dir > 0) _x = target;
 
         // Upward launch of 150 px/s against 420 px/s² gravity gives about 0.71 s of air and a peak
         // of about 27 px. Negative JumpY is up.
-        if (_state == State.Walking && jumpPressed) { _state = State.Jumping; _jumpV = -150; Ctx!.Sfx.Play("jump"); }
+        if (_state == State.Walking && jumpPressed) { _state = State.Jumping; _jumpV = -TowerRules.JumpVelocity; Ctx!.Sfx.Play("jump"); }
         if (_state == State.Jumping)
         {
-            _jumpV += 420 * dt;
+            _jumpV += TowerRules.Gravity * dt;
             _jumpY += _jumpV * dt;
             if (_jumpY >= 0) { _jumpY = 0; _state = State.Walking; }
         }
@@ -312,8 +312,8 @@ public sealed class TowerScreen : Screen
             // The gap test runs before the end-of-floor tests, so a gap at the very end still
             // drops the player.
             if (_level.IsOverGap(_floor, _x)) { Ctx!.Sfx.Play("hit"); _state = State.Falling; _stateTimer = 1.1f; _fallY = 0; }
-            else if (_x == back && _floor < _level.TopFloor) { _state = State.Climbing; _climbed = 0; }
-            else if (_x == back) // top of the tower: trophy claimed, onto the next level
+            else if (_x == target && _floor < _level.TopFloor) { _state = State.Climbing; _climbed = 0; }
+            else if (_x == target) // top of the tower: trophy claimed, onto the next level
             {
                 _state = State.Cleared;
                 _stateTimer = 3.5f;
@@ -338,10 +338,10 @@ public sealed class TowerScreen : Screen
             {
                 var top = _level.Floors[_level.TopFloor];
                 float x = _level.TireSpawnX;
-                _tires.Add(new Tire { Floor = _level.TopFloor, X = x, Y = top.YAt(x) - 4, Dir = top.TireDir, Bounce = (float)Ctx!.Random.NextDouble() * MathF.PI });
+                _tires.Add(new Tire { Floor = _level.TopFloor, X = x, Y = top.YAt(x) - TowerRules.TireRadius, Dir = top.TireDir, Bounce = (float)Ctx!.Random.NextDouble() * MathF.PI });
                 // Example: TireInterval 4, a rate of 2 and loop 1 (x1.15) give about 1.74 s. The
                 // jitter then spreads that over 0.7 to 1.3 times.
-                float interval = def.TireInterval / TowerSettings.TireRate[_def.Tires] / _speedMultiplier;
+                float interval = def.TireInterval / TowerSettings.TireRate[_settings.Tires] / _speedMultiplier;
                 _spawnTimer = interval * (0.7f + 0.6f * (float)Ctx.Random.NextDouble());
                 Ctx.Sfx.Play("throw", 0.6f);
             }
@@ -355,7 +355,7 @@ public sealed class TowerScreen : Screen
                 tire.X += tire.Dir * TireSpeed * dt;
                 // Turning by distance / 4 rolls the 8 px tire, drawn about its centre at (4,4),
                 // without visible slip.
-                tire.Angle += tire.Dir * TireSpeed * dt / 4;
+                tire.Angle += tire.Dir * TireSpeed * dt / TowerRules.TireRadius;
                 tire.Bounce += dt * 5;
                 bool offEnd = tire.Dir < 0 ? tire.X < floor.XLeft : tire.X > floor.XRight;
                 if (offEnd)
@@ -364,29 +364,29 @@ public sealed class TowerScreen : Screen
                 }
                 else
                 {
-                    float hop = def.BouncyTires ? MathF.Abs(MathF.Sin(tire.Bounce)) * 14 : 0;
-                    tire.Y = floor.YAt(tire.X) - 4 - hop;
+                    float hop = def.BouncyTires ? MathF.Abs(MathF.Sin(tire.Bounce)) * TowerRules.TireBounce : 0;
+                    tire.Y = floor.YAt(tire.X) - TowerRules.TireRadius - hop;
                 }
             }
             else
             {
                 // A falling tire keeps drifting 14 px/s sideways under 320 px/s² gravity.
-                tire.X += tire.Dir * 14f * dt;
-                tire.Vy += 320 * dt;
+                tire.X += tire.Dir * TowerRules.TireDrift * dt;
+                tire.Vy += TowerRules.TireFallGravity * dt;
                 tire.Y += tire.Vy * dt;
                 if (tire.Floor > 0)
                 {
                     var below = _level.Floors[tire.Floor - 1];
                     // On landing the tire takes the lower floor's direction and clears Scored, so
                     // it can be jumped for points again there.
-                    if (tire.Y + 4 >= below.YAt(tire.X))
+                    if (tire.Y + TowerRules.TireRadius >= below.YAt(tire.X))
                     {
                         tire.Floor--;
                         tire.Falling = false;
                         tire.Vy = 0;
                         tire.Dir = below.TireDir;
                         tire.Scored = false;
-                        tire.Y = below.YAt(tire.X) - 4;
+                        tire.Y = below.YAt(tire.X) - TowerRules.TireRadius;
                     }
                 }
             }
@@ -455,10 +455,10 @@ public sealed class TowerScreen : Screen
                 // The bottle floats 26 px above the girder in a 9 px band. With the head 13 px
                 // above the feet, it is reached only when the jump lifts the feet roughly 4 px or
                 // more.
-                case HazardKind.Bottle when !hazard.Done && Overlaps(x, 2.5f, surface - 26, surface - 26 + 9):
+                case HazardKind.Bottle when !hazard.Done && Overlaps(x, 2.5f, surface - TowerRules.BottleHeight, surface - TowerRules.BottleHeight + 9):
                     hazard.Done = true;
                     _bottles++;
-                    AddScore(200, new Vector2(x, surface - 34));
+                    AddScore(TowerRules.BottlePoints, new Vector2(x, surface - 34));
                     Ctx!.Sfx.Play("coin");
                     break;
             }
@@ -468,7 +468,7 @@ public sealed class TowerScreen : Screen
     private void Scored(Vector2 at)
     {
         _jumps++;
-        AddScore(100, at);
+        AddScore(TowerRules.JumpPoints, at);
         Ctx!.Sfx.Play("coin", 0.7f);
     }
 
@@ -476,7 +476,7 @@ public sealed class TowerScreen : Screen
     {
         if (_state != State.Walking) return false;
         // Floored at 1 px/s so a stopped or pushed-back rider never divides by zero or a negative.
-        float walk = MathF.Max(1, (float)_bikeSpeed * 3f + ZoneAssist(ZoneAt(_x)));
+        float walk = MathF.Max(1, (float)_bikeSpeed * TowerRules.PixelsPerMeter + ZoneAssist(ZoneAt(_x)));
 
         foreach (var tire in _tires)
         {
@@ -531,7 +531,7 @@ public sealed class TowerScreen : Screen
         _jumpY = 0;
         _bikeSpeed = 0;
         _state = State.Walking;
-        _invulnerable = 2.5f;
+        _invulnerable = TowerRules.RespawnInvulnerable;
         // Tires within 70 px of the entry are cleared on top of 2.5 s of invulnerability, so the
         // restart is never an instant hit.
         _tires.RemoveAll(t => t.Floor == _floor && MathF.Abs(t.X - _x) < 70);
@@ -546,32 +546,32 @@ public sealed class TowerScreen : Screen
     private void UpdateTrainer(float dt)
     {
         Hazard? zone = _state is (State.Walking or State.Jumping) ? ZoneAt(_x) : null;
-        double eased = _state switch
+        double target = _state switch
         {
-            State.Walking or State.Jumping => 1.0 + (zone?.Kind switch
+            State.Walking or State.Jumping => TowerRules.WalkTrainerGrade + (zone?.Kind switch
             {
-                HazardKind.Conveyor => zone.Param < 0 ? 3.0 : -1.0,
-                HazardKind.Fan when FanBlowing(zone) => 4.0,
+                HazardKind.Conveyor => zone.Param < 0 ? TowerRules.ConveyorTrainerGrade : -1.0,
+                HazardKind.Fan when FanBlowing(zone) => TowerRules.FanTrainerGrade,
                 _ => 0.0,
             }),
-            State.Climbing => _def.ClimbTrainerGrade,
+            State.Climbing => _settings.ClimbTrainerGrade,
             _ => 0.0,
         };
         // The grade eases toward its target with a 0.8 s time constant, so the trainer never jumps
         // between values.
-        _trainerGrade += (eased - _trainerGrade) * (1 - Math.Exp(-dt / 0.8));
+        _trainerGrade += (target - _trainerGrade) * (1 - Math.Exp(-dt / TowerRules.TrainerSmoothing));
         Ctx!.Hub.SetSimulation(_gears.Apply(_trainerGrade), 0.004, 0.51);
     }
 
     private void ShowResults()
     {
         var result = new TowerResult(_score, _levelsCleared, _jumps, _bottles, _power, _ridePower, _climbPower, _state == State.GameOver);
-        Ctx!.Screens.Replace(new TowerResultsScreen(_def, result));
+        Ctx!.Screens.Replace(new TowerResultsScreen(_settings, result));
     }
 
     public override void Draw(Canvas c)
     {
-        c.Fill(0, 0, PanelX, 270, new Color(6, 6, 16));
+        c.Fill(0, 0, PanelX, TowerLevel.Height, new Color(6, 6, 16));
 
         if (_static is not null) c.Batch.Draw(_static, Vector2.Zero, Color.White);
 
@@ -610,7 +610,7 @@ public sealed class TowerScreen : Screen
                 break;
             case HazardKind.Bottle when !h.Done:
                 float bob = MathF.Sin(_clock * 3 + h.X) * 1.5f;
-                c.Batch.Draw(_tex.Bottle, new Vector2(MathF.Round(h.X - 2), MathF.Round(surface - 26 + bob)), Color.White);
+                c.Batch.Draw(_tex.Bottle, new Vector2(MathF.Round(h.X - 2), MathF.Round(surface - TowerRules.BottleHeight + bob)), Color.White);
                 break;
             case HazardKind.Conveyor:
                 DrawConveyor(c, h, floor);
@@ -642,12 +642,12 @@ public sealed class TowerScreen : Screen
     private void DrawFan(Canvas c, Hazard fan, Floor floor)
     {
         int dir = floor.PlayerDir;
-        float tower = dir > 0 ? fan.Right : fan.Left;
-        int surface = (int)floor.YAt(tower);
+        float boxX = dir > 0 ? fan.Right : fan.Left;
+        int surface = (int)floor.YAt(boxX);
         bool blowing = FanBlowing(fan);
 
         // the floor-mounted box at the zone's far end
-        int boxMid = (int)tower;
+        int boxMid = (int)boxX;
         int box = boxMid - 7;
         int eye = surface - 17;
         var steel = new Color(110, 120, 140);
@@ -678,7 +678,7 @@ public sealed class TowerScreen : Screen
         for (int i = 0; i < 6; i++)
         {
             float t = (_clock * 70f + i * 17f) % fan.Width; // 0..width travelled from the box
-            float gust = tower - dir * t;
+            float gust = boxX - dir * t;
             int wy = surface - 4 - (i * 5) % 13;
             c.Fill((int)gust - (dir > 0 ? 3 : 0), wy, 3, 1, Color.White * 0.6f);
         }
@@ -789,7 +789,7 @@ public sealed class TowerScreen : Screen
         float width = 118;
 
         float bottom = 5;
-        bottom += HudUi.RiderPanel(ui, x, bottom, width, _watts, _def.Ftp, _power, Ctx!.Hub.CadenceRpm, $"GEAR {_gears.Gear}", 24) + 5;
+        bottom += HudUi.RiderPanel(ui, x, bottom, width, _watts, _settings.Ftp, _power, Ctx!.Hub.CadenceRpm, $"GEAR {_gears.Gear}", 24) + 5;
 
         float innerW = width - 14;
         float tileX = x + 7;
@@ -828,7 +828,7 @@ public sealed class TowerScreen : Screen
         string badge = climbing ? "CLIMB!" : trailing ? "PUSH!" : "RIDE";
         Color val = climbing || trailing ? calmGold : UiColors.Good;
         ui.Text(badge, tileX, cy, 13, val, UiWeight.Bold, UiAlign.Left);
-        ui.Text($"{_watts / _def.Ftp * 100:0}%", tileX + innerW - 16, cy + 3.5f, 9, UiColors.Text, UiWeight.Bold, UiAlign.Right);
+        ui.Text($"{_watts / _settings.Ftp * 100:0}%", tileX + innerW - 16, cy + 3.5f, 9, UiColors.Text, UiWeight.Bold, UiAlign.Right);
         ui.Text("FTP", tileX + innerW, cy + 5.5f, 6, UiColors.TextDim, UiWeight.Bold, UiAlign.Right);
         cy += 18;
 
@@ -838,6 +838,6 @@ public sealed class TowerScreen : Screen
         HudUi.Stat(ui, tileX, cy, innerW, "BOTTLES", _bottles.ToString(), null, 6.5f);
 
         HudUi.PanelFooter(ui, Ctx, PanelX, DemoPower ? _demoControl : null, _demoWatts,
-            _def.AutoJump ? "AUTO-JUMP ON" : "BUTTON/TAP = JUMP", _def.AutoJump);
+            _settings.AutoJump ? "AUTO-JUMP ON" : "BUTTON/TAP = JUMP", _settings.AutoJump);
     }
 }

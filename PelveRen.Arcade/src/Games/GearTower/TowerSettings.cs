@@ -89,7 +89,7 @@ public sealed class TowerSetupScreen : PartyScreen
         // The pill is the text width plus 16 px of padding, centred on x = 372 (the poster's
         // PosterX).
         float bestW = ui.Measure(best, BestScale, UiWeight.Bold) + 16f;
-        Hud.HudUi.Pill(ui, 372f - bestW / 2f, 158f, best, UiColors.Gold, BestScale);
+        Hud.HudUi.Pill(ui, PosterX - bestW / 2f, 158f, best, UiColors.Gold, BestScale);
         PartyScreen.TextPanel(ui, 18f, 176f, 446f, [
             "!10 LEVELS: TIRES, CONES, GAPS, SPARKS, BELTS, WIND.",
             "PEDAL TO MOVE FORWARD - YOU CAN'T GO BACK. LADDERS, BELTS AND WIND: PUSH HARD!",
@@ -147,7 +147,7 @@ public sealed class TowerSettings
     {
         // profile.ftp is written only when FtpBook reports Auto off. In auto mode the menu leaves
         // Ftp unchanged as well.
-        if (!new FtpBook(s).Auto) s.Set("profile.ftp", Ftp);
+        if (!new FtpBook(s).Auto) s.Set(PlayerProfile.FtpKey, Ftp);
         s.Set("tower.effort", ClimbEffort);
         s.Set("tower.tires", Tires);
         s.Set("tower.lives", Lives);

@@ -39,7 +39,7 @@ public sealed class InvaderSettings
 
     public void Save(SettingsStore s)
     {
-        if (!new Online.FtpBook(s).Auto) s.Set("profile.ftp", Ftp);
+        if (!new Online.FtpBook(s).Auto) s.Set(Online.PlayerProfile.FtpKey, Ftp);
         s.Set("invaders.lives", Lives);
         s.Set("invaders.autoPilot", AutoPilot);
         s.Set("invaders.demoWatts", DemoWatts);

@@ -84,10 +84,10 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
 
     private const int FieldW = 352;
     private const int PanelX = FieldW;
-    private static readonly Rectangle Field = new(0, 0, 352, 270);
+    private static readonly Rectangle Field = new(0, 0, FieldW, ArcadeContext.Height);
 
     // Formation.
-    private readonly bool[,] _alive = new bool[11, 5];
+    private readonly bool[,] _alive = new bool[InvaderRules.Columns, InvaderRules.Rows];
     private readonly List<Bullet> _bullets = [];
     private readonly List<Shield> _shields = [];
 
@@ -143,7 +143,7 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
     /// <summary>
     /// Counts live cells of the 11 by 5 grid, recounted on every use.
     /// </summary>
-    private int Alive => Enumerable.Range(0, 11).Sum(c => Enumerable.Range(0, 5).Count(r => _alive[c, r]));
+    private int Alive => Enumerable.Range(0, InvaderRules.Columns).Sum(c => Enumerable.Range(0, InvaderRules.Rows).Count(r => _alive[c, r]));
 
     public override void OnEnter()
     {
@@ -176,8 +176,8 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
 
     private void StartWave()
     {
-        for (int c = 0; c < 11; c++)
-        for (int r = 0; r < 5; r++)
+        for (int c = 0; c < InvaderRules.Columns; c++)
+        for (int r = 0; r < InvaderRules.Rows; r++)
             _alive[c, r] = true;
         _formX = 77;
         // Each wave starts 8 px lower, capped from wave 7: wave 1 at 36, wave 3 at 52, wave 7
@@ -308,7 +308,7 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
     {
         float steer = settings.AutoPilot ? AutoSteer() : ManualSteer();
         // Steer in -1..1 maps to 100 px/s, and the ship centre stays 8 px inside each edge.
-        _shipX = Math.Clamp(_shipX + steer * 100f * dt, 8f, FieldW - 8f);
+        _shipX = Math.Clamp(_shipX + steer * InvaderRules.ShipSpeed * dt, 8f, FieldW - 8f);
     }
 
     private float ManualSteer()
@@ -344,8 +344,8 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
         // Only the bottom-most live invader of each column is considered, because of the break
         // after the first live row. The lowest row wins, and among equal rows the one nearest the
         // ship.
-        for (int c = 0; c < 11; c++)
-            for (int r = 4; r >= 0; r--)
+        for (int c = 0; c < InvaderRules.Columns; c++)
+            for (int r = InvaderRules.Rows - 1; r >= 0; r--)
             {
                 if (!_alive[c, r]) continue;
                 float cx = InvaderX(c) + 5;
@@ -380,15 +380,15 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
 
         // At 120% of FTP or more the meter fills in 6 s. Below that it drains, taking 20 s from
         // full. Example: 3 s hard reaches 0.5, then 4 s easy leaves 0.3.
-        if (Fraction >= 1.2)
-            _overdriveMeter += dt / 6f;
+        if (Fraction >= InvaderRules.OverdriveAbove)
+            _overdriveMeter += dt / InvaderRules.OverdriveCharge;
         else
-            _overdriveMeter = Math.Max(0, _overdriveMeter - dt / 20f);
+            _overdriveMeter = Math.Max(0, _overdriveMeter - dt / InvaderRules.OverdriveDrain);
 
         if (_overdriveMeter >= 1f)
         {
             _overdriveMeter = 0;
-            _overdriveLeft = 6f;
+            _overdriveLeft = InvaderRules.OverdriveLength;
             _overdrives++;
             _popups.Add(new Popup("OVERDRIVE!", new Vector2(_shipX, 230), _clock));
             Ctx.Sfx.Play("lap");
@@ -420,8 +420,8 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
             _bullets.Add(new Bullet
             {
                 X = _shipX, Y = 244,
-                Vx = MathF.Sin(rad) * 230,
-                Vy = -MathF.Cos(rad) * 230
+                Vx = MathF.Sin(rad) * InvaderRules.BulletSpeed,
+                Vy = -MathF.Cos(rad) * InvaderRules.BulletSpeed
             });
             _shots++;
         }
@@ -429,8 +429,8 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
         Shoot(0);
         if (_overdriveLeft > 0)
         {
-            Shoot(-12);
-            Shoot(12);
+            Shoot(-InvaderRules.SpreadDegrees);
+            Shoot(InvaderRules.SpreadDegrees);
         }
 
         Ctx.Sfx.Play("shift", 0.35f);
@@ -438,8 +438,8 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
 
     // ---- Formation --------------------------------------------------------
 
-    private float InvaderX(int c) => _formX + c * 18;
-    private float InvaderY(int r) => _formY + r * 16;
+    private float InvaderX(int c) => _formX + c * InvaderRules.CellW;
+    private float InvaderY(int r) => _formY + r * InvaderRules.CellH;
 
     private void StepFormation(float dt)
     {
@@ -457,13 +457,13 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
 
         // Bounds of what is actually still there.
         float minX = float.MaxValue, maxX = float.MinValue, maxY = float.MinValue;
-        for (int c = 0; c < 11; c++)
-        for (int r = 0; r < 5; r++)
+        for (int c = 0; c < InvaderRules.Columns; c++)
+        for (int r = 0; r < InvaderRules.Rows; r++)
         {
             if (!_alive[c, r]) continue;
             minX = Math.Min(minX, InvaderX(c));
-            maxX = Math.Max(maxX, InvaderX(c) + 10);
-            maxY = Math.Max(maxY, InvaderY(r) + 8);
+            maxX = Math.Max(maxX, InvaderX(c) + InvaderRules.InvaderW);
+            maxY = Math.Max(maxY, InvaderY(r) + InvaderRules.InvaderH);
         }
 
         // If the next 3 px step would bring the live edge within 4 px of a wall, the formation
@@ -480,13 +480,13 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
 
         // They eat shields as they walk.
         foreach (var s in _shields)
-        for (int c = 0; c < 11; c++)
-        for (int r = 0; r < 5; r++)
+        for (int c = 0; c < InvaderRules.Columns; c++)
+        for (int r = 0; r < InvaderRules.Rows; r++)
             if (_alive[c, r])
-                s.Erase(new Rectangle((int)InvaderX(c), (int)InvaderY(r), 10, 8));
+                s.Erase(new Rectangle((int)InvaderX(c), (int)InvaderY(r), InvaderRules.InvaderW, InvaderRules.InvaderH));
 
         // And if they reach the ground line, you are done.
-        if (maxY >= 238)
+        if (maxY >= InvaderRules.LoseLine)
         {
             _lives = 0;
             Explode(new Vector2(_shipX, 250), new Color(90, 255, 120));
@@ -506,8 +506,8 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
                           * (0.6f + 0.8f * (float)Ctx.Random.NextDouble());
 
         // Lowest invader of a random column.
-        var shooters = Enumerable.Range(0, 11)
-            .Select(c => (c, r: Enumerable.Range(0, 5).LastOrDefault(r => _alive[c, r], -1)))
+        var shooters = Enumerable.Range(0, InvaderRules.Columns)
+            .Select(c => (c, r: Enumerable.Range(0, InvaderRules.Rows).LastOrDefault(r => _alive[c, r], -1)))
             .Where(t => t.r >= 0).ToList();
         // Each column offers its lowest live invader. An empty column yields -1 and has already
         // been dropped.
@@ -546,7 +546,7 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
             b.Y += b.Vy * dt;
             // Bullets are removed above y 14, below the field, or off either side. The UFO band at
             // 22–30 lies inside.
-            if (b.Y < 14 || b.Y > 270 || b.X < 0 || b.X > FieldW)
+            if (b.Y < 14 || b.Y > ArcadeContext.Height || b.X < 0 || b.X > FieldW)
             {
                 _bullets.Remove(b);
                 continue;
@@ -564,7 +564,7 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
                 // Ship hits count only while Playing, so enemy fire still moving during Dead
                 // cannot take a second life. The bullet spans Y to Y+4 and must overlap 246–254
                 // within 6.5 px of the ship centre.
-                if (_state == State.Playing && Math.Abs(b.X - _shipX) < 6.5f && b.Y + 4 > 246 && b.Y < 254)
+                if (_state == State.Playing && Math.Abs(b.X - _shipX) < 6.5f && b.Y + 4 > InvaderRules.ShipY && b.Y < 254)
                 {
                     _bullets.Remove(b);
                     ShipHit();
@@ -587,13 +587,13 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
 
             bool struck = false;
             // The !struck test and the inner break mean one bullet kills at most one invader.
-            for (int c = 0; c < 11 && !struck; c++)
-            for (int r = 0; r < 5; r++)
+            for (int c = 0; c < InvaderRules.Columns && !struck; c++)
+            for (int r = 0; r < InvaderRules.Rows; r++)
             {
                 if (!_alive[c, r]) continue;
                 float x = InvaderX(c), y = InvaderY(r);
                 // The hit box reaches 3 px below the 8 px tall sprite.
-                if (b.X < x || b.X > x + 10 || b.Y < y || b.Y > y + 8 + 3) continue;
+                if (b.X < x || b.X > x + InvaderRules.InvaderW || b.Y < y || b.Y > y + InvaderRules.InvaderH + 3) continue;
                 _alive[c, r] = false;
                 _killed++;
                 _hits++;
@@ -637,7 +637,7 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
 
     public override void Draw(Canvas c)
     {
-        c.Fill(0, 0, FieldW, 270, new Color(4, 4, 14));
+        c.Fill(0, 0, FieldW, ArcadeContext.Height, new Color(4, 4, 14));
 
         // Stars.
         var stars = new Random(3);
@@ -645,7 +645,7 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
         // half a second in every 3.5 s, phased by its index.
         for (int i = 0; i < 70; i++)
         {
-            int x = stars.Next(FieldW), y = stars.Next(270);
+            int x = stars.Next(FieldW), y = stars.Next(ArcadeContext.Height);
             bool twinkle = ((int)(_clock * 2 + i) % 7) == 0;
             c.Fill(x, y, 1, 1, twinkle ? Color.White : new Color(60, 60, 100));
         }
@@ -662,8 +662,8 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
                 c.Fill((int)s.X + x, (int)s.Y + y, 1, 1, new Color(90, 255, 120));
 
         // Formation.
-        for (int col = 0; col < 11; col++)
-        for (int row = 0; row < 5; row++)
+        for (int col = 0; col < InvaderRules.Columns; col++)
+        for (int row = 0; row < InvaderRules.Rows; row++)
         {
             if (!_alive[col, row]) continue;
             // Row 0 uses cog, rows 1–2 wheel and rows 3–4 helmet. The key plus frame digit must
@@ -775,14 +775,14 @@ public sealed class InvadersScreen(InvaderSettings settings) : Screen
         double rate = InvaderRules.FireRate(Fraction);
         y += HudUi.Stat(ui, cx, y, iw, "FIRE", $"{rate:0.0}/S", rate > 0 ? UiColors.Good : UiColors.Bad);
         // The meter is full at 8 shots a second.
-        y += HudUi.Meter(ui, cx, y, iw, (float)(rate / 8.0), UiColors.Good);
+        y += HudUi.Meter(ui, cx, y, iw, (float)(rate / InvaderRules.MaxShots), UiColors.Good);
 
         bool over = _overdriveLeft > 0;
         y += HudUi.Stat(ui, cx, y, iw, "OVERDRIVE",
             over ? $"{_overdriveLeft:0.0}S" : ">120% FTP",
             over ? UiColors.Accent : UiColors.TextDim);
         // While active, the meter shows the share of the 6 s that is left.
-        float om = over ? _overdriveLeft / 6f : _overdriveMeter;
+        float om = over ? _overdriveLeft / InvaderRules.OverdriveLength : _overdriveMeter;
         y += HudUi.Meter(ui, cx, y, iw, om, over && (int)(_clock * 8) % 2 == 0 ? Color.White : UiColors.Accent);
 
         // Shows "-" before the first shot, so there is no division by zero.

@@ -113,7 +113,7 @@ public sealed class DiscusEvent(Meet meet) : EventScreen(meet, EventKind.Discus)
 
 			case Phase.Flight:
 				_x += _vx * dt;
-				_vy -= 9.81 * dt;
+				_vy -= Athlete.Gravity * dt;
 				_y += _vy * dt;
 				if (_y <= 0)
 				{
@@ -141,17 +141,17 @@ public sealed class DiscusEvent(Meet meet) : EventScreen(meet, EventKind.Discus)
 	{
 		double deg = ErrorDegrees;
 		// 25 degrees matches the green sector drawn by DrawDial.
-		if (Math.Abs(deg) > 25) // way round the circle: the throw fouls outright
+		if (Math.Abs(deg) > Athlete.LegalSectorDegrees) // way round the circle: the throw fouls outright
 		{
 			Foul("OUT OF THE SECTOR!");
 			return;
 		}
 
 		double distance = Athlete.Discus(_spin, deg);
-		double angle = 38 * Math.PI / 180;
+		double angle = Athlete.DiscusAngle * Math.PI / 180;
 
 		// v^2 sin2th = d g: the release speed that carries the discus that far.
-		double v = Math.Sqrt(distance * 9.81 / Math.Sin(2 * angle));
+		double v = Math.Sqrt(distance * Athlete.Gravity / Math.Sin(2 * angle));
 		_x = 0.5; _y = 1.6;
 		_vx = v * Math.Cos(angle);
 		_vy = v * Math.Sin(angle);

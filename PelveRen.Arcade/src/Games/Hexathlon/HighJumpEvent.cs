@@ -192,7 +192,7 @@ public sealed class HighJumpEvent(Meet meet) : EventScreen(meet, EventKind.HighJ
         if (_phase is not (Phase.RunUp or Phase.Ready)) camera = -RunUp + 3;
         Stadium.Draw(c, camera, PxPerMeter, Clock, false, 100, 1000, PanelX);
 
-        const int ground = 186;
+        const int ground = Stadium.FieldFeet;
 
         // --- Mat and bar post ---
         c.Fill((int)Sx(0.3), ground - 8, 44, 8, new Color(60, 90, 200));

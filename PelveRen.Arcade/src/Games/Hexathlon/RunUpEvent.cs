@@ -223,7 +223,7 @@ public abstract class RunUpEvent : EventScreen
         Texture2D frame = State == Phase.Ready ? Me.Set
             : Holding ? Me.Throw
             : Me.Running(Athlete.X);
-        DrawAthlete(c, frame, sx, 186f);
+        DrawAthlete(c, frame, sx, Stadium.FieldFeet);
         if (Holding && State == Phase.RunUp)
         {
             DrawAngleMeter(c, sx + PxPerMeter, 156f, Angle, IdealAngle);
@@ -266,19 +266,19 @@ public sealed class LongJumpEvent(Meet meet) : RunUpEvent(meet, EventKind.LongJu
         // 10 m/s and 45 degrees that gives 8.37 m/s, and a flat-ground range of 8.37² / 9.81 ≈ 7.1
         // m.
         const double Take = 0.7;
-        double get = Math.Sqrt(Take);
+        double speedKept = Math.Sqrt(Take);
         double a = angle * Math.PI / 180;
         _x = x;
         _y = 0;
-        _vx = speed * Math.Cos(a) * get;
-        _vy = speed * Math.Sin(a) * get;
+        _vx = speed * Math.Cos(a) * speedKept;
+        _vy = speed * Math.Sin(a) * speedKept;
         State = Phase.Flight;
     }
 
     protected override void UpdateFlight(float dt)
     {
         _x += _vx * dt;
-        _vy -= 9.81 * dt;
+        _vy -= Hexathlon.Athlete.Gravity * dt;
         _y += _vy * dt;
         // The mark is X on the first frame at or below the ground, so it can fall up to one frame
         // past touchdown.
@@ -316,12 +316,12 @@ public sealed class LongJumpEvent(Meet meet) : RunUpEvent(meet, EventKind.LongJu
         switch (State)
         {
             case Phase.Flight:
-                DrawAthlete(c, Me.Jump, Sx(_x), 186f - (float)(_y * PxPerMeter));
+                DrawAthlete(c, Me.Jump, Sx(_x), Stadium.FieldFeet - (float)(_y * PxPerMeter));
                 break;
             // Requiring LastMark keeps a foul from showing a landing pose at an earlier attempt's
             // spot.
             case Phase.Landed when !double.IsNaN(_landX) && LastMark is not null:
-                DrawAthlete(c, Me.Set, Sx(_landX), 186f);
+                DrawAthlete(c, Me.Set, Sx(_landX), Stadium.FieldFeet);
                 break;
             default:                                            // On the board, or back at the start of the approach
                 DrawPlantZone(c, camera, PxPerMeter);
@@ -361,7 +361,7 @@ public sealed class JavelinEvent(Meet meet) : RunUpEvent(meet, EventKind.Javelin
     protected override void UpdateFlight(float dt)
     {
         _x += _vx * dt;
-        _vy -= 9.81 * dt;
+        _vy -= Hexathlon.Athlete.Gravity * dt;
         _y += _vy * dt;
         if (_y <= 0)
         {
@@ -374,8 +374,7 @@ public sealed class JavelinEvent(Meet meet) : RunUpEvent(meet, EventKind.Javelin
     {
         double x = State is Phase.RunUp or Phase.Ready ? Athlete.X : _x;
         double camera = Math.Min(x - 12, -19.5);
-        var a = (camera, px: FieldPx);
-        float Sx(double m) => Stadium.ScreenX(m, a.camera, a.px);
+        float Sx(double m) => Stadium.ScreenX(m, camera, FieldPx);
 
         Stadium.Draw(c, camera, FieldPx, Clock, false, 5, 0, PanelX);
         DrawFlag(c, camera, RivalMark, rival: true, FieldPx);
@@ -387,10 +386,10 @@ public sealed class JavelinEvent(Meet meet) : RunUpEvent(meet, EventKind.Javelin
         {
             case Phase.Flight:
                 // Height is drawn at twice the horizontal scale so the arc reads higher.
-                DrawAthlete(c, Me.Jump, Sx(_x), 186f - (float)(_y * FieldPx * 2));
+                DrawAthlete(c, Me.Jump, Sx(_x), Stadium.FieldFeet - (float)(_y * FieldPx * 2));
                 break;
             case Phase.Landed when !double.IsNaN(_landX):
-                DrawAthlete(c, Me.Set, Sx(_landX), 186f);
+                DrawAthlete(c, Me.Set, Sx(_landX), Stadium.FieldFeet);
                 break;
             default:
                 DrawPlantZone(c, camera, FieldPx);

@@ -40,7 +40,7 @@ public sealed class SprintEvent(Meet meet, bool hurdles) : EventScreen(meet, hur
     float _air = -1;                // Time into the jump, -1 on the ground
 
     /// <summary>Hurdles slow the top speed.</summary>
-    double SpeedFactor => hurdles ? 0.78 : 1;
+    double SpeedFactor => hurdles ? Athlete.HurdleSpeedFactor : 1;
 
     /// <summary>
     /// A parabola peaking at 1.25 m halfway through the 0.5 s jump. It is above ClearHeight from
@@ -90,7 +90,7 @@ public sealed class SprintEvent(Meet meet, bool hurdles) : EventScreen(meet, hur
                 _raceTime += dt;
                 if (_myTime is null)
                 {
-                    double mbefore = _me.X;
+                    double myBefore = _me.X;
                     _me.Update(dt, TopSpeed * SpeedFactor);
                     // A new jump needs the ground first: a press on the frame a jump ends is
                     // ignored.
@@ -105,7 +105,7 @@ public sealed class SprintEvent(Meet meet, bool hurdles) : EventScreen(meet, hur
                     }
                     // Crossing is found from the positions before and after the step. A hurdle
                     // passed within one frame is still checked, and only once.
-                    foreach (var b in _hurdles.Where(h => mbefore < h.X && _me.X >= h.X))
+                    foreach (var b in _hurdles.Where(h => myBefore < h.X && _me.X >= h.X))
                     {
                         // The height at the moment of crossing decides, and a hit cuts speed by
                         // 40%.
@@ -197,9 +197,9 @@ public sealed class SprintEvent(Meet meet, bool hurdles) : EventScreen(meet, hur
         double camera = _me.X - 8;
         float Sx(double x) => Stadium.ScreenX(x, camera, PxPerMeter);
         Stadium.Draw(c, camera, PxPerMeter, Clock, true, 10, 0, PanelX);
-        c.Fill((int)Sx(0), 100, 1, 96, Color.White);
+        c.Fill((int)Sx(0), Stadium.LaneLine1, 1, 96, Color.White);
         int finishX = (int)Sx(Distance);
-        for (int y = 100; y < 196; y += 2)
+        for (int y = Stadium.LaneLine1; y < Stadium.LaneLine3; y += 2)
         {
             c.Fill(finishX + y / 2 % 2, y, 2, 2, y / 2 % 2 == 0 ? Color.White : Color.Black);
         }
@@ -207,8 +207,8 @@ public sealed class SprintEvent(Meet meet, bool hurdles) : EventScreen(meet, hur
         foreach (var b in _hurdles)
         {
             // The rival's lane above, yours below
-            DrawHurdle(c, Sx(b.X), 140, b.RivalDown);
-            DrawHurdle(c, Sx(b.X), 190, b.MeDown);
+            DrawHurdle(c, Sx(b.X), Stadium.RivalFeet, b.RivalDown);
+            DrawHurdle(c, Sx(b.X), Stadium.PlayerFeet, b.MeDown);
             int mark = (int)Sx(b.X - 2.2);   // The take-off mark, 2.20 m in front
             if (!b.MeDown && b.X > _me.X)
             {
@@ -230,12 +230,12 @@ public sealed class SprintEvent(Meet meet, bool hurdles) : EventScreen(meet, hur
         }
         else
         {
-            DrawAthlete(c, rivalFrame, rx, 140f);
+            DrawAthlete(c, rivalFrame, rx, Stadium.RivalFeet);
         }
         Texture2D myFrame = set ? Me.Set
             : _air >= 0 ? Me.Jump
             : Me.Running(_me.X);
-        DrawAthlete(c, myFrame, Sx(_me.X), 190f - (float)(Height(_air) * PxPerMeter));
+        DrawAthlete(c, myFrame, Sx(_me.X), Stadium.PlayerFeet - (float)(Height(_air) * PxPerMeter));
     }
 
     protected override void DrawSceneUi(UiCanvas ui)

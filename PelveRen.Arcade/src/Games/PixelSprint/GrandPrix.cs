@@ -52,7 +52,7 @@ public sealed class GrandPrix
         Opponents = RaceSetup.CreateOpponents(settings, rng);
         // "YOU" is the player's key. Every name in a result must be one of these keys, or Record
         // throws.
-        foreach (var name in Opponents.Select(o => o.Name).Append("YOU"))
+        foreach (var name in Opponents.Select(o => o.Name).Append(SprintRules.PlayerName))
         {
             _points[name] = 0; _wins[name] = 0;
         }
@@ -95,7 +95,7 @@ public sealed class GrandPrix
     /// <summary>Standings: points desc, wins desc, player before equal opponents.</summary>
     public IReadOnlyList<(string Name, Color Color, bool IsYou, int Points, int Wins)> Standings() =>
         Opponents.Select(o => (o.Name, o.Color, false))
-            .Append(("YOU", SprintRules.PlayerColor, true))
+            .Append((SprintRules.PlayerName, SprintRules.PlayerColor, true))
             .Select(e => (e.Item1, e.Item2, e.Item3, Points: _points[e.Item1], Wins: _wins[e.Item1]))
             .OrderByDescending(e => e.Points).ThenByDescending(e => e.Wins)
             .ThenBy(e => e.Item3 ? 0 : 1)

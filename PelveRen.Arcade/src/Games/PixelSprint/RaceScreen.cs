@@ -17,7 +17,7 @@ public sealed class RaceScreen : Screen
 {
     private RaceSetup _setup;
     private readonly SprintSettings settings;
-    private static readonly Rectangle TrackArea = new(0, 0, 352, 270);
+    private static readonly Rectangle TrackArea = new(0, 0, PanelX, 270);
     // ONE canvas shape: the track on the left, the rider panel on a matching right edge.
     private const int PanelX = 352;
 
@@ -72,14 +72,14 @@ public sealed class RaceScreen : Screen
         // Each rival pedals to its own wattage target; the rider sets their own on the slider.
         foreach (var o in _setup.Opponents)
             _cars.Add(new Car(o.Name, o.Color, false) { Rider = new OpponentRider(o.TargetWatts, Ctx.Random.Next()) });
-        _player = new Car("YOU", SprintRules.PlayerColor, true);
+        _player = new Car(SprintRules.PlayerName, SprintRules.PlayerColor, true);
         _cars.Add(_player);
 
         for (int i = 0; i < _cars.Count; i++)
         {
             var car = _cars[i];
             // Tracks drawn at below 1.9 scale get the small sprites.
-            car.Sprite = CarSprites.Create(Ctx.Graphics, car.Color, small: _view.Scale < 1.9f);
+            car.Sprite = CarSprites.Create(Ctx.Graphics, car.Color, small: _view.Scale < SprintRules.SmallCarScale);
             // Stagger along and across the start straight.
             float s = -6f - (i / 2) * 7f;
             float lane = i % 2 == 0 ? -2.8f : 2.8f;
@@ -171,7 +171,7 @@ public sealed class RaceScreen : Screen
         double terrain = _track.GradeAt(_player.S) * settings.HillFactor;
         // This is frame-rate independent easing with a 4 s time constant. A step from 0 to 5%
         // reaches about 3.16% after 4 s and about 4.32% after 8 s.
-        _trainerTerrain += (terrain - _trainerTerrain) * (1 - Math.Exp(-dt / 4.0));
+        _trainerTerrain += (terrain - _trainerTerrain) * (1 - Math.Exp(-dt / SprintRules.TrainerSmoothingSeconds));
         // Both timers reset to 0 the moment the condition ends. The trainer only gets the grass or
         // draft values after 0.8 s without a break, so a brief touch never reaches the legs.
         _grassTime = _player.OnGrass ? _grassTime + dt : 0;
@@ -181,8 +181,8 @@ public sealed class RaceScreen : Screen
         double terrainOffset = _gears.GradeOffset;
         Ctx.Hub.SetSimulation(
             gradePercent: _trainerTerrain + terrainOffset,
-            crr: _grassTime > 0.8f ? 0.012 : 0.004,
-            windCoefficient: _draftTime > 0.8f ? 0.36 : 0.51);
+            crr: _grassTime > SprintRules.TrainerEffectDelay ? SprintRules.TrainerGrassCrr : 0.004,
+            windCoefficient: _draftTime > SprintRules.TrainerEffectDelay ? SprintRules.TrainerDraftWind : SprintRules.TrainerWind);
     }
 
     private void StepCars(float dt)
@@ -198,8 +198,8 @@ public sealed class RaceScreen : Screen
             car.Watts = watts;
             car.Power.Add(dt, watts, car.IsPlayer && DemoPower);
             double grade = _track.GradeAt(car.S) * settings.HillFactor;
-            double friction = car.OnGrass ? 0.02 : 0.004;
-            double drag = car.Drafting ? 0.24 : 0.32;
+            double friction = car.OnGrass ? SprintRules.GrassCrr : 0.004;
+            double drag = car.Drafting ? SprintRules.DraftCdA : 0.32;
             const double maxSpeed = 30.0;
             // Speed never goes below zero, so a steep climb stalls the bike rather than rolling it
             // back.
@@ -218,11 +218,11 @@ public sealed class RaceScreen : Screen
             car.Steer += Math.Clamp(steer - car.Steer, -8 * dt, 8 * dt);   // the bike holds its line
             // For example, a BikeSpeed of 10 gives 30 units a second. The turn factor is then 30/9
             // = 3.33, capped to 3.2, and below 12.6 it holds at the 1.4 floor.
-            float speedKmh = (float)car.BikeSpeed * 3f;
+            float worldSpeed = (float)car.BikeSpeed * SprintRules.SpeedScale;
             // A touch quicker in the slow sections: the bike actually has to come round.
-            float turn = Math.Clamp(speedKmh / 9, 1.4f, 3.2f);
+            float turn = Math.Clamp(worldSpeed / SprintRules.MinTurnRadius, SprintRules.MinTurnRate, SprintRules.MaxTurnRate);
             car.Heading = MathHelper.WrapAngle(car.Heading + car.Steer * turn * dt);
-            car.Position += new Vector2(MathF.Cos(car.Heading), MathF.Sin(car.Heading)) * speedKmh * dt;
+            car.Position += new Vector2(MathF.Cos(car.Heading), MathF.Sin(car.Heading)) * worldSpeed * dt;
             car.BumpCooldown -= dt;
             Relocate(car);
         }
@@ -280,21 +280,21 @@ public sealed class RaceScreen : Screen
         // full lap away.
         if (toGo > _track.Length - 3) toGo = 0;      // just past the spot, not a whole lap short
         // Coast in, slower as she gets close.
-        float speedKmh = (float)car.BikeSpeed * 3f;
+        float worldSpeed = (float)car.BikeSpeed * SprintRules.SpeedScale;
         // The wanted speed falls with distance: 10 units out gives 1.5 + 9 = 10.5, and from about
         // 16 units out it is capped at 16. It changes by at most 14 per second.
-        float want = Math.Min(16, 1.5f + toGo * 0.9f);
-        speedKmh += Math.Clamp(want - speedKmh, -14 * dt, 14 * dt);
-        car.BikeSpeed = speedKmh / 3f;
+        float want = Math.Min(SprintRules.PitCruiseSpeed, 1.5f + toGo * 0.9f);
+        worldSpeed += Math.Clamp(want - worldSpeed, -SprintRules.PitBraking * dt, SprintRules.PitBraking * dt);
+        car.BikeSpeed = worldSpeed / SprintRules.SpeedScale;
         // Off the racing line and onto the pit side.
-        float targetLane = toGo < 22 ? _track.PitSide * 9 : Math.Clamp(car.Lane, -4, 4);
+        float targetLane = toGo < SprintRules.PitTurnIn ? _track.PitSide * 9 : Math.Clamp(car.Lane, -4, 4);
         // The look-ahead never reaches past the pit spot. The floor of 2 keeps an aim point in
         // front of the bike on the last stretch.
         float steer = AutoSteer(car, targetLane, Math.Max(toGo, 2));
         car.Steer += Math.Clamp(steer - car.Steer, -8 * dt, 8 * dt);
-        float turn = Math.Clamp(speedKmh / 9, 1.4f, 3.2f);
+        float turn = Math.Clamp(worldSpeed / SprintRules.MinTurnRadius, SprintRules.MinTurnRate, SprintRules.MaxTurnRate);
         car.Heading = MathHelper.WrapAngle(car.Heading + car.Steer * turn * dt);
-        car.Position += new Vector2(MathF.Cos(car.Heading), MathF.Sin(car.Heading)) * speedKmh * dt;
+        car.Position += new Vector2(MathF.Cos(car.Heading), MathF.Sin(car.Heading)) * worldSpeed * dt;
         // Finished bikes never go through Relocate. They have no lap counting, wall bumps or grass
         // on the way in.
         var loc = _track.Locate(car.Position, car.TrackIndex);
@@ -316,10 +316,10 @@ public sealed class RaceScreen : Screen
     /// aim point up on the racing line and cut the corner.</summary>
     private float AutoSteer(Car car, float lane, float maxAhead = float.MaxValue)
     {
-        float speedMs = (float)car.BikeSpeed * 3f;
+        float worldSpeed = (float)car.BikeSpeed * SprintRules.SpeedScale;
         // The aim point sits further ahead with speed: at a BikeSpeed of 10 it is 8 + 0.3·30 = 17
         // units ahead.
-        float s = car.S + Math.Min(8f + speedMs * 0.3f, maxAhead);
+        float s = car.S + Math.Min(8f + worldSpeed * 0.3f, maxAhead);
         Vector2 aim = _track.PointAt(s) + _track.NormalAt(s) * lane;
         Vector2 toAim = aim - car.Position;
         // With a gain of 2.2, any angle error above about 0.45 rad gives full steer.
@@ -385,7 +385,7 @@ public sealed class RaceScreen : Screen
             if (car.BumpCooldown <= 0)
             {
                 // Riders are treated a little more gently than AI
-                car.BikeSpeed *= car.IsPlayer ? 0.8 : 0.55;
+                car.BikeSpeed *= car.IsPlayer ? SprintRules.PlayerWallSpeedKept : 0.55;
                 car.BumpCooldown = 0.4f;
                 if (car.IsPlayer) Ctx.Sfx.Play("bump");
             }
@@ -445,8 +445,8 @@ public sealed class RaceScreen : Screen
         double progress = car.Progress(_track.Length);
         // Closer than 2 units counts as alongside, not on the wheel.
         return _cars.Any(other => other != car && !other.Finished
-            && other.Progress(_track.Length) - progress is > 2.0 and < 14.0
-            && MathF.Abs(other.Lateral - car.Lateral) < 2.2f);
+            && other.Progress(_track.Length) - progress is > SprintRules.DraftMinGap and < SprintRules.DraftMaxGap
+            && MathF.Abs(other.Lateral - car.Lateral) < SprintRules.DraftMaxLateral);
     }
 
     private List<Car> Standings() => _cars

@@ -38,7 +38,7 @@ public sealed class SprintSettings
     /// </summary>
     public static SprintSettings Load(SettingsStore s) => new()
     {
-        Opponents = Math.Clamp(s.GetInt("sprint.opponents", 3), 1, 5), MinWatts = s.GetInt("sprint.minWatts", 200),
+        Opponents = Math.Clamp(s.GetInt("sprint.opponents", 3), 1, SprintRules.MaxOpponents), MinWatts = s.GetInt("sprint.minWatts", 200),
         MaxWatts = s.GetInt("sprint.maxWatts", 250), Laps = s.GetInt("sprint.laps", 10),
         Steering = (SteerMode)Math.Clamp(s.GetInt("sprint.steering", s.GetBool("sprint.autoSteer", false) ? 1 : 2), 0, 2),
         Hills = Math.Clamp(s.GetInt("sprint.hills", 1), 0, 2), DemoWatts = s.GetInt("sprint.demoWatts", 220),
@@ -67,7 +67,7 @@ public sealed class SprintSettings
     public double EstimatedSeconds(Track track)
     {
         // The speed comes from the middle of the band, so 200 to 250 uses 225 W.
-        double avg = CyclingPhysics.SteadySpeed((MinWatts + MaxWatts) / 2.0, 0, 0.004, 0.32, 85) * 3;
+        double avg = CyclingPhysics.SteadySpeed((MinWatts + MaxWatts) / 2.0, 0, 0.004, 0.32, 85) * SprintRules.SpeedScale;
         return Laps * track.Length / avg;
     }
 

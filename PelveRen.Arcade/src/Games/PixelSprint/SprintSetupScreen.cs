@@ -75,7 +75,7 @@ public sealed class SprintSetupScreen : PartyScreen
             new MenuItem("OPPONENTS")
             {
                 Value = () => s.Opponents.ToString(),
-                Change = d => s.Opponents = Math.Clamp(s.Opponents + d, 1, 5),
+                Change = d => s.Opponents = Math.Clamp(s.Opponents + d, 1, SprintRules.MaxOpponents),
             },
             new MenuItem("MIN WATTS")
             {
@@ -156,15 +156,15 @@ public sealed class SprintSetupScreen : PartyScreen
         double maxKph = CyclingPhysics.SteadySpeed(s.MaxWatts, 0, 0.004, 0.32, 85) * 3.6;
         // Integer average, truncated: 155 and 200 W show as 177 W.
         string field = $"!OPPONENTS RIDE {s.MinWatts}-{s.MaxWatts} W, AVG {(s.MinWatts + s.MaxWatts) / 2} W";
-        string climb = $"LIKE {minKph:0}-{maxKph:0} KM/H ON A FLAT ROAD";
-        string levels = EstimateText();
+        string speeds = $"LIKE {minKph:0}-{maxKph:0} KM/H ON A FLAT ROAD";
+        string estimate = EstimateText();
         string steer = s.Steering switch
         {
             SteerMode.Easy => "EASY: PICK A LANE WITH ← → OR A FINGER",
             SteerMode.Auto => "AUTO: THE COMPUTER STEERS, YOU JUST PEDAL",
             _ => "CLASSIC: YOU STEER (WITH A LITTLE HELP)",
         };
-        PartyScreen.TextPanel(ui, 18, 206, 234, new[] { field, climb, levels, steer });
+        PartyScreen.TextPanel(ui, 18, 206, 234, new[] { field, speeds, estimate, steer });
         ui.Text("SHIFTERS STEER TOO. GEARS: D-PAD ↑↓ / E Q", 466, 248, 6.5f,
             UiColors.TextFaint, UiWeight.SemiBold, UiAlign.Right);
 

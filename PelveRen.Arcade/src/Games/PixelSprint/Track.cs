@@ -247,16 +247,16 @@ public sealed class Track
     /// Scales the descents so that together they drop as far as the climbs rise;
     /// climbs are left as drawn.
     /// </summary>
-    private static (float S, float Length, float Grade)[] BalanceHills(IEnumerable<(float S, float Length, float Grade)> hills)
+    private static (float From, float To, float Grade)[] BalanceHills(IEnumerable<(float From, float To, float Grade)> hills)
     {
         var list = hills.ToList();
         // Each hill is weighted by run × grade. For example, 100 m at 6% (600) against 200 m at
         // −2% (400) gives k = 1.5, so the descent becomes −3%. With no climbs or no descents
         // nothing changes. The ramps are ignored, so the balance is approximate.
-        float up = list.Where(h => h.Grade > 0).Sum(h => (h.Length - h.S) * h.Grade);
-        float down = list.Where(h => h.Grade < 0).Sum(h => (h.Length - h.S) * -h.Grade);
+        float up = list.Where(h => h.Grade > 0).Sum(h => (h.To - h.From) * h.Grade);
+        float down = list.Where(h => h.Grade < 0).Sum(h => (h.To - h.From) * -h.Grade);
         float k = up > 0 && down > 0 ? up / down : 1f;
-        return list.Select(h => (h.S, h.Length, h.Grade < 0 ? h.Grade * k : h.Grade)).ToArray();
+        return list.Select(h => (h.From, h.To, h.Grade < 0 ? h.Grade * k : h.Grade)).ToArray();
     }
 
     /// <summary>The tint each run of the colour coding is blended towards.</summary>

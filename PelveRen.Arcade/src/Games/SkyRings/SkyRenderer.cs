@@ -149,10 +149,10 @@ public sealed class SkyRenderer : IDisposable
         {
             // Converts clip space to pixels, with Y flipped.
             var screen = new Vector2((sun.X / sun.W + 1f) / 2f * area.Width, (1f - sun.Y / sun.W) / 2f * area.Height);
-            float gr = area.Height * (_theme.Night ? 0.35f : 0.9f), so = area.Height * (_theme.Night ? 0.05f : 0.07f);
-            _batch.Draw(_glow, new Rectangle((int)(screen.X - gr / 2), (int)(screen.Y - gr / 2), (int)gr, (int)gr), _theme.SunColor * 0.55f);
-            _batch.Draw(_glow, new Rectangle((int)(screen.X - so), (int)(screen.Y - so), (int)(so * 2), (int)(so * 2)), Color.White);
-            _batch.Draw(_glow, new Rectangle((int)(screen.X - so * 0.6f), (int)(screen.Y - so * 0.6f), (int)(so * 1.2f), (int)(so * 1.2f)), Color.White);
+            float glowSize = area.Height * (_theme.Night ? 0.35f : 0.9f), sunRadius = area.Height * (_theme.Night ? 0.05f : 0.07f);
+            _batch.Draw(_glow, new Rectangle((int)(screen.X - glowSize / 2), (int)(screen.Y - glowSize / 2), (int)glowSize, (int)glowSize), _theme.SunColor * 0.55f);
+            _batch.Draw(_glow, new Rectangle((int)(screen.X - sunRadius), (int)(screen.Y - sunRadius), (int)(sunRadius * 2), (int)(sunRadius * 2)), Color.White);
+            _batch.Draw(_glow, new Rectangle((int)(screen.X - sunRadius * 0.6f), (int)(screen.Y - sunRadius * 0.6f), (int)(sunRadius * 1.2f), (int)(sunRadius * 1.2f)), Color.White);
         }
         _batch.End();
     }

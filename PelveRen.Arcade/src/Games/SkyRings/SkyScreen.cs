@@ -72,7 +72,7 @@ public sealed class SkyScreen : CoopGameScreen
         PartnerVerb = "STEERS";
         _renderer = new SkyRenderer(Ctx.Graphics);
         // Course 10 is the last one, because clearing it wins the game in FinishCourse.
-        _course = Math.Clamp(_firstCourse, 1, 10);
+        _course = Math.Clamp(_firstCourse, 1, SkyRules.Courses);
         StartCourse();
     }
 
@@ -176,17 +176,16 @@ public sealed class SkyScreen : CoopGameScreen
         float autopilot = _flight.AutoSteer(ring, _wind);
         // The && short-circuits, so the override timer only counts down with a computer partner.
         // After 3 s without a rider key, the autopilot takes over again.
-        float automatic = Team.ComputerPartner && (_riderSteering -= dt) <= 0
+        float steer = Team.ComputerPartner && (_riderSteering -= dt) <= 0
             ? autopilot
             : Math.Clamp(PartnerSteer() + riderSteer, -1f, 1f);
-        float steer = automatic;
-        if (ring is not null && ahead < 120)
+        if (ring is not null && ahead < SkyRules.AssistRange)
         {
             // This is the sideways gap to where the ring will be by the time the plane arrives,
             // not where it is now.
-            float desired = _flight.X - ring.XAt(_flight.Time + ahead / _flight.Speed);
-            if (MathF.Abs(desired) < ring.Radius * 1.8f)
-                steer = MathHelper.Lerp(steer, autopilot, 0.5f * (1 - ahead / 120f));
+            float sideGap = _flight.X - ring.XAt(_flight.Time + ahead / _flight.Speed);
+            if (MathF.Abs(sideGap) < ring.Radius * SkyRules.AssistReach)
+                steer = MathHelper.Lerp(steer, autopilot, 0.5f * (1 - ahead / SkyRules.AssistRange));
         }
 
         // The smoothed value only drives roll and the steer buttons. The flight itself gets the
@@ -270,7 +269,7 @@ public sealed class SkyScreen : CoopGameScreen
             _score += bonus;
             _cleared++;
             Ctx.Sfx.Play("finish");
-            if (_course == 10)
+            if (_course == SkyRules.Courses)
             {
                 // Won replaces Finished, so NextCourse never runs after the last course.
                 _state = State.Won;
@@ -380,7 +379,7 @@ public sealed class SkyScreen : CoopGameScreen
     {
         const float top = 34, bottom = 216, baseAlt = 115;
         // Altitude 0 maps to y 216 and 115 maps to y 34, clamped, so 57.5 lands at 125.
-        float Y(float alt) => bottom - (bottom - top) * (float)Math.Clamp(alt / baseAlt, 0, 1);
+        float Y(float alt) => bottom - (bottom - top) * Math.Clamp(alt / baseAlt, 0, 1);
 
         // On the right edge of the screen.
         const float x = 464, h = 182;
@@ -412,8 +411,7 @@ public sealed class SkyScreen : CoopGameScreen
         }
 
         // The white bar is where the watts are taking the plane; the dot is the plane.
-        float w = TargetAltitude;
-        ui.Fill(x - 3, Y(w) - 0.5f, 12.0f, 1f, Color.White);
+        ui.Fill(x - 3, Y(TargetAltitude) - 0.5f, 12.0f, 1f, Color.White);
         var colour = Team.Rider.Color;
         float py = Y(_flight.Altitude);
         ui.Round(x - 2, py - 1.6f, 6 + 4, 3.2f, 1.6f, colour);

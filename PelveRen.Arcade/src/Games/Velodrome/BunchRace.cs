@@ -43,7 +43,7 @@ public sealed class BunchRace : TrackRaceBase
     public event Action<string>? Notice;
 
     /// Everyone who has gone out, in order.
-    public IReadOnlyList<string> Eliminated => [.. _out.Select(r => r.IsPlayer ? "YOU" : r.Name)];
+    public IReadOnlyList<string> Eliminated => [.. _out.Select(r => r.IsPlayer ? RideRules.PlayerName : r.Name)];
     public event Action<string>? RiderOut;
     public int? Place { get; private set; }
     public bool Live => _live != null;
@@ -210,7 +210,7 @@ public sealed class BunchRace : TrackRaceBase
     TrackRider View(Rider r)
     {
         if (!_view.TryGetValue(r, out var v))
-            _view[r] = v = new(r.IsPlayer ? "YOU" : r.Name, r.Color, r.IsPlayer, 0) { RobotLook = IsRobot(r), IsRemote = r.IsRemote };
+            _view[r] = v = new(r.IsPlayer ? RideRules.PlayerName : r.Name, r.Color, r.IsPlayer, 0) { RobotLook = IsRobot(r), IsRemote = r.IsRemote };
         v.Distance = r.S;
         v.Speed = r.Speed;
         v.Watts = r.Watts;
@@ -321,7 +321,7 @@ public sealed class BunchRace : TrackRaceBase
     {
         if (_derny is not { } d || _dernyView is not { Out: false }) return;
         // The derny winds up towards what the robots can hold, capped at its top speed.
-        var target = Math.Min(DernyMax, CyclingPhysics.SteadySpeed(Settings.RobotWatts * 1.4, 0, TrackCrr, .28, Settings.Mass));
+        var target = Math.Min(DernyMax, CyclingPhysics.SteadySpeed(Settings.RobotWatts * 1.4, 0, TrackCrr, BunchCdA, Settings.Mass));
         var frac = Math.Clamp(d.S / PullOff, 0, 1);
         // Once off, the derny runs 2 m/s above target to get clear of the riders.
         var want = DernyOn ? DernyStart + (target - DernyStart) * frac : target + 2;
@@ -329,7 +329,7 @@ public sealed class BunchRace : TrackRaceBase
         d.Speed = Math.Min(want, d.Speed + (d.Speed < DernyStart ? 4 : 1.2) * dt);
         d.S += d.Speed * dt * TrackShape.PathScale((float)d.S, d.Lane + LaneOffset);
         // Pedal cadence is 1.6 rpm per km/h, capped at 80 rpm, so 40 km/h gives 64 rpm.
-        d.Crank = (d.Crank + (float)(Math.Clamp(d.Speed * 3.6 * 1.6, 0, 80) / 60 * (2 * (float)Math.PI) * dt)) % (2 * (float)Math.PI);
+        d.Crank = (d.Crank + (float)(Math.Clamp(d.Speed * 3.6 * 1.6, 0, 80) / 60 * MathHelper.TwoPi * dt)) % MathHelper.TwoPi;
         if (DernyOn)
         {
             // Local riders cannot pass the derny and are held 1.8 m behind it. Remote riders are
@@ -442,7 +442,7 @@ public sealed class BunchRace : TrackRaceBase
         _out.Add(last);
         _race.Remove(last);
         View(last).Out = true;
-        RiderOut?.Invoke(last.IsPlayer ? "YOU" : last.Name);
+        RiderOut?.Invoke(last.IsPlayer ? RideRules.PlayerName : last.Name);
         // The player's place counts the riders still in plus themselves.
         if (last.IsPlayer) { Place = _race.Riders.Count + 1; Outcome = TrackOutcome.Eliminated; }
         else if (_race.Riders.Count == 1) { Place = 1; Outcome = TrackOutcome.Finished; }
@@ -453,13 +453,13 @@ public sealed class BunchRace : TrackRaceBase
     public List<string> Placings()
     {
         if (!Elimination)
-            return [.. _crossed.Concat(_race.Standings().Where(r => !_crossed.Contains(r))).Select(r => r.IsPlayer ? "YOU" : r.Name)];
+            return [.. _crossed.Concat(_race.Standings().Where(r => !_crossed.Contains(r))).Select(r => r.IsPlayer ? RideRules.PlayerName : r.Name)];
         // Riders out are listed latest first, so the first out ranks last.
-        return [.. _race.Standings().Select(r => r.IsPlayer ? "YOU" : r.Name).ToList(), .. Eliminated.Reverse()];
+        return [.. _race.Standings().Select(r => r.IsPlayer ? RideRules.PlayerName : r.Name).ToList(), .. Eliminated.Reverse()];
     }
 
     /// <summary>
     /// Laps are 250 m, capped at the race length: 600 m is lap 3.
     /// </summary>
-    public override int Lap => Math.Min(Settings.Laps, (int)(Math.Max(0, _race.Player.S) / 250) + 1);
+    public override int Lap => Math.Min(Settings.Laps, (int)(Math.Max(0, _race.Player.S) / TrackShape.Lap) + 1);
 }

@@ -132,7 +132,7 @@ public sealed class LiveTrack : IDisposable
             payload["l"] = Math.Round(race.Player.Lane, 2);
             payload["w"] = (int)Math.Round(race.Player.Watts);
             // The robots as this race holds them, one array per robot slot.
-            payload["b"] = bunch.Bots.Select(b => new[] { b.Bot, Math.Round(b.S, 2), Math.Round(b.Lane + 3f, 2),
+            payload["b"] = bunch.Bots.Select(b => new[] { b.Bot, Math.Round(b.S, 2), Math.Round(b.Lane + BunchRace.LaneOffset, 2),
                                                           Math.Round(b.Speed, 2), Math.Round(b.Watts) }).ToArray();
             // The riders that are out, and the host epoch while this rider hosts the robots.
             payload["o"] = bunch.OutIds.Select(id => id.ToString()).ToArray();
@@ -168,12 +168,12 @@ public sealed class LiveTrack : IDisposable
                 var v = payload.GetProperty("v").GetDouble();
                 // A finish time sent as JSON null reads as null, meaning the sender has not
                 // finished.
-                var q = payload.TryGetProperty("f", out var f) && f.ValueKind == JsonValueKind.Number
+                var finish = payload.TryGetProperty("f", out var f) && f.ValueKind == JsonValueKind.Number
                     ? (double?)f.GetDouble() : null;
                 var w = payload.TryGetProperty("w", out var ww) && ww.ValueKind == JsonValueKind.Number
                     ? (double?)ww.GetDouble() : null;
                 if (race is TrackRace single)
-                    single.RemoteUpdate(d, v, t, q, w);
+                    single.RemoteUpdate(d, v, t, finish, w);
                 else if (race is TeamPursuitRace team)
                 {
                     TeamState? state = null;
@@ -195,9 +195,9 @@ public sealed class LiveTrack : IDisposable
                         payload.TryGetProperty("x", out var drop) && drop.ValueKind == JsonValueKind.True,
                         payload.TryGetProperty("q", out var pull) ? pull.GetInt32() : 0,
                         state,
-                        payload.TryGetProperty("g", out var drift) && drift.ValueKind == JsonValueKind.Number ? drift.GetDouble() : 0,
+                        payload.TryGetProperty("g", out var gap) && gap.ValueKind == JsonValueKind.Number ? gap.GetDouble() : 0,
                         w ?? 0,
-                        payload.TryGetProperty("a", out var kick) && kick.ValueKind == JsonValueKind.Number ? kick.GetInt32() : 0));
+                        payload.TryGetProperty("a", out var extends) && extends.ValueKind == JsonValueKind.Number ? extends.GetInt32() : 0));
                 }
                 else if (race is BunchRace bunch)
                 {

@@ -70,7 +70,7 @@ public sealed class TeamLine
 	/// <summary>L'ordre fait foi : range la marche sur l'ordre donné ; les coureurs qui ne sont plus là partent. Rends ceux qui ont quitté la tête.</summary>
 	public List<TrackRider> SyncOrder(IReadOnlyList<TrackRider> order)
 	{
-		var attrition = new List<TrackRider>();
+		var rotatedOff = new List<TrackRider>();
 		foreach (var rider in Order.Where(rider => !order.Contains(rider)).ToList())
 		{
 			Remove(rider);
@@ -79,10 +79,10 @@ public sealed class TeamLine
 		// head is matched, not the rest of the order.
 		for (int i = 0; i < Order.Count && Order.Count > 1 && order.Count > 0 && !ReferenceEquals(Order[0], order[0]); i++)
 		{
-			attrition.Add(Order[0]);
+			rotatedOff.Add(Order[0]);
 			Rotate();
 		}
-		return attrition;
+		return rotatedOff;
 	}
 
 	/// <summary>Remplaçant : dernier de la marche (il rattrape la file pour de vrai).</summary>

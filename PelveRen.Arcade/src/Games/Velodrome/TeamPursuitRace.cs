@@ -79,7 +79,7 @@ public sealed class TeamPursuitRace : TrackRaceBase
     /// <param name="teams">The live match's two teams; without them, you and three robots against a robot team or your record.</param>
     public TeamPursuitRace(TrackSettings settings, GhostTrack? ghost, int seed, LiveTeams? teams = null) : base(settings)
     {
-        Player = new TrackRider("YOU", RideRules.PlayerColor, true, 0);
+        Player = new TrackRider(RideRules.PlayerName, RideRules.PlayerColor, true, 0);
         _teams = teams;
         _dropped = new List<TrackRider>();
         _ourWord = new LineWord();
@@ -178,7 +178,7 @@ public sealed class TeamPursuitRace : TrackRaceBase
     /// <summary>
     /// Laps are 250 m and capped at Settings.Laps: 600 m gives lap 3.
     /// </summary>
-    public override int Lap => Math.Min(Settings.Laps, (int)(Math.Max(0, Us.Third) / 250) + 1);
+    public override int Lap => Math.Min(Settings.Laps, (int)(Math.Max(0, Us.Third) / TrackShape.Lap) + 1);
 
     public override IEnumerable<TrackRider> Riders => [.. Us.Order, .. _dropped, .. Them.Order];
 
@@ -521,12 +521,12 @@ public sealed class TeamPursuitRace : TrackRaceBase
         if (!AgainstGhost)
         {
             // Catching is judged only against a robot or live team, never a ghost.
-            if (Us.Third - Them.Front >= 123 && TheirTime is null)
+            if (Us.Third - Them.Front >= CatchGap && TheirTime is null)
             {
                 Outcome = TrackOutcome.Caught;
                 return;
             }
-            if (Them.Third - Us.Front >= 123 && OurTime is null)
+            if (Them.Third - Us.Front >= CatchGap && OurTime is null)
             {
                 Outcome = TrackOutcome.WasCaught;
                 return;

@@ -98,7 +98,7 @@ public sealed class TournamentRunScreen(
         Title(ui, Heading,
             Over
                 ? _result == TrackTournament.Result.Champion
-                    ? $"{evName}: ALL {15} ROUNDS WON" + (titles > 1 ? $"  ·  TITLE NUMBER {titles}" : "")
+                    ? $"{evName}: ALL {TrackTournament.Rounds} ROUNDS WON" + (titles > 1 ? $"  ·  TITLE NUMBER {titles}" : "")
                     : $"{evName}: OUT IN ROUND {_round} ({TrackTournament.Stage(_round)})  ·  YOUR BEST RUN: {best} WON"
                 : $"{evName} TOURNAMENT  ·  {TrackTournament.RoundName(_round)}");
 
@@ -108,17 +108,17 @@ public sealed class TournamentRunScreen(
         // Rounds won so far. A title means all 15, a run ended out of lives counts the rounds
         // before the one lost, and otherwise it is every round before the next one. For example,
         // Next of 4 gives 3.
-        var woen = Over ? (_result == TrackTournament.Result.Champion ? 15 : _round - 1) : Next - 1;
-        ui.Text($"{woen} OF {15} ROUNDS WON", lx + 12, ly + 7, 6.5f,
+        var roundsWon = Over ? (_result == TrackTournament.Result.Champion ? TrackTournament.Rounds : _round - 1) : Next - 1;
+        ui.Text($"{roundsWon} OF {TrackTournament.Rounds} ROUNDS WON", lx + 12, ly + 7, 6.5f,
             UiColors.Accent, UiWeight.Bold, align: UiAlign.Left);
         // Integer percent, rounded down. For example, 3 won gives 3*100/15 = 20%, and 7 won gives
         // 46%.
-        ui.Text($"{woen * 100 / 15}% OF THE WAY TO THE WORLDS", lx + lw / 2, ly + 7, 6.5f,
+        ui.Text($"{roundsWon * 100 / TrackTournament.Rounds}% OF THE WAY TO THE WORLDS", lx + lw / 2, ly + 7, 6.5f,
             UiColors.TextDim, UiWeight.Bold, align: UiAlign.Center);
         if (!Over)
         {
             ui.Text("LIVES", lx + lw - 56, ly + 7, 6.5f, UiColors.TextDim, UiWeight.Bold, UiAlign.Right);
-            for (var k = 0; k < 3; k++)
+            for (var k = 0; k < TrackTournament.Lives; k++)
                 PelveRen.Arcade.Hud.HudUi.Heart(ui, lx + lw - 46 + k * 13, ly + 10,
                     k < lives ? UiColors.Bad : UiColors.Line);
         }
@@ -197,7 +197,7 @@ public sealed class TournamentRunScreen(
             var next = TrackTournament.Settings(_event, Next, _mine);
             const float wx = 230, wy = 218;
             ui.Panel(wx, wy, 232, 34);
-            ui.Text($"NEXT: ROUND {Next} OF {15}", wx + 10, wy + 6, 6f,
+            ui.Text($"NEXT: ROUND {Next} OF {TrackTournament.Rounds}", wx + 10, wy + 6, 6f,
                 UiColors.Accent, UiWeight.Bold, align: UiAlign.Left);
             var bodyDist = _event == TrackEvent.Elimination ? $"ELIMINATION OF {next.Field}" : $"{next.Distance} {evName}";
             ui.Text(ui.Fit($"{TrackTournament.RoundName(Next)}  ·  {bodyDist}  ·  ROBOTS {next.RobotPercent}% = {next.RobotWatts} W",

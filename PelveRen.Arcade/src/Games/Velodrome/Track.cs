@@ -76,12 +76,12 @@ public sealed class TrackSettings
     /// </summary>
     public float GoalMetres => Event switch
     {
-        TrackEvent.Elimination => (Field - 1) * 2 * 250f,
+        TrackEvent.Elimination => (Field - 1) * 2 * TrackShape.Lap,
         TrackEvent.Sprint or TrackEvent.Keirin => DefaultMetres,   // fixed LAPS, not fixed kilometres
         _ => Metres,
     };
     /// <summary>A sprint and a keirin are raced by laps: 750 M is three laps, 1500 M six.</summary>
-    public int Laps => (int)Math.Round(GoalMetres / 250f);
+    public int Laps => (int)Math.Round(GoalMetres / TrackShape.Lap);
     /// <summary>The watts robot riders aim for.</summary>
     public int RobotWatts => (int)Math.Round(Ftp * RobotPercent / 100.0);
     /// <summary>Whether the event is raced in a bunch rather than alone against the clock.</summary>
@@ -225,7 +225,7 @@ public abstract class TrackRaceBase
     public GhostTrack Track { get; }
 
     /// <summary>The player's lap, read from distance.</summary>
-    public virtual int Lap => Math.Min(Settings.Laps, (int)(Math.Max(0, Player.Distance) / 250.0) + 1);
+    public virtual int Lap => Math.Min(Settings.Laps, (int)(Math.Max(0, Player.Distance) / TrackShape.Lap) + 1);
 
     public abstract TrackRider Player { get; }
     public abstract IEnumerable<TrackRider> Riders { get; }
@@ -313,7 +313,7 @@ public abstract class TrackRaceBase
 /// <param name="liveOpponent">A real rider's name, to race instead of a robot. The server reports their distance as they ride.</param>
 public sealed class TrackRace(TrackSettings settings, GhostTrack? ghost, int seed, string? liveOpponent = null) : TrackRaceBase(settings)
 {
-    public override TrackRider Player { get; } = new("YOU", RideRules.PlayerColor, true, 0);
+    public override TrackRider Player { get; } = new(RideRules.PlayerName, RideRules.PlayerColor, true, 0);
     /// <summary>
     /// A pursuit opponent starts 125 m along, half of the 250 m lap. Outside a pursuit, the only
     /// opponent is a live rider or the ghost.

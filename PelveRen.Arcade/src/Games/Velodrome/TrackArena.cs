@@ -106,18 +106,18 @@ public sealed class TrackArena
         // u/7.5 spans the riding width once, and s/7.8125 repeats the texture 32 times over the
         // 250-unit lap.
         VertexPositionNormalTexture Chord(float s, float u, Vector3 normal) =>
-            new(TrackShape.World(s, u, 0f), normal, new Vector2(u / 7.5f, s / 7.8125f));
+            new(TrackShape.World(s, u, 0f), normal, new Vector2(u / TrackShape.Width, s / TrackTextures.TileLength));
         var vertices = new List<VertexPositionNormalTexture>();
         // 250 one-unit steps × 8 lanes of 0.9375 × 6 vertices gives 12,000 vertices with no index
         // buffer.
-        for (int i = 0; i < 250; i++)
+        for (int i = 0; i < TrackShape.Lap; i++)
         {
             float s0 = i, s1 = i + 1;
             var n0 = TrackShape.Normal(s0);
             var n1 = TrackShape.Normal(s1);
             for (int k = 0; k < 8; k++)
             {
-                float u0 = k * 7.5f / 8f, u1 = (k + 1) * 7.5f / 8f;
+                float u0 = k * TrackShape.Width / 8f, u1 = (k + 1) * TrackShape.Width / 8f;
                 var v00 = Chord(s0, u0, n0);
                 var v10 = Chord(s1, u0, n1);
                 var v11 = Chord(s1, u1, n1);
@@ -137,9 +137,9 @@ public sealed class TrackArena
 
         void Strip(Func<float, float, float, Vector3> at, int rowShift, float h, float tileH) // world point at (s, y on the strip, strip height)
         {
-            for (float s0 = 0; s0 < 250f; s0++)
+            for (float s0 = 0; s0 < TrackShape.Lap; s0++)
             {
-                float s1 = MathF.Min(250f, s0 + 1);
+                float s1 = MathF.Min(TrackShape.Lap, s0 + 1);
                 int tile = (int)(s0 / 6f);
                 // The stands strip uses rowShift 3, so the two strips show different rows at the
                 // same s. Tile 0 shows row 0 on the rail and row 3 on the stands.
@@ -163,7 +163,7 @@ public sealed class TrackArena
             }
         }
 
-        Strip((s, y, _) => TrackShape.World(s, 7.5f, 0f) + TrackShape.Outward(s) * 0.02f + Vector3.Up * y, 0, 1f, 1.5f);
+        Strip((s, y, _) => TrackShape.World(s, TrackShape.Width, 0f) + TrackShape.Outward(s) * 0.02f + Vector3.Up * y, 0, 1f, 1.5f);
         // Hangs from 0.15 below StandsHeight, and its third argument is the strip height. An
         // untiled strip (h = 1) spans y 5.05–6.05. The offset of 9.58 places it 0.02 in front of
         // the stands wall at StandsFrom.
@@ -209,13 +209,13 @@ public sealed class TrackArena
         static Vector3 Axis(Vector3 p) => new(Math.Clamp(p.X, -20f, 20f), -0.01f, 0f);
         float rail = RailHeight;
         m.Quad(new Vector3(-110f, -0.06f, -80f), new Vector3(110f, -0.06f, -80f), new Vector3(110f, -0.06f, 80f), new Vector3(-110f, -0.06f, 80f), new Color(34, 38, 50), Vector3.Up);
-        for (int i = 0; i < 250; i++)
+        for (int i = 0; i < TrackShape.Lap; i++)
         {
             float s0 = i, s1 = i + 1;
             Vector3 inner0 = TrackShape.World(s0, 0f, 0f), inner1 = TrackShape.World(s1, 0f, 0f);
             Vector3 apron0 = Beside(s0, -1.2f, 0.005f), apron1 = Beside(s1, -1.2f, 0.005f);
             m.Quad(apron0, apron1, inner1, inner0, new Color(64, 140, 214), Vector3.Up);
-            Vector3 edge0 = Beside(s0, -3.2f, 0f), edge1 = Beside(s1, -3.2f, 0f);
+            Vector3 edge0 = Beside(s0, -Infield, 0f), edge1 = Beside(s1, -Infield, 0f);
             m.Quad(edge0, edge1, apron1, apron0, new Color(132, 140, 156), Vector3.Up);
             Vector3 low0 = edge0 + Vector3.Down * 0.01f, low1 = edge1 + Vector3.Down * 0.01f;
             // The infield alternates two near-identical blues every 5 segments.
@@ -225,7 +225,7 @@ public sealed class TrackArena
             Vector3 line0 = Beside(s0, -Infield + 0.08f, 0.006f), line1 = Beside(s1, -Infield + 0.08f, 0.006f);
             m.Quad(edge0 + Vector3.Up * 0.006f, edge1 + Vector3.Up * 0.006f, line1, line0, new Color(225, 228, 235), Vector3.Up);
 
-            Vector3 outer0 = TrackShape.World(s0, 7.5f, 0f), outer1 = TrackShape.World(s1, 7.5f, 0f);
+            Vector3 outer0 = TrackShape.World(s0, TrackShape.Width, 0f), outer1 = TrackShape.World(s1, TrackShape.Width, 0f);
             Vector3 outward0 = TrackShape.Outward(s0), outward1 = TrackShape.Outward(s1);
             Vector3 top0 = outer0 + Vector3.Up * rail, top1 = outer1 + Vector3.Up * rail;
             m.Quad(top0, top1, top1 + outward1 * 0.14f + Vector3.Up * 0.04f, top0 + outward0 * 0.14f + Vector3.Up * 0.04f, new Color(235, 236, 240), Vector3.Up);
@@ -238,9 +238,9 @@ public sealed class TrackArena
             Vector3 wallTop0 = Beside(s0, StandsFrom, StandsHeight), wallTop1 = Beside(s1, StandsFrom, StandsHeight);
             m.Quad(wall0, wall1, wallTop1, wallTop0, new Color(30, 33, 45), -outward0);
         }
-        for (float s = 0f; s < 250f; s += 2.5f)
+        for (float s = 0f; s < TrackShape.Lap; s += 2.5f)
         {
-            Vector3 post = TrackShape.World(s, 7.5f, 0f) + TrackShape.Outward(s) * 0.06f;
+            Vector3 post = TrackShape.World(s, TrackShape.Width, 0f) + TrackShape.Outward(s) * 0.06f;
             m.Box(post + new Vector3(-0.03f, 0f, -0.03f), post + new Vector3(0.03f, rail + 0.05f, 0.03f), new Color(190, 192, 200), null);
         }
         // Lines crossing the track are split every 0.5 across the width so they follow the
@@ -251,22 +251,22 @@ public sealed class TrackArena
         Across(m, 50f, 0.05f, Color.White, 0.007f);
         Across(m, 125f, 0.06f, new Color(210, 40, 40), 0.007f);
         Across(m, 0.4f, 0.06f, new Color(210, 40, 40), 0.008f);
-        Vector3 start0 = Beside(-0.25f, -3.2f, 0.008f), start1 = Beside(0.25f, -3.2f, 0.008f);
+        Vector3 start0 = Beside(-0.25f, -Infield, 0.008f), start1 = Beside(0.25f, -Infield, 0.008f);
         m.Quad(start0, start1, TrackShape.World(0.25f, 0f, 0.008f), TrackShape.World(-0.25f, 0f, 0.008f), Color.White, Vector3.Up);
     }
 
     static void Across(MeshBuilder m, float s, float width, Color color, float lift)
     {
-        for (float u0 = 0f; u0 < 7.5f; u0 += 0.5f)
+        for (float u0 = 0f; u0 < TrackShape.Width; u0 += 0.5f)
         {
-            float u1 = MathF.Min(7.5f, u0 + 0.5f);
+            float u1 = MathF.Min(TrackShape.Width, u0 + 0.5f);
             m.Quad(TrackShape.World(s - width / 2f, u0, lift), TrackShape.World(s + width / 2f, u0, lift), TrackShape.World(s + width / 2f, u1, lift), TrackShape.World(s - width / 2f, u1, lift), color, TrackShape.Normal(s));
         }
     }
 
     static void BuildStands(MeshBuilder m, MeshBuilder[] crowd, Random rng)
     {
-        for (float s = 0f; s < 250f; s += 2f)
+        for (float s = 0f; s < TrackShape.Lap; s += 2f)
         {
             Vector3 outward = TrackShape.Outward(s);
             for (int tier = 0; tier < Tiers; tier++)
@@ -296,14 +296,14 @@ public sealed class TrackArena
             // full alpha.
             float light = 1f - tier * 0.035f;
             float s = 0f;
-            while (s < 250f)
+            while (s < TrackShape.Lap)
             {
                 // s advances before the seat is placed, so no spectator sits at s = 0. Dividing by
                 // (1 + curvature·at) keeps the spacing along this row near 0.6 on the bends as
                 // well as on the straights, where curvature is 0 and the step is 0.6.
                 s += 0.6f / (1f + TrackShape.Curvature(s) * at);
                 // s can pass 250 on the last step, which makes 250 − s negative.
-                double fill = MathF.Min(s, 250f - s) < 40f ? 0.85 : 0.62;
+                double fill = MathF.Min(s, TrackShape.Lap - s) < 40f ? 0.85 : 0.62;
                 // One NextDouble is drawn for every slot, filled or not. The 0.85 fill applies
                 // within 40 units of s = 0 on either side of the wrap, and 0.62 applies elsewhere.
                 if (rng.NextDouble() > fill) continue;

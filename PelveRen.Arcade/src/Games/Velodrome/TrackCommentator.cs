@@ -164,7 +164,7 @@ public sealed class TrackCommentator
         var p = race.Player;
         // Laps of 250 m left, rounded up: 700 m to go gives 2.8, which rounds to 3. Past the goal
         // this is zero or less.
-        int toGo = (int)System.Math.Ceiling((_settings.GoalMetres - p.Distance) / 250.0);
+        int toGo = (int)System.Math.Ceiling((_settings.GoalMetres - p.Distance) / TrackShape.Lap);
 
         // The pattern reads as (1 to 3) or 5, so calls come at 5, 3, 2 and 1 to go, each once as
         // _lapsLeftSaid only falls. A race of no more laps than the count skips it, so a 5-lap

@@ -70,7 +70,7 @@ public sealed class TrackRenderer : IDisposable
     private int _tvSide = 1;
     private int _tvShown = 1;
     private float _camLane = 0.45f;
-    private float _fov = 60f;
+    private float _fov = FieldOfView;
 
     public bool GatesOpen { get; set; }
 
@@ -661,7 +661,7 @@ public sealed class TrackRenderer : IDisposable
             // Positions wrap every 250. The double modulo keeps the gap in 0 to 250 even for
             // negatives. With the followed rider at 2 and r at 248, the gap is 4, so r is just
             // behind across the wrap.
-            float gap = ((followed.TrackS - r.TrackS) % 250f + 250f) % 250f;
+            float gap = ((followed.TrackS - r.TrackS) % TrackShape.Lap + TrackShape.Lap) % TrackShape.Lap;
             return gap > 0f && gap < 7.5f && MathF.Abs(r.Lane - followed.Lane) < 1.6f;
         }
     }
@@ -682,14 +682,14 @@ public sealed class TrackRenderer : IDisposable
         {
             Vector3 light = _arena.Lights[i];
             float s = eyeS;
-            float across = Math.Clamp(eyeOut, 0f, 7.5f);
+            float across = Math.Clamp(eyeOut, 0f, TrackShape.Width);
             (float spotS, float spotOut) = _lightSpots[i];
             // The light's own spot is the starting guess when it lies near the track. Otherwise
             // the search starts from the eye.
             if (spotOut > -12f && spotOut < 13.5f)
             {
                 s = spotS;
-                across = Math.Clamp(spotOut, 0f, 7.5f);
+                across = Math.Clamp(spotOut, 0f, TrackShape.Width);
             }
 
             bool found = false;
@@ -719,7 +719,7 @@ public sealed class TrackRenderer : IDisposable
                 (s, across) = TrackShape.Locate(eye + ray * hit, s);
                 // A glint counts only after at least three refinements and inside 0 to 7.5 across.
                 // A later break leaves this as it was.
-                found = step >= 2 && across >= 0f && across <= 7.5f;
+                found = step >= 2 && across >= 0f && across <= TrackShape.Width;
             }
 
             if (!found)

@@ -49,7 +49,7 @@ public sealed class TrackResultsScreen : ModernScreen
     /// <summary>
     /// Rides up to 1000 m split every 250 m lap. Longer rides split every kilometre.
     /// </summary>
-    private double SplitEvery => _settings.GoalMetres <= 1000 ? 250 : 1000;
+    private double SplitEvery => _settings.GoalMetres <= 1000 ? TrackShape.Lap : 1000;
 
     public override void DrawHighRes(GraphicsDevice device, Rectangle area) => VelodromeWorld.Get(device).Draw(area);
     protected override void UpdateWorld(float dt) => VelodromeWorld.Get(Ctx.Graphics).Update(Ctx.Time, dt);
@@ -60,7 +60,7 @@ public sealed class TrackResultsScreen : ModernScreen
 
         // With no power reading from the hub, no best time, flying 200, win count or ghost is
         // stored.
-        var trained = Ctx.Hub.PowerW is null;
+        var noPower = Ctx.Hub.PowerW is null;
         var player = _race.Player;
         var bestKey = TrackSetupScreen.BestKey(_settings);
         _best = Ctx.Settings.GetInt(bestKey, 0);
@@ -72,7 +72,7 @@ public sealed class TrackResultsScreen : ModernScreen
             // Times are stored as whole milliseconds, so 62.3456 s becomes 62346. A stored 0 means
             // no record exists yet.
             var ms = (int)Math.Round(time * 1000);
-            if (!trained && (_best == 0 || ms < _best))
+            if (!noPower && (_best == 0 || ms < _best))
             {
                 _newRecord = true;
                 _best = ms;
@@ -90,7 +90,7 @@ public sealed class TrackResultsScreen : ModernScreen
                 _ghostLine = _beatGhost ? $"BEAT YOUR RECORD'S GHOST BY {gap:0.00} S" : $"YOUR RECORD WAS {-gap:0.00} S FASTER";
             }
 
-            if (!trained) store.Offer(_settings.GhostKey, mine!, false);
+            if (!noPower) store.Offer(_settings.GhostKey, mine!, false);
         }
 
         var metres = _race.Track.Metres.ToList();
@@ -130,7 +130,7 @@ public sealed class TrackResultsScreen : ModernScreen
         if (_race is BunchRace done)
         {
             _placings = done.Placings();
-            if (done.Flying200 is { } two && !trained)
+            if (done.Flying200 is { } two && !noPower)
             {
                 var ms = (int)Math.Round(two * 1000);
                 var best = Ctx.Settings.GetInt(Best200Key, 0);
@@ -141,7 +141,7 @@ public sealed class TrackResultsScreen : ModernScreen
                 }
             }
 
-            if (place == 1 && !trained)
+            if (place == 1 && !noPower)
             {
                 Ctx.Settings.Set($"track.wins.{_settings.Event}", Ctx.Settings.GetInt($"track.wins.{_settings.Event}", 0) + 1);
                 Ctx.Settings.Save();

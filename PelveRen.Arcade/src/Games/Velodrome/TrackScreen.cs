@@ -283,7 +283,7 @@ public sealed class TrackScreen : Screen
         }
         // The gear's grade offset reaches the trainer scaled by the event's hill setting over 50.
         // It is sent every frame, including during the countdown.
-        Ctx.Hub.SetSimulation(_gears.GradeOffset * settings.TrainerHills / 50.0, 0.0025, 0.51);
+        Ctx.Hub.SetSimulation(_gears.GradeOffset * settings.TrainerHills / 50.0, TrackRaceBase.TrackCrr, RideRules.TrainerWind);
         _screenTimer -= dt;
         // The big board is redrawn every 0.2 s, not every frame.
         if (_screenTimer <= 0 && _renderer != null)
@@ -316,12 +316,12 @@ public sealed class TrackScreen : Screen
             // wide bunch is framed wider.
             return (_lineBack, (float)(riders.Max(r => r.TrackS) - _lineBack.Distance) + spread);
         }
-        var lead = _race as TeamPursuitRace;
+        var team = _race as TeamPursuitRace;
         // The team is framed only with two or more riders, not dropped, and in the chase or high
         // camera. Otherwise the camera follows the rider.
-        if (lead == null || lead.Dropped || lead.Us.Order.Count < 2 || _renderer.Camera is not (TrackCamera.Chase or TrackCamera.High)) return (Player, 0);
-        var back = lead.Us.Order.Min(static r => r.Distance);
-        var front = lead.Us.Order.Max(static r => r.Distance);
+        if (team == null || team.Dropped || team.Us.Order.Count < 2 || _renderer.Camera is not (TrackCamera.Chase or TrackCamera.High)) return (Player, 0);
+        var back = team.Us.Order.Min(static r => r.Distance);
+        var front = team.Us.Order.Max(static r => r.Distance);
         _lineBack.Distance = back;
         _lineBack.Lane = 0.45f; // the top of the track
         return (_lineBack, (float)(front - back));
@@ -354,8 +354,8 @@ public sealed class TrackScreen : Screen
         var leaderDistance = _race.Riders.Where(r => !r.Out && !r.IsGhost).Select(r => r.Distance).DefaultIfEmpty(Player.Distance).Max();
         // Ceiling counts a partial lap as a whole one. For example, 260 m to go is 2 laps, 250 m
         // is 1 and 240 m is 1.
-        if (_race is BunchRace bunch && bunch.Elimination) return (int)Math.Ceiling((bunch.LineAhead(leaderDistance) - leaderDistance) / 250f);
-        return (int)Math.Ceiling((settings.GoalMetres - leaderDistance) / 250f);
+        if (_race is BunchRace bunch && bunch.Elimination) return (int)Math.Ceiling((bunch.LineAhead(leaderDistance) - leaderDistance) / TrackShape.Lap);
+        return (int)Math.Ceiling((settings.GoalMetres - leaderDistance) / TrackShape.Lap);
     }
 
     /// <summary>How loud the hall is: calm far from the line, loudest at it.</summary>
@@ -395,8 +395,8 @@ public sealed class TrackScreen : Screen
     {
         _phase = Phase.Done;
         Ctx.Sfx.Play("finish");
-        var you = _race switch { TrackRace { Opponent: { } rival } => "THE " + rival.Name, TeamPursuitRace t => t.AgainstGhost ? "YOUR RECORD" : "THE OTHER TEAM", _ => "" };
-        var their = _race.ResultTime is { } rt ? TrackTime(rt) : "";
+        var rivalName = _race switch { TrackRace { Opponent: { } rival } => "THE " + rival.Name, TeamPursuitRace t => t.AgainstGhost ? "YOUR RECORD" : "THE OTHER TEAM", _ => "" };
+        var resultTime = _race.ResultTime is { } rt ? TrackTime(rt) : "";
         if (_race is BunchRace bunch)
         {
             var place = bunch.Place.GetValueOrDefault();
@@ -408,11 +408,11 @@ public sealed class TrackScreen : Screen
         }
         (_banner, _bannerSub) = _race.Outcome switch
         {
-            TrackOutcome.Caught => ("YOU CAUGHT " + you + "!", TrackTime(_race.Time)),
-            TrackOutcome.WasCaught => ("CAUGHT BY " + you, $"AFTER {Player.Distance / 1000:0.00} KM"),
-            TrackOutcome.Won => ("YOU WIN!", their),
-            TrackOutcome.Lost => (you + " WINS", their),
-            _ => ("FINISHED!", their),
+            TrackOutcome.Caught => ("YOU CAUGHT " + rivalName + "!", TrackTime(_race.Time)),
+            TrackOutcome.WasCaught => ("CAUGHT BY " + rivalName, $"AFTER {Player.Distance / 1000:0.00} KM"),
+            TrackOutcome.Won => ("YOU WIN!", resultTime),
+            TrackOutcome.Lost => (rivalName + " WINS", resultTime),
+            _ => ("FINISHED!", resultTime),
         };
     }
 
@@ -700,7 +700,7 @@ public sealed class TrackScreen : Screen
         var asking = team.CanCall;
         // Shift lights only when calls are allowed and Front is more than 30 past TurnFrom. This
         // matches the "turn's only just begun" refusal in Call.
-        CallButton(ui, ShiftButton, "SHIFT NOW", "A", asking && team.Us.Front - team.Us.TurnFrom > 30, UiColors.Accent);
+        CallButton(ui, ShiftButton, "SHIFT NOW", "A", asking && team.Us.Front - team.Us.TurnFrom > TeamPursuitRace.MinTurn, UiColors.Accent);
         CallButton(ui, ExtendButton, "EXTEND +20 S", "Y", asking, UiColors.Live);
     }
 
@@ -781,9 +781,9 @@ public sealed class TrackScreen : Screen
         // Last place with the line closing
         if (bunch.Elimination && finish == order.Count && order.Count > 1 && bunch.NextLine - Player.Distance is var toNext && toNext > 0 && toNext < 250)
         {
-            const float measure = 92;
-            ui.Round(w / 2 - 80, measure, 160, 20, 10, UiColors.Bad * 0.85f);
-            ui.Text("YOU'RE AT THE BACK!", w / 2, measure + 4, 10, Color.White, UiWeight.Bold, UiAlign.Center);
+            const float warningY = 92;
+            ui.Round(w / 2 - 80, warningY, 160, 20, 10, UiColors.Bad * 0.85f);
+            ui.Text("YOU'RE AT THE BACK!", w / 2, warningY + 4, 10, Color.White, UiWeight.Bold, UiAlign.Center);
         }
     }
 
@@ -802,7 +802,7 @@ public sealed class TrackScreen : Screen
         ui.Shadow(x, y, w, h, 8);
         ui.Round(x, y, w, h, 8, UiColors.Glass);
         // Dots every 2.5 m make 100 around one 250 m lap.
-        for (float s = 0; s < 250f; s += 2.5f)
+        for (float s = 0; s < TrackShape.Lap; s += 2.5f)
         {
             var p = ToMap(s);
             ui.Circle(p.X, p.Y, 1.1f, Color.White * 0.25f);

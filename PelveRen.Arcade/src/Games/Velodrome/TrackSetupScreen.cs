@@ -37,8 +37,8 @@ public sealed class TrackSetupScreen : ModernScreen
     /// Offers 4 to 9 riders. The index is Field - 4, so a Field of 7 shows as option 3.
     /// </summary>
     private static MenuItem Riders(TrackSettings s, Func<string> value) =>
-        MenuItem.Choice("RIDERS", Enumerable.Range(4, 6).Select(n => n.ToString()).ToArray(),
-            () => s.Field - 4, i => s.Field = 4 + i, value: value);
+        MenuItem.Choice("RIDERS", Enumerable.Range(TrackSettings.MinField, TrackSettings.MaxField - TrackSettings.MinField + 1).Select(n => n.ToString()).ToArray(),
+            () => s.Field - TrackSettings.MinField, i => s.Field = TrackSettings.MinField + i, value: value);
 
     private void BuildMenu(int selected = 0)
     {
@@ -266,7 +266,7 @@ public sealed class TrackSetupScreen : ModernScreen
         {
             ui.Text($"{Ctx.Settings.GetInt($"track.wins.{_settings.Event}", 0)}", px + 12, py + 35, 16, UiColors.Text, UiWeight.Bold);
             // Also milliseconds, e.g. 10450 shows as 10.45 S.
-            if (_settings.Event == TrackEvent.Sprint && Ctx.Settings.GetInt("track.sprint.best200", 0) is > 0 and var b200)
+            if (_settings.Event == TrackEvent.Sprint && Ctx.Settings.GetInt(TrackResultsScreen.Best200Key, 0) is > 0 and var b200)
                 ui.Text($"BEST LAST 200 M  {b200 / 1000.0:0.00} S", px + 12, py + 68, 7.5f, UiColors.Text, UiWeight.SemiBold);
             ui.Text($"{_settings.Field} RIDERS  ·  {_settings.Laps} LAPS", px + 12, py + ph - 20, 6.5f, UiColors.TextDim, UiWeight.SemiBold);
             Hint(ui, Ctx.TouchFirst ? "" : "↑↓ CHOOSE   ← → CHANGE   ENTER START   ESC BACK");

@@ -54,12 +54,12 @@ public static class TrackShape
         // The lap is 250 / 0.05 = 5000 samples. Only the first half (2500 samples) is integrated,
         // and the arrays hold one extra closing sample.
         int steps = (int)Math.Round(Lap / Step);
-        int quarter = steps / 2;
+        int half = steps / 2;
         _x = new float[steps + 1];
         _y = new float[steps + 1];
         _heading = new float[steps + 1];
         double x = 0, y = 0, h = 0;
-        for (int i = 0; i < quarter; i++)
+        for (int i = 0; i < half; i++)
         {
             _x[i] = (float)x; _y[i] = (float)y; _heading[i] = (float)h;
             double k = Curvature((i + 0.5f) * Step);
@@ -72,11 +72,11 @@ public static class TrackShape
         float cx = (float)(x / 2), cy = (float)(y / 2);
         // Subtracting half the half-lap's chord puts the lap's centre at the origin. That is what
         // lets the second half be a plain negation.
-        for (int i = 0; i < quarter; i++)
+        for (int i = 0; i < half; i++)
         {
             _x[i] -= cx; _y[i] -= cy;
-            _x[i + quarter] = -_x[i]; _y[i + quarter] = -_y[i];
-            _heading[i + quarter] = _heading[i] + MathF.PI;
+            _x[i + half] = -_x[i]; _y[i + half] = -_y[i];
+            _heading[i + half] = _heading[i] + MathF.PI;
         }
         // The closing sample's heading is 2π ahead, so interpolating from the last sample into it
         // never swings back through a whole turn.
@@ -196,10 +196,10 @@ public static class TrackShape
         var normal = normal0;
         if (speed >= 0)
         {
-            float earn = Curvature(s) / (1f + Curvature(s) * Offset(s, u));
+            float pathCurvature = Curvature(s) / (1f + Curvature(s) * Offset(s, u));
             // Lean is atan(v²κ/g), capped at 1 rad. At 15 m/s mid-bend (κ≈0.05), 225·0.05/9.81 ≈
             // 1.15, giving about 0.85 rad.
-            float heel = MathF.Min(1f, MathF.Atan(speed * speed * earn / 9.81f));
+            float heel = MathF.Min(1f, MathF.Atan(speed * speed * pathCurvature / 9.81f));
             if (heel > 0)
             {
                 var wanted = Vector3.Up * MathF.Cos(heel) - Outward(s) * MathF.Sin(heel);

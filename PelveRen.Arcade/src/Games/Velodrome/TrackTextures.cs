@@ -49,18 +49,18 @@ public static class TrackTextures
         // Per-plank identity from a fixed seed: tone, grain, joint spacing and joint phase.
         var rng = new Random(2504);
         float[] tone = new float[Boards], grain = new float[Boards];
-        int[] cant = new int[Boards], joint = new int[Boards];
+        int[] jointSpacing = new int[Boards], joint = new int[Boards];
         for (int i = 0; i < Boards; i++)
         {
             tone[i] = 0.9f + 0.17f * (float)rng.NextDouble();
             grain[i] = (float)rng.NextDouble();
             // The spacing between joints along a plank is 512, 341 or 256 pixels.
-            cant[i] = BoardSize / (2 + rng.Next(3));
+            jointSpacing[i] = BoardSize / (2 + rng.Next(3));
             joint[i] = rng.Next(BoardSize);
         }
 
         // About 136.5 pixels per metre, so the measurement line falls near x=27.
-        float measured = BoardSize / TrackShape.Width;       // pixels per metre across
+        float pixelsPerMetre = BoardSize / TrackShape.Width;       // pixels per metre across
         var pixels = new Color[BoardSize * BoardSize];
         for (int y = 0; y < BoardSize; y++)
         for (int x = 0; x < BoardSize; x++)
@@ -80,17 +80,17 @@ public static class TrackTextures
             if (across < 0.16f || across > 0.94f) lit *= 0.8f;
             // The second modulo keeps the result non-negative when y lies before the plank's joint
             // phase.
-            if (((y - joint[i]) % cant[i] + cant[i]) % cant[i] < 2) lit *= 0.74f; // gutter
+            if (((y - joint[i]) % jointSpacing[i] + jointSpacing[i]) % jointSpacing[i] < 2) lit *= 0.74f; // gutter
             var rgb = wood * lit;
-            float dawn = (x + 0.5f) / measured;                 // metres up the track
+            float metresUp = (x + 0.5f) / pixelsPerMetre;                 // metres up the track
             // Brightness rises from 93% at the inside edge to full at 1.4 m.
-            if (dawn < 1.4f) rgb *= 0.93f + 0.07f * dawn / 1.4f;  // the inside edge dims
+            if (metresUp < 1.4f) rgb *= 0.93f + 0.07f * metresUp / 1.4f;  // the inside edge dims
             // the three lane marks, each a thin band painted whole
             const float w = 0.025f;
             // A half-width of 0.025 m makes each mark 5 cm wide, about 7 pixels.
-            if (Band(dawn, 0.2f, w) > 0) rgb = new Vector3(22, 22, 26);            // measurement line
-            else if (Band(dawn, 0.85f, w) > 0) rgb = new Vector3(205, 34, 38);     // sprinter's line
-            else if (Band(dawn, 2.5f, w) > 0) rgb = new Vector3(30, 86, 205);      // stayer's line
+            if (Band(metresUp, TrackShape.MeasureLine, w) > 0) rgb = new Vector3(22, 22, 26);            // measurement line
+            else if (Band(metresUp, TrackShape.SprinterLine, w) > 0) rgb = new Vector3(205, 34, 38);     // sprinter's line
+            else if (Band(metresUp, TrackShape.StayerLine, w) > 0) rgb = new Vector3(30, 86, 205);      // stayer's line
             // Values can exceed 255: 232 · 1.07 · 1.06 ≈ 263, so each channel is clamped.
             pixels[y * BoardSize + x] = new Color((int)Math.Clamp(rgb.X, 0, 255), (int)Math.Clamp(rgb.Y, 0, 255), (int)Math.Clamp(rgb.Z, 0, 255));
         }

@@ -80,9 +80,9 @@ public static partial class Circuits
             // from Num.
             int n = a.Virages.Length - i;
             // Hairpins 16, 7 and 6 get village scenery instead of alpine.
-            bool wall = n is 7 or 6 or 16;
+            bool village = n is 7 or 6 or 16;
             string name = $"VIRAGE {n} · {AlpeWinners[i]}" + (n == 16 ? " · LA GARDE" : n == 7 ? " · DUTCH CORNER" : n == 6 ? " · HUEZ" : "");
-            parts.Add(Part(lo, hi, name, wall ? Zone.Village : Mountains, wall ? Scene.Village : Scene.Alpine));
+            parts.Add(Part(lo, hi, name, village ? Zone.Village : Mountains, village ? Scene.Village : Scene.Alpine));
         }
         // The summit stretch closes the lap, so it must start before lap.
         parts.Add(Part(huez, lap, "ALPE D'HUEZ", Village, Scene.Village));
@@ -92,7 +92,7 @@ public static partial class Circuits
             Stretches = [.. parts], Corners = [],
             Real = a,
             Theme = HighSummer with { Name = "ALPINE SUMMER", SnowLine = 150f }, SnowFrom = 400f,
-            Hills = RioPromenade, Backdrop = 1.9f,
+            Hills = 1.8f, Backdrop = 1.9f,
             Flag = France, OneWay = true, Finish = finish, Wild = true,
             Traffic = new Vehicle[1],
         };
@@ -198,7 +198,7 @@ public static partial class Circuits
         var glass = new Color(90, 98, 110);
         var steel = new Color(170, 175, 180);
         var at = new Vector3(0f, 0f, -45f);
-        var c = new kf { m = m, glass = glass };
+        var c = new GlassCtx { m = m, glass = glass };
         GlassBlock(at + new Vector3(-50f, 0f, 0f), at + new Vector3(50f, 0f, 0f), at + new Vector3(-50f, 48f, 0f), at + new Vector3(50f, 48f, 0f), 70f, ref c);
         GlassBlock(at + new Vector3(-50f, 48f, 0f), at + new Vector3(-20f, 48f, 0f), at + new Vector3(-36f, 160f, 0f), at + new Vector3(-6f, 160f, 0f), 34f, ref c);
         GlassBlock(at + new Vector3(20f, 48f, 0f), at + new Vector3(50f, 48f, 0f), at + new Vector3(6f, 160f, 0f), at + new Vector3(36f, 160f, 0f), 34f, ref c);
@@ -230,7 +230,7 @@ public static partial class Circuits
         var skin = new Color(150, 170, 190);
         var ribs = new Color(205, 215, 225);
         var at = new Vector3(0f, 0f, -32f);
-        var c = new kh { c = at };
+        var c = new TowerBase { c = at };
         for (int row = 0; row < 16; row++)
         {
             for (int col = 0; col < 12; col++)
@@ -251,7 +251,7 @@ public static partial class Circuits
         var steel = new Color(180, 182, 178);
         var bowl = new Color(175, 45, 40);
         var at = new Vector3(0f, 0f, -95f);
-        var c = new ki { c = at };
+        var c = new NestCentre { c = at };
         for (int i = 0; i < 32; i++)
         {
             float a0 = i * MathF.Tau / 32f;
@@ -260,8 +260,8 @@ public static partial class Circuits
             // of the segment. Dropping Y keeps the wall normal horizontal.
             Vector3 outward = OvalPoint(a0, 0f, 0f, ref c) + OvalPoint(a1, 0f, 0f, ref c) - at * 2f;
             outward.Y = 0f;
-            m.Quad(OvalPoint(a0, 0f, -6f, ref c), OvalPoint(a1, 0f, -6f, ref c), OvalPoint(a1, CornerWidth(a1) - 4f, -8f, ref c), OvalPoint(a0, CornerWidth(a0) - 4f, -8f, ref c), bowl, outward);
-            m.Quad(OvalPoint(a0, CornerWidth(a0), 0f, ref c), OvalPoint(a1, CornerWidth(a1), 0f, ref c), OvalPoint(a1, CornerWidth(a1) - 2f, -30f, ref c), OvalPoint(a0, CornerWidth(a0) - 2f, -30f, ref c), new Color(200, 200, 195), Vector3.Up);
+            m.Quad(OvalPoint(a0, 0f, -6f, ref c), OvalPoint(a1, 0f, -6f, ref c), OvalPoint(a1, NestRimHeight(a1) - 4f, -8f, ref c), OvalPoint(a0, NestRimHeight(a0) - 4f, -8f, ref c), bowl, outward);
+            m.Quad(OvalPoint(a0, NestRimHeight(a0), 0f, ref c), OvalPoint(a1, NestRimHeight(a1), 0f, ref c), OvalPoint(a1, NestRimHeight(a1) - 2f, -30f, ref c), OvalPoint(a0, NestRimHeight(a0) - 2f, -30f, ref c), new Color(200, 200, 195), Vector3.Up);
         }
         // A fixed seed makes the lattice come out the same on every build.
         var rng = new Random(8);
@@ -271,7 +271,7 @@ public static partial class Circuits
             // Each pair of beams fans out 0.25 to 0.5 radians on either side of its foot.
             float spread = 0.25f + 0.25f * (float)rng.NextDouble();
             foreach (float side in new[] { -1f, 1f })
-                Props.Beam(m, OvalPoint(angle, 0f, 4f, ref c), OvalPoint(angle + side * spread, CornerWidth(angle + side * spread), 0f, ref c), 1.6f, steel);
+                Props.Beam(m, OvalPoint(angle, 0f, 4f, ref c), OvalPoint(angle + side * spread, NestRimHeight(angle + side * spread), 0f, ref c), 1.6f, steel);
         }
         for (int ring = 0; ring < 3; ring++)
         {
@@ -282,7 +282,7 @@ public static partial class Circuits
                 // The three rings sit at 30, 60 and 90% of the rim height. They move in from 2.4
                 // to 1.2 as they rise.
                 float t = 0.3f + ring * 0.3f;
-                Props.Beam(m, OvalPoint(a0, CornerWidth(a0) * t, 3f - 2f * t, ref c), OvalPoint(a1, CornerWidth(a1) * t, 3f - 2f * t, ref c), 1.1f, steel);
+                Props.Beam(m, OvalPoint(a0, NestRimHeight(a0) * t, 3f - 2f * t, ref c), OvalPoint(a1, NestRimHeight(a1) * t, 3f - 2f * t, ref c), 1.1f, steel);
             }
         }
     });

@@ -70,7 +70,7 @@ public static partial class Circuits
 
     /// <summary>Hall with a row of timber columns, an eave beam and a door panel,
     /// under a curved roof topped by a raised upper storey with its own roof.</summary>
-    static void atp(float x0, float x1, float z0, float z1, float y, float h, float rise, ref ld a)
+    static void TempleHall(float x0, float x1, float z0, float z1, float y, float h, float rise, ref HallCtx a)
     {
         a.m.Box(new Vector3(x0, y, z1), new Vector3(x1, y + h, z0), a.wall);
         for (float x = x0 + 1.5f; x < x1 - 1; x += 4)
@@ -93,7 +93,7 @@ public static partial class Circuits
         CityParts.Roof(a.m, x0 + inset, x1 - inset, z1 + 2, z0 - 1.2f,
             y + h + rise * .4f + 2.4f, rise * .6f, 2, ShanghaiGold, 1.4f);
     }
-    static Vector3 ats(int r, int k, ref lf a)
+    static Vector3 CrownPoint(int r, int k, ref CrownBase a)
     {
         // r from 0 to 18 maps to y from 0 to 270. k steps a full turn in 24 segments.
         float y = r / 18f * 270, t = y / 270, j = k * MathF.PI * 2 / 24;
@@ -106,7 +106,7 @@ public static partial class Circuits
         return a.c + new Vector3(MathF.Cos(j) * rad, y, MathF.Sin(j) * rad);
     }
 
-    static Vector3 att(float t, ref lg a, ref lh b)
+    static Vector3 JetPoint(float t, ref JetFoot a, ref JetDirection b)
     {
         // Distance falls from 9.5 to 4. Height is 1.3 at both ends, peaking at 4.5 when t = 0.5.
         return a.c + b.dir * (9.5f - 5.5f * t) + new Vector3(0, 1.3f + 4 * t * (1 - t) * 3.2f, 0);
@@ -114,7 +114,7 @@ public static partial class Circuits
 
     internal static float Taper(float y)
     {
-        return 70 * MathF.Pow(1 - y / 250, RioPromenade) + 7;
+        return 70 * MathF.Pow(1 - y / 250, 1.8f) + 7;
     }
 
     internal static float SkytreeRadius(float y)
@@ -127,29 +127,29 @@ public static partial class Circuits
     /// Base is negative above y = 250, and MathF.Pow returns NaN there unless the exponent is a
     /// whole number. At y = 0 the result is 77 for any exponent.
     /// </summary>
-    static Vector3 atz(float x, float y, float z, ref ll a)
+    static Vector3 ScaledOffset(float x, float y, float z, ref FigureOrigin a)
     {
         return a.o + new Vector3(x, y, z) * 2.2f;
     }
     // Eight corners of a block between y0 and y1 that flares outward along -z, widened by grow.
-    internal static Vector3[] RioSpan(float y0, float y1, float grow = 0)
+    internal static Vector3[] FlaredWedge(float y0, float y1, float grow = 0)
         => new[] { new Vector3(-7 - grow, y0, -9), new Vector3(7 + grow, y0, -9),
             new Vector3(27 + grow, y0, -48 - grow), new Vector3(-27 - grow, y0, -48 - grow),
             new Vector3(-7 - grow, y1, -9), new Vector3(7 + grow, y1, -9),
             new Vector3(27 + grow, y1, -48 - grow), new Vector3(-27 - grow, y1, -48 - grow) };
-    internal static float aub(float x)
+    internal static float LowArchHeight(float x)
     {
         // 60.84 = 7.8²: 12 at x = 0, 10.6 at x = ±7.8.
         return 10.6f + 1.4f * (1 - x * x / 60.84f);
     }
 
-    static Vector3 auc(float t, ref lm a)
+    static Vector3 SagPoint(float t, ref SagLine a)
     {
         // Spans x from −6.6 to 6.6, dipping from 7.15 to 6.05 at mid-span.
         return new Vector3(-6.6f + 13.2f * t, 7.15f - 1.1f * MathF.Sin(MathF.PI * t), a.z);
     }
 
-    static Vector3 aud(float t, ref ln a, ref lp b)
+    static Vector3 RopePoint(float t, ref StallCtx a, ref RopeCorner b)
     {
         return Vector3.Lerp(a.top, b.corner + new Vector3(0, 5.5f, 0), t)
                - new Vector3(0, .8f * MathF.Sin(MathF.PI * t), 0);
@@ -157,25 +157,25 @@ public static partial class Circuits
 
     /// <summary>Market stall in front of a building face: a counter, a back board,
     /// two crates of goods, four posts, a striped awning with a valance and a lantern.</summary>
-    static void MatsuriStall(Vector3 at, Vector3 f, Color awning, ref ln a)
+    static void MatsuriStall(Vector3 at, Vector3 f, Color awning, ref StallCtx a)
     {
-        lq b = new();
+        StallFrame b = new();
         // f turned a quarter turn about Y, so it has f's length. For f = (0,0,1), r = (1,0,0).
         b.at = at; b.f = f; b.r = new Vector3(b.f.Z, 0, -b.f.X);
-        aug(-1.5f, 1.5f, 0, 1, -.4f, .4f, TokyoWood, ref a, ref b);
-        aug(-1.5f, 1.5f, 0, 2.2f, -1.1f, -1, Color.Lerp(TokyoWood, Color.Black, .3f), ref a, ref b);
+        StallBox(-1.5f, 1.5f, 0, 1, -.4f, .4f, TokyoWood, ref a, ref b);
+        StallBox(-1.5f, 1.5f, 0, 2.2f, -1.1f, -1, Color.Lerp(TokyoWood, Color.Black, .3f), ref a, ref b);
         // Each stall draws from a.rng twice, so adding or reordering draws changes the colours of
         // every later stall.
-        aug(-1.2f, -.2f, 1, 1.25f, -.3f, .3f,
+        StallBox(-1.2f, -.2f, 1, 1.25f, -.3f, .3f,
             new[] { new Color(240, 120, 40), new Color(250, 220, 90), new Color(240, 240, 235) }[a.rng.Next(3)], ref a, ref b);
-        aug(.2f, 1.2f, 1, 1.15f, -.3f, .3f,
+        StallBox(.2f, 1.2f, 1, 1.15f, -.3f, .3f,
             new[] { new Color(200, 60, 50), new Color(120, 180, 220), new Color(250, 200, 200) }[a.rng.Next(3)],
             ref a, ref b);
         foreach (float rope in new[] { -1.5f, 1.5f })
         {
             foreach (float d in new[] { -1f, 1 })
             {
-                Props.Beam(a.m, auf(rope, 0, d, ref b), auf(rope, 2.5f, d, ref b),
+                Props.Beam(a.m, StallPoint(rope, 0, d, ref b), StallPoint(rope, 2.5f, d, ref b),
                     .1f, TokyoWood);
             }
         }
@@ -183,34 +183,34 @@ public static partial class Circuits
         {
             // Six strips of 0.534 cover −1.6 to 1.6. The awning falls from 2.75 at the back to
             // 2.35 at the front, with even strips in the awning colour.
-            a.m.Quad(auf(-1.6f + k * .534f, 2.75f, -1.2f, ref b), auf(-1.6f + (k + 1) * .534f, 2.75f, -1.2f, ref b),
-                auf(-1.6f + (k + 1) * .534f, 2.35f, 1.1f, ref b), auf(-1.6f + k * .534f, 2.35f, 1.1f, ref b),
+            a.m.Quad(StallPoint(-1.6f + k * .534f, 2.75f, -1.2f, ref b), StallPoint(-1.6f + (k + 1) * .534f, 2.75f, -1.2f, ref b),
+                StallPoint(-1.6f + (k + 1) * .534f, 2.35f, 1.1f, ref b), StallPoint(-1.6f + k * .534f, 2.35f, 1.1f, ref b),
                 k % 2 == 0 ? awning : a.white, Vector3.UnitY);
         }
         // Valance hangs 0.4 down from the front edge of the awning.
-        a.m.Quad(auf(-1.6f, 2.35f, 1.1f, ref b), auf(1.6f, 2.35f, 1.1f, ref b),
-            auf(1.6f, 1.95f, 1.1f, ref b), auf(-1.6f, 1.95f, 1.1f, ref b), awning, b.f);
-        Props.Cylinder(a.m, auf(1.35f, 1.5f, 1.05f, ref b), .2f, .4f, a.red, 6, .17f);
+        a.m.Quad(StallPoint(-1.6f, 2.35f, 1.1f, ref b), StallPoint(1.6f, 2.35f, 1.1f, ref b),
+            StallPoint(1.6f, 1.95f, 1.1f, ref b), StallPoint(-1.6f, 1.95f, 1.1f, ref b), awning, b.f);
+        Props.Cylinder(a.m, StallPoint(1.35f, 1.5f, 1.05f, ref b), .2f, .4f, a.red, 6, .17f);
     }
 
-    static Vector3 auf(float a, float y, float b, ref lq c)
+    static Vector3 StallPoint(float a, float y, float b, ref StallFrame c)
     {
         return c.at + c.r * a + new Vector3(0, y, 0) + c.f * b;
     }
 
     /// <summary>Axis-aligned-in-local-space box: a0..a1 along the stall,
     /// y0..y1 up, b0..b1 along the facing.</summary>
-    static void aug(float a0, float a1, float y0, float y1, float b0, float b1, Color c, ref ln a, ref lq b)
+    static void StallBox(float a0, float a1, float y0, float y1, float b0, float b1, Color c, ref StallCtx a, ref StallFrame b)
     {
         a.m.Block(new[]
         {
-            auf(a0, y0, b0, ref b), auf(a1, y0, b0, ref b), auf(a1, y0, b1, ref b), auf(a0, y0, b1, ref b),
-            auf(a0, y1, b0, ref b), auf(a1, y1, b0, ref b), auf(a1, y1, b1, ref b), auf(a0, y1, b1, ref b)
+            StallPoint(a0, y0, b0, ref b), StallPoint(a1, y0, b0, ref b), StallPoint(a1, y0, b1, ref b), StallPoint(a0, y0, b1, ref b),
+            StallPoint(a0, y1, b0, ref b), StallPoint(a1, y1, b0, ref b), StallPoint(a1, y1, b1, ref b), StallPoint(a0, y1, b1, ref b)
         }, c);
     }
 
     /// <summary>Height of the first arch within reach of z, or a fixed level below ground outside all arches.</summary>
-    static float auh(float z, ref lr a)
+    static float ArchSoffit(float z, ref ArchRow a)
     {
         foreach (float b in a.arches)
         {

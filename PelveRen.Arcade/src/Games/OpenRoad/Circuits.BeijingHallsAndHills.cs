@@ -118,7 +118,7 @@ public static partial class Circuits
     static Func<float, float, float> BeijingHills(MeshBuilder m, float zc, (float X, float W, float Depth)[] hills,
         int trees, int seed, Func<float, float, bool> clear)
     {
-        float eav(float x, float z)
+        float GroundHeight(float x, float z)
         {
             float h = 0f;
             foreach (var (hx, hw, hz) in hills)
@@ -148,13 +148,13 @@ public static partial class Circuits
             // colour, so changing the clear test shifts every later tree, not only the removed
             // ones.
             if (clear(x, z)) continue;
-            float h = eav(x, z), s = 3f + (float)rand.NextDouble() * 2.5f;
+            float h = GroundHeight(x, z), s = 3f + (float)rand.NextDouble() * 2.5f;
             m.Blob(new Vector3(x, h + s * .8f, z), new Vector3(s, s * 1.1f, s),
                 Color.Lerp(new Color(36, 70, 42), new Color(66, 100, 56), (float)rand.NextDouble()), i + seed);
         }
         // Returning the height function lets callers seat landmarks on the same ground the hills
         // were built from.
-        return eav;
+        return GroundHeight;
     }
 
     // a Beijing pavilion: a marble terrace, a red body with columns, a painted
@@ -216,14 +216,14 @@ public static partial class Circuits
         };
         // The cleared spots match the pavilions at x 0, ±52 and ±98 on z -50, each wider than its
         // terrace (8, 5.5 and 4.5 from centre). Moving a pavilion needs the same change here.
-        var eav = BeijingHills(m, -50f, hills, 60, 21,
+        var groundHeight = BeijingHills(m, -50f, hills, 60, 21,
             (x, z) => MathF.Abs(z + 50) < 10
                 && (MathF.Abs(x) < 10 || MathF.Abs(MathF.Abs(x) - 52) < 8 || MathF.Abs(MathF.Abs(x) - 98) < 7));
-        BeijingPavilion(m, new Vector3(0, eav(0, -50), -50), 7, 3, ImperialYellow, false);   // Wanchun Ting
+        BeijingPavilion(m, new Vector3(0, groundHeight(0, -50), -50), 7, 3, ImperialYellow, false);   // Wanchun Ting
         foreach (float sx in new[] { -52f, 52f })
-            BeijingPavilion(m, new Vector3(sx, eav(sx, -50), -50), 4.5f, 2, BeijingGlazeGreen, true); // side pavilions
+            BeijingPavilion(m, new Vector3(sx, groundHeight(sx, -50), -50), 4.5f, 2, BeijingGlazeGreen, true); // side pavilions
         foreach (float sx in new[] { -98f, 98f })
-            BeijingPavilion(m, new Vector3(sx, eav(sx, -50), -50), 3.5f, 2, new(50, 90, 160), true);   // crest outposts
+            BeijingPavilion(m, new Vector3(sx, groundHeight(sx, -50), -50), 3.5f, 2, new(50, 90, 160), true);   // crest outposts
     });
 
     // The White Dagoba on its hill, with halls stepping up the slope to it.
@@ -231,14 +231,14 @@ public static partial class Circuits
     {
         // The strip keeps trees off the halls' slope. The circle, radius √160 ≈ 12.6, reaches
         // nearly to the corners of the 18-wide dagoba terrace.
-        var eav = BeijingHills(m, -40f, new (float X, float W, float Depth)[] { (0, 38, 58) }, 38, 33,
+        var groundHeight = BeijingHills(m, -40f, new (float X, float W, float Depth)[] { (0, 38, 58) }, 38, 33,
             (x, z) => (MathF.Abs(x) < 12 && z > -52) || x * x + (z + 40) * (z + 40) < 160);
         // the halls stepping up the slope
         foreach (var (z, hw) in new[] { (46f, 9f), (34f, 8f), (22f, 7f) })
         {
             // Halls land at z 6, -6 and -18. Dropping each by 1 and starting the box 2 lower
             // buries its base in the slope.
-            float zz = -40f + z, e = eav(0, zz) - 1f;
+            float zz = -40f + z, e = groundHeight(0, zz) - 1f;
             m.Box(new Vector3(-hw, e - 2f, zz - 3f), new Vector3(hw, e + 4.5f, zz + 3f), PalaceRed);
             // Only the outermost hall, at offset 46, takes the yellow roof.
             CityParts.Roof(m, -hw - .5f, hw + .5f, zz - 3.5f, zz + 3.5f, e + 4.5f, 2.6f, 1.4f,
@@ -247,7 +247,7 @@ public static partial class Circuits
         // the White Dagoba: a marble terrace, the drum and dome, a red niche
         // with a gold emblem
         Color marble = new(244, 243, 238);
-        float ey = eav(0, -40) - 1f;
+        float ey = groundHeight(0, -40) - 1f;
         Vector3 d = new(0, ey, -40f);
         m.Box(d + new Vector3(-9f, -1, -9f), d + new Vector3(9f, 4, 9f), marble);
         m.Box(d + new Vector3(-7.6f, 4, -7.6f), d + new Vector3(7.6f, 6.5f, 7.6f), marble);

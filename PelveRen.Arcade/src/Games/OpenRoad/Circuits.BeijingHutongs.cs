@@ -89,18 +89,18 @@ public static partial class Circuits
     static List<VertexPositionColorNormal> BeijingHutongLane => _beijingHutongLane ??= Make(m =>
     {
         // Walls either side of the lane, capped in darker brick
-        Color asphalt = new(120, 122, 124), bricks = new(78, 80, 84);
+        Color wall = new(120, 122, 124), darkBrick = new(78, 80, 84);
         // Fixed seed so the bike colours come out the same on every run; it is drawn only for
         // those bikes.
         var rng = new Random(44);
         foreach (float side in new float[] { -1, 1 })
         {
             // side picks the mirrored x range: -12..-3 on the left, 3..12 on the right.
-            m.Box(new Vector3(side > 0 ? 3 : -12, 0, -2), new Vector3(side > 0 ? 12 : -3, 4, 0), asphalt);
-            m.Box(new Vector3(side > 0 ? 2.8f : -12.2f, 4, -2.2f), new Vector3(side > 0 ? 12.2f : -2.8f, 4.5f, 0.2f), bricks);
+            m.Box(new Vector3(side > 0 ? 3 : -12, 0, -2), new Vector3(side > 0 ? 12 : -3, 4, 0), wall);
+            m.Box(new Vector3(side > 0 ? 2.8f : -12.2f, 4, -2.2f), new Vector3(side > 0 ? 12.2f : -2.8f, 4.5f, 0.2f), darkBrick);
             // Walls along the lane edge with darker caps
-            m.Box(new Vector3(side * 3 - 0.3f, 0, -40), new Vector3(side * 3 + 0.3f, 3.8f, -2), asphalt);
-            m.Box(new Vector3(side * 3 - 0.45f, 3.8f, -40), new Vector3(side * 3 + 0.45f, 4.2f, -2), bricks);
+            m.Box(new Vector3(side * 3 - 0.3f, 0, -40), new Vector3(side * 3 + 0.3f, 3.8f, -2), wall);
+            m.Box(new Vector3(side * 3 - 0.45f, 3.8f, -40), new Vector3(side * 3 + 0.45f, 4.2f, -2), darkBrick);
             // Tiled roofs along each side
             foreach (float bz in new float[] { -10f, -24f, -36f })
                 m.Block(new[] { new Vector3(side * 3.5f, 4, bz - 5), new Vector3(side * 14, 4, bz - 5), new Vector3(side * 14, 4, bz + 5), new Vector3(side * 3.5f, 4, bz + 5),
@@ -120,7 +120,7 @@ public static partial class Circuits
             Props.Cylinder(m, new Vector3(px, 0, 0.6f), 0.4f, 0.8f, new Color(170, 168, 160), 8, -1);
         foreach (float lx in new[] { 5.6f, 8.4f })
         {
-            Props.Beam(m, new Vector3(lx, 3.6f, 0.3f), new Vector3(lx, 3.2f, 0.6f), 0.04f, bricks);
+            Props.Beam(m, new Vector3(lx, 3.6f, 0.3f), new Vector3(lx, 3.2f, 0.6f), 0.04f, darkBrick);
             m.Blob(new Vector3(lx, 2.8f, 0.6f), new Vector3(0.32f, 0.38f, 0.32f), new Color(210, 34, 30), (int)lx);
         }
         // A tree by the lane
@@ -165,15 +165,15 @@ public static partial class Circuits
         // Deck slab
         m.Box(new Vector3(-18.1f, 0.15f, -25.1f), new Vector3(15, 0.7f, -16.9f), new Color(150, 150, 146));
         // A disc and its housing on each side of the hull
-        foreach (float ex in new[] { -25.2f, -16.8f })
+        foreach (float faceZ in new[] { -25.2f, -16.8f })
         {
             // Exterior normal: -16.8 (road side) gives +Z, -25.2 gives -Z, so the disc sits 0.6
             // outside whichever hull face it belongs to.
-            var epz = new Vector3(0, 0, ex > -21 ? 1 : -1);
-            BeijingDisc(m, new Vector3(-2.2f, 1.6f, ex + epz.Z * .6f), Vector3.UnitX, Vector3.UnitY, 2.6f, 10, stone, epz);
+            var outward = new Vector3(0, 0, faceZ > -21 ? 1 : -1);
+            BeijingDisc(m, new Vector3(-2.2f, 1.6f, faceZ + outward.Z * .6f), Vector3.UnitX, Vector3.UnitY, 2.6f, 10, stone, outward);
             // Min/Max keep the first corner at the smaller z on both sides, since the 0.6 offset
             // runs in opposite directions.
-            m.Box(new Vector3(-4.8f, 1.6f, MathF.Min(ex, ex + epz.Z * .6f)), new Vector3(0.4f, 4.2f, MathF.Max(ex, ex + epz.Z * .6f)), stone);
+            m.Box(new Vector3(-4.8f, 1.6f, MathF.Min(faceZ, faceZ + outward.Z * .6f)), new Vector3(0.4f, 4.2f, MathF.Max(faceZ, faceZ + outward.Z * .6f)), stone);
         }
         var railCols = new[] { new Color(90, 150, 200), new Color(200, 160, 60), new Color(170, 70, 80) };
         // Tuples are (x start, x end, base height, storey height): lower storey 2.2 to 6.0, upper
@@ -181,18 +181,18 @@ public static partial class Circuits
         foreach ((float rx0, float rx1, float rh0, float rh1) in new[] { (-14f, 12f, 2.2f, 3.8f), (-11f, 9f, 6.4f, 3.2f) })
         {
             m.Box(new Vector3(rx0, rh0, -24.6f), new Vector3(rx1, rh0 + rh1, -17.4f), stone);
-            // Lower storey: jx = -12.8 to 10.6, ten windows; upper: -9.8 to 5.8, seven.
-            for (float jx = rx0 + 1.2f; jx < rx1 - 1f; jx += 2.6f)
+            // Lower storey: wx = -12.8 to 10.6, ten windows; upper: -9.8 to 5.8, seven.
+            for (float wx = rx0 + 1.2f; wx < rx1 - 1f; wx += 2.6f)
             {
-                var jade = railCols[rng.Next(railCols.Length)];
+                var paint = railCols[rng.Next(railCols.Length)];
                 // -17.35 sits just outside the storey's near face at -17.4 and -24.65 just outside
                 // the far face at -24.6, so neither fights that face in depth.
-                CityParts.ArchOpening(m, jx - 0.7f, jx + 0.7f, rh0 + 0.8f, rh0 + rh1 - 1.3f, -17.35f, jade);
-                m.Quad(new Vector3(jx - 0.7f, rh0 + 0.8f, -24.65f), new Vector3(jx + 0.7f, rh0 + 0.8f, -24.65f), new Vector3(jx + 0.7f, rh0 + rh1 - .6f, -24.65f), new Vector3(jx - 0.7f, rh0 + rh1 - .6f, -24.65f), jade, -Vector3.UnitZ);
+                CityParts.ArchOpening(m, wx - 0.7f, wx + 0.7f, rh0 + 0.8f, rh0 + rh1 - 1.3f, -17.35f, paint);
+                m.Quad(new Vector3(wx - 0.7f, rh0 + 0.8f, -24.65f), new Vector3(wx + 0.7f, rh0 + 0.8f, -24.65f), new Vector3(wx + 0.7f, rh0 + rh1 - .6f, -24.65f), new Vector3(wx - 0.7f, rh0 + rh1 - .6f, -24.65f), paint, -Vector3.UnitZ);
             }
             m.Box(new Vector3(rx0 - .4f, rh0 + rh1, -25), new Vector3(rx1 + .4f, rh0 + rh1 + .4f, -17), marble);
         }
-        CityParts.Roof(m, -11.4f, 9.4f, -24.4f, -17.6f, 10f, RioPromenade, .6f, BeijingGreyTiles, .4f);
+        CityParts.Roof(m, -11.4f, 9.4f, -24.4f, -17.6f, 10f, 1.8f, .6f, BeijingGreyTiles, .4f);
         foreach ((float tx, float tz) in new[] { (-28f, -10f), (27f, -12f), (-24f, -45f), (22f, -46f) })
             CityParts.Tree(m, new Vector3(tx, 0, tz), CityTree.Willow, 1.2f, rng, new Color(110, 160, 70));
         // Rocks along the shore
@@ -203,17 +203,17 @@ public static partial class Circuits
     // Water Cube: a blue box on a dark base, its front, sides and roof covered in lighter cells
     static List<VertexPositionColorNormal> BeijingWaterCube => _beijingWaterCube ??= Make(m =>
     {
-        var l = new ls { m = m }; Color skin = new(72, 150, 214);
-        l.cells = new[] { new Color(130, 196, 238), new Color(170, 218, 246), new Color(96, 170, 226), new Color(200, 232, 250) };
-        l.m.Box(new(-60, 0, -120), new(60, 31, 0), skin);
+        var scatter = new CellScatter { m = m }; Color skin = new(72, 150, 214);
+        scatter.cells = new[] { new Color(130, 196, 238), new Color(170, 218, 246), new Color(96, 170, 226), new Color(200, 232, 250) };
+        scatter.m.Box(new(-60, 0, -120), new(60, 31, 0), skin);
         // Base is 0.2 wider than the blue box on every side so it covers the box's lower faces;
         // cells start at its top, 3.5 + 27.5 = 31, the box height.
-        l.m.Box(new(-60.2f, 0, -120.2f), new(60.2f, 3.5f, .2f), new Color(40, 60, 80));
-        l.rng = new(77);
+        scatter.m.Box(new(-60.2f, 0, -120.2f), new(60.2f, 3.5f, .2f), new Color(40, 60, 80));
+        scatter.rng = new(77);
         // Cells over the front, both sides and the roof
-        ScatterDiscs(new(-60, 3.5f, 0), Vector3.UnitX, Vector3.UnitY, 120, 27.5f, Vector3.UnitZ, 110, ref l);
-        ScatterDiscs(new(-60, 3.5f, 0), -Vector3.UnitZ, Vector3.UnitY, 120, 27.5f, -Vector3.UnitX, 90, ref l);
-        ScatterDiscs(new(60, 3.5f, 0), -Vector3.UnitZ, Vector3.UnitY, 120, 27.5f, Vector3.UnitX, 90, ref l);
-        ScatterDiscs(new(-60, 31, 0), Vector3.UnitX, -Vector3.UnitZ, 120, 120, Vector3.UnitY, 70, ref l);
+        ScatterDiscs(new(-60, 3.5f, 0), Vector3.UnitX, Vector3.UnitY, 120, 27.5f, Vector3.UnitZ, 110, ref scatter);
+        ScatterDiscs(new(-60, 3.5f, 0), -Vector3.UnitZ, Vector3.UnitY, 120, 27.5f, -Vector3.UnitX, 90, ref scatter);
+        ScatterDiscs(new(60, 3.5f, 0), -Vector3.UnitZ, Vector3.UnitY, 120, 27.5f, Vector3.UnitX, 90, ref scatter);
+        ScatterDiscs(new(-60, 31, 0), Vector3.UnitX, -Vector3.UnitZ, 120, 120, Vector3.UnitY, 70, ref scatter);
     });
 }

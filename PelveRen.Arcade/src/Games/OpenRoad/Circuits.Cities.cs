@@ -52,7 +52,7 @@ public static partial class Circuits
         // ring 3 degrees (54 degrees by ring 18), the radius tapers from 36 to 20, and each ring
         // rises 470 / 18, about 26.1. Side 15 lands on side 0 because sine and cosine repeat, so
         // no index wrap is needed.
-        Vector3 Oct(int side, int r)
+        Vector3 ShaftPoint(int side, int r)
         {
             float a = (side + 0.5f) * MathHelper.TwoPi / sides;
             float ang = r * 3f * MathHelper.Pi / 180f;
@@ -67,10 +67,10 @@ public static partial class Circuits
             // The normal runs from the axis point at the panel's mid-height to the midpoint of the
             // panel's diagonal, so it points away from the axis and follows both the twist and the
             // taper.
-            var inNormal = (Oct(j, r) + Oct(j + 1, r + 1)) / 2 - (c + new Vector3(0, (r + 0.5f) / rings * 470, 0));
+            var outNormal = (ShaftPoint(j, r) + ShaftPoint(j + 1, r + 1)) / 2 - (c + new Vector3(0, (r + 0.5f) / rings * 470, 0));
             // Panel column 0 uses the lighter colour, and because every ring twists, that column
             // climbs the tower as a spiral stripe.
-            m.Quad(Oct(j, r), Oct(j + 1, r), Oct(j + 1, r + 1), Oct(j, r + 1), j == 0 ? light : glass, inNormal);
+            m.Quad(ShaftPoint(j, r), ShaftPoint(j + 1, r), ShaftPoint(j + 1, r + 1), ShaftPoint(j, r + 1), j == 0 ? light : glass, outNormal);
         }
         // Cornice rings every second level
         for (int r = 2; r < rings; r += 2)
@@ -128,25 +128,25 @@ public static partial class Circuits
         // The bull is built in its own builder so the whole figure, plinth included, can be scaled
         // by 1.3 about the origin when appended. The plinth bottom then sits at -0.65.
         var m = new PelveRen.Arcade.Games.SkyRings.MeshBuilder();
-        var gold = new Color(150, 106, 58);
-        var goldHi = new Color(196, 150, 88);
+        var bronze = new Color(150, 106, 58);
+        var bronzeHi = new Color(196, 150, 88);
         m.Box(new Vector3(-3.4f, -0.5f, -1.3f), new Vector3(3.4f, 1.1f, 1.3f), new Color(96, 92, 90));
         m.Box(new Vector3(-3.6f, -0.5f, -1.5f), new Vector3(3.6f, 0.3f, 1.5f), new Color(120, 116, 112));
-        m.Blob(new Vector3(0, 2.5f, 0), new Vector3(1.9f, 0.8f, 0.75f), gold, 1); // torso
-        m.Blob(new Vector3(0.9f, 2.85f, 0), new Vector3(1.1f, 0.8f, 0.85f), gold, 2); // shoulders
-        m.Blob(new Vector3(-1.3f, 2.5f, 0), new Vector3(0.9f, 0.85f, 0.72f), gold, 3); // hindquarters
-        m.Blob(new Vector3(2.35f, 2.0f, 0), new Vector3(0.6f, 0.52f, 0.48f), gold, 4); // head
-        m.Blob(new Vector3(2.85f, 1.7f, 0), new Vector3(0.38f, 0.3f, 0.32f), gold, 5); // muzzle
+        m.Blob(new Vector3(0, 2.5f, 0), new Vector3(1.9f, 0.8f, 0.75f), bronze, 1); // torso
+        m.Blob(new Vector3(0.9f, 2.85f, 0), new Vector3(1.1f, 0.8f, 0.85f), bronze, 2); // shoulders
+        m.Blob(new Vector3(-1.3f, 2.5f, 0), new Vector3(0.9f, 0.85f, 0.72f), bronze, 3); // hindquarters
+        m.Blob(new Vector3(2.35f, 2.0f, 0), new Vector3(0.6f, 0.52f, 0.48f), bronze, 4); // head
+        m.Blob(new Vector3(2.85f, 1.7f, 0), new Vector3(0.38f, 0.3f, 0.32f), bronze, 5); // muzzle
         foreach (var s in new[] { -1f, 1f })
         {
-            Props.Beam(m, new Vector3(2.3f, 2.3f, s * 0.35f), new Vector3(2.6f, 2.5f, s * 0.95f), 0.18f, goldHi); // horn
-            Props.Beam(m, new Vector3(2.6f, 2.5f, s * 0.95f), new Vector3(3.15f, 2.7f, s * 0.8f), 0.14f, goldHi);
-            Props.Beam(m, new Vector3(1.2f, 2.2f, s * 0.38f), new Vector3(1.9f, 1.1f, s * 0.38f), 0.32f, gold); // front leg
-            Props.Beam(m, new Vector3(-1.5f, 2.2f, s * 0.36f), new Vector3(-1.8f, 1.6f, s * 0.36f), 0.36f, gold); // hind leg
-            Props.Beam(m, new Vector3(-1.8f, 1.6f, s * 0.36f), new Vector3(-2.4f, 1.1f, s * 0.36f), 0.28f, gold);
+            Props.Beam(m, new Vector3(2.3f, 2.3f, s * 0.35f), new Vector3(2.6f, 2.5f, s * 0.95f), 0.18f, bronzeHi); // horn
+            Props.Beam(m, new Vector3(2.6f, 2.5f, s * 0.95f), new Vector3(3.15f, 2.7f, s * 0.8f), 0.14f, bronzeHi);
+            Props.Beam(m, new Vector3(1.2f, 2.2f, s * 0.38f), new Vector3(1.9f, 1.1f, s * 0.38f), 0.32f, bronze); // front leg
+            Props.Beam(m, new Vector3(-1.5f, 2.2f, s * 0.36f), new Vector3(-1.8f, 1.6f, s * 0.36f), 0.36f, bronze); // hind leg
+            Props.Beam(m, new Vector3(-1.8f, 1.6f, s * 0.36f), new Vector3(-2.4f, 1.1f, s * 0.36f), 0.28f, bronze);
         }
         var tail = new Vector3[] { new(-2.1f, 2.8f, 0), new(-2.6f, 3.3f, 0), new(-2.45f, 3.85f, 0), new(-2.05f, 3.9f, 0) };
-        for (int i = 0; i < tail.Length - 1; i++) Props.Beam(m, tail[i], tail[i + 1], 0.14f, gold);
+        for (int i = 0; i < tail.Length - 1; i++) Props.Beam(m, tail[i], tail[i + 1], 0.14f, bronze);
         Props.Append(outer, m.Vertices, Matrix.CreateScale(1.3f));
     });
 
@@ -210,8 +210,8 @@ public static partial class Circuits
     static List<Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal> ShanghaiBarges => _shanghaiBarges ??= Make(m =>
     {
         var hull = new Color(42, 42, 44);
-        var pipe = new Color(150, 62, 40);
-        var deckhouse = new Color(196, 170, 120);
+        var waterline = new Color(150, 62, 40);
+        var cargo = new Color(196, 170, 120);
         for (int b = 0; b < 3; b++) // barges in a line, each towing the next
         {
             // Barges start at x -58, -33 and -8. Each is 22 long, and the 3-unit gap to the next
@@ -222,9 +222,9 @@ public static partial class Circuits
                 new Vector3(hx + 1, -2f, -2.6f), new Vector3(hx + 21, -2f, -2.6f), new Vector3(hx + 21, -2f, 2.6f), new Vector3(hx + 1, -2f, 2.6f),
                 new Vector3(hx, 0.9f, -3.2f), new Vector3(hx + 22, 0.9f, -3.2f), new Vector3(hx + 22, 0.9f, 3.2f), new Vector3(hx, 0.9f, 3.2f),
             }, hull);
-            m.Box(new Vector3(hx - 0.05f, 0.5f, -3.25f), new Vector3(hx + 22.05f, 0.9f, 3.25f), pipe); // waterline band
+            m.Box(new Vector3(hx - 0.05f, 0.5f, -3.25f), new Vector3(hx + 22.05f, 0.9f, 3.25f), waterline); // waterline band
             for (int d = 0; d < 3; d++) // three cargo heaps
-                m.Blob(new Vector3(hx + 4 + d * 7, 1.3f, 0), new Vector3(3.6f, 1.4f, 2.6f), deckhouse, b * 3 + d);
+                m.Blob(new Vector3(hx + 4 + d * 7, 1.3f, 0), new Vector3(3.6f, 1.4f, 2.6f), cargo, b * 3 + d);
             // The last barge has no following barge, so it gets no short line.
             if (b < 2) Props.Beam(m, new Vector3(hx + 22, 1.1f, 0), new Vector3(hx + 25, 1.1f, 0), 0.12f, hull); // tow line
         }
@@ -234,14 +234,14 @@ public static partial class Circuits
         m.Block(new[] // tug hull with a pointed bow
         {
             new Vector3(18f, -2f, -2.4f), new Vector3(30, -2f, -0.3f), new Vector3(30, -2f, 0.3f), new Vector3(18f, -2f, 2.4f),
-            new Vector3(17f, 1.3f, -3), new Vector3(32, RioPromenade, -0.3f), new Vector3(32, RioPromenade, 0.3f), new Vector3(17f, 1.3f, 3),
+            new Vector3(17f, 1.3f, -3), new Vector3(32, 1.8f, -0.3f), new Vector3(32, 1.8f, 0.3f), new Vector3(17f, 1.3f, 3),
         }, red);
         m.Box(new Vector3(19, 1.3f, -2.2f), new Vector3(26, 4.2f, 2.2f), wall);
-        m.Box(new Vector3(20, 4.2f, -1.8f), new Vector3(24.5f, 6.2f, RioPromenade), wall);
+        m.Box(new Vector3(20, 4.2f, -1.8f), new Vector3(24.5f, 6.2f, 1.8f), wall);
         // Window bands sit 0.05 outside the cabin walls at 2.2.
         foreach (var s in new[] { -2.25f, 2.25f })
             m.Quad(new Vector3(19.5f, 2.6f, s), new Vector3(25.5f, 2.6f, s), new Vector3(25.5f, 3.6f, s), new Vector3(19.5f, 3.6f, s), new Color(50, 70, 90), new Vector3(0, 0, s));
-        Props.Cylinder(m, new Vector3(22, 6.2f, 0), 0.5f, RioPromenade, hull, 6); // funnel on the cabin roof
+        Props.Cylinder(m, new Vector3(22, 6.2f, 0), 0.5f, 1.8f, hull, 6); // funnel on the cabin roof
         Props.Beam(m, new Vector3(-14, 1.1f, 0), new Vector3(18, 1.4f, 0), 0.1f, hull); // tow line from the tug to the barges
     });
 
@@ -254,18 +254,18 @@ public static partial class Circuits
         m.Block(new[]
         {
             new Vector3(-16f, -2f, -3.2f), new Vector3(12, -2f, -3.2f), new Vector3(12, -2f, 3.2f), new Vector3(-16f, -2f, 3.2f),
-            new Vector3(-17f, RioPromenade, -4.4f), new Vector3(12, RioPromenade, -4.4f), new Vector3(12, RioPromenade, 4.4f), new Vector3(-17f, RioPromenade, 4.4f),
+            new Vector3(-17f, 1.8f, -4.4f), new Vector3(12, 1.8f, -4.4f), new Vector3(12, 1.8f, 4.4f), new Vector3(-17f, 1.8f, 4.4f),
         }, hull);
         m.Block(new[]
         {
             new Vector3(12, -2f, -3.2f), new Vector3(17, -0.6f, -0.2f), new Vector3(17, -0.6f, 0.2f), new Vector3(12, -2f, 3.2f),
-            new Vector3(12, RioPromenade, -4.4f), new Vector3(19, 2.2f, -0.2f), new Vector3(19, 2.2f, 0.2f), new Vector3(12, RioPromenade, 4.4f),
+            new Vector3(12, 1.8f, -4.4f), new Vector3(19, 2.2f, -0.2f), new Vector3(19, 2.2f, 0.2f), new Vector3(12, 1.8f, 4.4f),
         }, hull);
         m.Box(new Vector3(-17.05f, 0.6f, -4.45f), new Vector3(12, 1.1f, 4.45f), blue); // waterline strip
         // Dark upper deck and white wheelhouse
         m.Block(new[]
         {
-            new Vector3(-13f, RioPromenade, -3.8f), new Vector3(9, RioPromenade, -3.8f), new Vector3(9, RioPromenade, 3.8f), new Vector3(-13f, RioPromenade, 3.8f),
+            new Vector3(-13f, 1.8f, -3.8f), new Vector3(9, 1.8f, -3.8f), new Vector3(9, 1.8f, 3.8f), new Vector3(-13f, 1.8f, 3.8f),
             new Vector3(-11, 4.6f, -3.4f), new Vector3(5, 4.6f, -3.4f), new Vector3(5, 4.6f, 3.4f), new Vector3(-11, 4.6f, 3.4f),
         }, dark, hull);
         m.Box(new Vector3(-6, 4.6f, -2.4f), new Vector3(1, 6.4f, 2.4f), hull);

@@ -35,7 +35,7 @@ public static partial class Circuits
             (4150f, 40f, 60f), (4650f, -30f, 60f),
         },
         Sights = ParisSights,
-        Hills  = RioPromenade,
+        Hills  = 1.8f,
     };
 
     /// <summary>
@@ -160,7 +160,7 @@ public static partial class Circuits
             S(600f,  new[]{5.5f, 8.2f, 6.5f},                   "AVENTINO", Scene.CityClimb, Zone.City, 0),
             S(500f,  -4.5f,                                     "VIA DI SANTA SABINA", Scene.CityStreets, Zone.City, 0),
             S(1100f, -0.3f,                                     "LUNGOTEVERE", Scene.CityQuay, Zone.Lakeside, 1, 140f),
-            S(500f,  new[]{0f, RioPromenade, -1.8f, 0f},        "PONTE SANT'ANGELO", Scene.CityBridge),
+            S(500f,  new[]{0f, 1.8f, -1.8f, 0f},                "PONTE SANT'ANGELO", Scene.CityBridge),
             S(1100f, new[]{1.2f, -0.6f, 0.9f},                  "CENTRO STORICO", Scene.CityOldTown, Zone.City, 0),
         },
         Corners = new[]
@@ -575,7 +575,7 @@ public static partial class Circuits
             S(600f,  0.2f,                      "AL FAHIDI", Scene.CityOldTown, Zone.City, 0),
             S(1200f, 0f,                        "JUMEIRAH BEACH", Scene.CityBeach, Zone.Coast, 1),
             S(900f,  -0.2f,                     "DUBAI MARINA", Scene.CityQuay, Zone.Lakeside, -1, 130f),
-            S(700f,  new[]{RioPromenade, -1.2f, 0.8f, -1.4f}, "THE DUNES", Scene.CityDesert, Zone.Countryside, 0),
+            S(700f,  new[]{1.8f, -1.2f, 0.8f, -1.4f}, "THE DUNES", Scene.CityDesert, Zone.Countryside, 0),
             S(500f,  0f,                        "AL WASL ROAD", Scene.CityAvenue, Zone.City, 0),
         },
         Corners = new[]
@@ -632,11 +632,11 @@ public static partial class Circuits
     };
 
     // desert colours — pale stone, teak and gold
-    static readonly Col DubaiCoral = new(214, 192, 152);
     /// <summary>
     /// This is a pale stone tone (214, 192, 152), darker than the Sand set in Dubai's Theme (236,
     /// 210, 160). The two are independent values.
     /// </summary>
+    static readonly Col DubaiCoral = new(214, 192, 152);
     static readonly Col DubaiTeak  = new(122, 80, 46);
     /// <summary>
     /// This has the same RGB as ParisGold. It is a separate field, so changing one leaves the other
@@ -740,12 +740,12 @@ public static partial class Circuits
     };
 
     // Bosphorus colours — limestone and lead, the Ottoman red and gold
-    static readonly Col Lead         = new(118, 128, 138);
     /// <summary>
     /// This is the unprefixed member of three leads, the others being RomeLead (150, 160, 166) and
     /// LondonLead (98, 104, 110). Using this name where a city-prefixed one was meant changes the
     /// tint.
     /// </summary>
+    static readonly Col Lead         = new(118, 128, 138);
     static readonly Col MosqueStone  = new(222, 220, 212);
     /// <summary>
     /// Red is far above the other two channels (205 against 25 and 35), which makes this the most
@@ -814,7 +814,7 @@ public static partial class Circuits
         Front    = Facade.Bund,
         Floors    = (5, 8),
         OldFloors = (1, 1),
-        Towers   = RioPromenade,
+        Towers   = 1.8f,
         Screens  = true,
         TowersAcross = true,
         Tree     = CityTree.Plane,
@@ -909,11 +909,11 @@ public static partial class Circuits
     };
 
     // Sydney colours — sandstone, green, cream and bronze
-    static readonly Col SydneyStone = new(218, 178, 124);
     /// <summary>
     /// Sydney's Theme sets Water and Sand of its own (240, 225, 185). This stone colour is not part
     /// of that theme.
     /// </summary>
+    static readonly Col SydneyStone = new(218, 178, 124);
     static readonly Col SydneyGreen = new(28, 105, 62);
     static readonly Col SydneyCream = new(244, 226, 170);
     /// <summary>

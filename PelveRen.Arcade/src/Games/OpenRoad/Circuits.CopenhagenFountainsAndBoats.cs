@@ -28,9 +28,8 @@ public static partial class Circuits
         Beam(m, new Vector3(1f, 4.2f, -0.2f), new Vector3(0.2f, 4.8f, 0.6f), 0.4f, CphBronze);
         foreach (float s in new[] { -1f, 1f })
         {
-            // The outer wing tip's x offset scales with RioPromenade, so changing that constant
-            // reshapes these wings too.
-            m.Triangle(new Vector3(1f, 3.8f, -0.6f), new Vector3(1 + s * RioPromenade, 5.2f, -1.4f),
+            // The outer wing tip reaches 1.8 out from x = 1 on each side.
+            m.Triangle(new Vector3(1f, 3.8f, -0.6f), new Vector3(1 + s * 1.8f, 5.2f, -1.4f),
                 new Vector3(1 + s * 0.6f, 3.2f, -1f), CphBronze, new Vector3(s, 0, -1));
         }
         for (int i = 0; i < 6; i++)
@@ -82,8 +81,7 @@ public static partial class Circuits
     {
         var stone = new Color(58, 80, 72);
         m.Box(new Vector3(-0.9f, 0, -0.9f), new Vector3(0.9f, 1.2f, 0.9f), CphGranite);
-        // The top of the tail box is RioPromenade, not a literal, so it moves with that constant.
-        m.Box(new Vector3(-0.5f, 1.2f, -0.6f), new Vector3(0.5f, RioPromenade, 0.3f), stone);   // tail on the rock
+        m.Box(new Vector3(-0.5f, 1.2f, -0.6f), new Vector3(0.5f, 1.8f, 0.3f), stone);           // tail on the rock
         m.Blob(new Vector3(0, 2.3f, -0.2f), new Vector3(0.36f, 0.6f, 0.32f), stone, 1);        // body
         foreach (float x in new[] { -0.18f, 0.18f })
         {

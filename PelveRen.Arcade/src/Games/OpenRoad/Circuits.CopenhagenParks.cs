@@ -13,10 +13,10 @@ public static partial class Circuits
             // The orange deck winding along the path: white railings each side, piers below
             // and a tall post every sixth segment.
             Color red = new(225, 95, 40);
-            Color win = new(235, 235, 232);
+            Color white = new(235, 235, 232);
             for (int i = 0; i < 36; i++)
             {
-                Vector3 a = BarrelPath(i / 36f), b = BarrelPath((i + 1) / 36f);
+                Vector3 a = SnakePath(i / 36f), b = SnakePath((i + 1) / 36f);
                 // Only the horizontal part of the step is used, which keeps the deck level. Two
                 // samples with the same X and Z would give a zero vector and a NaN direction.
                 Vector3 f = Vector3.Normalize(new Vector3(b.X - a.X, 0, b.Z - a.Z));
@@ -31,20 +31,20 @@ public static partial class Circuits
                 // 1.05 puts each railing just outside the deck edge, 2.31 from the centre line.
                 foreach (float s in new[] { -1.05f, 1.05f })
                 {
-                    Props.Beam(m, a + side * s + new Vector3(0, 1.4f, 0), b + side * s + new Vector3(0, 1.4f, 0), .07f, win);
-                    Props.Beam(m, a + side * s + new Vector3(0, .35f, 0), a + side * s + new Vector3(0, 1.4f, 0), .05f, win);
+                    Props.Beam(m, a + side * s + new Vector3(0, 1.4f, 0), b + side * s + new Vector3(0, 1.4f, 0), .07f, white);
+                    Props.Beam(m, a + side * s + new Vector3(0, .35f, 0), a + side * s + new Vector3(0, 1.4f, 0), .05f, white);
                 }
                 if (i % 3 == 0)
-                    Props.Beam(m, a + new Vector3(0, -3.5f, 0), a, .45f, win);
+                    Props.Beam(m, a + new Vector3(0, -3.5f, 0), a, .45f, white);
                 // The tall post is only on the + side, at segments 3, 9, 15 and so on.
                 if (i % 6 == 3)
-                    Props.Beam(m, a + side * 1.05f + new Vector3(0, 1.4f, 0), a + side * 1.05f + new Vector3(0, 4.2f, 0), .08f, win);
+                    Props.Beam(m, a + side * 1.05f + new Vector3(0, 1.4f, 0), a + side * 1.05f + new Vector3(0, 4.2f, 0), .08f, white);
             }
             // Four riders on the deck, each facing the way of their lane.
             foreach ((float s, bool right) in new[] { (.22f, false), (.47f, true), (.62f, false), (.8f, true) })
             {
                 // The heading comes from a second sample 0.01 further along the path.
-                Vector3 p = BarrelPath(s), n = BarrelPath(s + .01f);
+                Vector3 p = SnakePath(s), n = SnakePath(s + .01f);
                 // Right-lane riders are turned half round. Atan2(f.X, f.Z) is the yaw that turns
                 // the rider's local +Z onto f.
                 Vector3 f = Vector3.Normalize(new Vector3(n.X - p.X, 0, n.Z - p.Z)) * (right ? -1 : 1);
@@ -61,7 +61,7 @@ public static partial class Circuits
         _cphChristiania ??= Make(m =>
         {
             Color trunk = new(110, 80, 55);
-            Color[] lanterns = { new(220, 60, 50), new(250, 200, 40), new(60, 150, 80), new(50, 90, 190),
+            Color[] paints = { new(220, 60, 50), new(250, 200, 40), new(60, 150, 80), new(50, 90, 190),
                 new(150, 70, 170), new(240, 130, 40), new(40, 170, 190) };
             // Walls each side of the gateway, painted with coloured panels.
             foreach (float side in new[] { -1f, 1f })
@@ -79,7 +79,7 @@ public static partial class Circuits
                     // lower. z = 0.03 keeps them just in front of the wall face at z = 0.
                     m.Quad(new Vector3(x, y, .03f), new Vector3(x2, y + .4f, .03f),
                         new Vector3(x2, y2, .03f), new Vector3(x, y2 - .5f, .03f),
-                        lanterns[(r + (side > 0 ? 3 : 0)) % lanterns.Length], Vector3.UnitZ);
+                        paints[(r + (side > 0 ? 3 : 0)) % paints.Length], Vector3.UnitZ);
                 }
             }
             // The gateway: two wooden posts under a dark arch.
@@ -158,18 +158,18 @@ public static partial class Circuits
         {
             // A drum of pale and patina panels under a conical roof, with low blocks beside it.
             var C = new Vector3(0, 0, -16);
-            var c = new jx { c = C };
+            var c = new DrumCentre { c = C };
             Color pale = new(196, 176, 150), patina = new(150, 130, 112);
             for (int i = 0; i < 24; i++)
             {
                 float a0 = i * MathHelper.TwoPi / 24, a1 = (i + 1) * MathHelper.TwoPi / 24;
                 // Offsets from the drum centre C serve as outward directions, and their sum points
                 // through the middle of the panel.
-                Vector3 o0 = ColumnRingPoint(i, 0, ref c) - C, o1 = ColumnRingPoint(i + 1, 0, ref c) - C;
-                m.Quad(ColumnRingPoint(i, -3, ref c), ColumnRingPoint(i + 1, -3, ref c), ColumnRingPoint(i + 1, LoopWidth(a1), ref c), ColumnRingPoint(i, LoopWidth(a0), ref c),
+                Vector3 o0 = DrumPoint(i, 0, ref c) - C, o1 = DrumPoint(i + 1, 0, ref c) - C;
+                m.Quad(DrumPoint(i, -3, ref c), DrumPoint(i + 1, -3, ref c), DrumPoint(i + 1, PlanetariumRimHeight(a1), ref c), DrumPoint(i, PlanetariumRimHeight(a0), ref c),
                     i % 3 == 0 ? patina : pale, o0 + o1);
                 // the roof rising from the rim to its apex
-                m.Triangle(C + new Vector3(0, 26, 0), ColumnRingPoint(i, LoopWidth(a0), ref c), ColumnRingPoint(i + 1, LoopWidth(a1), ref c), new Color(60, 72, 86), new Vector3(0, 1, .3f));
+                m.Triangle(C + new Vector3(0, 26, 0), DrumPoint(i, PlanetariumRimHeight(a0), ref c), DrumPoint(i + 1, PlanetariumRimHeight(a1), ref c), new Color(60, 72, 86), new Vector3(0, 1, .3f));
             }
             m.Box(new Vector3(-12, -3, 0), new Vector3(12, 2.5f, 8), new Color(170, 165, 158));
             m.Box(new Vector3(-8, 2.5f, -1), new Vector3(8, 9, 5), new Color(120, 150, 170));

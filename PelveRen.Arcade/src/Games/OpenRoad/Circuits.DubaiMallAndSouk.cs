@@ -79,16 +79,16 @@ public static partial class Circuits {
         }
         m.Box(new Vector3(-9.3f, 10, -1.6f), new Vector3(9.3f, 13.5f, 1.6f), stone); // lintel bridging the gap
         // Six equal slices of 12.2/6 ≈ 2.03 fill the gap between the inner pier faces at x = ±6.1.
-        // Each slice runs from BulgeHeight at its two ends down to y 10, the lintel's underside.
+        // Each slice runs from SoukArchHeight at its two ends down to y 10, the lintel's underside.
         for (int i = 0; i < 6; i++) {
             float x = -6.1f + i * 12.2f / 6, x2 = x + 12.2f / 6;
-            m.Block(new[] { new Vector3(x, BulgeHeight(x), -1.4f), new Vector3(x2, BulgeHeight(x2), -1.4f), new Vector3(x2, BulgeHeight(x2), 1.4f), new Vector3(x, BulgeHeight(x), 1.4f),
+            m.Block(new[] { new Vector3(x, SoukArchHeight(x), -1.4f), new Vector3(x2, SoukArchHeight(x2), -1.4f), new Vector3(x2, SoukArchHeight(x2), 1.4f), new Vector3(x, SoukArchHeight(x), 1.4f),
                 new Vector3(x, 10, -1.4f), new Vector3(x2, 10, -1.4f), new Vector3(x2, 10, 1.4f), new Vector3(x, 10, 1.4f) }, stone);
         }
-        // The board runs from the lintel face at z 1.6 out to RioPromenade, and the text sits on
-        // that same far plane.
-        m.Box(new Vector3(-6.4f, 10.6f, 1.6f), new Vector3(6.4f, 12.9f, RioPromenade), metal);
-        DubaiText(m, "GOLD SOUK", new Vector3(0, 11.75f, RioPromenade), 0.22f, DubaiGold);
+        // The board runs from the lintel face at z 1.6 out to z 1.8, and the text sits on that
+        // same far plane.
+        m.Box(new Vector3(-6.4f, 10.6f, 1.6f), new Vector3(6.4f, 12.9f, 1.8f), metal);
+        DubaiText(m, "GOLD SOUK", new Vector3(0, 11.75f, 1.8f), 0.22f, DubaiGold);
         // teak ribs at intervals down both sides
         for (float z = -3.5f; z >= -15; z -= 3.5f)
             foreach (int s in new[] { -1, 1 }) {
@@ -131,9 +131,9 @@ public static partial class Circuits {
                 m.Box(new Vector3(x, 7.5f, zz - 0.6f), new Vector3(x + 1.1f, 8.6f, zz + 0.6f), wall);
                 m.Cone(new Vector3(x + 0.55f, 8.6f, zz), 0.6f, 0.6f, 6, wall, 0);
             }
-        // This loop steps along z; ±20.3 are the centres of the side walls.
-        for (float x = -21.4f; x < 15.5f; x += 2.2f)
-            foreach (float xx in new[] { -20.3f, 20.3f }) m.Box(new Vector3(xx - 0.6f, 7.5f, x), new Vector3(xx + 0.6f, 8.6f, x + 1.1f), wall);
+        // ±20.3 are the centres of the side walls.
+        for (float z = -21.4f; z < 15.5f; z += 2.2f)
+            foreach (float x in new[] { -20.3f, 20.3f }) m.Box(new Vector3(x - 0.6f, 7.5f, z), new Vector3(x + 0.6f, 8.6f, z + 1.1f), wall);
         // Main gateway with a merlon parapet over its door.
         m.Box(new Vector3(-3.4f, 0, 16), new Vector3(3.4f, 9.6f, 17.2f), wall);
         for (int i = 0; i < 3; i++) m.Box(new Vector3(-3.4f + i * 2.5f, 9.6f, 16), new Vector3(-2.2f + i * 2.5f, 10.8f, 17.2f), wall);
@@ -150,19 +150,19 @@ public static partial class Circuits {
         for (float x = -18f; x < 19; x += 4.5f)
             if (MathF.Abs(x) > 4) m.Quad(new Vector3(x - 0.2f, 4, 16.05f), new Vector3(x + 0.2f, 4, 16.05f), new Vector3(x + 0.2f, 6, 16.05f), new Vector3(x - 0.2f, 6, 16.05f), dark, Vector3.UnitZ);
         // A round tower with a crenellated top and the flag.
-        var dhad = new Vector3(20, 0, 15);
-        Props.Cylinder(m, dhad, 5, 15, cool, topRadius: 4.3f);
+        var tower = new Vector3(20, 0, 15);
+        Props.Cylinder(m, tower, 5, 15, cool, topRadius: 4.3f);
         // The ring is placed at y 15 and the merlons and flag at 15.6, 0.6 higher, so each piece
         // stacks on the one below.
-        Props.Cylinder(m, dhad + new Vector3(0, 15, 0), 4.5f, 0.6f, wall);
+        Props.Cylinder(m, tower + new Vector3(0, 15, 0), 4.5f, 0.6f, wall);
         for (int i = 0; i < 10; i++) {
             float a = i * MathHelper.TwoPi / 10;
-            Vector3 b = dhad + new Vector3(MathF.Cos(a) * 4f, 15.6f, MathF.Sin(a) * 4f);
+            Vector3 b = tower + new Vector3(MathF.Cos(a) * 4f, 15.6f, MathF.Sin(a) * 4f);
             m.Box(b - new Vector3(0.5f, 0, 0.5f), b + new Vector3(0.5f, 1.2f, 0.5f), wall);
         }
         foreach (float y in new[] { 6f, 11f })
-            m.Quad(dhad + new Vector3(-0.3f, y, 4.8f), dhad + new Vector3(0.3f, y, 4.8f), dhad + new Vector3(0.3f, y + 1.6f, 4.75f), dhad + new Vector3(-0.3f, y + 1.6f, 4.75f), dark, Vector3.UnitZ);
-        CityParts.FlagPole(m, dhad + new Vector3(0, 15.6f, 0), 0, FlagKind.Emirates);
+            m.Quad(tower + new Vector3(-0.3f, y, 4.8f), tower + new Vector3(0.3f, y, 4.8f), tower + new Vector3(0.3f, y + 1.6f, 4.75f), tower + new Vector3(-0.3f, y + 1.6f, 4.75f), dark, Vector3.UnitZ);
+        CityParts.FlagPole(m, tower + new Vector3(0, 15.6f, 0), 0, FlagKind.Emirates);
         // A watchtower with a stepped parapet in the far corner.
         var tw = new Vector3(-18, 0, -19);
         m.Box(tw - new Vector3(4, 0, 4), tw + new Vector3(4, 13, 4), cool);

@@ -16,14 +16,14 @@ public static partial class Circuits
     {
         const float DeckTop = 2.6f;
         // granite deck, red asphalt track lanes and masonry rails
-        m.Box(new Vector3(-11f, RioPromenade, -69f), new Vector3(11f, DeckTop, 69f),
+        m.Box(new Vector3(-11f, 1.8f, -69f), new Vector3(11f, DeckTop, 69f),
             CphGranite, new Color(120, 120, 124));
         // The tracks sit 0.04 above the deck to avoid depth fighting. Their centres at ±7.3 are
         // where the cyclists ride.
         m.Box(new Vector3(-8.2f, DeckTop, -69f), new Vector3(-6.4f, DeckTop + 0.04f, 69f), new Color(200, 80, 60));
         m.Box(new Vector3(6.4f, DeckTop, -69f), new Vector3(8.2f, DeckTop + 0.04f, 69f), new Color(200, 80, 60));
         foreach (var x in new[] { -11f, 11f })
-            m.Box(new Vector3(x - 0.4f, RioPromenade - 0.6f, -69f), new Vector3(x + 0.4f, RioPromenade, 69f),
+            m.Box(new Vector3(x - 0.4f, 1.8f - 0.6f, -69f), new Vector3(x + 0.4f, 1.8f, 69f),
                 Color.Lerp(CphGranite, Color.White, 0.15f));
         // piers and arches over the water
         const int piers = 5;
@@ -31,7 +31,7 @@ public static partial class Circuits
         for (int p = 0; p <= piers; p++)
         {
             float z = -69f + p * 69f * 2f / piers;
-            m.Box(new Vector3(-11.4f, -3f, z - 2.5f), new Vector3(11.4f, RioPromenade, z + 2.5f), CphGranite);
+            m.Box(new Vector3(-11.4f, -3f, z - 2.5f), new Vector3(11.4f, 1.8f, z + 2.5f), CphGranite);
         }
         const int spans = piers;
         for (int s = 0; s < spans; s++)
@@ -173,10 +173,10 @@ public static partial class Circuits
                 new Vector3(x + 5f, 146f, -1.95f), new Vector3(x - 5f, 146f, -1.95f), glass, Vector3.UnitZ);
         }
         // the crossbar and its glazing
-        const float AinHubY = 136f;
+        const float CrossbarBottom = 136f;
         // The crossbar spans 136 to 152, overlapping the 150-tall legs so the corners join. The
         // setbacks stop at 118, below it.
-        m.Box(new Vector3(-54f, AinHubY, -16f), new Vector3(54f, 152f, -2f), gold);
+        m.Box(new Vector3(-54f, CrossbarBottom, -16f), new Vector3(54f, 152f, -2f), gold);
         m.Quad(new Vector3(-38f, 139f, -1.95f), new Vector3(38f, 139f, -1.95f),
             new Vector3(38f, 149f, -1.95f), new Vector3(-38f, 149f, -1.95f), glass, Vector3.UnitZ);
         // setbacks up the legs
@@ -245,7 +245,7 @@ public static partial class Circuits
             {
                 // Eight strips of 0.25 cover t from -1 to 1. Bands of 15 from 9 reach 239.
                 float t0 = -1 + seg / 4f, t1 = t0 + 0.25f;
-                m.Quad(FunnelPoint(t0, y), FunnelPoint(t1, y), FunnelPoint(t1, y + 15), FunnelPoint(t0, y + 15), skin, Vector3.UnitZ);
+                m.Quad(SailPoint(t0, y), SailPoint(t1, y), SailPoint(t1, y + 15), SailPoint(t0, y + 15), skin, Vector3.UnitZ);
             }
         // the wing walls rising from the base to the crest
         m.Block(new Vector3[]
@@ -398,7 +398,7 @@ public static partial class Circuits
         body.Blob(new Vector3(0, 2.15f + drop, -0.1f), new Vector3(0.36f, 0.42f, 0.45f), coat, 2);
         Props.Beam(body, new Vector3(0, 1.75f + drop, 0.9f), new Vector3(0, 2.45f + drop, 1.45f), 0.22f, coat);
         body.Blob(new Vector3(0, 2.5f + drop, 1.65f), new Vector3(0.16f, 0.15f, 0.3f), coat, 3);
-        body.Box(new Vector3(-0.44f, RioPromenade + drop, -0.4f), new Vector3(0.44f, 1.95f + drop, 0.3f),
+        body.Box(new Vector3(-0.44f, 1.8f + drop, -0.4f), new Vector3(0.44f, 1.95f + drop, 0.3f),
             new Color(175, 35, 40));
         // Parts are built about the feet in their own builder and transformed once on append, so
         // world places the whole camel.

@@ -18,15 +18,15 @@ public static partial class Circuits
             float[] tops = { 72, 62, 52, 42, 32 };
             for (int i = 0; i < tops.Length; i++)
             {
-                // The wings arc backwards, with x = ±y0 and z = -((y - 40) / 145)^1.5 * 45. This
-                // runs from 0 at 40 to -45 at 185; y0 = 98 gives about -11.4.
-                float y0 = 40 + i * 29, y1 = y0 + 29, z0 = -MathF.Pow((y0 - 40f) / 145f, 1.5f) * 45f, z1 = -MathF.Pow((y1 - 40f) / 145f, 1.5f) * 45f;
-                var p1 = new Vector3(s * y0, 2.5f, z0); var q1 = new Vector3(s * y1, 2.5f, z1); var up = new Vector3(0, tops[i] - 2.5f, 0);
+                // The wings arc backwards: a corner at x = ±x0 sits at z = -((x0 - 40) / 145)^1.5 * 45.
+                // This runs from 0 at 40 to -45 at 185; x0 = 98 gives about -11.4.
+                float x0 = 40 + i * 29, x1 = x0 + 29, z0 = -MathF.Pow((x0 - 40f) / 145f, 1.5f) * 45f, z1 = -MathF.Pow((x1 - 40f) / 145f, 1.5f) * 45f;
+                var p1 = new Vector3(s * x0, 2.5f, z0); var q1 = new Vector3(s * x1, 2.5f, z1); var up = new Vector3(0, tops[i] - 2.5f, 0);
                 var d = new Vector3(0, 0, -26);
                 m.Block([p1, q1, q1 + d, p1 + d, p1 + up, q1 + up, q1 + d + up, p1 + d + up], col, cream);
                 // This is perpendicular to the segment's front edge on both sides, because s * s =
                 // 1. It points mostly toward +Z.
-                var nrm = Vector3.Normalize(new Vector3(-(z1 - z0) * s, 0, y1 - y0));
+                var nrm = Vector3.Normalize(new Vector3(-(z1 - z0) * s, 0, x1 - x0));
                 // Window bands sit 0.12 off the face so they do not z-fight with it. They start at
                 // 9, every 4.4, and stop 3 below the roof.
                 for (float h = 9; h < tops[i] - 3f; h += 4.4f) m.Quad(p1 + nrm * 0.12f + new Vector3(0, h, 0), q1 + nrm * 0.12f + new Vector3(0, h, 0), q1 + nrm * 0.12f + new Vector3(0, h + 1.3f, 0), p1 + nrm * 0.12f + new Vector3(0, h + 1.3f, 0), shade, nrm);
@@ -49,7 +49,7 @@ public static partial class Circuits
         // front face at z = 4.
         for (float x = -10; x < 10.5f; x += 4) CityParts.ArchOpening(m, x - 1.2f, x + 1.2f, 71, 78, 4.05f, glass, false);
         // Eight piers, 3 wide, fill x -12..12 exactly.
-        for (int i = 0; i < 8; i++) { float x0 = -12 + i * 24f / 8, x1 = x0 + 3; m.Block([new Vector3(x0, BulgeWidth(x0), -30), new Vector3(x1, BulgeWidth(x1), -30), new Vector3(x1, BulgeWidth(x1), 4), new Vector3(x0, BulgeWidth(x0), 4), new Vector3(x0, 66, -30), new Vector3(x1, 66, -30), new Vector3(x1, 66, 4), new Vector3(x0, 66, 4)], col); }
+        for (int i = 0; i < 8; i++) { float x0 = -12 + i * 24f / 8, x1 = x0 + 3; m.Block([new Vector3(x0, AtlantisArchHeight(x0), -30), new Vector3(x1, AtlantisArchHeight(x1), -30), new Vector3(x1, AtlantisArchHeight(x1), 4), new Vector3(x0, AtlantisArchHeight(x0), 4), new Vector3(x0, 66, -30), new Vector3(x1, 66, -30), new Vector3(x1, 66, 4), new Vector3(x0, 66, 4)], col); }
         m.Box(new Vector3(-12, 2.5f, -30), new Vector3(12, 24, 2), cream);
         m.Quad(new Vector3(-9, 3, 2.05f), new Vector3(9, 3, 2.05f), new Vector3(9, 20, 2.05f), new Vector3(-9, 20, 2.05f), new Color(90, 130, 150), Vector3.UnitZ);
         CityParts.Dome(m, new Vector3(0, 86, -13), 8, 9, gold, 12, 3);
@@ -88,7 +88,7 @@ public static partial class Circuits
     private static List<VertexPositionColorNormal> DubaiDhows => _dubaiDhows ??= Make(m =>
     {
         var rng = new Random(17);
-        var sailC = new[] { new Color(200, 160, 110), new Color(60, 110, 170), new Color(240, 240, 235), new Color(180, 60, 50), new Color(90, 140, 80) };
+        var crateColours = new[] { new Color(200, 160, 110), new Color(60, 110, 170), new Color(240, 240, 235), new Color(180, 60, 50), new Color(90, 140, 80) };
         var hullC = new[] { DubaiTeak, new Color(150, 100, 58), new Color(105, 70, 45) };
         for (int i = 0; i < 3; i++)
         {
@@ -104,19 +104,19 @@ public static partial class Circuits
                 // This is a 3 × 3 cargo grid: k % 3 picks the column and k / 3 picks the row at z
                 // -1.6, 0 or 1.6. Changing the draw order changes every crate.
                 float x = -L / 2 + 6.5f + k % 3 * 2.6f + (float)rng.NextDouble() * 0.5f, z = (k / 3 - 1) * 1.6f, h = 0.8f + (float)rng.NextDouble() * 1.4f;
-                m.Box(origin + new Vector3(x - 1.1f, 1.6f, z - 0.7f), origin + new Vector3(x + 1.1f, 1.6f + h, z + 0.7f), sailC[rng.Next(sailC.Length)]);
+                m.Box(origin + new Vector3(x - 1.1f, 1.6f, z - 0.7f), origin + new Vector3(x + 1.1f, 1.6f + h, z + 0.7f), crateColours[rng.Next(crateColours.Length)]);
             }
             for (float x = -L / 2 + 4; x < L / 2 - 3; x += 2.2f) m.Box(origin + new Vector3(x - 0.4f, 0.6f, 3f), origin + new Vector3(x + 0.4f, 1.4f, 3.25f), new Color(30, 30, 32));
-            var y0 = origin + new Vector3(4.5f, 15, 0); Props.Beam(m, origin + new Vector3(2.5f, 1.6f, 0), y0, 0.4f, new Color(150, 110, 70));
-            var y1 = origin + new Vector3(-8, 7, 0.4f); var y2 = origin + new Vector3(L / 2 + 2, 17, 0.4f);
-            Props.Beam(m, y1, y2, 0.28f, new Color(150, 110, 70));
+            var mastTop = origin + new Vector3(4.5f, 15, 0); Props.Beam(m, origin + new Vector3(2.5f, 1.6f, 0), mastTop, 0.4f, new Color(150, 110, 70));
+            var yardLow = origin + new Vector3(-8, 7, 0.4f); var yardHigh = origin + new Vector3(L / 2 + 2, 17, 0.4f);
+            Props.Beam(m, yardLow, yardHigh, 0.28f, new Color(150, 110, 70));
             // Only the first dhow shows an open sail; the others get a thick beam along the yard.
             if (i == 0)
-                m.Triangle(y1, y2, origin + new Vector3(-3, 2.6f, 0.4f), new Color(240, 232, 214), Vector3.UnitZ);
+                m.Triangle(yardLow, yardHigh, origin + new Vector3(-3, 2.6f, 0.4f), new Color(240, 232, 214), Vector3.UnitZ);
             else
-                Props.Beam(m, y1 + new Vector3(1, -0.4f, 0), y2 - new Vector3(1, 0.6f, 0), 0.75f, new Color(232, 225, 205));
-            Props.Beam(m, y0, origin + new Vector3(L / 2 + 2.5f, 3.5f, 0), 0.06f, new Color(60, 50, 40));
-            Props.Beam(m, y0, origin + new Vector3(-L / 2, 3.8f, 0), 0.06f, new Color(60, 50, 40));
+                Props.Beam(m, yardLow + new Vector3(1, -0.4f, 0), yardHigh - new Vector3(1, 0.6f, 0), 0.75f, new Color(232, 225, 205));
+            Props.Beam(m, mastTop, origin + new Vector3(L / 2 + 2.5f, 3.5f, 0), 0.06f, new Color(60, 50, 40));
+            Props.Beam(m, mastTop, origin + new Vector3(-L / 2, 3.8f, 0), 0.06f, new Color(60, 50, 40));
         }
     });
 

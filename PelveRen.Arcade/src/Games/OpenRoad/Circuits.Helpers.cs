@@ -6,7 +6,7 @@ namespace PelveRen.Arcade.Games.OpenRoad;
 
 public static partial class Circuits
 {
-    static void GlassBlock(Vector3 a0, Vector3 a1, Vector3 b0, Vector3 b1, float w, ref kf c)
+    static void GlassBlock(Vector3 a0, Vector3 a1, Vector3 b0, Vector3 b1, float w, ref GlassCtx c)
     {
         // The pane is centred on the plane of the given points, with w/2 on each side along Z.
         Vector3 s = new Vector3(0, 0, w / 2);
@@ -19,11 +19,11 @@ public static partial class Circuits
     /// </summary>
     internal static float TowerRadius(float t) => 32 - 10 * MathF.Sin(MathF.PI * t) + 2 * t;
 
-    static Vector3 TowerPoint(int r, int s, ref kh p)
+    static Vector3 TowerPoint(int r, int s, ref TowerBase p)
     {
         // The π/12 offset puts the 12 sides at 15°, 45° and so on, 30° apart, so every other one
         // lands on a diagonal corner.
-        float t = r / 16f, a = s * 6.2831855f / 12f + MathF.PI / 12;
+        float t = r / 16f, a = s * MathF.Tau / 12f + MathF.PI / 12;
         // sq runs from 1 on the axes to about 1.414 on the diagonals and is capped at 1.4. The
         // radius is scaled by 1.0 on the axes and 1.072 at the corners, which squares off the
         // round section.
@@ -32,13 +32,13 @@ public static partial class Circuits
         return p.c + new Vector3(MathF.Cos(a) * rad, t * 370, MathF.Sin(a) * rad);
     }
 
-    static Vector3 OvalPoint(float a, float y, float grow, ref ki c)
+    static Vector3 OvalPoint(float a, float y, float grow, ref NestCentre c)
         => c.c + new Vector3(MathF.Cos(a) * (105 + grow), y, MathF.Sin(a) * (85 + grow));
 
-    internal static float CornerWidth(float a) => 42 + 8 * MathF.Cos(2 * a);
+    internal static float NestRimHeight(float a) => 42 + 8 * MathF.Cos(2 * a);
 
     static void ScatterDiscs(Vector3 origin, Vector3 a, Vector3 b, float wa, float hb,
-        Vector3 n, int count, ref ls c)
+        Vector3 n, int count, ref CellScatter c)
     {
         for (int t = 0; t < count; t++)
         {
@@ -62,43 +62,43 @@ public static partial class Circuits
 
     internal static Vector3[] RidgeProfile(float x)
     {
-        // h holds the sideways offset, used as z, and w holds the height, used as y.
-        float h = RidgeOffset(x), w = RidgeHeight(x);
+        // The crest sits at the sideways offset in z and at the ridge height in y.
+        float offset = RidgeOffset(x), height = RidgeHeight(x);
         return new[]
         {
-            new Vector3(x, -16, 0), new Vector3(x, w * 0.5f, h * 0.5f),
-            new Vector3(x, w, h), new Vector3(x, w * 0.55f, h - 70),
+            new Vector3(x, -16, 0), new Vector3(x, height * 0.5f, offset * 0.5f),
+            new Vector3(x, height, offset), new Vector3(x, height * 0.55f, offset - 70),
             new Vector3(x, -16, -280)
         };
     }
 
     internal static Vector3 RidgeCrest(float x) => new Vector3(x, RidgeHeight(x), RidgeOffset(x));
 
-    static Vector3 SpiralPoint(float t, ref jr c)
-        => c.c + new Vector3(MathF.Cos(t * 6.2831855f * 4) * (4.8f * (1 - t) + 0.4f),
-            6 + t * 30, MathF.Sin(t * 6.2831855f * 4) * (4.8f * (1 - t) + 0.4f));
+    static Vector3 SpiralPoint(float t, ref SpiralCentre c)
+        => c.c + new Vector3(MathF.Cos(t * MathF.Tau * 4) * (4.8f * (1 - t) + 0.4f),
+            6 + t * 30, MathF.Sin(t * MathF.Tau * 4) * (4.8f * (1 - t) + 0.4f));
 
-    static Vector3 SwirlPoint(float t, ref js c, ref jt i)
+    static Vector3 SwirlPoint(float t, ref SwirlCentre c, ref SwirlStrand i)
         => c.c + new Vector3(MathF.Cos(i.k * MathF.PI / 2 + t * 9) * 2 * (1 - t),
             2 + t * 34, MathF.Sin(i.k * MathF.PI / 2 + t * 9) * 2 * (1 - t));
 
-    static Vector3 SwingPoint(float t, ref ju i, ref jv c)
+    static Vector3 SwingPoint(float t, ref SwingSide i, ref SwingPivot c)
         => c.p + new Vector3(i.s * (0.1f + MathF.Sin(t * 2.4f) * 0.9f),
             1.9f + t * 1.6f, 0.2f + MathF.Cos(t * 2.4f) * 0.6f - 0.6f);
 
-    internal static Vector3 BarrelPath(float t) => new Vector3(
+    internal static Vector3 SnakePath(float t) => new Vector3(
         90 - t * 180, 1.5f + 5.5f * MathF.Sin(MathF.PI * MathF.Min(1, t * 1.6f))
         * (t > 0.85f ? (1 - t) / 0.15f : 1),
-        12 * MathF.Sin(t * 6.2831855f * 1.4f) - 6 * t);
+        12 * MathF.Sin(t * MathF.Tau * 1.4f) - 6 * t);
 
-    internal static float LoopWidth(float a) => 26 - 7 * MathF.Sin(a);
+    internal static float PlanetariumRimHeight(float a) => 26 - 7 * MathF.Sin(a);
 
-    static Vector3 ColumnRingPoint(int i, float y, ref jx c)
+    static Vector3 DrumPoint(int i, float y, ref DrumCentre c)
         => c.c + new Vector3(MathF.Cos(i * MathF.PI * 2 / 24) * 19, y,
             MathF.Sin(i * MathF.PI * 2 / 24) * 19);
 
     /// <summary>Torus point for the big ring.</summary>
-    static Vector3 TorusPoint(int i, int j, ref jy c)
+    static Vector3 TorusPoint(int i, int j, ref TorusCentre c)
     {
         float a = i * MathF.PI * 2 / 24, b = j * MathF.PI * 2 / 8;
         // Major radius 30 and tube radius 10. The tube swells to 13 where |sin a| is 1, at the top
@@ -108,7 +108,7 @@ public static partial class Circuits
             MathF.Sin(a) * s, 10 * MathF.Sin(b) * 1.2f);
     }
 
-    internal static Vector3 FunnelPoint(float t, float y)
+    internal static Vector3 SailPoint(float t, float y)
     {
         // The Max keeps Pow from getting a negative base, which would give NaN. Above y=245 the
         // side width stays 0.
@@ -117,34 +117,34 @@ public static partial class Circuits
             * (0.4f + 0.6f * (1 - y / 235)));
     }
 
-    static Vector3 HelixColumnPoint(int r, int k, ref jz c)
+    static Vector3 HelixColumnPoint(int r, int k, ref HelixCentre c)
     {
         float a = r / 20f * MathF.PI / 2 + k * MathF.PI / 2 + MathF.PI / 4;
         return c.c + new Vector3(MathF.Cos(a) * 21, r / 20f * 260, MathF.Sin(a) * 21);
     }
 
-    static float HullHalfWidth(float t, ref ka k)
+    static float HullHalfWidth(float t, ref HullShape k)
         => k.beam / 2 * (k.dhow ? t < 0.5f
             ? 0.82f + 0.36f * t
             : 1 - 0.95f * MathF.Pow((t - .5f) / .5f, 1.6f)
         : MathF.Max(0.08f, MathF.Sin(MathF.PI * (0.14f + 0.84f * t))));
 
-    internal static float BulgeHeight(float x)
+    internal static float SoukArchHeight(float x)
         => 6 + 4 * MathF.Sqrt(MathF.Max(0f, 1 - MathF.Pow(MathF.Abs(x) / 6.1f, 1.6f)));
 
-    internal static float BulgeWidth(float x)
+    internal static float AtlantisArchHeight(float x)
         => 40 + 26 * MathF.Sqrt(MathF.Max(0f, 1 - x * x / 144f));
 
     internal static float BowlDepth(float x)
         => 3 * MathF.Pow(MathF.Abs(x) / 46, 2);
 
-    static Vector3 ToWorld(float x, float y, float z, ref kb c)
+    static Vector3 ToWorld(float x, float y, float z, ref HullFrame c)
         => Vector3.Transform(new Vector3(x, y, z), c.at);
 
     internal static float HisarGround(float z)
         => 1 + 27 * MathF.Min(1, MathF.Max(0, -z / 95));
 
-    static void Tower(float x, float z, float r, float h, int sides, ref kc c)
+    static void Tower(float x, float z, float r, float h, int sides, ref HisarCtx c)
     {
         // The cylinder starts 3 below ground height, so its base is never left above the surface.
         float g = HisarGround(z) - 3;
@@ -166,7 +166,7 @@ public static partial class Circuits
         }
     }
 
-    static void BattlementWall(Vector2 a, Vector2 b, ref kc c)
+    static void BattlementWall(Vector2 a, Vector2 b, ref HisarCtx c)
     {
         Vector2 d = b - a;
         // The wall is split into runs of about 6 units, at least one. Each run samples ground
@@ -195,15 +195,15 @@ public static partial class Circuits
         }
     }
 
-    internal static float SpireRadius(float t)
+    internal static float GherkinRadius(float t)
         => 21 * MathF.Sin(MathF.PI * (0.18f + 0.82f * t * 0.62f))
             * (t > 0.75f ? MathF.Sqrt(MathF.Max(0, (1 - t) / 0.25f)) : 1) + 2;
 
-    static Vector3 SpirePoint(int r, int s, ref ke c)
+    static Vector3 GherkinPoint(int r, int s, ref GherkinAxis c)
     {
         // Each row twists by 0.18 rad, about 2.9 rad over the 16 rows.
         float t = r / 16f, a = s * MathF.PI * 2 / 16 + r * 0.18f;
-        return new Vector3(MathF.Cos(a) * SpireRadius(t), t * 180, c.zc + MathF.Sin(a) * SpireRadius(t));
+        return new Vector3(MathF.Cos(a) * GherkinRadius(t), t * 180, c.zc + MathF.Sin(a) * GherkinRadius(t));
     }
 
     internal static Vector3 TwinTowerPoint(int r, float sx, float sz)
@@ -214,7 +214,7 @@ public static partial class Circuits
         return new Vector3(sx * bw, y, -26 + sz * ww);
     }
 
-    static void FlagPole(float x, float z, ref kk c)
+    static void FlagPole(float x, float z, ref FlagCycle c)
     {
         Props.Beam(c.m, new Vector3(x, 0, z), new Vector3(x, 9, z), 0.12f,
             new Color(215, 215, 220));
@@ -223,10 +223,10 @@ public static partial class Circuits
             new Vector3(0, -1.4f, 0), c.kinds[c.f++ % c.kinds.Length], false);
     }
 
-    static void StripedBlock(float x, float z0, float z1, float y0, float y1, ref kl c)
+    static void StripedBlock(float x, float z0, float z1, float y0, float y1, ref StripedBlockCtx c)
     {
         c.m.Box(new Vector3(-x, y0, z1), new Vector3(x, y1, z0), c.lime);
-        for (float p = -x + 0.9f; p < x - 1.5f; p += RioPromenade)
+        for (float p = -x + 0.9f; p < x - 1.5f; p += 1.8f)
         {
             c.m.Quad(new Vector3(p, y0 + 1, z0 + 0.05f), new Vector3(p + 0.8f, y0 + 1, z0 + 0.05f),
                 new Vector3(p + 0.8f, y1 - 1, z0 + 0.05f), new Vector3(p, y1 - 1, z0 + 0.05f),
@@ -235,7 +235,7 @@ public static partial class Circuits
         foreach (float s in new float[] { -1, 1 })
         {
             // These loops expect z1 < z0, with z0 being the face toward +Z.
-            for (float q = z1 + 1; q < z0 - 1.5f; q += RioPromenade)
+            for (float q = z1 + 1; q < z0 - 1.5f; q += 1.8f)
             {
                 c.m.Quad(new Vector3(s * (x + 0.05f), y0 + 1, q),
                     new Vector3(s * (x + 0.05f), y0 + 1, q + 0.8f),
@@ -261,7 +261,7 @@ public static partial class Circuits
         return k.c + new Vector3(MathF.Cos(th) * r, y + 0.6f, MathF.Sin(th) * r);
     }
 
-    static void StripedSlab(float w, float d, float y0, float y1, ref kq c)
+    static void StripedSlab(float w, float d, float y0, float y1, ref StripedSlabCtx c)
     {
         c.m.Box(new Vector3(-w / 2, y0, c.zc - d / 2),
             new Vector3(w / 2, y1, c.zc + d / 2), c.stone);
@@ -285,22 +285,22 @@ public static partial class Circuits
         }
     }
 
-    internal static Vector3 Stretch(float x, float y, float z)
+    internal static Vector3 LibertyPoint(float x, float y, float z)
         => new Vector3(x, 52 + y, z) * new Vector3(1.3f, 1, 1.3f)
             + new Vector3(0, y * (1.3f - 1), 0);
 
-    static Vector3 ArcPoint(float x, int i, ref kr c)
+    static Vector3 ArcPoint(float x, int i, ref ArcCentre c)
         => c.c + new Vector3(x, MathF.Sin(i * MathF.PI / 10) * 19,
             MathF.Cos(i * MathF.PI / 10) * 27);
 
-    static Vector3 DomePoint(int r, int s, ref ks c)
+    static Vector3 DomePoint(int r, int s, ref DomeCentre c)
     {
         float a = r / 6f * MathF.PI / 2, b = s * MathF.PI * 2 / 20;
-        return c.d + new Vector3(MathF.Cos(b) * MathF.Cos(a) * 14, MathF.Sin(a) * 20,
+        return c.c + new Vector3(MathF.Cos(b) * MathF.Cos(a) * 14, MathF.Sin(a) * 20,
             MathF.Sin(b) * MathF.Cos(a) * 14);
     }
 
-    static Vector3 OvalStation(int i, float y, float grow, ref kt c)
+    static Vector3 OvalStation(int i, float y, float grow, ref StadiumRing c)
     {
         float a = i * MathF.PI * 2 / 36;
         return c.c + new Vector3(MathF.Cos(a) * (105 + grow), y,
@@ -320,15 +320,15 @@ public static partial class Circuits
         return new Vector3(t * 46, y, 0);
     }
 
-    static Vector3 ToWorld(float x, float y, float z, ref ku c)
+    static Vector3 ToWorld(float x, float y, float z, ref ModelFrame c)
         => Vector3.Transform(new Vector3(x, y, z), c.at);
 
-    static Vector3 ShrunkOval(float t, float shrink, float y, ref kw c)
+    static Vector3 ShrunkOval(float t, float shrink, float y, ref ShrunkOvalCentre c)
         => c.c + new Vector3(MathF.Cos(t) * (60 - shrink), y,
             MathF.Sin(t) * (32 - shrink));
 
     static void Terraces(float x0, float x1, float z0, float z1, float y0, float y1,
-        int steps, ref kx c)
+        int steps, ref TerraceCtx c)
     {
         for (int i = 0; i < steps; i++)
         {
@@ -360,7 +360,7 @@ public static partial class Circuits
         }
     }
 
-    static void Hedge(float x0, float x1, float z, float y, ref kx c)
+    static void Hedge(float x0, float x1, float z, float y, ref TerraceCtx c)
     {
         for (float x = x0; x <= x1; x += 2.5f)
         {
@@ -369,7 +369,7 @@ public static partial class Circuits
         }
     }
 
-    static void Pond(Vector3 f, float rx, float rz, ref ky c)
+    static void Pond(Vector3 f, float rx, float rz, ref PondCtx c)
     {
         for (int i = 0; i < 16; i++)
         {
@@ -380,18 +380,18 @@ public static partial class Circuits
         NyFlat(c.m, f + new Vector3(0, 0.9f, 0), rx - 0.3f, rz - 0.3f, RomeWater, 16);
     }
 
-    static Vector3 InnerOvalStation(int i, float y, float grow, ref la c)
+    static Vector3 InnerOvalStation(int i, float y, float grow, ref ArenaRing c)
     {
         float a = i * MathF.PI * 2 / 40;
         return c.c + new Vector3(MathF.Cos(a) * (47 + grow), y, MathF.Sin(a) * (39 + grow));
     }
 
-    static Vector3 TwistedTowerPoint(int r, int s, ref lb c)
+    static Vector3 TwistedTowerPoint(int r, int s, ref TwistedTowerBase c)
     {
         float t = r / 18f, a = s * MathF.PI * 2 / 15 + t * MathF.PI * 2 / 3;
         // Radius goes from 36 to 20. The three lobes scale it between 0.72 and 1.0 and use the
         // untwisted angle, so they follow the vertex index around the third-turn twist.
         float rx = (36 - 16 * t) * (.86f + .14f * MathF.Cos(3 * (s * MathF.PI * 2 / 15)));
-        return c.zc + new Vector3(MathF.Cos(a) * rx, t * 470, MathF.Sin(a) * rx);
+        return c.c + new Vector3(MathF.Cos(a) * rx, t * 470, MathF.Sin(a) * rx);
     }
 }

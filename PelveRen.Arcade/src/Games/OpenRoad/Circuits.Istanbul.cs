@@ -38,10 +38,10 @@ public static partial class Circuits
         m.Box(C + new Vector3(-2.9f, 9, -2.9f), C + new Vector3(2.9f, 9.8f, 2.9f), dark);
         m.Box(C + new Vector3(-2.25f, 9.8f, -2.25f), C + new Vector3(2.25f, 15, 2.25f), stone);
         m.Box(C + new Vector3(-2.6f, 15, -2.6f), C + new Vector3(2.6f, 15.7f, 2.6f), dark);
-        m.Box(C + new Vector3(-1.8f, 15.7f, -1.8f), C + new Vector3(RioPromenade, 20, RioPromenade), stone);
+        m.Box(C + new Vector3(-1.8f, 15.7f, -1.8f), C + new Vector3(1.8f, 20, 1.8f), stone);
         m.Box(C + new Vector3(-2.1f, 20, -2.1f), C + new Vector3(2.1f, 20.6f, 2.1f), dark);
         Props.Cylinder(m, C + new Vector3(0, 20.6f, 0), 1.4f, 2.6f, stone, 8, -1);
-        CityParts.Dome(m, C + new Vector3(0, 23.2f, 0), 1.6f, RioPromenade, Lead, 8, 3);
+        CityParts.Dome(m, C + new Vector3(0, 23.2f, 0), 1.6f, 1.8f, Lead, 8, 3);
         Props.Beam(m, C + new Vector3(0, 25, 0), C + new Vector3(0, 27, 0), 0.12f, IstanbulGold);
         foreach (var (x, z) in new[] { (-4f, -4f), (4f, -4f), (4f, 4f), (-4f, 4f)})
         {
@@ -212,7 +212,7 @@ public static partial class Circuits
         // The quay top at y 2 is the base for the mosque and the minarets.
         m.Box(new Vector3(-22, -6, -36), new Vector3(22, 2, 6), new Color(190, 185, 175)); // stone quay at the water's edge
         m.Box(new Vector3(-9, 2, -24), new Vector3(9, 16, -6), stone);
-        for (float x = -7; x < 8; x += 3.5f) CityParts.ArchOpening(m, x - 1, x + 1, 5, 11, -5.95f - 0, new Color(60, 70, 90), false);
+        for (float x = -7; x < 8; x += 3.5f) CityParts.ArchOpening(m, x - 1, x + 1, 5, 11, -5.95f, new Color(60, 70, 90), false);
         Props.Cylinder(m, new Vector3(0, 16, -15), 7.5f, 4, stone, 16, -1);
         CityParts.Dome(m, new Vector3(0, 20, -15), 8, 9, Lead, 16, 5);
         foreach (float x in new[] { -12f, 12f}) CityParts.Minaret(m, new Vector3(x, 2, -8), 38, stone, 2);

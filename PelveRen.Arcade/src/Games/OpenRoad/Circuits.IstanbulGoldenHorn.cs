@@ -87,7 +87,7 @@ public static partial class Circuits
         m.Box(new Vector3(-14.5f, 6.0f, -3.85f), new Vector3(14.5f, 7f, 3.85f), deck);
         foreach (float s in new[] { -1f, 1f })
         {
-            m.Box(new Vector3(s * 13 - RioPromenade, 7.6f, -2.4f), new Vector3(s * 13 + RioPromenade, 9.8f, 2.4f), hull);
+            m.Box(new Vector3(s * 13 - 1.8f, 7.6f, -2.4f), new Vector3(s * 13 + 1.8f, 9.8f, 2.4f), hull);
             m.Box(new Vector3(s * 13 - 1.85f, 8.5f, -2.45f), new Vector3(s * 13 + 1.85f, 9.4f, 2.45f), deck);
         }
         // The funnel rises from 7.6 by 6 to 13.6, where the dark cap starts.
@@ -96,11 +96,11 @@ public static partial class Circuits
         Props.Beam(m, new Vector3(-22, 2.4f, 0), new Vector3(-22, 8, 0), 0.14f, hull);
         CityParts.Flag(m, new Vector3(-22, 8, 0), new Vector3(-1.8f, 0, 0.2f), new Vector3(0, -1.2f, 0), FlagKind.Turkey);
         // Martilar.
-        Random urkRnd = new(31);
+        Random gullRnd = new(31);
         for (int i = 0; i < 6; i++)
         {
             // The gulls are scattered ahead of the bow, at x -24 to -36 and y 9 to 15.
-            Vector3 g = new(-24 - (float)urkRnd.NextDouble() * 12, 9 + (float)urkRnd.NextDouble() * 6, -6 + (float)urkRnd.NextDouble() * 12);
+            Vector3 g = new(-24 - (float)gullRnd.NextDouble() * 12, 9 + (float)gullRnd.NextDouble() * 6, -6 + (float)gullRnd.NextDouble() * 12);
             foreach (float s in new[] { -1f, 1f })
                 m.Triangle(g, g + new Vector3(0.3f, 0.35f, s * 0.9f), g + new Vector3(-0.25f, 0.2f, s * 0.7f), Color.White, Vector3.UnitY);
         }
@@ -211,10 +211,10 @@ public static partial class Circuits
         Vector3 c = new Vector3(0, hz, -82);
         m.Box(c + new Vector3(-30, 0, -29), c + new Vector3(30, 20, 29), wall);
         foreach (float s in new[] { -1f, 1f })
-            for (float x = -22; x <= 22; x += 11)
+            for (float z = -22; z <= 22; z += 11)
             {
-                Props.Cylinder(m, c + new Vector3(s * 23, 20, x), 4, 1.5f, wall, 10, -1);
-                CityParts.Dome(m, c + new Vector3(s * 23, 21.5f, x), 4.2f, 3.4f, Lead, 10, 3);
+                Props.Cylinder(m, c + new Vector3(s * 23, 20, z), 4, 1.5f, wall, 10, -1);
+                CityParts.Dome(m, c + new Vector3(s * 23, 21.5f, z), 4.2f, 3.4f, Lead, 10, 3);
             }
         m.Box(c + new Vector3(-15, 20, -15), c + new Vector3(15, 33, 15), wall);
         foreach (float s in new[] { -1f, 1f })
@@ -277,7 +277,7 @@ public static partial class Circuits
         }
         // Builds a tower centred at (x, z), w wide in x and d deep in z, rising h above the ground
         // at its midpoint. The extra 2.4 below ground hides the base on the slope.
-        void at(float x, float z, float w, float d, int h)
+        void HisarTower(float x, float z, float w, float d, int h)
         {
             float z0 = z - d / 2, z1 = z + d / 2;
             float fy = HisarGround((z0 + z1) / 2);
@@ -313,8 +313,8 @@ public static partial class Circuits
                 // The sign of the cross product between the segment direction and the vector to
                 // the point (55, 50) picks which side the wall's top edge leans toward. It is
                 // pushed out by o, which is 2.9 units.
-                float y = s.X * t.Y - s.Y * t.X > 0 ? o : -o;
-                Vector2 a1 = a + new Vector2(t.Y, -t.X) * y, b1 = b + new Vector2(t.Y, -t.X) * y;
+                float lean = s.X * t.Y - s.Y * t.X > 0 ? o : -o;
+                Vector2 a1 = a + new Vector2(t.Y, -t.X) * lean, b1 = b + new Vector2(t.Y, -t.X) * lean;
                 // The base height is sampled at the segment's midpoint in z. The 2.4 extension
                 // below it keeps the foot buried where the slope drops away at either end.
                 float y0 = HisarGround((a.Y + b.Y) / 2), y1 = y0 + 12;
@@ -326,19 +326,19 @@ public static partial class Circuits
                 }, stone);
                 // Four merlons per segment, at u = 0, 0.25, 0.5 and 0.75 along its length.
                 for (float u = 0; u < 1; u += 0.25f)
-                    m.Box(new Vector3(a.X + y * t.Y, y1, a.Y - y * t.X) + Vector3.Lerp(Vector3.Zero, new Vector3(b.X - a.X, 0, b.Y - a.Y), u),
-                        new Vector3(a.X + Vector2.Distance(a, b) * u * t.X + Math.Sign(y) * t.Y, y1 + 1.3f, a.Y + Vector2.Distance(a, b) * u * t.Y - Math.Sign(y) * t.X)
+                    m.Box(new Vector3(a.X + lean * t.Y, y1, a.Y - lean * t.X) + Vector3.Lerp(Vector3.Zero, new Vector3(b.X - a.X, 0, b.Y - a.Y), u),
+                        new Vector3(a.X + Vector2.Distance(a, b) * u * t.X + Math.Sign(lean) * t.Y, y1 + 1.3f, a.Y + Vector2.Distance(a, b) * u * t.Y - Math.Sign(lean) * t.X)
                             + new Vector3(a1.X, 0, a1.Y) - new Vector3(a.X, 0, a.Y), stone);
             }
         }
         seg(new Vector2(-20, -10), new Vector2(21, -12));
         seg(new Vector2(-30, -21), new Vector2(-6, -76));
         seg(new Vector2(32, -22), new Vector2(7, -76));
-        at(-30, -10, 11, 28, 16);
-        at(32, -12, 10, 24, 12);
-        at(0, -80, 8, 22, 14);
-        at(-18, -48, 3.2f, 14, 8);
-        at(20, -50, 3.2f, 14, 8);
-        at(0, -11, 3, 13, 8);
+        HisarTower(-30, -10, 11, 28, 16);
+        HisarTower(32, -12, 10, 24, 12);
+        HisarTower(0, -80, 8, 22, 14);
+        HisarTower(-18, -48, 3.2f, 14, 8);
+        HisarTower(20, -50, 3.2f, 14, 8);
+        HisarTower(0, -11, 3, 13, 8);
     });
 }

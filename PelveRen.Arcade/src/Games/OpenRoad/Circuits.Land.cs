@@ -110,7 +110,7 @@ public static partial class Circuits
         _dubaiEtihad ??= Make(m =>
         {
             var white = new Color(244, 244, 240);
-            var tent = new Color(90, 130, 158);
+            var tint = new Color(90, 130, 158);
             // The stand: a stepped white shell rising from the front row to
             // the crest and dropping back behind it.
             (float z, float top)[] rows =
@@ -148,7 +148,7 @@ public static partial class Circuits
                         new(fx, rows[r].top + BowlDepth(fx) - 1.2f, rows[r].z), white, new(fx, 0, 0));
             // The tinted back wall and its steel ribs.
             m.Quad(new(-44, 0, 14), new(44, 0, 14), new(44, 16.5f, 19), new(-44, 16.5f, 19),
-                tent, Vector3.UnitZ);
+                tint, Vector3.UnitZ);
             // Ribs run every 6 from -42 to 42 (15 in all). The bound of 43 keeps 42 in. Each rib
             // follows the wall's slope, 0.1 in front of it.
             for (float fx = -42; fx < 43; fx += 6)
@@ -179,7 +179,7 @@ public static partial class Circuits
             Props.Cylinder(m, tower + new Vector3(0, 6, 0), 15, 0.8f, white, 18);
             // The glazing is 0.05 wider than the wall so it draws over it instead of fighting it
             // for depth.
-            Props.Cylinder(m, tower + new Vector3(0, 0.5f, 0), 12.05f, 4, tent, 18, 12.05f);
+            Props.Cylinder(m, tower + new Vector3(0, 0.5f, 0), 12.05f, 4, tint, 18, 12.05f);
             // The tall flag mast.
             var mast = new Vector3(-72, 0, 30);
             Props.Cylinder(m, mast, 0.9f, 88, new Color(205, 208, 212), 8, 0.45f);

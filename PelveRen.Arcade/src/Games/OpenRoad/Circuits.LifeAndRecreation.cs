@@ -18,7 +18,7 @@ public static partial class Circuits
             // The 54 segments share 1320 units evenly, about 24.44 each, running from -660 to
             // +660.
             float step = 1320f / 54f;
-            Color[] northSouth = [new Color(92, 122, 70), new Color(112, 130, 80),
+            Color[] slopeColours = [new Color(92, 122, 70), new Color(112, 130, 80),
                                   new Color(118, 124, 90), new Color(92, 112, 72)];
             for (int i = 0; i < 54; i++)
             {
@@ -28,7 +28,7 @@ public static partial class Circuits
                 {
                     // Strip c joins points c and c+1, so RidgeProfile must return at least five points. The
                     // two strips with c < 2 face +Z and the other two face -Z.
-                    m.Quad(segA[c], segB[c], segB[c + 1], segA[c + 1], northSouth[c],
+                    m.Quad(segA[c], segB[c], segB[c + 1], segA[c + 1], slopeColours[c],
                         c < 2 ? new Vector3(0, 1, 1) : new Vector3(0, 1, -1));
                 }
             }
@@ -90,7 +90,7 @@ public static partial class Circuits
     {
         get => _cityHall ??= Make(m =>
         {
-            Color stone = new(70, 60, 55); // window recess
+            Color recess = new(70, 60, 55); // window recess
             // Long red-brick range.
             m.Box(new Vector3(-36f, 0f, -60f), new Vector3(36f, 26f, 0f), DanishBrick);
             // The teeth are 1.1 wide on a 2.2 pitch, so each is followed by an equal gap. x runs
@@ -105,9 +105,9 @@ public static partial class Circuits
             {
                 // x = -30 to 30 in steps of 6 gives 11 arches, 4 wide, each 0.05 in front of the
                 // facade at z 0.
-                CityParts.ArchOpening(m, x - 2f, x + 2f, 0f, 4f, 0.05f, stone);
+                CityParts.ArchOpening(m, x - 2f, x + 2f, 0f, 4f, 0.05f, recess);
             }
-            Windows(m, -34f, 34f, 8f, 24f, 0.05f, 3f, 5f, 1.2f, 3f, stone);
+            Windows(m, -34f, 34f, 8f, 24f, 0.05f, 3f, 5f, 1.2f, 3f, recess);
             // Courtyard rear wall + a short clock tower over the centre bay.
             m.Box(new Vector3(-3f, 12f, 0f), new Vector3(3f, 18f, 0.6f), DanishBrick);
             m.Blob(new Vector3(0f, 15f, 0.9f), new Vector3(1.1f, 2.4f, 0.6f), Gilt, 3); // round clock face
@@ -119,7 +119,7 @@ public static partial class Circuits
                 // 0.
                 m.Quad(new Vector3(30f, y, 0.05f), new Vector3(34f, y, 0.05f),
                     new Vector3(34f, y + 8f, 0.05f), new Vector3(30f, y + 8f, 0.05f),
-                    stone, Vector3.UnitZ);
+                    recess, Vector3.UnitZ);
             }
             Props.Cylinder(m, new Vector3(32f, 66f, 0.05f), 2.4f, 0.1f, new Color(240, 235, 220)); // clock face
             // The cap runs from 80 to 86. The cone rises 16 from there to 102, and the gilt beam
@@ -296,7 +296,7 @@ public static partial class Circuits
         get => _amalienborg ??= Make(m =>
         {
             Color rococo = new(232, 222, 200);
-            Color wood = new(80, 125, 105);
+            Color bronze = new(80, 125, 105);
             // Palaces in two facing files.
             foreach (float x in new[] { -42f, 42f })
             {
@@ -313,9 +313,9 @@ public static partial class Circuits
             // Courtyard: granite slab + statue on a plinth.
             m.Box(new Vector3(-18f, 0f, -40f), new Vector3(18f, 0.2f, 0f), new Color(170, 165, 155));
             m.Box(new Vector3(-3f, 0f, -24f), new Vector3(3f, 6f, -16f), rococo);
-            m.Blob(new Vector3(0f, 8.5f, -20f), new Vector3(1.4f, 1.6f, 3f), wood, 3);
-            Props.Beam(m, new Vector3(0f, 9f, -18f), new Vector3(0f, 11f, -17f), 0.8f, wood);
-            m.Blob(new Vector3(0f, 11f, -20.5f), new Vector3(0.7f, 1.6f, 0.7f), wood, 4);
+            m.Blob(new Vector3(0f, 8.5f, -20f), new Vector3(1.4f, 1.6f, 3f), bronze, 3);
+            Props.Beam(m, new Vector3(0f, 9f, -18f), new Vector3(0f, 11f, -17f), 0.8f, bronze);
+            m.Blob(new Vector3(0f, 11f, -20.5f), new Vector3(0.7f, 1.6f, 0.7f), bronze, 4);
             // Two guards at the gates, beside sentry boxes.
             foreach (float x in new[] { -16f, 16f })
             {
@@ -338,9 +338,9 @@ public static partial class Circuits
         {
             Color green = new(85, 120, 100);
             m.Box(new Vector3(-12f, -2f, -12f), new Vector3(12f, 1.5f, 6f), new Color(180, 170, 155)); // quay
-            // The pond fills from the quay top at 1.5 up to RioPromenade, and the waterfalls start
-            // from the same height.
-            m.Box(new Vector3(-10f, 1.5f, -10f), new Vector3(10f, RioPromenade, 4f), new Color(60, 120, 160)); // pond
+            // The pond fills from the quay top at 1.5 up to 1.8, and the waterfalls start from the
+            // same height.
+            m.Box(new Vector3(-10f, 1.5f, -10f), new Vector3(10f, 1.8f, 4f), new Color(60, 120, 160)); // pond
             m.Blob(new Vector3(0f, 3f, -5f), new Vector3(6f, 2.5f, 4f), new Color(120, 115, 105), 3); // plinth
             for (int i = 0; i < 4; i++) // the four sons, harnessed chest-deep
             {
@@ -353,7 +353,7 @@ public static partial class Circuits
             foreach (float x in new[] { -5f, 0f, 5f })
             {
                 // The bottom ends land at x -6, 0 and 6, so the outer jets fan outward.
-                Props.Beam(m, new Vector3(x, RioPromenade, 0f), new Vector3(x * 1.2f, 4.5f, 2f), 0.35f, new Color(230, 240, 250)); // waterfall
+                Props.Beam(m, new Vector3(x, 1.8f, 0f), new Vector3(x * 1.2f, 4.5f, 2f), 0.35f, new Color(230, 240, 250)); // waterfall
             }
         });
     }

@@ -33,7 +33,7 @@ public static partial class Circuits
     /// </summary>
     private static List<VertexPositionColorNormal> BuckinghamPalace => _palace ??= Make(m =>
     {
-        Color brick = new(70, 78, 88);
+        Color dark = new(70, 78, 88);
 
         // The C shape — central block and two wings.
         m.Box(new(-54, 0, -22), new(54, 24, 0), Portland);
@@ -46,7 +46,7 @@ public static partial class Circuits
         }
 
         // Ranks of windows across the facade.
-        Windows(m, -53, 53, 3, 22, 0.05f, 4f, 7f, 1.6f, 3.4f, brick);
+        Windows(m, -53, 53, 3, 22, 0.05f, 4f, 7f, 1.6f, 3.4f, dark);
         m.Box(new(-55, 23, -22), new(55, 24.5f, 0.6f), Color.Lerp(Portland, Color.Black, 0.06f)); // cornice
 
         // Attic balustrade.
@@ -84,9 +84,9 @@ public static partial class Circuits
         Props.Cylinder(m, new Vector3(0, 16, 0), 1.6f, 3, marble, 10, 1.2f);
 
         // Gilded figure on top with two raised wings.
-        m.Blob(new(0, 20.5f, 0), new(0.9f, RioPromenade, 0.9f), gold, 3);
+        m.Blob(new(0, 20.5f, 0), new(0.9f, 1.8f, 0.9f), gold, 3);
         for (var i = -1; i <= 1; i += 2)
-            Props.Beam(m, new(0, 21, 0), new(i * RioPromenade, 23.5f, -0.4f), 0.6f, gold);
+            Props.Beam(m, new(0, 21, 0), new(i * 1.8f, 23.5f, -0.4f), 0.6f, gold);
 
         m.Blob(new(-2.2f, 10.5f, 4), new(1.2f, 2.2f, 1f), marble, 4); // recumbent lion
     });
@@ -109,11 +109,10 @@ public static partial class Circuits
 
         // Tall end tower with ranks of windows and corner pinnacles.
         m.Box(new(-80, 0, -24), new(-60, 92, -4), neoBlock);
-        // Here z is the height. Rows start at 30, 42, 54, 66 and 78, and the last ends at 86,
-        // under the 92 roof.
-        for (float z = 30; z < 88; z += 12)
+        // Rows start at 30, 42, 54, 66 and 78, and the last ends at 86, under the 92 roof.
+        for (float y = 30; y < 88; y += 12)
             foreach (float x in new float[] { -77, -72, -67 })
-                m.Quad(new(x, z, -3.95f), new(x + 3, z, -3.95f), new(x + 3, z + 8, -3.95f), new(x, z + 8, -3.95f), dark, Vector3.UnitZ);
+                m.Quad(new(x, y, -3.95f), new(x + 3, y, -3.95f), new(x + 3, y + 8, -3.95f), new(x, y + 8, -3.95f), dark, Vector3.UnitZ);
         foreach (float x in new float[] { -80, -60 })
             foreach (float z in new float[] { -24, -4 })
                 Props.Cylinder(m, new(x, 92, z), 1.2f, 8, neoBlock, 8, 0.3f);
@@ -218,11 +217,11 @@ public static partial class Circuits
         Windows(m, -16, 16, 6, 24, -7.95f, 5.2f, 8, 1.4f, 3, dark);
 
         // Corner turrets capped by copper cupolas; one turret is round.
-        foreach (var (tx, tz, hex) in new[] { (-18f, -8f, false), (18f, -8f, false), (18f, -40f, true), (-18f, -40f, false) })
+        foreach (var (tx, tz, round) in new[] { (-18f, -8f, false), (18f, -8f, false), (18f, -40f, true), (-18f, -40f, false) })
         {
-            // The turret flagged hex is drawn as a cylinder; the others are 7-wide boxes centred
+            // The turret flagged round is drawn as a cylinder; the others are 7-wide boxes centred
             // on the keep's corners.
-            if (hex) Props.Cylinder(m, new(tx, 0, tz), 4.5f, 32, stone);
+            if (round) Props.Cylinder(m, new(tx, 0, tz), 4.5f, 32, stone);
             else m.Box(new(tx - 3.5f, 0, tz - 3.5f), new(tx + 3.5f, 32, tz + 3.5f), stone);
             CityParts.Dome(m, new(tx, 32, tz), 3.6f, 3.4f, copper, 8, 3);
             m.Cone(new(tx, 35.2f, tz), 0.8f, 3, 6, copper);
@@ -270,12 +269,12 @@ public static partial class Circuits
         Color glass = new(150, 180, 200);
         Color frame = new(45, 70, 95);
         float z = -26;
-        var c = new ke { zc = z };
+        var c = new GherkinAxis { zc = z };
 
         // Bulged height-field of quads, lightly latitude-banded.
         for (var h = 0; h < 16; h++)
             for (var r = 0; r < 16; r++)
-                m.Quad(SpirePoint(h, r, ref c), SpirePoint(h, r + 1, ref c), SpirePoint(h + 1, r + 1, ref c), SpirePoint(h + 1, r, ref c), (r + h) % 4 == 0 ? frame : glass,
-                       (SpirePoint(h, r, ref c) + SpirePoint(h + 1, r + 1, ref c)) / 2 - new Vector3(0, (h + 0.5f) / 16 * 180, z));
+                m.Quad(GherkinPoint(h, r, ref c), GherkinPoint(h, r + 1, ref c), GherkinPoint(h + 1, r + 1, ref c), GherkinPoint(h + 1, r, ref c), (r + h) % 4 == 0 ? frame : glass,
+                       (GherkinPoint(h, r, ref c) + GherkinPoint(h + 1, r + 1, ref c)) / 2 - new Vector3(0, (h + 0.5f) / 16 * 180, z));
     });
 }

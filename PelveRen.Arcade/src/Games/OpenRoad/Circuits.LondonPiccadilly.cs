@@ -12,8 +12,8 @@ public static partial class Circuits
     private static List<VertexPositionColorNormal> LondonBelfast => _londonBelfast ??= Make(m =>
     {
         var hull = new Color(168, 172, 176); // hull grey
-        var layup = new Color(118, 126, 136);
-        var wetScarp = new Color(84, 100, 120);
+        var slate = new Color(118, 126, 136);
+        var blueGrey = new Color(84, 100, 120);
         var deck = new Color(150, 140, 120);
 
         // Hull, flaring from the keel out to the deck edge.
@@ -35,14 +35,14 @@ public static partial class Circuits
             // and 9.39 at y 4.5, against 9.1 and 9.56 here. The normal tilts slightly up with the
             // flare.
             var n = new Vector3(0, 0.15f, z);
-            foreach (var (x0, x1, y0, scarp) in new[] { (-60f, -38f, 4.5f, layup), (-30f, -6, 4.8f, wetScarp), (6f, 26, 4.2f, layup), (36f, 58, 4.8f, wetScarp) })
-                m.Quad(new Vector3(x0, -1, z * 9.1f), new Vector3(x1, -1, z * 9.1f), new Vector3(x1 - 6, y0, z * 9.56f), new Vector3(x0 + 4, y0, z * 9.56f), scarp, n);
+            foreach (var (x0, x1, y0, paint) in new[] { (-60f, -38f, 4.5f, slate), (-30f, -6, 4.8f, blueGrey), (6f, 26, 4.2f, slate), (36f, 58, 4.8f, blueGrey) })
+                m.Quad(new Vector3(x0, -1, z * 9.1f), new Vector3(x1, -1, z * 9.1f), new Vector3(x1 - 6, y0, z * 9.56f), new Vector3(x0 + 4, y0, z * 9.56f), paint, n);
         }
 
         // Superstructure tiers.
         m.Box(new Vector3(-26, 5, -6), new Vector3(20, 11, 6), hull);
         m.Box(new Vector3(10, 11, -4.5f), new Vector3(21, 18, 4.5f), hull);
-        m.Box(new Vector3(13, 18, -3), new Vector3(20, 21, 3), layup);
+        m.Box(new Vector3(13, 18, -3), new Vector3(20, 21, 3), slate);
 
         // Raked funnels with soot-dark caps.
         foreach (var fx in new float[] { -16, 0 })
@@ -62,20 +62,20 @@ public static partial class Circuits
             // 1.36 astern of fx, and the legs end at 1.6.
             foreach (var lz in new float[] { -3, 3 })
                 Beam(m, new Vector3(fx - 3, 11, lz), new Vector3(fx - 1.6f, fh - 8, 0), 0.4f, hull);
-            Beam(m, new Vector3(fx - RioPromenade, fh - 6, -3), new Vector3(fx - RioPromenade, fh - 6, 3), 0.3f, hull);
+            Beam(m, new Vector3(fx - 1.8f, fh - 6, -3), new Vector3(fx - 1.8f, fh - 6, 3), 0.3f, hull);
         }
 
         // Gun turrets fore and aft, three barrels each, trained outwards.
-        foreach (var (tx, th, tx2) in new[] { (44f, 5f, 1f), (30f, 7.5f, 1f), (-38f, 7.5f, -1f), (-52f, 5f, -1f) })
+        foreach (var (tx, th, facing) in new[] { (44f, 5f, 1f), (30f, 7.5f, 1f), (-38f, 7.5f, -1f), (-52f, 5f, -1f) })
         {
             // Only the raised turrets at 7.5 get a barbette from the deck at y 5 up to their base,
             // which lifts them above the deck-level ones.
             if (th > 5) m.Box(new Vector3(tx - 4, 5, -4), new Vector3(tx + 4, th, 4), hull);
-            m.Block(new Vector3[] { new(tx - 4, th, -3.4f), new(tx + 4, th, -3.4f), new(tx + 4, th, 3.4f), new(tx - 4, th, 3.4f), new(tx - 3.2f, th + 3, -2.8f), new(tx + 3, th + 3, -2.8f), new(tx + 3, th + 3, 2.8f), new(tx - 3.2f, th + 3, 2.8f) }, layup);
-            // tx2 is +1 forward and -1 aft, so barrels run from 3 to 12 units out toward bow or
+            m.Block(new Vector3[] { new(tx - 4, th, -3.4f), new(tx + 4, th, -3.4f), new(tx + 4, th, 3.4f), new(tx - 4, th, 3.4f), new(tx - 3.2f, th + 3, -2.8f), new(tx + 3, th + 3, -2.8f), new(tx + 3, th + 3, 2.8f), new(tx - 3.2f, th + 3, 2.8f) }, slate);
+            // facing is +1 forward and -1 aft, so barrels run from 3 to 12 units out toward bow or
             // stern, rising 0.8 over their length.
             foreach (var gz in new float[] { -1.4f, 0, 1.4f })
-                Beam(m, new Vector3(tx + tx2 * 3, th + 1.5f, gz), new Vector3(tx + tx2 * 12, th + 2.3f, gz), 0.4f, layup);
+                Beam(m, new Vector3(tx + facing * 3, th + 1.5f, gz), new Vector3(tx + facing * 12, th + 2.3f, gz), 0.4f, slate);
         }
 
         // Flagpole at the stern.
@@ -90,25 +90,25 @@ public static partial class Circuits
         // Seven lamp bands use off from -0.9 to 0.9 in 0.3 steps. The bound of 0.91 keeps the last
         // band when float drift lands it just above 0.9.
         var warmLamps = new Color(232, 236, 240);
-        // asp maps ring i and face coordinates u, a in -1..1 to a point. For example, asp(0, -1,
-        // -1) is (12, 6, 13), and ring 14 sits at x -16.
-        Vector3 asp(int i, float u, float a) => new(12 - i * 2, 14 + u * 8, 19 + a * 6);
+        // StoreyPoint maps ring i and face coordinates u, a in -1..1 to a point. For example,
+        // StoreyPoint(0, -1, -1) is (12, 6, 13), and ring 14 sits at x -16.
+        Vector3 StoreyPoint(int i, float u, float a) => new(12 - i * 2, 14 + u * 8, 19 + a * 6);
         // Fourteen storeys use rings 0 to 14. The crown and the lit bands also read ring 14, so
         // they must change with this count.
         for (int i = 0; i < 14; i++)
         {
             // Glazed faces, storey by storey: front and back, then the two sides.
             foreach (var side in new[] { -1f, 1f })
-                m.Quad(asp(i, -1, side), asp(i, 1, side), asp(i + 1, 1, side), asp(i + 1, -1, side), glassNight, new Vector3(0, -0.2f, side));
+                m.Quad(StoreyPoint(i, -1, side), StoreyPoint(i, 1, side), StoreyPoint(i + 1, 1, side), StoreyPoint(i + 1, -1, side), glassNight, new Vector3(0, -0.2f, side));
             foreach (var side in new[] { -1f, 1f })
-                m.Quad(asp(i, side, -1), asp(i, side, 1), asp(i + 1, side, 1), asp(i + 1, side, -1), glassDay, new Vector3(side, 0, 0));
+                m.Quad(StoreyPoint(i, side, -1), StoreyPoint(i, side, 1), StoreyPoint(i + 1, side, 1), StoreyPoint(i + 1, side, -1), glassDay, new Vector3(side, 0, 0));
         }
         // Roof garden crown.
-        m.Quad(asp(14, -1, 1), asp(14, 1, 1), asp(14, 1, -1), asp(14, -1, -1), new Color(175, 205, 190), Vector3.UnitY);
+        m.Quad(StoreyPoint(14, -1, 1), StoreyPoint(14, 1, 1), StoreyPoint(14, 1, -1), StoreyPoint(14, -1, -1), new Color(175, 205, 190), Vector3.UnitY);
         // Lit window bands across the front face.
         for (float off = -0.9f; off <= 0.91f; off += 0.3f)
             for (int i = 0; i < 14; i += 2)
-                Beam(m, asp(i, off, 1) + new Vector3(0, 0, 0.3f), asp(i + 2, off, 1) + new Vector3(0, 0, 0.3f), 0.5f, warmLamps);
+                Beam(m, StoreyPoint(i, off, 1) + new Vector3(0, 0, 0.3f), StoreyPoint(i + 2, off, 1) + new Vector3(0, 0, 0.3f), 0.5f, warmLamps);
         // Low neighbouring block behind.
         m.Box(new Vector3(-20, -5, -40), new Vector3(20, 8, -12), new Color(90, 96, 104));
     });

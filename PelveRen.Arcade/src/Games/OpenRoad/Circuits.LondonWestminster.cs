@@ -61,7 +61,7 @@ public static partial class Circuits
             // The sentry box: back wall, two side walls, a roof and pediment, the trooper inside.
             var x = side * 9f;
             m.Box(new(x - 2.1f, 0, 13.6f), new(x + 2.1f, 4.8f, 14), Portland);
-            foreach (var o in new[] { -2.1f, RioPromenade })
+            foreach (var o in new[] { -2.1f, 1.8f })
                 m.Box(new(x + o, 0, 14), new(x + o + 0.3f, 4.8f, 17.4f), Portland);
             m.Box(new(x - 2.4f, 4.8f, 13.4f), new(x + 2.4f, 5.4f, 17.8f), Portland);
             Pediment(m, x - 2.4f, x + 2.4f, 5.4f, 1.1f, 17.2f, 17.8f, Portland);
@@ -126,10 +126,10 @@ public static partial class Circuits
         ParisDisc(m, new(-5, 23, 26.45f), Vector3.UnitX, 5.1f, Vector3.UnitZ, glass, 16);
         foreach (var (x, half) in new[] { (-11f, 3f), (-5f, 4.4f), (1f, 3f) }) // the portals
             ParisArch(m, new(x, 0, 26.4f), Vector3.UnitX, half, 7, Vector3.UnitZ, iron, true);
-        foreach (var zt in new[] { -14.5f, 4.5f })
+        foreach (var tx in new[] { -14.5f, 4.5f })
         {
-            m.Box(new(zt - 1.5f, -5, 24), new(zt + 1.5f, 36, 27), portland);
-            m.Cone(new(zt, 36, 25.5f), 1.6f, 7, 6, portland);
+            m.Box(new(tx - 1.5f, -5, 24), new(tx + 1.5f, 36, 27), portland);
+            m.Cone(new(tx, 36, 25.5f), 1.6f, 7, 6, portland);
         }
 
         // The crossing: a squat lantern with a pinnacle at each corner.
@@ -210,7 +210,7 @@ public static partial class Circuits
     {
         var brick = new Color(156, 86, 64);
         var brickDark = new Color(128, 68, 52);
-        var statue = new Color(240, 238, 232);
+        var white = new Color(240, 238, 232);
 
         m.Box(new(-62, -5, -48), new(62, 38, 48), brick, new Color(80, 80, 85));
         foreach (var side in new[] { -1f, 1f })
@@ -239,13 +239,13 @@ public static partial class Circuits
             foreach (var cz in new[] { -40f, 40 })
             {
                 var b = new Vector3(cx, 50, cz);
-                m.Box(b + new Vector3(-6, 0, -6), b + new Vector3(6, 4, 6), statue);
-                m.Box(b + new Vector3(-5, 4, -5), b + new Vector3(5, 7, 5), statue);
+                m.Box(b + new Vector3(-6, 0, -6), b + new Vector3(6, 4, 6), white);
+                m.Box(b + new Vector3(-5, 4, -5), b + new Vector3(5, 7, 5), white);
                 // The sections stack from y 7: 7+6 gives 13, and 13+38 gives 51. Each taper ends
                 // at the radius the next part starts with.
-                Props.Cylinder(m, b + new Vector3(0, 7, 0), 4.6f, 6, statue, 12, 3.8f);
-                Props.Cylinder(m, b + new Vector3(0, 13, 0), 3.8f, 38, statue, 12, 3.1f);
-                Props.Cylinder(m, b + new Vector3(0, 51, 0), 3.4f, 1.4f, statue, 12, -1);
+                Props.Cylinder(m, b + new Vector3(0, 7, 0), 4.6f, 6, white, 12, 3.8f);
+                Props.Cylinder(m, b + new Vector3(0, 13, 0), 3.8f, 38, white, 12, 3.1f);
+                Props.Cylinder(m, b + new Vector3(0, 51, 0), 3.4f, 1.4f, white, 12, -1);
                 Props.Cylinder(m, b + new Vector3(0, 52.35f, 0), 2.5f, 0.1f, new(50, 50, 52), 12, -1);
             }
     });

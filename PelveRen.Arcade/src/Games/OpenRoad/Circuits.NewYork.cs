@@ -24,43 +24,43 @@ namespace PelveRen.Arcade.Games.OpenRoad
                 // person draws NextDouble and then Next, so changing the queue sizes shifts every
                 // later draw.
                 var rng = new Random(2);
-                void Truck(float cz, (Color body, Color canopy) c)
+                void Truck(float cx, (Color body, Color canopy) c)
                 {
-                    foreach (var tx in new[] { cz - 2.2f, cz + 2.4f })
+                    foreach (var tx in new[] { cx - 2.2f, cx + 2.4f })
                         foreach (var wz in new[] { -0.55f, -2.65f })
                             m.Box(new Vector3(tx - 0.45f, 0, wz - 0.15f), new Vector3(tx + 0.45f, 0.9f, wz + 0.15f), NyDark);
-                    m.Box(new Vector3(cz - 3.4f, 0.5f, -2.8f), new Vector3(cz + 2.2f, 3.4f, -0.4f), c.body);
-                    m.Box(new Vector3(cz + 2.2f, 0.5f, -2.7f), new Vector3(cz + 3.6f, 2.4f, -0.5f), c.body);
-                    m.Box(new Vector3(cz + 3.3f, 1.4f, -2.6f), new Vector3(cz + 3.62f, 2.2f, -0.6f), NyGlass);
+                    m.Box(new Vector3(cx - 3.4f, 0.5f, -2.8f), new Vector3(cx + 2.2f, 3.4f, -0.4f), c.body);
+                    m.Box(new Vector3(cx + 2.2f, 0.5f, -2.7f), new Vector3(cx + 3.6f, 2.4f, -0.5f), c.body);
+                    m.Box(new Vector3(cx + 3.3f, 1.4f, -2.6f), new Vector3(cx + 3.62f, 2.2f, -0.6f), NyGlass);
                     // The stripe is 0.02 larger than the body and cab on every side, so it shows
                     // through their faces without z-fighting.
-                    m.Box(new Vector3(cz - 3.42f, 1.0f, -2.82f), new Vector3(cz + 3.62f, 1.3f, -0.38f), c.canopy);
+                    m.Box(new Vector3(cx - 3.42f, 1.0f, -2.82f), new Vector3(cx + 3.62f, 1.3f, -0.38f), c.canopy);
                     // The hatch sits at z −0.37, just in front of the body face at −0.4, and faces
                     // +Z toward the queue.
-                    m.Quad(new Vector3(cz - 2.6f, 1.6f, -0.37f), new Vector3(cz + 1.2f, 1.6f, -0.37f),
-                        new Vector3(cz + 1.2f, 2.9f, -0.37f), new Vector3(cz - 2.6f, 2.9f, -0.37f), new Color(60, 50, 45), Vector3.UnitZ);
+                    m.Quad(new Vector3(cx - 2.6f, 1.6f, -0.37f), new Vector3(cx + 1.2f, 1.6f, -0.37f),
+                        new Vector3(cx + 1.2f, 2.9f, -0.37f), new Vector3(cx - 2.6f, 2.9f, -0.37f), new Color(60, 50, 45), Vector3.UnitZ);
                     // The awning slopes up and out, from the body face at z −0.4 (y about 3) to z
                     // 0.9 (y about 3.5).
-                    m.Block(new[] { new Vector3(cz - 2.8f, 2.95f, -0.4f), new Vector3(cz + 1.4f, 2.95f, -0.4f),
-                        new Vector3(cz + 1.4f, 3.05f, -0.4f), new Vector3(cz - 2.8f, 3.05f, -0.4f),
-                        new Vector3(cz - 2.8f, 3.45f, 0.9f), new Vector3(cz + 1.4f, 3.45f, 0.9f),
-                        new Vector3(cz + 1.4f, 3.55f, 0.9f), new Vector3(cz - 2.8f, 3.55f, 0.9f) }, c.canopy);
-                    m.Box(new Vector3(cz - 2.7f, 1.5f, -0.4f), new Vector3(cz + 1.3f, 1.6f, 0.05f), chrome);
+                    m.Block(new[] { new Vector3(cx - 2.8f, 2.95f, -0.4f), new Vector3(cx + 1.4f, 2.95f, -0.4f),
+                        new Vector3(cx + 1.4f, 3.05f, -0.4f), new Vector3(cx - 2.8f, 3.05f, -0.4f),
+                        new Vector3(cx - 2.8f, 3.45f, 0.9f), new Vector3(cx + 1.4f, 3.45f, 0.9f),
+                        new Vector3(cx + 1.4f, 3.55f, 0.9f), new Vector3(cx - 2.8f, 3.55f, 0.9f) }, c.canopy);
+                    m.Box(new Vector3(cx - 2.7f, 1.5f, -0.4f), new Vector3(cx + 1.3f, 1.6f, 0.05f), chrome);
                     // a menu panel beside the hatch and a roof vent
-                    m.Quad(new Vector3(cz + 1.5f, 1.4f, -0.37f), new Vector3(cz + 2.1f, 1.4f, -0.37f),
-                        new Vector3(cz + 2.1f, 2.9f, -0.37f), new Vector3(cz + 1.5f, 2.9f, -0.37f), new Color(250, 248, 240), Vector3.UnitZ);
-                    m.Box(new Vector3(cz - 2.0f, 3.4f, -2f), new Vector3(cz - 0.8f, 3.8f, -1.2f), chrome);
+                    m.Quad(new Vector3(cx + 1.5f, 1.4f, -0.37f), new Vector3(cx + 2.1f, 1.4f, -0.37f),
+                        new Vector3(cx + 2.1f, 2.9f, -0.37f), new Vector3(cx + 1.5f, 2.9f, -0.37f), new Color(250, 248, 240), Vector3.UnitZ);
+                    m.Box(new Vector3(cx - 2.0f, 3.4f, -2f), new Vector3(cx - 0.8f, 3.8f, -1.2f), chrome);
                 }
                 for (int i = 0; i < 3; i++)
                 {
-                    float cz = -10 + i * 10;
+                    float cx = -10 + i * 10;
                     // Trucks sit 10 apart at −10, 0 and 10. Each spans about 7.04 along X, leaving
                     // a gap of about 3. The queues hold 2, 3 and 2 people, each facing π ± 0.3
                     // rad.
-                    Truck(cz, canopies[i]);
+                    Truck(cx, canopies[i]);
                     // a short queue facing the truck
                     for (int p = 0; p < 2 + i % 2; p++)
-                        NyPerson(m, new Vector3(cz - RioPromenade + p * 1.1f, 0, 0.8f + p * 0.2f),
+                        NyPerson(m, new Vector3(cx - 1.8f + p * 1.1f, 0, 0.8f + p * 0.2f),
                                  MathF.PI + (float)(rng.NextDouble() - 0.5) * 0.6f, rng.Next(100), false);
                 }
             });
@@ -70,7 +70,7 @@ namespace PelveRen.Arcade.Games.OpenRoad
             var stone = new Color(205, 198, 182);
             var stripe = new Color(105, 108, 112);
             float zc = -22f;
-            var c = new kq { m = m, stone = stone, stripe = stripe, zc = zc };
+            var c = new StripedSlabCtx { m = m, stone = stone, stripe = stripe, zc = zc };
             void Setback(float w, float d, float y0, float y1) => StripedSlab(w, d, y0, y1, ref c);
             Setback(56f, 42f, 0f, 22f);
             Setback(46f, 34f, 22f, 72f);
@@ -213,8 +213,8 @@ namespace PelveRen.Arcade.Games.OpenRoad
             m.Block(new[] { new Vector3(-30, 45, zc - 30), new Vector3(30, 45, zc - 30), new Vector3(30, 45, zc + 30), new Vector3(-30, 45, zc + 30),
                 new Vector3(0, 380, zc - 22), new Vector3(22, 380, zc), new Vector3(0, 380, zc + 22), new Vector3(-22, 380, zc) }, glass);
             // Scaling by 1.005 and 1.01 places each beam just outside the glass faces.
-            foreach (var (cx, cz, tex, tz) in new[] { (-30f, -30f, 0f, -22f), (30f, -30f, 22f, 0f), (30f, 30f, 0f, 22f), (-30f, 30f, -22f, 0f) })
-                Props.Beam(m, new Vector3(cx * 1.005f, 45, zc + cz * 1.005f), new Vector3(tex * 1.01f, 380, zc + tz * 1.01f), 0.6f, window);
+            foreach (var (cx, cz, tx, tz) in new[] { (-30f, -30f, 0f, -22f), (30f, -30f, 22f, 0f), (30f, 30f, 0f, 22f), (-30f, 30f, -22f, 0f) })
+                Props.Beam(m, new Vector3(cx * 1.005f, 45, zc + cz * 1.005f), new Vector3(tx * 1.01f, 380, zc + tz * 1.01f), 0.6f, window);
             // roof parapet, a drum and the spire
             m.Block(new[] { new Vector3(0, 380, zc - 22), new Vector3(22, 380, zc), new Vector3(0, 380, zc + 22), new Vector3(-22, 380, zc),
                 new Vector3(0, 386, zc - 18), new Vector3(18, 386, zc), new Vector3(0, 386, zc + 18), new Vector3(-18, 386, zc) }, new Color(200, 205, 210));
@@ -238,25 +238,25 @@ namespace PelveRen.Arcade.Games.OpenRoad
             m.Box(new Vector3(-14f, 34f, -14f), new Vector3(14f, 37f, 14f), Color.Lerp(stone, Color.Black, 0.1f)); // cap course
             m.Box(new Vector3(-10, 37, -10), new Vector3(10, 52, 10), stone);
             // robed body tapering upward, with a darker drape at the front
-            m.Block(new[] { Stretch(-6, 0, -5), Stretch(6, 0, -5), Stretch(6, 0, 5), Stretch(-6, 0, 5), Stretch(-3.6f, 30f, -2.8f), Stretch(3.6f, 30f, -2.8f), Stretch(3.6f, 30f, 3f), Stretch(-3.6f, 30f, 3f) }, green);
+            m.Block(new[] { LibertyPoint(-6, 0, -5), LibertyPoint(6, 0, -5), LibertyPoint(6, 0, 5), LibertyPoint(-6, 0, 5), LibertyPoint(-3.6f, 30f, -2.8f), LibertyPoint(3.6f, 30f, -2.8f), LibertyPoint(3.6f, 30f, 3f), LibertyPoint(-3.6f, 30f, 3f) }, green);
             // The drape stays just ahead of the body's sloping front: at height 22 the body front
             // is at about 3.53 and the drape at 3.6.
-            m.Block(new[] { Stretch(-6.2f, 0, 2), Stretch(2, 0, 2), Stretch(2, 0, 5.5f), Stretch(-6.2f, 0, 5.5f), Stretch(-3.4f, 22, 2.5f), Stretch(1, 22, 2.5f), Stretch(1, 22, 3.6f), Stretch(-3.4f, 22, 3.6f) }, greenDeep);
-            Props.Cylinder(m, Stretch(0, 30, 0), 1.69f, 3.9f, green, 8, -1f); // neck
-            m.Blob(Stretch(0, 35.5f, 0.3f), new Vector3(2.6f, 3.2f, 2.8f) * 1.3f, green, 5); // head
+            m.Block(new[] { LibertyPoint(-6.2f, 0, 2), LibertyPoint(2, 0, 2), LibertyPoint(2, 0, 5.5f), LibertyPoint(-6.2f, 0, 5.5f), LibertyPoint(-3.4f, 22, 2.5f), LibertyPoint(1, 22, 2.5f), LibertyPoint(1, 22, 3.6f), LibertyPoint(-3.4f, 22, 3.6f) }, greenDeep);
+            Props.Cylinder(m, LibertyPoint(0, 30, 0), 1.69f, 3.9f, green, 8, -1f); // neck
+            m.Blob(LibertyPoint(0, 35.5f, 0.3f), new Vector3(2.6f, 3.2f, 2.8f) * 1.3f, green, 5); // head
             for (int i = 0; i < 7; i++)
             {
                 // The seven rays spread ±1.26 rad around +Z and rise outward from radius 2.2 to 6.
                 float a = (i - 3) * 0.42f;
-                Props.Beam(m, Stretch(MathF.Sin(a) * 2.2f, 37.5f, MathF.Cos(a) * 2.2f), Stretch(MathF.Sin(a) * 6f, 39.5f, MathF.Cos(a) * 6f), 0.65f, green);
+                Props.Beam(m, LibertyPoint(MathF.Sin(a) * 2.2f, 37.5f, MathF.Cos(a) * 2.2f), LibertyPoint(MathF.Sin(a) * 6f, 39.5f, MathF.Cos(a) * 6f), 0.65f, green);
             }
             // right arm raised to the hand and torch above the head
-            Props.Beam(m, Stretch(3, 28, 0), Stretch(5, 48, 1), 2.73f, green);
-            Props.Cylinder(m, Stretch(5.1f, 48, 1), 1.82f, 3.25f, green, 8, 2.6f);
-            m.Blob(Stretch(5.1f, 52.5f, 1), new Vector3(1.6f, 2.6f, 1.6f) * 1.3f, new Color(240, 195, 80), 7); // torch flame
+            Props.Beam(m, LibertyPoint(3, 28, 0), LibertyPoint(5, 48, 1), 2.73f, green);
+            Props.Cylinder(m, LibertyPoint(5.1f, 48, 1), 1.82f, 3.25f, green, 8, 2.6f);
+            m.Blob(LibertyPoint(5.1f, 52.5f, 1), new Vector3(1.6f, 2.6f, 1.6f) * 1.3f, new Color(240, 195, 80), 7); // torch flame
             // left arm holding the tablet
-            m.Box(Stretch(-6.5f, 19, 1), Stretch(-3.5f, 27, 3.5f), green);
-            Props.Beam(m, Stretch(-3, 27, 1.5f), Stretch(-5, 20, 2.5f), 2.08f, green);
+            m.Box(LibertyPoint(-6.5f, 19, 1), LibertyPoint(-3.5f, 27, 3.5f), green);
+            Props.Beam(m, LibertyPoint(-3, 27, 1.5f), LibertyPoint(-5, 20, 2.5f), 2.08f, green);
         });
     }
 }

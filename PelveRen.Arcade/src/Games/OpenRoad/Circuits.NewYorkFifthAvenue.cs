@@ -72,7 +72,7 @@ public static partial class Circuits
                          (float)rng.NextDouble() * 6.3f, rng.Next(100), false);
             // Flags round the plaza, each pole taking the next kind in turn.
             var kinds = System.Enum.GetValues<FlagKind>();
-            var poles = new kk { m = m, kinds = kinds };
+            var poles = new FlagCycle { m = m, kinds = kinds };
             // FlagPole advances poles.f on every call, so the order of the calls below
             // decides which kind each pole gets, cycling through all kinds.
             void Flag(float x, float z) => FlagPole(x, z, ref poles);
@@ -110,8 +110,8 @@ public static partial class Circuits
                            gp + new Vector3(MathF.Cos(c) * 4.2f, MathF.Sin(c) * 4.2f, -0.6f), 0.35f, gold);
             }
             // ---- Atlas: a bronze figure on a plinth holding up the celestial sphere.
-            Color spire = new Color(110, 105, 102);
-            m.Box(new Vector3(36, 0, -6), new Vector3(42, 2.4f, 0), spire); // plinth
+            Color plinth = new Color(110, 105, 102);
+            m.Box(new Vector3(36, 0, -6), new Vector3(42, 2.4f, 0), plinth); // plinth
             Vector3 ap = new Vector3(39, 2.4f, -3); // the figure
             Props.Beam(m, ap + new Vector3(-0.5f, 0, 0), ap + new Vector3(-0.3f, 2.4f, 0), 0.55f, NyBronze);
             Props.Beam(m, ap + new Vector3(0.9f, 0, 0.3f), ap + new Vector3(0.3f, 2.2f, 0), 0.55f, NyBronze);
@@ -120,7 +120,7 @@ public static partial class Circuits
             Props.Beam(m, ap + new Vector3(0.7f, 4.2f, 0), ap + new Vector3(1.6f, 5.6f, 0), 0.4f, NyBronze);
             // The centre is 10.6 up. With radius 3 the sphere's bottom at 7.6 sits just below the
             // arm tips at 8.0.
-            Vector3 rainbow = ap + new Vector3(0, 8.2f, 0);
+            Vector3 sphere = ap + new Vector3(0, 8.2f, 0);
             // The sphere: three rings about its centre.
             foreach (var (ax, ay) in new[] {
                 (Vector3.UnitX, Vector3.UnitZ),
@@ -131,8 +131,8 @@ public static partial class Circuits
                     // In each pair ax and ay are unit length and orthogonal (the third pair's dot
                     // product is 0). So each ring is a true circle of radius 3 in 14 segments.
                     float a = i * MathF.PI * 2 / 14, c = (i + 1) * MathF.PI * 2 / 14;
-                    Props.Beam(m, rainbow + (ax * MathF.Cos(a) + ay * MathF.Sin(a)) * 3f,
-                               rainbow + (ax * MathF.Cos(c) + ay * MathF.Sin(c)) * 3f, 0.22f, NyBronze);
+                    Props.Beam(m, sphere + (ax * MathF.Cos(a) + ay * MathF.Sin(a)) * 3f,
+                               sphere + (ax * MathF.Cos(c) + ay * MathF.Sin(c)) * 3f, 0.22f, NyBronze);
                 }
         });
 
@@ -163,7 +163,7 @@ public static partial class Circuits
         _nyStPatricks ??= Make(m =>
         {
             Color limestone = new Color(236, 232, 222), dark = Color.Lerp(limestone, Color.Black, 0.12f);
-            Color copper = new Color(112, 120, 128), spireCol = new Color(62, 68, 98);
+            Color copper = new Color(112, 120, 128), glass = new Color(62, 68, 98);
             // Nave: 26 wide, 30 tall, with a copper roof ridged at 43.
             m.Box(new Vector3(-13, 0, -86), new Vector3(13, 30, -10), limestone);
             // The bottom corners overhang the nave walls by 1. The top four, listed in the same
@@ -186,8 +186,8 @@ public static partial class Circuits
                 for (float d = -20f; d > -82f; d -= 7.5f)
                 {
                     if (d < -42 && d > -64) continue; // no bays where the transepts cross
-                    NyLancet(m, new Vector3(sideX * 22, 3, d), Vector3.UnitZ, outN, 2.6f, 8f, spireCol);
-                    NyLancet(m, new Vector3(sideX * 13, 18.5f, d), Vector3.UnitZ, outN, 2.4f, 9f, spireCol);
+                    NyLancet(m, new Vector3(sideX * 22, 3, d), Vector3.UnitZ, outN, 2.6f, 8f, glass);
+                    NyLancet(m, new Vector3(sideX * 13, 18.5f, d), Vector3.UnitZ, outN, 2.4f, 9f, glass);
                     // Runs from the aisle pier top up to the nave wall at 26, below its eaves at
                     // 30.
                     Props.Beam(m, new Vector3(sideX * 22.4f, 13.5f, d - 3.7f), new Vector3(sideX * 13.4f, 26, d - 3.7f), 0.9f, limestone); // buttress arm
@@ -202,7 +202,7 @@ public static partial class Circuits
                     new Vector3(-31, 43, -53.8f), new Vector3(31, 43, -53.8f), new Vector3(31, 43, -54.2f), new Vector3(-31, 43, -54.2f) }, copper);
             foreach (float sideX in new[] { -1f, 1f })
             {
-                NyLancet(m, new Vector3(sideX * 26, 6, -44), Vector3.UnitX, Vector3.UnitZ, 4, 18, spireCol); // transept window
+                NyLancet(m, new Vector3(sideX * 26, 6, -44), Vector3.UnitX, Vector3.UnitZ, 4, 18, glass); // transept window
                 m.Cone(new Vector3(sideX * 30, 30, -44), 1.1f, 8, 4, limestone, MathF.PI / 4);
             }
             // Centred on the nave's back end with the nave's half-width, so half of it stands
@@ -218,7 +218,7 @@ public static partial class Circuits
             // Rim, glass and tracery step out to 0.06, 0.1 and 0.15 so each layer draws in front
             // of the one under it.
             NyDisc(m, new Vector3(0, 22, 0.06f), 4.4f, Vector3.UnitZ, dark); // rose window rim
-            NyDisc(m, new Vector3(0, 22, 0.1f), 3.8f, Vector3.UnitZ, spireCol); // rose glass
+            NyDisc(m, new Vector3(0, 22, 0.1f), 3.8f, Vector3.UnitZ, glass); // rose glass
             for (int i = 0; i < 8; i++)
             {
                 float a = i * MathF.PI * 2 / 8;
@@ -234,8 +234,8 @@ public static partial class Circuits
                 m.Box(new Vector3(towerX - 6.5f, 0, -13), new Vector3(towerX + 6.5f, 50, 0), limestone);
                 foreach (float wx in new[] { towerX - 6.5f, towerX + 6.5f })
                     m.Box(new Vector3(wx - 0.9f, 0, -1.4f), new Vector3(wx + 0.9f, 48, 0.9f), dark); // corner buttresses
-                NyLancet(m, new Vector3(towerX, 7, 0), Vector3.UnitX, Vector3.UnitZ, 3, 10, spireCol); // tower portal
-                NyLancet(m, new Vector3(towerX, 20, 0), Vector3.UnitX, Vector3.UnitZ, 2.6f, 8, spireCol);
+                NyLancet(m, new Vector3(towerX, 7, 0), Vector3.UnitX, Vector3.UnitZ, 3, 10, glass); // tower portal
+                NyLancet(m, new Vector3(towerX, 20, 0), Vector3.UnitX, Vector3.UnitZ, 2.6f, 8, glass);
                 NyLancet(m, new Vector3(towerX - 2.1f, 32, 0), Vector3.UnitX, Vector3.UnitZ, 2.2f, 13f, NyDark);
                 NyLancet(m, new Vector3(towerX + 2.1f, 32, 0), Vector3.UnitX, Vector3.UnitZ, 2.2f, 13f, NyDark);
                 // On the tower's outer side face, facing away from the nave.

@@ -60,7 +60,7 @@ public static partial class Circuits
         // the little dome on the rusticated attic, set astride the parapet, has a figure keeping watch
         Color cream = new(206, 198, 180);
         m.Box(new(-12, 34, -3), new(12, 36, 1), stone);
-        m.Blob(new(0, 40.5f, -1), new(RioPromenade, 4.6f, 1.4f), cream, 11);
+        m.Blob(new(0, 40.5f, -1), new(1.8f, 4.6f, 1.4f), cream, 11);
         m.Blob(new(0, 46, -1), new(.8f, 1, .8f), cream, 12);
         Props.Beam(m, new(.5f, 43.5f, -1), new(2.4f, 46.5f, -1), .6f, cream);
         // The last argument comes out as 13 and 15 for the groups and 16 and 18 for the heads, so
@@ -108,7 +108,7 @@ public static partial class Circuits
         Color cream = new(242, 240, 232);
         Vector3 c = new(0, 0, -20);                                                    // rotunda axis
         Props.Cylinder(m, c, 12, 2.6f, NyGlass, 24, -1);                               // ground ring, machine glass all the way round
-        float y = 2.6f, r = 13 + 0;
+        float y = 2.6f, r = 13;
         for (int level = 0; level < 5; level++)                                        // five helical walls, each spilling over the one below
         {
             Props.Cylinder(m, c + new Vector3(0, y, 0), r, 4.4f, cream, 24, r + 1.2f);
@@ -116,7 +116,7 @@ public static partial class Circuits
             // There is no glass band above the fifth wall. The skylight sits on it at y = 2.6 +
             // 4·5.3 + 4.4 = 28.2, with r = 19.
             if (level == 4) break;
-            Props.Cylinder(m, c + new Vector3(0, y, 0), r - RioPromenade, .9f, NyGlass, 24, -1); // glass band behind the spill
+            Props.Cylinder(m, c + new Vector3(0, y, 0), r - 1.8f, .9f, NyGlass, 24, -1); // glass band behind the spill
             y += .9f;
         }
         CityParts.Dome(m, c + new Vector3(0, y, 0), r - 2.5f, 2.4f, new(178, 202, 216));   // skylight closing the spiral
@@ -140,7 +140,7 @@ public static partial class Circuits
 
     private static List<VertexPositionColorNormal> NyCarriage => _nyCarriage ??= Make(m =>
     {
-        Color gold = new(232, 226, 214), panel = new(26, 26, 28), dome = new(165, 28, 34);
+        Color gold = new(232, 226, 214), panel = new(26, 26, 28), red = new(165, 28, 34);
         foreach (var (dx, dz) in new[] { (2.3f, -.22f), (2.3f, .22f), (1.0f, -.22f), (1.0f, .22f) }) Props.Beam(m, new(dx, 0, dz), new(dx, 1.1f, dz), .15f, gold);
         m.Box(new(.75f, 1, -.32f), new(2.55f, 1.7f, .32f), gold);                      // gold-panelled body
         Props.Beam(m, new(2.4f, 1.55f, 0), new(2.85f, 2.25f, 0), .32f, gold);          // the pole runs on through the car
@@ -149,7 +149,7 @@ public static partial class Circuits
         m.Box(new(1.4f, 1, -.34f), new(1.6f, 1.72f, .34f), panel);
         foreach (float side in new[] { -.45f, .45f }) Props.Beam(m, new(-.4f, 1f, side), new(2.2f, 1.3f, side * .85f), .06f, panel);
         m.Box(new(-3.3f, .75f, -.75f), new(-.4f, 1.45f, .75f), panel);                 // the box
-        m.Box(new(-3.1f, 1.45f, -.68f), new(-2.2f, 1.9f, .68f), dome);                 // raised driving box, shelf above and behind it
+        m.Box(new(-3.1f, 1.45f, -.68f), new(-2.2f, 1.9f, .68f), red);                 // raised driving box, shelf above and behind it
         m.Box(new(-3.3f, 1.45f, -.75f), new(-3f, 2.3f, .75f), panel);
         m.Block(new[] { new Vector3(-3.6f, 1.45f, -.76f), new(-3, 1.45f, -.76f), new(-3, 1.45f, .76f), new(-3.6f, 1.45f, .76f),
                         new Vector3(-3.5f, 2.2f, -.7f), new(-3.15f, 2.3f, -.7f), new(-3.15f, 2.3f, .7f), new(-3.5f, 2.2f, .7f) }, panel);
@@ -162,8 +162,8 @@ public static partial class Circuits
             Vector3 n = new(0, 0, MathF.Sign(sz));                                    // out through the side, not through the bodywork
             // Each hub is pushed 0.02 outward along n so it does not share a plane with its wheel.
             // Each wheel's centre height equals its radius, so it touches y = 0.
-            NyDisc(m, new(-2.6f, .62f, sz), .62f, n, dome, 10); NyDisc(m, new(-2.6f, .62f, sz + n.Z * .02f), .2f, n, panel, 6);
-            NyDisc(m, new(-.85f, .45f, sz), .45f, n, dome, 10); NyDisc(m, new(-.85f, .45f, sz + n.Z * .02f), .15f, n, panel, 6);
+            NyDisc(m, new(-2.6f, .62f, sz), .62f, n, red, 10); NyDisc(m, new(-2.6f, .62f, sz + n.Z * .02f), .2f, n, panel, 6);
+            NyDisc(m, new(-.85f, .45f, sz), .45f, n, red, 10); NyDisc(m, new(-.85f, .45f, sz + n.Z * .02f), .15f, n, panel, 6);
         }
     });
 }

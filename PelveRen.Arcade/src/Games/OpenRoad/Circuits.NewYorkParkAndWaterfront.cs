@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using PelveRen.Arcade.Games.SkyRings;
-using KV = Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal;
 
 namespace PelveRen.Arcade.Games.OpenRoad;
 
@@ -11,7 +10,7 @@ public static partial class Circuits
     // Central Park: the lake spanned by the Bow Bridge, with willows on the shore,
     // strollers on the deck and rowboats on the water, plus a round fountain with
     // a copper statue on the paved terrace to the east.
-    private static List<KV> NyBowBridge => _nyBowBridge ??= Make(m =>
+    private static List<VertexPositionColorNormal> NyBowBridge => _nyBowBridge ??= Make(m =>
     {
         var pond = new Color(72, 118, 120);
         var stone = new Color(236, 228, 208);
@@ -92,63 +91,63 @@ public static partial class Circuits
             // The rower's seed comes from the boat's x, for example x = -22 gives 34.
             NyPerson(m, Vector3.Transform(new Vector3(0, 0.25f, 0), wm), a + MathHelper.PiOver2, (int)(x * 3 + 100), sitting: true);
         }
-        var dk = new Color(214, 194, 160);
-        var cu = new Color(82, 112, 96);
-        m.Box(new Vector3(14, 0, -28), new Vector3(40, 0.14f, -2), dk);
-        Props.Beam(m, new Vector3(14, 0.7f, -28), new Vector3(40, 0.7f, -28), 0.6f, dk);
+        var paving = new Color(214, 194, 160);
+        var copper = new Color(82, 112, 96);
+        m.Box(new Vector3(14, 0, -28), new Vector3(40, 0.14f, -2), paving);
+        Props.Beam(m, new Vector3(14, 0.7f, -28), new Vector3(40, 0.7f, -28), 0.6f, paving);
         // Centre of the terrace slab: x (14 + 40) / 2 = 27, z (-28 + -2) / 2 = -15, y at its top
         // 0.14.
         var c = new Vector3(27, 0.14f, -15);
-        Props.Cylinder(m, c, 6.4f, 0.7f, dk, 18, topRadius: -1);
+        Props.Cylinder(m, c, 6.4f, 0.7f, paving, 18, topRadius: -1);
         // The water sits at 0.74, just under the basin rim at 0.84, and its 5.9 radius stays
         // inside the 6.4 wall.
         NyFlat(m, c + new Vector3(0, 0.6f, 0), 5.9f, 5.9f, new Color(90, 140, 150), 18);
-        Props.Cylinder(m, c, 1.4f, 2.4f, dk, 10, topRadius: -1);
+        Props.Cylinder(m, c, 1.4f, 2.4f, paving, 10, topRadius: -1);
         // Each statue piece starts where the one below ends: 2.4 + 0.6 = 3.0, 3.0 + 1.9 = 4.9, 4.9
         // + 0.4 = 5.3.
-        Props.Cylinder(m, c + new Vector3(0, 2.4f, 0), 0.6f, 0.6f, cu, 10, topRadius: 3.2f);
-        Props.Cylinder(m, c + new Vector3(0, 3.0f, 0), 0.45f, 1.9f, cu, 8, topRadius: -1);
-        Props.Cylinder(m, c + new Vector3(0, 4.9f, 0), 0.4f, 0.4f, cu, 8, topRadius: 1.6f);
+        Props.Cylinder(m, c + new Vector3(0, 2.4f, 0), 0.6f, 0.6f, copper, 10, topRadius: 3.2f);
+        Props.Cylinder(m, c + new Vector3(0, 3.0f, 0), 0.45f, 1.9f, copper, 8, topRadius: -1);
+        Props.Cylinder(m, c + new Vector3(0, 4.9f, 0), 0.4f, 0.4f, copper, 8, topRadius: 1.6f);
         m.Block(new[] { c + new Vector3(-0.45f, 5.3f, -.4f), c + new Vector3(0.45f, 5.3f, -.4f), c + new Vector3(0.45f, 5.3f, .4f), c + new Vector3(-0.45f, 5.3f, .4f),
-                        c + new Vector3(-0.25f, 7, -.22f), c + new Vector3(.25f, 7, -.22f), c + new Vector3(.25f, 7, .22f), c + new Vector3(-.25f, 7, .22f) }, cu);
-        m.Blob(c + new Vector3(0, 7.3f, 0), new Vector3(.22f, .28f, .22f), cu, 3);
+                        c + new Vector3(-0.25f, 7, -.22f), c + new Vector3(.25f, 7, -.22f), c + new Vector3(.25f, 7, .22f), c + new Vector3(-.25f, 7, .22f) }, copper);
+        m.Blob(c + new Vector3(0, 7.3f, 0), new Vector3(.22f, .28f, .22f), copper, 3);
         foreach (float s in new[] { -1f, 1f })
-            m.Triangle(c + new Vector3(0, 6.6f, s * .15f), c + new Vector3(0, 8.4f, s * 1.3f), c + new Vector3(0, 5.6f, s * 1.1f), cu, Vector3.UnitX);
-        Props.Beam(m, c + new Vector3(.2f, 6.6f, 0), c + new Vector3(1, 6.9f, 0), .14f, cu);
+            m.Triangle(c + new Vector3(0, 6.6f, s * .15f), c + new Vector3(0, 8.4f, s * 1.3f), c + new Vector3(0, 5.6f, s * 1.1f), copper, Vector3.UnitX);
+        Props.Beam(m, c + new Vector3(.2f, 6.6f, 0), c + new Vector3(1, 6.9f, 0), .14f, copper);
         for (int i = 0; i < 6; i++)
             NyPerson(m, new Vector3(16 + i * 4.1f, 0.14f, -5 - (i % 3) * 3), (float)rng.NextDouble() * 6.3f, rng.Next(100), sitting: false);
     });
 
     // BULL: the bronze charging bull on its granite plinth, with passers-by
     // gathered on the paving around it.
-    private static List<KV> NyBull => _nyBull ??= Make(m =>
+    private static List<VertexPositionColorNormal> NyBull => _nyBull ??= Make(m =>
     {
-        var brick = new Color(118, 84, 50);
-        var brickH = new Color(212, 172, 100);
+        var bronze = new Color(118, 84, 50);
+        var polishedBronze = new Color(212, 172, 100);
         NyFlat(m, new Vector3(0, .05f, -2.5f), 7.5f, 5.5f, new Color(178, 172, 164), 14);    // paving
         m.Box(new Vector3(-3.4f, 0, -3.6f), new Vector3(3.6f, .3f, -0.6f), new Color(105, 100, 96)); // granite plinth
         // The anchor sits on the plinth top (y 0.3) at the plinth's z centre, (-3.6 + -0.6) / 2 =
         // -2.1.
         var at = new Anchor { o = new Vector3(0, .3f, -2.1f) };
         m.Block(new[] { Offset(-2.1f, 1.2f, -.7f, ref at), Offset(1, 1, -.95f, ref at), Offset(1, 1, .95f, ref at), Offset(-2.1f, 1.2f, .7f, ref at),
-                        Offset(-2.1f, 2.5f, -.55f, ref at), Offset(1, 3.1f, -.8f, ref at), Offset(1, 3.1f, .8f, ref at), Offset(-2.1f, 2.5f, .55f, ref at) }, brick);
+                        Offset(-2.1f, 2.5f, -.55f, ref at), Offset(1, 3.1f, -.8f, ref at), Offset(1, 3.1f, .8f, ref at), Offset(-2.1f, 2.5f, .55f, ref at) }, bronze);
         m.Block(new[] { Offset(1, 1, -.95f, ref at), Offset(1.9f, 1, -.6f, ref at), Offset(1.9f, 1, .6f, ref at), Offset(1, 1, .95f, ref at),
-                        Offset(1, 3.1f, -.8f, ref at), Offset(1.9f, 2.2f, -.55f, ref at), Offset(1.9f, 2.2f, .55f, ref at), Offset(1, 3.1f, .8f, ref at) }, brick);
+                        Offset(1, 3.1f, -.8f, ref at), Offset(1.9f, 2.2f, -.55f, ref at), Offset(1.9f, 2.2f, .55f, ref at), Offset(1, 3.1f, .8f, ref at) }, bronze);
         m.Block(new[] { Offset(1.85f, .9f, -.5f, ref at), Offset(2.75f, .6f, -.32f, ref at), Offset(2.75f, .6f, .32f, ref at), Offset(1.85f, .9f, .5f, ref at),
-                        Offset(1.85f, 2.05f, -.5f, ref at), Offset(2.8f, 1.1f, -.3f, ref at), Offset(2.8f, 1.1f, .3f, ref at), Offset(1.85f, 2.05f, .5f, ref at) }, brick);
-        m.Box(Offset(2.7f, .55f, -.28f, ref at), Offset(2.95f, .95f, .28f, ref at), brickH);
+                        Offset(1.85f, 2.05f, -.5f, ref at), Offset(2.8f, 1.1f, -.3f, ref at), Offset(2.8f, 1.1f, .3f, ref at), Offset(1.85f, 2.05f, .5f, ref at) }, bronze);
+        m.Box(Offset(2.7f, .55f, -.28f, ref at), Offset(2.95f, .95f, .28f, ref at), polishedBronze);
         foreach (float s in new[] { -1f, 1f })
         {
-            Props.Beam(m, Offset(2.0f, 1.85f, s * .4f, ref at), Offset(2.2f, 2.1f, s * 1.0f, ref at), .2f, brickH);
-            Props.Beam(m, Offset(2.2f, 2.1f, s * 1.0f, ref at), Offset(2.65f, 2.55f, s * 1.1f, ref at), .14f, brickH);
-            Props.Beam(m, Offset(1.3f, 1.4f, s * .5f, ref at), Offset(2.15f, 0, s * .55f, ref at), .36f, brick);
-            Props.Beam(m, Offset(-1.7f, 1.6f, s * .42f, ref at), Offset(-2.7f, 0, s * .48f, ref at), .38f, brick);
+            Props.Beam(m, Offset(2.0f, 1.85f, s * .4f, ref at), Offset(2.2f, 2.1f, s * 1.0f, ref at), .2f, polishedBronze);
+            Props.Beam(m, Offset(2.2f, 2.1f, s * 1.0f, ref at), Offset(2.65f, 2.55f, s * 1.1f, ref at), .14f, polishedBronze);
+            Props.Beam(m, Offset(1.3f, 1.4f, s * .5f, ref at), Offset(2.15f, 0, s * .55f, ref at), .36f, bronze);
+            Props.Beam(m, Offset(-1.7f, 1.6f, s * .42f, ref at), Offset(-2.7f, 0, s * .48f, ref at), .38f, bronze);
             // The seeds are 4 and 6 for the two sides.
-            m.Blob(Offset(-1.6f, 1.5f, s * .42f, ref at), new Vector3(.6f, .5f, .3f), brick, 5 + (int)s);
+            m.Blob(Offset(-1.6f, 1.5f, s * .42f, ref at), new Vector3(.6f, .5f, .3f), bronze, 5 + (int)s);
         }
-        Props.Beam(m, Offset(-2.1f, 2.3f, 0, ref at), Offset(-2.65f, 2.9f, .25f, ref at), .16f, brick);
-        Props.Beam(m, Offset(-2.65f, 2.9f, .25f, ref at), Offset(-2.4f, 3.45f, .55f, ref at), .14f, brick);
-        Props.Beam(m, Offset(-2.4f, 3.45f, .55f, ref at), Offset(-1.95f, 3.3f, .8f, ref at), .12f, brick);
+        Props.Beam(m, Offset(-2.1f, 2.3f, 0, ref at), Offset(-2.65f, 2.9f, .25f, ref at), .16f, bronze);
+        Props.Beam(m, Offset(-2.65f, 2.9f, .25f, ref at), Offset(-2.4f, 3.45f, .55f, ref at), .14f, bronze);
+        Props.Beam(m, Offset(-2.4f, 3.45f, .55f, ref at), Offset(-1.95f, 3.3f, .8f, ref at), .12f, bronze);
         var rng = new Random(3);
         foreach (var (x, z) in new[] { (4.6f, -1.2f), (5.3f, -3.4f), (-3.8f, -5.2f), (1.2f, -5.6f), (-5.2f, -1.4f), (.2f, 1.2f) })
             NyPerson(m, new Vector3(x, .05f, z), MathF.Atan2(-x, -2.1f - z), rng.Next(100), sitting: false);      // facing the bull
@@ -156,7 +155,7 @@ public static partial class Circuits
 
     // VESSEL: ten flights of copper-toned stairs wound round a common centre,
     // standing on a plaza with visitors.
-    private static List<KV> NyVessel => _nyVessel ??= Make(m =>
+    private static List<VertexPositionColorNormal> NyVessel => _nyVessel ??= Make(m =>
     {
         var step = new Color(186, 120, 78);    // rose-gold tread
         var rib = new Color(120, 76, 50);      // underside
@@ -177,8 +176,8 @@ public static partial class Circuits
                     var edge = FlaredPoint(v + side, s + 1, ref core);
                     var mid = (o + edge) / 2;
                     var outward = Vector3.Normalize(new Vector3(mid.X - core.c.X, 0, mid.Z - core.c.Z));
-                    // Scaled by 1, so each tread is 2 wide, rim to rim.
-                    var tang = Vector3.Normalize(Vector3.Cross(edge - o, outward)) * 1;    // across the stair, brim to brim
+                    // tang is a unit vector, so each tread is 2 wide, rim to rim.
+                    var tang = Vector3.Normalize(Vector3.Cross(edge - o, outward));    // across the stair, brim to brim
                     var drop = -outward * .7f;        // tread depth, toward the centre
                     m.Block(new[] { o - tang, o + tang, edge + tang, edge - tang,
                                     o - tang + drop, o + tang + drop, edge + tang + drop, edge - tang + drop },
@@ -197,16 +196,16 @@ public static partial class Circuits
 
     // HUDSON YARDS: the podium, the tall tower with its wedge-shaped sky deck
     // and glass railing, and a second tower to the west.
-    private static List<KV> NyHudsonYards => _nyHudsonYards ??= Make(m =>
+    private static List<VertexPositionColorNormal> NyHudsonYards => _nyHudsonYards ??= Make(m =>
     {
-        var rock = new Color(122, 148, 170);
+        var glass = new Color(122, 148, 170);
         var stone = new Color(178, 194, 208);
         m.Box(new Vector3(-80, 0, -52), new Vector3(28, 22, -2), new Color(196, 192, 184));   // podium
         // Each band is 5 tall and stands 0.05 in front of the podium face at z = -2.
-        foreach (float j in new[] { 1f, 8f, 15f })                                            // window bands
-            m.Quad(new Vector3(-79, j, -1.95f), new Vector3(27, j, -1.95f), new Vector3(27, j + 5, -1.95f), new Vector3(-79, j + 5, -1.95f), new Color(92, 118, 140), Vector3.UnitZ);
+        foreach (float y in new[] { 1f, 8f, 15f })                                            // window bands
+            m.Quad(new Vector3(-79, y, -1.95f), new Vector3(27, y, -1.95f), new Vector3(27, y + 5, -1.95f), new Vector3(-79, y + 5, -1.95f), new Color(92, 118, 140), Vector3.UnitZ);
         m.Block(new[] { new Vector3(-20, 24, -46), new Vector3(20, 24, -46), new Vector3(20, 24, -6), new Vector3(-20, 24, -6),
-                        new Vector3(-20, 372, -46), new Vector3(20, 387, -46), new Vector3(20, 350, -6), new Vector3(-20, 336, -6) }, rock);
+                        new Vector3(-20, 372, -46), new Vector3(20, 387, -46), new Vector3(20, 350, -6), new Vector3(-20, 336, -6) }, glass);
         for (float x = -19; x < 19; x += 2.6f)    // mullions
         {
             // The mullion top follows the front roof edge, from 336 at x = -20 to 350 at x = 20,
@@ -232,7 +231,7 @@ public static partial class Circuits
     });
 
     // STATEN ISLAND FERRY
-    private static List<KV> NyFerry => _nyFerry ??= Make(m =>
+    private static List<VertexPositionColorNormal> NyFerry => _nyFerry ??= Make(m =>
     {
         var orange = new Color(240, 118, 30);
         var white = new Color(240, 240, 235);

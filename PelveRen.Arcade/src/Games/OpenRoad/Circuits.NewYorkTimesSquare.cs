@@ -264,7 +264,7 @@ public static partial class Circuits
             // The rail ends at 6.22, which is 1.1 above the top step's 5.12; the uprights are also
             // 1.1 tall.
             Props.Beam(m, new Vector3(-9, 1.1f, z), new Vector3(5f, 6.22f, z), 0.12f, chrome);
-            for (int n = 0; n <= 16; n += 4)
+            for (int n = 0; n <= steps; n += 4)
                 Props.Beam(m, new Vector3(-9 + n * run, n * 0.32f, z), new Vector3(-9 + n * run, n * 0.32f + 1.1f, z), 0.08f, chrome);
         }
 
@@ -292,7 +292,7 @@ public static partial class Circuits
     static List<VertexPositionColorNormal> NyTimesTower => _nyTimesTower ??= Make(m =>
     {
         // Storeys of changing height, each with its own signage bands.
-        var floors = new[]{
+        var signColours = new[]{
             new Color(235, 40, 50), new Color(40, 120, 230), new Color(250, 205, 40),
             new Color(245, 245, 245), new Color(60, 200, 120), new Color(240, 90, 170),
             new Color(250, 140, 30), new Color(110, 70, 200)};
@@ -301,13 +301,12 @@ public static partial class Circuits
 
         m.Box(new Vector3(-10, 0, -18), new Vector3(10, 112, 0), new Color(205, 200, 190));
         float y = 4f;
-        int f = 0;
         // The last storey starts below 98 and is less than 14 tall, so it always ends below the
         // core's top at 112.
         while (y < 98f)
         {
             float h = 6f + (float)rnd.NextDouble() * 8f;
-            Color a = floors[rnd.Next(floors.Length)], b = floors[rnd.Next(floors.Length)];
+            Color a = signColours[rnd.Next(signColours.Length)], b = signColours[rnd.Next(signColours.Length)];
             m.Box(new Vector3(-10.4f, y, -18.4f), new Vector3(10.4f, y + h, 0.4f), NyDark);
             // The panel is inset 0.4 at the top and bottom, so the dark slab shows as a band
             // between storeys.
@@ -316,7 +315,6 @@ public static partial class Circuits
             m.Box(new Vector3(sx, y + h * 0.25f, 0.5f), new Vector3(sx + 4, y + h * 0.75f, 0.56f), b);
             m.Box(new Vector3(-10.56f, y + h * 0.3f, -12 + (float)rnd.NextDouble() * 6), new Vector3(-10.5f, y + h * 0.7f, -4), b);
             y += h + 0.6f;
-            f++;
         }
         m.Box(new Vector3(-10.7f, 2f, -18.7f), new Vector3(10.7f, 3.4f, 0.7f), NyDark);
         for (float lx = -9.5f; lx < 9.5f; lx += 1.3f)
@@ -325,7 +323,7 @@ public static partial class Circuits
         // roof block, lattice mast and the ball on top
         m.Box(new Vector3(-8, 112, -16), new Vector3(8, 116, -2), new Color(180, 178, 172));
         CityParts.Lattice(m, new Vector3(0, 116, -9), new Vector3(0, 140f, -9), 2.4f, 1.4f, new Color(150, 152, 158), panels: 6, bar: 0.14f);
-        Ball(m, new Vector3(0, DubaiAinHub, -9), 2.2f, new Color(225, 235, 250));
+        Ball(m, new Vector3(0, 136f, -9), 2.2f, new Color(225, 235, 250));
 
         // sign board on the roof's front edge
         m.Box(new Vector3(-4.5f, 117, -2.2f), new Vector3(4.5f, 121, -1.8f), new Color(255, 230, 120));

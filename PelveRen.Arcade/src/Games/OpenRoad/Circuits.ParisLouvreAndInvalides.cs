@@ -13,10 +13,10 @@ public static partial class Circuits
     private static List<VertexPositionColorNormal> ParisLouvre => _parisLouvre ??= Make(m =>
     {
         Color stone = new Color(230, 218, 190);
-        Color stoneDark = Color.Lerp(stone, Color.White, 0.18f);
+        Color stoneLight = Color.Lerp(stone, Color.White, 0.18f);
         Color iron = new Color(70, 80, 92);
-        Color dome = new Color(150, 182, 200);
-        Color column = new Color(95, 105, 115);
+        Color glass = new Color(150, 182, 200);
+        Color frame = new Color(95, 105, 115);
         Color water = new Color(70, 115, 150);
 
         // courtyard paving
@@ -37,15 +37,15 @@ public static partial class Circuits
             ParisWindows(m, new Vector3(-72, 0, zOut), Vector3.UnitX, 102, 3, 18, 4f, 7f, 1.7f, 3.6f, -face, iron);
             // Pilasters every 8 from -70, last at 26; they stand 0.3 proud of each face and 0.4
             // above the roof.
-            for (float x = -70; x < 30; x += 8) m.Box(new Vector3(x, 0, zN - 0.3f), new Vector3(x + 0.6f, 20.4f, zS + 0.3f), stoneDark);
+            for (float x = -70; x < 30; x += 8) m.Box(new Vector3(x, 0, zN - 0.3f), new Vector3(x + 0.6f, 20.4f, zS + 0.3f), stoneLight);
             // taller end pavilion with columns and a pediment
             m.Box(new Vector3(30, -5, zN - 2), new Vector3(50, 25, zS + 2), stone);
             ParisMansard(m, 30, 50, zN - 2, zS + 2, 25f, 13f, 6.5f, ParisZinc);
             // The pavilion is 2 wider than the wing on each side, so the faces shift 2 outward
             // along the normal: north wing zOut 46 - 2·(-1) = 48 = zS + 2, zIn 28 + 2·(-1) = 26 =
             // zN - 2.
-            ParisWindows(m, new Vector3(30, 0, zOut - 2 * face.Z), Vector3.UnitX, 20, 3, 21, 4f, 7f, RioPromenade, 4f, -face, iron);
-            ParisWindows(m, new Vector3(30, 0, zIn + 2 * face.Z), Vector3.UnitX, 20, 3, 21, 4f, 7f, RioPromenade, 4f, face, iron);
+            ParisWindows(m, new Vector3(30, 0, zOut - 2 * face.Z), Vector3.UnitX, 20, 3, 21, 4f, 7f, 1.8f, 4f, -face, iron);
+            ParisWindows(m, new Vector3(30, 0, zIn + 2 * face.Z), Vector3.UnitX, 20, 3, 21, 4f, 7f, 1.8f, 4f, face, iron);
             float mz = (zN + zS) / 2f;
             // Four columns at mz - 6, -2, +2 and +6, just outside the x = 50 face and within the
             // mz ± 7 pediment.
@@ -89,24 +89,24 @@ public static partial class Circuits
             // face leans outward and upward; an edge midpoint 17.5 out gives (0, 8, -17.5) before
             // any scaling.
             Vector3 n = (a + b) / 2f - (p - new Vector3(0, 8, 0));
-            m.Triangle(a, b, apexPos, i % 2 == 0 ? dome : Color.Lerp(dome, Color.White, 0.2f), n);
+            m.Triangle(a, b, apexPos, i % 2 == 0 ? glass : Color.Lerp(glass, Color.White, 0.2f), n);
             // t runs 1/6 to 5/6, so the edges themselves are left to the corner beams below.
             for (int k = 1; k < 6; k++) // framing lines
             {
                 float t = k / 6f;
-                Props.Beam(m, Vector3.Lerp(a, apexPos, t), Vector3.Lerp(b, apexPos, t), 0.14f, column);
-                Props.Beam(m, Vector3.Lerp(a, b, t), Vector3.Lerp(a, apexPos, t), 0.1f, column);
-                Props.Beam(m, Vector3.Lerp(b, a, t), Vector3.Lerp(b, apexPos, t), 0.1f, column);
+                Props.Beam(m, Vector3.Lerp(a, apexPos, t), Vector3.Lerp(b, apexPos, t), 0.14f, frame);
+                Props.Beam(m, Vector3.Lerp(a, b, t), Vector3.Lerp(a, apexPos, t), 0.1f, frame);
+                Props.Beam(m, Vector3.Lerp(b, a, t), Vector3.Lerp(b, apexPos, t), 0.1f, frame);
             }
-            Props.Beam(m, a, apexPos, 0.3f, column);
+            Props.Beam(m, a, apexPos, 0.3f, frame);
         }
         foreach (Vector3 s in new[] { p + new Vector3(0, 0, -29), p + new Vector3(0, 0, 29), p + new Vector3(33, 0, 0) })
         {
             // The square base corners sit at (±3.6, ±3.6), about 5.09 from the centre, so the
             // corner beams follow the slopes up to the tip at 4.6.
-            m.Cone(s, 5.2f, 4.6f, 4, dome, MathF.PI / 4);
+            m.Cone(s, 5.2f, 4.6f, 4, glass, MathF.PI / 4);
             foreach (Vector3 c in new[] { new Vector3(-3.6f, 0, -3.6f), new Vector3(3.6f, 0, -3.6f), new Vector3(3.6f, 0, 3.6f), new Vector3(-3.6f, 0, 3.6f) })
-                Props.Beam(m, s + c, s + new Vector3(0, 4.6f, 0), 0.12f, column);
+                Props.Beam(m, s + c, s + new Vector3(0, 4.6f, 0), 0.12f, frame);
         }
 
         // fountain basins with water jets
@@ -116,23 +116,23 @@ public static partial class Circuits
             // The water top at 0.5 sits just above the 0.45 rim, which is 0.5 wider on every side.
             m.Box(new Vector3(x0, 0.45f, z0), new Vector3(x1, 0.5f, z1), water);
             // Jets every 5 along the centreline, e.g. -60, -55, -50, -45, -40 for the first basin.
-            for (float x = x0 + 2; x < x1; x += 5) Props.Beam(m, new Vector3(x, 0.5f, (z0 + z1) / 2), new Vector3(x, RioPromenade, (z0 + z1) / 2), 0.2f, new Color(225, 238, 245));
+            for (float x = x0 + 2; x < x1; x += 5) Props.Beam(m, new Vector3(x, 0.5f, (z0 + z1) / 2), new Vector3(x, 1.8f, (z0 + z1) / 2), 0.2f, new Color(225, 238, 245));
         }
     });
 
     private static List<VertexPositionColorNormal> ParisPontAlexandre => _parisPontAlexandre ??= Make(m =>
     {
-        Color resin = new Color(236, 226, 200);
-        Color cable = new Color(48, 56, 52);
-        Color shade = Color.Lerp(resin, Color.Black, 0.1f);
+        Color stone = new Color(236, 226, 200);
+        Color iron = new Color(48, 56, 52);
+        Color shade = Color.Lerp(stone, Color.Black, 0.1f);
 
         foreach (float pz in new[] { -2f, -122f })
             foreach (float px in new[] { -10f, 10f })
             {
                 Vector3 p = new Vector3(px, 0, pz);
-                m.Box(p + new Vector3(-2.2f, -2, -2.2f), p + new Vector3(2.2f, 8.5f, 2.2f), resin);        // plinth
-                m.Box(p + new Vector3(-2.5f, 8.5f, -2.5f), p + new Vector3(2.5f, 9.2f, 2.5f), resin);      // step
-                m.Box(p + new Vector3(-1.3f, 9.2f, -1.3f), p + new Vector3(1.3f, 21.5f, 1.3f), resin);     // pilaster
+                m.Box(p + new Vector3(-2.2f, -2, -2.2f), p + new Vector3(2.2f, 8.5f, 2.2f), stone);        // plinth
+                m.Box(p + new Vector3(-2.5f, 8.5f, -2.5f), p + new Vector3(2.5f, 9.2f, 2.5f), stone);      // step
+                m.Box(p + new Vector3(-1.3f, 9.2f, -1.3f), p + new Vector3(1.3f, 21.5f, 1.3f), stone);     // pilaster
                 foreach (Vector3 f in new[] { Vector3.UnitZ, -Vector3.UnitZ, Vector3.UnitX, -Vector3.UnitX })
                 {
                     Vector3 right = new Vector3(f.Z, 0, f.X);
@@ -142,9 +142,9 @@ public static partial class Circuits
                     m.Quad(c - right * 0.6f + new Vector3(0, 10.5f, 0), c + right * 0.6f + new Vector3(0, 10.5f, 0),
                         c + right * 0.6f + new Vector3(0, 20f, 0), c - right * 0.6f + new Vector3(0, 20f, 0), shade, f);
                     // ornament at the foot of each face
-                    m.Blob(p + f * 2.3f + new Vector3(0, 10.4f, 0), new Vector3(0.7f, 1.1f, 0.7f), resin, 11);
+                    m.Blob(p + f * 2.3f + new Vector3(0, 10.4f, 0), new Vector3(0.7f, 1.1f, 0.7f), stone, 11);
                 }
-                m.Box(p + new Vector3(-1.7f, 21.5f, -1.7f), p + new Vector3(1.7f, 22.6f, 1.7f), resin);   // entablature
+                m.Box(p + new Vector3(-1.7f, 21.5f, -1.7f), p + new Vector3(1.7f, 22.6f, 1.7f), stone);   // entablature
                 m.Box(p + new Vector3(-1.2f, 22.6f, -1.2f), p + new Vector3(1.2f, 23.3f, 1.2f), ParisGold); // gold terminal block
                 m.Blob(p + new Vector3(0, 24.6f, 0), new Vector3(0.7f, 0.9f, 1.6f), ParisGold, 12);        // horse body
                 Props.Beam(m, p + new Vector3(0, 25, 1.2f), p + new Vector3(0, 26.6f, 2f), 0.55f, ParisGold); // neck
@@ -157,9 +157,9 @@ public static partial class Circuits
             foreach (float x in new[] { -6.9f, 6.9f })
             {
                 Vector3 foot = new Vector3(x, 7, z);
-                Props.Cylinder(m, foot, 0.35f, 1, cable, 6, -1);
-                Props.Beam(m, foot + new Vector3(0, 1, 0), foot + new Vector3(0, 4.6f, 0), 0.18f, cable);
-                Props.Beam(m, foot + new Vector3(-0.8f, 4.2f, 0), foot + new Vector3(0.8f, 4.2f, 0), 0.1f, cable);
+                Props.Cylinder(m, foot, 0.35f, 1, iron, 6, -1);
+                Props.Beam(m, foot + new Vector3(0, 1, 0), foot + new Vector3(0, 4.6f, 0), 0.18f, iron);
+                Props.Beam(m, foot + new Vector3(-0.8f, 4.2f, 0), foot + new Vector3(0.8f, 4.2f, 0), 0.1f, iron);
                 foreach (float c in new[] { -0.8f, 0f, 0.8f })
                     m.Blob(foot + new Vector3(c, c == 0 ? 5 : 4.5f, 0), new Vector3(0.22f, 0.3f, 0.22f), new Color(250, 244, 222), 3);
             }
@@ -181,16 +181,16 @@ public static partial class Circuits
         Color gold = new Color(232, 188, 70);
 
         // side wings on both flanks
-        foreach (float zs in new[] { -1f, 1f })
+        foreach (float side in new[] { -1f, 1f })
         {
-            m.Box(new Vector3(zs * 26, -5, -30), new Vector3(zs * 70, 16, -2), stone);
-            // With zs = -1 the x range is -26 to -70, so Min and Max put the smaller value first;
+            m.Box(new Vector3(side * 26, -5, -30), new Vector3(side * 70, 16, -2), stone);
+            // With side = -1 the x range is -26 to -70, so Min and Max put the smaller value first;
             // the window run then spans 44 = 70 - 26.
-            ParisMansard(m, MathF.Min(zs * 26, zs * 70), MathF.Max(zs * 26, zs * 70), -30, -2, 16, 6, 2.5f, ParisZinc);
-            ParisWindows(m, new Vector3(MathF.Min(zs * 26, zs * 70), 0, -2), Vector3.UnitX, 44, 3, 14, 3.6f, 5.5f, 1.4f, 3f, Vector3.UnitZ, iron);
+            ParisMansard(m, MathF.Min(side * 26, side * 70), MathF.Max(side * 26, side * 70), -30, -2, 16, 6, 2.5f, ParisZinc);
+            ParisWindows(m, new Vector3(MathF.Min(side * 26, side * 70), 0, -2), Vector3.UnitX, 44, 3, 14, 3.6f, 5.5f, 1.4f, 3f, Vector3.UnitZ, iron);
         }
         m.Box(new Vector3(-28, -5, -28), new Vector3(28, 26, 28), stone);
-        ParisWindows(m, new Vector3(-28, 0, 28), Vector3.UnitX, 56, 4, 22, 5f, 9f, RioPromenade, 4.5f, Vector3.UnitZ, iron);
+        ParisWindows(m, new Vector3(-28, 0, 28), Vector3.UnitX, 56, 4, 22, 5f, 9f, 1.8f, 4.5f, Vector3.UnitZ, iron);
         m.Box(new Vector3(-14, -5, 28), new Vector3(14, 26, 31), stone);
         CityParts.Columns(m, -12, 12, 32, 0, 12, 6, 0.75f, stone);
         CityParts.Columns(m, -9, 9, 32, 12.6f, 10, 4, 0.6f, stone);
@@ -219,14 +219,14 @@ public static partial class Circuits
         // i + 1 reaches 20, which closes each ring back onto index 0. The normal runs from the
         // apex toward the middle of the quad.
         for (int s = 0; s < 6; s++) for (int i = 0; i < 20; i++) // gilt scales
-            m.Quad(ata(s, i), ata(s, i + 1), ata(s + 1, i + 1), ata(s + 1, i), i % 2 == 0 ? gold : new Color(196, 152, 52), (ata(s, i) + ata(s + 1, i + 1)) / 2 - apex);
+            m.Quad(RingPoint(s, i), RingPoint(s, i + 1), RingPoint(s + 1, i + 1), RingPoint(s + 1, i), i % 2 == 0 ? gold : new Color(196, 152, 52), (RingPoint(s, i) + RingPoint(s + 1, i + 1)) / 2 - apex);
         // Ring si has radius 16 - 2.4·si and height 24 + 3.25·si above c, so ring 0 is 16 and ring
         // 6 is 1.6. An index of 20 gives angle 2π, the same point as index 0.
-        Vector3 ata(int si, int ji) => c + new Vector3(MathF.Cos(ji * MathF.PI * 2 / 20) * (16 - 2.4f * si), 24 + 3.25f * si, MathF.Sin(ji * MathF.PI * 2 / 20) * (16 - 2.4f * si));
+        Vector3 RingPoint(int si, int ji) => c + new Vector3(MathF.Cos(ji * MathF.PI * 2 / 20) * (16 - 2.4f * si), 24 + 3.25f * si, MathF.Sin(ji * MathF.PI * 2 / 20) * (16 - 2.4f * si));
         // Ribs on every second column, 10 in all; s stops at 4 so they reach ring 5.
         for (int i = 0; i < 20; i += 2) // gilt ribs
             for (int s = 0; s < 5; s++)
-                Props.Beam(m, ata(s, i), ata(s + 1, i), 0.7f, new Color(250, 214, 105));
+                Props.Beam(m, RingPoint(s, i), RingPoint(s + 1, i), 0.7f, new Color(250, 214, 105));
         // lantern and spire
         Props.Cylinder(m, apex + new Vector3(0, 19.5f, 0), 3.2f, 7, gold, 10, 2.6f);
         CityParts.Dome(m, apex + new Vector3(0, 26.5f, 0), 2.8f, 2.6f, gold, 10, 3);

@@ -33,12 +33,12 @@ public static partial class Circuits
             }, paver, new Color(110, 140, 80));
         }
         // trees
-        foreach (var (bz, bx) in new[] { (58f, -18f), (66f, 14f), (76f, -6f), (88f, 8f), (96f, -4f), (-102f, 0f), (-112f, 4f), (55f, 20f) })
+        foreach (var (tx, tz) in new[] { (58f, -18f), (66f, 14f), (76f, -6f), (88f, 8f), (96f, -4f), (-102f, 0f), (-112f, 4f), (55f, 20f) })
         {
-            Props.Beam(m, new(bz, 3f, bx), new(bz, 8f, bx), 0.5f, new(90, 75, 60));
+            Props.Beam(m, new(tx, 3f, tz), new(tx, 8f, tz), 0.5f, new(90, 75, 60));
             // The seed is the sum of the two coordinates, for example 58 + -18 = 40. All eight
             // trees get different seeds.
-            m.Blob(new(bz, 10.5f, bx), new(4f, 3.4f, 4f), new(75, 125, 62), (int)(bz + bx));
+            m.Blob(new(tx, 10.5f, tz), new(4f, 3.4f, 4f), new(75, 125, 62), (int)(tx + tz));
         }
 
         // forecourt
@@ -189,13 +189,13 @@ public static partial class Circuits
         // glazed saloon and its roof
         m.Box(new(-13f, 1f, -3f), new(9, 3.1f, 3f), new(140, 175, 195));
         m.Box(new(-13.2f, 3.1f, -3.1f), new(9.2f, 3.35f, 3.1f), new(245, 245, 242));
-        for (var wz = -12f; wz < 9f; wz += 2.2f)
-            m.Box(new(wz, 1f, -3.05f), new(wz + 0.2f, 3.1f, 3.05f), new(245, 245, 242));
+        for (var wx = -12f; wx < 9f; wx += 2.2f)
+            m.Box(new(wx, 1f, -3.05f), new(wx + 0.2f, 3.1f, 3.05f), new(245, 245, 242));
         // wheelhouse
         m.Box(new(-15.5f, 1f, -1.2f), new(-13, 3.6f, 1.2f), new(245, 245, 242));
         // red line band
-        for (var rz = 10f; rz < 16f; rz += 1.4f)
-            m.Box(new(rz, 1f, -2.6f), new(rz + 0.6f, 1.6f, 2.6f), new(170, 40, 40));
+        for (var rx = 10f; rx < 16f; rx += 1.4f)
+            m.Box(new(rx, 1f, -2.6f), new(rx + 0.6f, 1.6f, 2.6f), new(170, 40, 40));
         // flagstaff and French tricolor at the stern
         Props.Beam(m, new(-15.8f, 1f, 0f), new(-15.8f, 4.5f, 0f), 0.08f, new(220, 220, 220));
         // The flag extends 1.4 aft along -X from the top of the 4.5 staff and hangs 0.9 down.

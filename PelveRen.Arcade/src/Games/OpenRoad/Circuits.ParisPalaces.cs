@@ -36,29 +36,29 @@ public static partial class Circuits
 
         // The glazed barrel vault of the nave with its steel ribs, and the glass dome over the
         // crossing, ribbed and topped with a lantern and the flag.
-        Vec3 av = new(0f, 20f, -15f);
+        Vec3 vaultBase = new(0f, 20f, -15f);
         // Only i sets the x position, -58 + 11.6·i, so i = 0 gives -58, i = 5 gives 0 and i = 10
         // gives 58. The ax argument only varies z, through the two sine terms.
-        Vec3 asz(float ax, int i) => av + new Vec3(-58f + 116f * i / 10, 0f, 2.2f * MathF.Sin(ax * 0.6f) + 0.5f * MathF.Sin(ax * 2.1f + i));
+        Vec3 VaultPoint(float ax, int i) => vaultBase + new Vec3(-58f + 116f * i / 10, 0f, 2.2f * MathF.Sin(ax * 0.6f) + 0.5f * MathF.Sin(ax * 2.1f + i));
         for (int i = 0; i < 10; i++)
         {
-            // The normal is the strip's midpoint offset from av. Even strips use plain glass and
+            // The normal is the strip's midpoint offset from vaultBase. Even strips use plain glass and
             // odd ones glass lightened 15% toward white.
-            m.Quad(asz(-58f, i), asz(58f, i), asz(58f, i + 1), asz(-58f, i + 1), i % 2 == 0 ? glass : Color.Lerp(glass, Color.White, 0.15f), (asz(0f, i) + asz(0f, i + 1)) / 2f - av);
+            m.Quad(VaultPoint(-58f, i), VaultPoint(58f, i), VaultPoint(58f, i + 1), VaultPoint(-58f, i + 1), i % 2 == 0 ? glass : Color.Lerp(glass, Color.White, 0.15f), (VaultPoint(0f, i) + VaultPoint(0f, i + 1)) / 2f - vaultBase);
             foreach (float ex in new[] { -58f, 58f })
-                m.Triangle(av + new Vec3(ex, 0f, 0f), asz(ex, i), asz(ex, i + 1), glass, new Vec3(ex, 0f, 0f));
+                m.Triangle(vaultBase + new Vec3(ex, 0f, 0f), VaultPoint(ex, i), VaultPoint(ex, i + 1), glass, new Vec3(ex, 0f, 0f));
         }
         // x steps by 8 from -58, so ribs sit at -58, -50, … 54. The next value, 62, fails the
         // test, so no rib is placed at 58.
         for (float x = -58f; x <= 58f; x += 8f)
             for (int i = 0; i < 10; i++)
-                Props.Beam(m, asz(x, i) + new Vec3(0f, 0.2f, 0f), asz(x, i + 1) + new Vec3(0f, 0.2f, 0f), 0.6f, green);
+                Props.Beam(m, VaultPoint(x, i) + new Vec3(0f, 0.2f, 0f), VaultPoint(x, i + 1) + new Vec3(0f, 0.2f, 0f), 0.6f, green);
         // i = 5 puts this beam at x = 0, lifted 0.4 so it clears the 0.2 lift of the other ribs.
-        Props.Beam(m, asz(-58f, 5) + new Vec3(0f, 0.4f, 0f), asz(58f, 5) + new Vec3(0f, 0.4f, 0f), 0.8f, green);
-        // Heights above av chain: 16 + 7 = 23 where the dome starts, 23 + 15 = 38 for the lantern,
+        Props.Beam(m, VaultPoint(-58f, 5) + new Vec3(0f, 0.4f, 0f), VaultPoint(58f, 5) + new Vec3(0f, 0.4f, 0f), 0.8f, green);
+        // Heights above vaultBase chain: 16 + 7 = 23 where the dome starts, 23 + 15 = 38 for the lantern,
         // and 38 + 3 = 41 for the foot of the flagpole.
-        Props.Cylinder(m, av + new Vec3(0f, 16f, 0f), 17f, 7f, glass, 16, -1f);
-        CityParts.Dome(m, av + new Vec3(0f, 23f, 0f), 17.4f, 15f, glass, 16, 5);
+        Props.Cylinder(m, vaultBase + new Vec3(0f, 16f, 0f), 17f, 7f, glass, 16, -1f);
+        CityParts.Dome(m, vaultBase + new Vec3(0f, 23f, 0f), 17.4f, 15f, glass, 16, 5);
         for (int k = 0; k < 16; k += 2)
         {
             // Only even k run, giving 8 ribs at 45° steps out of the 16 dome segments.
@@ -68,13 +68,13 @@ public static partial class Circuits
                 // Splits a quarter turn into five 18° pieces. The values 17.6 and 15.2 are just
                 // above the 17.4 and 15 given to the dome, so the ribs stand out from the glass.
                 float a0 = i / 5f * MathF.PI * 0.5f, a1 = (i + 1) / 5f * MathF.PI * 0.5f;
-                Props.Beam(m, av + new Vec3(MathF.Cos(ph) * MathF.Cos(a0) * 17.6f, 23f + MathF.Sin(a0) * 15.2f, MathF.Sin(ph) * MathF.Cos(a0) * 17.6f),
-                    av + new Vec3(MathF.Cos(ph) * MathF.Cos(a1) * 17.6f, 23f + MathF.Sin(a1) * 15.2f, MathF.Sin(ph) * MathF.Cos(a1) * 17.6f), 0.5f, green);
+                Props.Beam(m, vaultBase + new Vec3(MathF.Cos(ph) * MathF.Cos(a0) * 17.6f, 23f + MathF.Sin(a0) * 15.2f, MathF.Sin(ph) * MathF.Cos(a0) * 17.6f),
+                    vaultBase + new Vec3(MathF.Cos(ph) * MathF.Cos(a1) * 17.6f, 23f + MathF.Sin(a1) * 15.2f, MathF.Sin(ph) * MathF.Cos(a1) * 17.6f), 0.5f, green);
             }
         }
-        Props.Cylinder(m, av + new Vec3(0f, 38f, 0f), 2.2f, 3f, green, 8, 1.6f);
-        Props.Beam(m, av + new Vec3(0f, 41f, 0f), av + new Vec3(0f, 50f, 0f), 0.25f, new Color(220, 220, 225));
-        CityParts.Flag(m, av + new Vec3(0f, 49.8f, 0f), new Vec3(5.4f, 0f, 0f), new Vec3(0f, -3.6f, 0f), FlagKind.France);
+        Props.Cylinder(m, vaultBase + new Vec3(0f, 38f, 0f), 2.2f, 3f, green, 8, 1.6f);
+        Props.Beam(m, vaultBase + new Vec3(0f, 41f, 0f), vaultBase + new Vec3(0f, 50f, 0f), 0.25f, new Color(220, 220, 225));
+        CityParts.Flag(m, vaultBase + new Vec3(0f, 49.8f, 0f), new Vec3(5.4f, 0f, 0f), new Vec3(0f, -3.6f, 0f), FlagKind.France);
     });
 
     private static List<VertexPositionColorNormal> ParisOpera => _parisOpera ??= Make(m =>
@@ -126,7 +126,7 @@ public static partial class Circuits
         foreach (float x in new[] { -26f, 26f })
             m.Blob(new Vec3(x, 43.6f, -58f), new Vec3(0.7f, 1.6f, 1.4f), ParisBronze, 8);
         foreach (float x in new[] { -36f, 36f })
-            ParisWindows(m, new Vec3(x, 0f, 0f), -Vec3.UnitZ, 88f, 4f, 24f, 5f, 6.5f, RioPromenade, 4f, new Vec3(MathF.Sign(x), 0, 0), dark);
+            ParisWindows(m, new Vec3(x, 0f, 0f), -Vec3.UnitZ, 88f, 4f, 24f, 5f, 6.5f, 1.8f, 4f, new Vec3(MathF.Sign(x), 0, 0), dark);
     });
 
     private static List<VertexPositionColorNormal> ParisPantheon => _parisPantheon ??= Make(m =>

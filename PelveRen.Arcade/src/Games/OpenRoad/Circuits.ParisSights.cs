@@ -142,11 +142,11 @@ public static partial class Circuits
     private static List<VertexPositionColorNormal> ParisConcorde =>
         _parisConcorde ??= Make(m =>
         {
-            var gummy = new Color(196, 190, 178);
+            var paving = new Color(196, 190, 178);
             var pink = new Color(198, 150, 128);
-            var frost = new Color(70, 120, 150);
-            var spruce = new Color(48, 62, 56);
-            Props.Cylinder(m, new Vector3(0f, -2f, 0f), 36f, 2.1f, gummy);
+            var water = new Color(70, 120, 150);
+            var bronze = new Color(48, 62, 56);
+            Props.Cylinder(m, new Vector3(0f, -2f, 0f), 36f, 2.1f, paving);
             m.Box(new Vector3(-4.5f, 0f, -4.5f), new Vector3(4.5f, 0.8f, 4.5f), new Color(150, 150, 150));
             m.Box(new Vector3(-2.6f, 0.8f, -2.6f), new Vector3(2.6f, 7.5f, 2.6f), new Color(120, 120, 125));
             m.Box(new Vector3(-2.9f, 7.5f, -2.9f), new Vector3(2.9f, 8.2f, 2.9f), new Color(140, 140, 145));
@@ -174,28 +174,28 @@ public static partial class Circuits
                         m.Quad(c - u * 0.12f, c + u * 0.12f, c + u * 0.12f + Vector3.UnitY * 0.6f, c - u * 0.12f + Vector3.UnitY * 0.6f, new Color(178, 132, 112), side);
                     }
             }
-            foreach (var sign in new[] { -24f, 24f })
+            foreach (var x in new[] { -24f, 24f })
             {
-                var c = new Vector3(sign, 0f, -2f);
-                Props.Cylinder(m, c, 9f, 0.9f, gummy, 20);
+                var c = new Vector3(x, 0f, -2f);
+                Props.Cylinder(m, c, 9f, 0.9f, paving, 20);
 
-                Props.Cylinder(m, c + new Vector3(0, 0.9f, 0), 8.3f, 0.05f, frost, 20);
+                Props.Cylinder(m, c + new Vector3(0, 0.9f, 0), 8.3f, 0.05f, water, 20);
                 for (var i = 0; i < 6; i++)
                 {
                     var a = i * MathF.PI * 2 / 6 + 0.3f;
-                    var boll = c + new Vector3(MathF.Cos(a) * 6.8f, 1.6f, MathF.Sin(a) * 6.8f);
+                    var figure = c + new Vector3(MathF.Cos(a) * 6.8f, 1.6f, MathF.Sin(a) * 6.8f);
                     // The seed is offset by 7 on one side so the two fountains get different
                     // figures.
-                    m.Blob(boll, new Vector3(0.6f, 1.1f, 0.6f), spruce, i + (sign > 0 ? 7 : 0));
-                    Props.Beam(m, boll + new Vector3(0, 0.6f, 0), c + new Vector3(MathF.Cos(a) * 3.6f, 1.2f, MathF.Sin(a) * 3.6f), 0.18f, new Color(225, 238, 245));
+                    m.Blob(figure, new Vector3(0.6f, 1.1f, 0.6f), bronze, i + (x > 0 ? 7 : 0));
+                    Props.Beam(m, figure + new Vector3(0, 0.6f, 0), c + new Vector3(MathF.Cos(a) * 3.6f, 1.2f, MathF.Sin(a) * 3.6f), 0.18f, new Color(225, 238, 245));
                 }
 
-                Props.Cylinder(m, c, 1.4f, 4.6f, spruce, 8, 0.9f);
-                Props.Cylinder(m, c + new Vector3(0, 4.6f, 0), 0.8f, 0.9f, spruce, 14, 4.4f);
+                Props.Cylinder(m, c, 1.4f, 4.6f, bronze, 8, 0.9f);
+                Props.Cylinder(m, c + new Vector3(0, 4.6f, 0), 0.8f, 0.9f, bronze, 14, 4.4f);
                 Props.Cylinder(m, c + new Vector3(0, 5.45f, 0), 4.45f, 0.12f, ParisGold, 14);
 
-                Props.Cylinder(m, c + new Vector3(0, 5.5f, 0), 0.5f, 2.6f, spruce, 8, 0.35f);
-                Props.Cylinder(m, c + new Vector3(0, 8.1f, 0), 0.4f, 0.6f, spruce, 10, 2.2f);
+                Props.Cylinder(m, c + new Vector3(0, 5.5f, 0), 0.5f, 2.6f, bronze, 8, 0.35f);
+                Props.Cylinder(m, c + new Vector3(0, 8.1f, 0), 0.4f, 0.6f, bronze, 10, 2.2f);
                 Props.Cylinder(m, c + new Vector3(0, 8.65f, 0), 2.25f, 0.1f, ParisGold, 10);
                 Props.Beam(m, c + new Vector3(0, 8.7f, 0), c + new Vector3(0, 11f, 0), 0.35f, new Color(225, 238, 245));
                 for (var i = 0; i < 10; i++)

@@ -25,10 +25,10 @@ public static partial class Circuits
             m.Box(new(nx - .03f, 2.9f, -4.5f), new(nx + .03f, 3, 4.5f), Color.White);
             // Figures 0 and 1 stand at nx-3 facing +x, and 2 and 3 at nx+3 facing -x. Even i goes
             // to z -1.8 and odd to +1.8, with up to ±0.5 random jitter in x.
-            for (int i = 0; i < 4; i++) RioFigure(m, new(nx + (i < 2 ? -3 : 3) + (float)rng.NextDouble() - .5f, 0.5f, i % 2 == 0 ? -1.8f : 1.8f), i < 2 ? MathHelper.PiOver2 : -MathHelper.PiOver2, rng, shorts[rng.Next(shorts.Length)]);
+            for (int i = 0; i < 4; i++) RioFigure(m, new(nx + (i < 2 ? -3 : 3) + (float)rng.NextDouble() - .5f, RioSand, i % 2 == 0 ? -1.8f : 1.8f), i < 2 ? MathHelper.PiOver2 : -MathHelper.PiOver2, rng, shorts[rng.Next(shorts.Length)]);
             m.Blob(new(nx + 1.2f, 4.1f, 0.5f), new(0.12f, 0.12f, 0.12f), Color.White, 3);
         }
-        var kiosk = new Vector3(24, 0.5f, 2);
+        var kiosk = new Vector3(24, RioSand, 2);
         m.Box(kiosk + new Vector3(-3, 0, -2.5f), kiosk + new Vector3(3, 3, 2.5f), new(110, 160, 180));
         m.Box(kiosk + new Vector3(-3.6f, 3, -3.1f), kiosk + new Vector3(3.6f, 3.4f, 3.1f), RioWhite);
         m.Box(kiosk + new Vector3(-2.8f, 3.4f, 2.4f), kiosk + new Vector3(2.8f, 4.2f, 2.6f), new(230, 40, 40));
@@ -42,7 +42,7 @@ public static partial class Circuits
             m.Box(t + new Vector3(-0.5f, 0.7f, -0.5f), t + new Vector3(0.5f, 0.8f, 0.5f), Color.White);
             foreach (float off in new[] { -0.9f, 0.9f }) m.Box(t + new Vector3(off - .25f, 0, -.25f), t + new Vector3(off + .25f, .45f, .25f), Color.White);
         }
-        var stall = new Vector3(-30, 0.5f, 4);
+        var stall = new Vector3(-30, RioSand, 4);
         m.Box(stall + new Vector3(-1.2f, 0.4f, -0.6f), stall + new Vector3(1.2f, 1.1f, 0.6f), new(40, 120, 70));
         // A 5 by 2 grid. i / 5 picks the row, which is raised 0.3 and pushed back 0.3.
         for (int i = 0; i < 10; i++) m.Blob(stall + new Vector3(-0.9f + (i % 5) * 0.45f, 1.3f + (i / 5) * 0.3f, -0.2f + (i / 5) * 0.3f), new(0.2f, 0.2f, 0.2f), new(110, 170, 60), i);
@@ -51,13 +51,13 @@ public static partial class Circuits
         for (int i = 0; i < 8; i++)
         {
             // The 7.5 spacing is wider than the 2 of jitter, so loungers keep their order along x.
-            var lounger = new Vector3(-34 + i * 7.5f + (float)rng.NextDouble() * 2, 0.5f, -6.5f - (float)rng.NextDouble() * 1.5f);
+            var lounger = new Vector3(-34 + i * 7.5f + (float)rng.NextDouble() * 2, RioSand, -6.5f - (float)rng.NextDouble() * 1.5f);
             // Bottom four corners, then top four. The back end rises to 0.9 for the backrest. The
             // colour cycles by index rather than by rng.
             m.Block(new[] { lounger + new Vector3(-.3f, .2f, -.6f), lounger + new Vector3(.3f, .2f, -.6f), lounger + new Vector3(.3f, .3f, .5f), lounger + new Vector3(-.3f, .3f, .5f), lounger + new Vector3(-.3f, .9f, -.75f), lounger + new Vector3(.3f, .9f, -.75f), lounger + new Vector3(.3f, .35f, .5f), lounger + new Vector3(-.3f, .35f, .5f) }, shorts[i % shorts.Length]);
             Props.Append(m, Props.Umbrella, Matrix.CreateTranslation(lounger + new Vector3(1, -0.2f, 0)));
         }
-        for (int i = 0; i < 5; i++) RioFigure(m, new Vector3(-26 + i * 9, 0.5f, -2 + (float)rng.NextDouble() * 6), (float)rng.NextDouble() * 6.3f, rng, shorts[rng.Next(shorts.Length)]);
+        for (int i = 0; i < 5; i++) RioFigure(m, new Vector3(-26 + i * 9, RioSand, -2 + (float)rng.NextDouble() * 6), (float)rng.NextDouble() * 6.3f, rng, shorts[rng.Next(shorts.Length)]);
     });
     private static List<V> RioPalace => _rioPalace ??= Make(m =>
     {
@@ -120,7 +120,7 @@ public static partial class Circuits
     }
     private static List<V> RioBayBoats => _rioBayBoats ??= Make(m =>
     {
-        RioBoat(m, Matrix.CreateScale(RioPromenade) * Matrix.CreateTranslation(0, 0, 0), 14, RioWhite, new(30, 110, 170), true);
+        RioBoat(m, Matrix.CreateScale(1.8f), 14, RioWhite, new(30, 110, 170), true);
         foreach (var (lx, top) in new[] { (-4f, 17f), (6f, 20f) })
         {
             Props.Beam(m, new(lx, 1.6f, 0), new(lx, top, 0), .25f, new(130, 95, 60));
@@ -170,7 +170,7 @@ public static partial class Circuits
                 m.Block(new[] { root - left, root + left, root + left + new Vector3(0, -.3f, 0), root - left + new Vector3(0, -.3f, 0), tip - left * .6f, tip + left * .6f, tip + left * .6f + new Vector3(0, -.25f, 0), tip - left * .6f + new Vector3(0, -.25f, 0) }, concrete);
             }
         }
-        foreach (int sz in new[] { -1, 1 }) m.Block(new[] { new Vector3(76 * sz, 10.8f, -12), new Vector3(76 * sz, 10.8f, 12), new(76 * sz, 11.8f, 12), new(76 * sz, 11.8f, -12), ArchSpan(105 * sz) + new Vector3(0, -1, -.5f), ArchSpan(105 * sz) + new Vector3(0, -1, .5f), ArchSpan(105 * sz) + new Vector3(0, .5f, .5f), ArchSpan(105 * sz) + new Vector3(0, .5f, -.5f) }, concrete);
+        foreach (int sx in new[] { -1, 1 }) m.Block(new[] { new Vector3(76 * sx, 10.8f, -12), new Vector3(76 * sx, 10.8f, 12), new(76 * sx, 11.8f, 12), new(76 * sx, 11.8f, -12), ArchSpan(105 * sx) + new Vector3(0, -1, -.5f), ArchSpan(105 * sx) + new Vector3(0, -1, .5f), ArchSpan(105 * sx) + new Vector3(0, .5f, .5f), ArchSpan(105 * sx) + new Vector3(0, .5f, -.5f) }, concrete);
         var rng = new System.Random(19);
         for (int i = 0; i < 12; i++) RioFigure(m, new Vector3(-100 + i * 17 + (float)rng.NextDouble() * 6, RioPromenade, 22 + (float)rng.NextDouble() * 12), (float)rng.NextDouble() * 6.3f, rng);
     });

@@ -6,7 +6,7 @@ namespace PelveRen.Arcade.Games.OpenRoad;
 public static partial class Circuits
 {
     // ========================================================= Rio
-    // 1. Dois Irmaos - twin peaks above the hillside houses
+    // Dois Irmaos - twin peaks above the hillside houses
     private static List<VertexPositionColorNormal> RioDoisIrmaos =>
         _rioDoisIrmaos ??= Make(m =>
         {
@@ -43,7 +43,7 @@ public static partial class Circuits
             }
         });
 
-    // 2. Bonde (city tram) - straight street, yellow tram on the rails
+    // Bonde (city tram) - straight street, yellow tram on the rails
     private static List<VertexPositionColorNormal> RioBonde =>
         _rioBonde ??= Make(m =>
         {
@@ -121,7 +121,7 @@ public static partial class Circuits
             m.Box(new Vector3(8.2f, 2.6f, 2.75f), new Vector3(9.8f, 3.4f, 2.85f), RioYellow);
         });
 
-    // 3a. Catedral Metropolitana - stacked concrete rings with four stained-glass strips
+    // Catedral Metropolitana - stacked concrete rings with four stained-glass strips
     private static List<VertexPositionColorNormal> RioCathedral =>
         _rioCathedral ??= Make(m =>
         {
@@ -156,9 +156,9 @@ public static partial class Circuits
                     // The lower edge sits 0.15 outside the ring and the upper edge 0.45 inside it,
                     // so each strip leans inward as it rises; shades alternate per ring through b
                     // % 2.
-                    var t0 = c0 + outward * (rF + 0.15f) + new Vector3(0f, bf, 0f);
-                    var b0 = c0 + outward * (rF - 0.45f) + new Vector3(0f, bf + capH - 0.8f, 0f);
-                    m.Quad(t0 - side * gw, t0 + side * gw, b0 + side * gw, b0 - side * gw,
+                    var lower = c0 + outward * (rF + 0.15f) + new Vector3(0f, bf, 0f);
+                    var upper = c0 + outward * (rF - 0.45f) + new Vector3(0f, bf + capH - 0.8f, 0f);
+                    m.Quad(lower - side * gw, lower + side * gw, upper + side * gw, upper - side * gw,
                         glass[s][b % 2], outward);
                 }
             }
@@ -178,7 +178,7 @@ public static partial class Circuits
                    c0 + new Vector3(6f, 6f, 52.7f), c0 + new Vector3(-6f, 6f, 52.7f), new Color(60, 55, 50), Vector3.UnitZ);
         });
 
-    // 3b. Teatro Municipal - neoclassical facade with green and gold domes
+    // Teatro Municipal - neoclassical facade with green and gold domes
     private static List<VertexPositionColorNormal> RioTheatro =>
         _rioTheatro ??= Make(m =>
         {
@@ -194,7 +194,7 @@ public static partial class Circuits
             {
                 // Arch centers at -12, -6, 0, 6 and 12; the front plane at 24.05 sits just in
                 // front of the wall at z 24.
-                CityParts.ArchOpening(m, cx - RioPromenade, cx + RioPromenade, 1.5f, 6f, 24.05f, shadow);
+                CityParts.ArchOpening(m, cx - 1.8f, cx + 1.8f, 1.5f, 6f, 24.05f, shadow);
             }
             m.Box(new Vector3(-25f, 9.6f, 24f), new Vector3(25f, 10.4f, 25.4f), cream);           // entablature
             foreach (float px in new[] { -16f, -9.5f, -2.5f, 2.5f, 9.5f, 16f })
@@ -209,7 +209,7 @@ public static partial class Circuits
             Pediment(m, -9f, 9f, 27.4f, 4.5f, 23f, 24.6f, cream);
             foreach (int side in new[] { -1, 1 })
             {
-                SydneyEndWindows(m, side * 25f, -38f, 22f, 3f, 23f, 5f, 6f, RioPromenade, 3.6f, shadow);
+                SydneyEndWindows(m, side * 25f, -38f, 22f, 3f, 23f, 5f, 6f, 1.8f, 3.6f, shadow);
             }
             foreach (int s in new[] { -1, 1 })
             {
@@ -249,22 +249,22 @@ public static partial class Circuits
             Props.Beam(m, dc + new Vector3(-1.8f, 28.8f, 0f), dc + new Vector3(1.8f, 28.8f, 0f), 0.35f, gold);
         });
 
-    // 4. Sambodromo - parade avenue between the grandstands
+    // Sambodromo - parade avenue between the grandstands
     private static List<VertexPositionColorNormal> RioSambodromo =>
         _rioSambodromo ??= Make(m =>
         {
-            var asphalt = new Color(240, 240, 236);
-            var rail = new Color(205, 202, 195);
+            var white = new Color(240, 240, 236);
+            var stand = new Color(205, 202, 195);
             // white blocks along the arc
             for (int i = 0; i < 32; i++)
                 m.Block(new[] { BridgeProfile(-1f + i / 16f) + new Vector3(0, -1.6f, -3.5f), BridgeProfile(-1f + (i + 1) / 16f) + new Vector3(0, -1.6f, -3.5f),
                     BridgeProfile(-1f + (i + 1) / 16f) + new Vector3(0, -1.6f, 3.5f), BridgeProfile(-1f + i / 16f) + new Vector3(0, -1.6f, 3.5f),
                     BridgeProfile(-1f + i / 16f) + new Vector3(0, 1.6f, -3.5f), BridgeProfile(-1f + (i + 1) / 16f) + new Vector3(0, 1.6f, -3.5f),
                     BridgeProfile(-1f + (i + 1) / 16f) + new Vector3(0, 1.6f, 3.5f), BridgeProfile(-1f + i / 16f) + new Vector3(0, 1.6f, 3.5f) },
-                    asphalt);
+                    white);
             // low grey plinths at both ends
             foreach (int side in new[] { -1, 1 })
-                m.Box(new Vector3(side * 46f - 3f, 0f, -4.5f), new Vector3(side * 46f + 3f, 1.5f, 4.5f), rail);
+                m.Box(new Vector3(side * 46f - 3f, 0f, -4.5f), new Vector3(side * 46f + 3f, 1.5f, 4.5f), stand);
             var rng = new Random(29);
             var party = new[] { new Color(250, 210, 40), new Color(40, 150, 80), new Color(30, 90, 190),
                 new Color(240, 240, 240), new Color(230, 60, 90), new Color(250, 130, 40) };
@@ -277,7 +277,7 @@ public static partial class Circuits
                     float x0 = side * (12f + level * 1.6f);
                     float x1 = x0 + side * 1.6f;
                     // Min and Max keep the corners ordered when side is -1 and x1 lies left of x0.
-                    m.Box(new Vector3(MathF.Min(x0, x1), 0, -20f), new Vector3(MathF.Max(x0, x1), 1.2f + level * 1.3f, 20f), rail);
+                    m.Box(new Vector3(MathF.Min(x0, x1), 0, -20f), new Vector3(MathF.Max(x0, x1), 1.2f + level * 1.3f, 20f), stand);
                     // About 30 seat slots per tier, each filled with chance 0.8; every slot draws
                     // once and every filled slot draws again, so changing the order moves the
                     // whole crowd.
@@ -290,13 +290,13 @@ public static partial class Circuits
                         }
                 }
                 // back wall, roof and roof struts
-                m.Box(new Vector3(side * 23.2f - 0.4f, 0f, -20f), new Vector3(side * 23.2f + 0.4f, 13f, 20f), rail);
+                m.Box(new Vector3(side * 23.2f - 0.4f, 0f, -20f), new Vector3(side * 23.2f + 0.4f, 13f, 20f), stand);
                 // The roof spans |x| 11.5 to 24, covering the front tier at 12 and the wall at
                 // 23.2.
                 m.Box(new Vector3(MathF.Min(side * 11.5f, side * 24f), 13f, -20.5f),
-                      new Vector3(MathF.Max(side * 11.5f, side * 24f), 13.6f, 20.5f), asphalt);
+                      new Vector3(MathF.Max(side * 11.5f, side * 24f), 13.6f, 20.5f), white);
                 foreach (float z in new[] { -19f, 0f, 19f })
-                    Props.Beam(m, new Vector3(side * 23f, 9.5f, z), new Vector3(side * 12f, 13f, z), 0.3f, rail);
+                    Props.Beam(m, new Vector3(side * 23f, 9.5f, z), new Vector3(side * 12f, 13f, z), 0.3f, stand);
             }
         });
 

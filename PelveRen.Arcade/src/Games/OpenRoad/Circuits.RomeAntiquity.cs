@@ -17,7 +17,7 @@ public static partial class Circuits
             {
                 // The fixed seed makes every build the same. All dancer calls share this one
                 // sequence, so reordering or adding a call shifts every later draw.
-                var marco = new Random(33);
+                var rng = new Random(33);
                 var yel = new Color(240, 196, 50);
                 var grn = new Color(30, 160, 80);
                 var blu = new Color(40, 90, 200);
@@ -51,11 +51,11 @@ public static partial class Circuits
                 SydneyDisc(m, faceTop + new Vector3(0, -1.5f, 0.2f), 1.4f, 0.5f, new Color(200, 40, 40), 10);
                 Props.Beam(m, o + new Vector3(6, 2.2f, -0.5f), faceTop, 1.2f, yel);
                 for (int i = 0; i < 6; i++)
-                    RioDancer(m, o + new Vector3(-9 + i * 2.2f, 2.2f, 3.6f), 0f, marco,
+                    RioDancer(m, o + new Vector3(-9 + i * 2.2f, 2.2f, 3.6f), 0f, rng,
                         i % 2 == 0 ? yel : grn, i % 2 == 0 ? grn : blu);
                 for (int i = 0; i < 3; i++)
-                    RioDancer(m, o + new Vector3(-7 + i * 2.4f, 4.2f, 2.6f), 0f, marco, yel, hot);
-                RioDancer(m, o + new Vector3(-3, 6, 1.6f), 0f, marco, hot, yel);
+                    RioDancer(m, o + new Vector3(-7 + i * 2.4f, 4.2f, 2.6f), 0f, rng, yel, hot);
+                RioDancer(m, o + new Vector3(-3, 6, 1.6f), 0f, rng, hot, yel);
 
                 // This origin is reused for the second float, and the offsets below are relative
                 // to it.
@@ -63,33 +63,33 @@ public static partial class Circuits
                 // second float: two tiers
                 m.Box(o + new Vector3(-9, 0.2f, -4.5f), o + new Vector3(9, 2.2f, 4.5f), blu);
                 m.Box(o + new Vector3(-7, 2.2f, -3.5f), o + new Vector3(7, 3.8f, 3.5f), hot);
-                var vlowTop = o + new Vector3(0, 8, -1);
+                var figureTop = o + new Vector3(0, 8, -1);
                 // figure on its pole above the dancers: body, front, head and pointed hat
-                m.Blob(vlowTop, new Vector3(2.8f, 3.6f, 2.4f), new Color(25, 25, 30), 5);
-                m.Blob(vlowTop + new Vector3(0, -0.4f, 1.6f), new Vector3(1.6f, 1.6f, 1.2f), new Color(250, 240, 200), 6);
-                m.Blob(vlowTop + new Vector3(0, 2.6f, 0.8f), new Vector3(1.6f, 1.6f, 1.6f), new Color(25, 25, 30), 7);
+                m.Blob(figureTop, new Vector3(2.8f, 3.6f, 2.4f), new Color(25, 25, 30), 5);
+                m.Blob(figureTop + new Vector3(0, -0.4f, 1.6f), new Vector3(1.6f, 1.6f, 1.2f), new Color(250, 240, 200), 6);
+                m.Blob(figureTop + new Vector3(0, 2.6f, 0.8f), new Vector3(1.6f, 1.6f, 1.6f), new Color(25, 25, 30), 7);
                 m.Block(new[]
                 {
-                    vlowTop + new Vector3(-0.7f,2.2f, 2), vlowTop + new Vector3(0.7f,2.2f, 2),
-                    vlowTop + new Vector3(0.7f,3.4f, 2),  vlowTop + new Vector3(-0.7f,3.4f, 2),
-                    vlowTop + new Vector3(-0.15f,2.2f, 6.5f), vlowTop + new Vector3(0.15f,2.2f, 6.5f),
-                    vlowTop + new Vector3(0.15f,2.6f, 6.5f), vlowTop + new Vector3(-0.15f,2.6f, 6.5f)
+                    figureTop + new Vector3(-0.7f,2.2f, 2), figureTop + new Vector3(0.7f,2.2f, 2),
+                    figureTop + new Vector3(0.7f,3.4f, 2),  figureTop + new Vector3(-0.7f,3.4f, 2),
+                    figureTop + new Vector3(-0.15f,2.2f, 6.5f), figureTop + new Vector3(0.15f,2.2f, 6.5f),
+                    figureTop + new Vector3(0.15f,2.6f, 6.5f), figureTop + new Vector3(-0.15f,2.6f, 6.5f)
                 }, new Color(250, 150, 30));
                 foreach (int side in new[] { -1, 1 })                                 // bow knot
-                    SydneyDisc(m, vlowTop + new Vector3(side * 1f, 3f, 2.25f), 0.35f, 0.35f, new Color(80, 200, 255), 8);
+                    SydneyDisc(m, figureTop + new Vector3(side * 1f, 3f, 2.25f), 0.35f, 0.35f, new Color(80, 200, 255), 8);
                 // The pole runs from the upper tier at 3.8 to 3 below the figure's centre.
-                Props.Beam(m, o + new Vector3(0, 3.8f, -1), vlowTop - new Vector3(0, 3, 0), 1.4f,
+                Props.Beam(m, o + new Vector3(0, 3.8f, -1), figureTop - new Vector3(0, 3, 0), 1.4f,
                     new Color(30, 140, 60));
                 for (int i = 0; i < 5; i++)                                           // dancers on the lower tier
-                    RioDancer(m, o + new Vector3(-8 + i * 4f, 2.2f, 3.8f), 0f, marco,
+                    RioDancer(m, o + new Vector3(-8 + i * 4f, 2.2f, 3.8f), 0f, rng,
                         i % 2 == 0 ? hot : blu, Color.White);
                 for (int i = 0; i < 3; i++)
-                    RioDancer(m, o + new Vector3(-5 + i * 5f, 3.8f, 2.6f), 0f, marco, blu, yel);
+                    RioDancer(m, o + new Vector3(-5 + i * 5f, 3.8f, 2.6f), 0f, rng, blu, yel);
                 // These dancers use world positions, not o: x from -20 to 20 in steps of 8, z from
                 // 3 to 5, and a turn of up to half a radian either way.
                 for (int i = 0; i < 6; i++)                                           // samba down the prom
-                    RioDancer(m, new Vector3(-20 + i * 8f, 0, 3f + (float)marco.NextDouble() * 2f),
-                        (float)marco.NextDouble() - 0.5f, marco,
+                    RioDancer(m, new Vector3(-20 + i * 8f, 0, 3f + (float)rng.NextDouble() * 2f),
+                        (float)rng.NextDouble() - 0.5f, rng,
                         i % 2 == 0 ? yel : hot, i % 2 == 0 ? grn : blu);
             });
         }
@@ -153,7 +153,7 @@ public static partial class Circuits
             NyBox(m, at, new Vector3(0.23f, 1.25f, -0.05f), new Vector3(0.30f, 1.75f, 0.35f), skin);   // spear arm
             NyBox(m, at, new Vector3(0.24f, 1.70f, 0.30f), new Vector3(0.29f, 2.4f, 0.36f), new Color(200, 200, 205));
             NyBox(m, at, new Vector3(-0.12f, 1.52f, -0.12f), new Vector3(0.12f, 1.82f, 0.12f), gilt);
-            NyBox(m, at, new Vector3(-0.03f, RioPromenade, -0.2f), new Vector3(0.03f, 2.05f, 0.18f), scarlet);
+            NyBox(m, at, new Vector3(-0.03f, 1.8f, -0.2f), new Vector3(0.03f, 2.05f, 0.18f), scarlet);
             NyBox(m, at, new Vector3(-0.45f, 0.8f, 0.12f), new Vector3(-0.30f, 1.5f, 0.5f), scarlet);
         }
         // one civilian, facing the other way
@@ -271,10 +271,10 @@ public static partial class Circuits
         }
         // This is the x of pier 10, 35.2. The channel runs from pier 0's outer face at -54.5 to
         // pier 10's near face at 33.5.
-        float imean = -52.8f + 10 * 8.8f;
+        float pier10X = -52.8f + 10 * 8.8f;
         // water channel along the top of the arches
-        m.Box(new Vector3(-54.5f, 19.5f, z - 1.8f), new Vector3(imean - 1.7f, 22.5f, z + 1.8f), brick);
-        m.Box(new Vector3(-54.7f, 19.3f, z - 2.05f), new Vector3(imean - 1.7f, 19.9f, z + 2.05f),
+        m.Box(new Vector3(-54.5f, 19.5f, z - 1.8f), new Vector3(pier10X - 1.7f, 22.5f, z + 1.8f), brick);
+        m.Box(new Vector3(-54.7f, 19.3f, z - 2.05f), new Vector3(pier10X - 1.7f, 19.9f, z + 2.05f),
             Color.Lerp(brick, Color.Black, 0.18f));
         // umbrella pines round about
         foreach (var (tx, tz) in new[] { (-40f, -22f), (-12f, 4f), (14f, -24f), (36f, 6f), (52f, -18f) })
@@ -284,7 +284,7 @@ public static partial class Circuits
     static List<VertexPositionColorNormal> RomeVespas => _romeVespas ??= Make(m =>
     {
         // a row of parked scooters
-        var seats = new[]
+        var paints = new[]
         {
             new Color(160, 215, 190), new Color(200, 40, 40), new Color(240, 230, 200),
             new Color(140, 190, 230), new Color(245, 245, 242),
@@ -296,7 +296,7 @@ public static partial class Circuits
         {
             // Stepping by 3 through eight colours visits each one once, because 3 and 8 share no
             // factor. For i = 0 to 7 this picks 1, 4, 7, 2, 5, 0, 3, 6.
-            var col = seats[(i * 3 + 1) % seats.Length];
+            var col = paints[(i * 3 + 1) % paints.Length];
             // Each scooter turns up to 0.2 radians either way, and they sit 1 apart from x -3.6 to
             // 3.4.
             var at = Matrix.CreateRotationY(((float)rng.NextDouble() - 0.5f) * 0.4f) *

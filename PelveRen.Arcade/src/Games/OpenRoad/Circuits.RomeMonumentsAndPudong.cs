@@ -28,7 +28,7 @@ public static partial class Circuits
         var tufa = new Color(70, 62, 55);
         var terra = new Color(170, 110, 75);
         var centre = new Vector3(0, 0, -42);   // ellipse centre
-        var ring = new la { c = centre };
+        var ring = new ArenaRing { c = centre };
         // Four superimposed stories of arcades.
         for (int i = 0; i < 40; i++)
         {
@@ -50,21 +50,21 @@ public static partial class Circuits
                 Color.Lerp(Travertine, Color.Black, 0.1f), Vector3.Up);
             for (int story = 0; story < 4; story++)
             {
-                float base_ = 1 + story * 11.5f, top = base_ + (story == 3 ? 6 : 8);
+                float storyBase = 1 + story * 11.5f, top = storyBase + (story == 3 ? 6 : 8);
                 // Story tops are 9, 20.5, 32 and 41.5. In the lowered section the fourth story is
                 // skipped, and near its middle the third as well. The break is valid because the
                 // tops only increase.
                 if (top > h) break;
                 // The 0.05 offset lifts the openings just off the outer wall face so they are not
                 // coplanar with it.
-                var mid0 = Vector3.Lerp(InnerOvalStation(i, base_, .05f, ref ring), InnerOvalStation(i + 1, base_, .05f, ref ring), .2f);
-                var mid1 = Vector3.Lerp(InnerOvalStation(i, base_, .05f, ref ring), InnerOvalStation(i + 1, base_, .05f, ref ring), .8f);
+                var mid0 = Vector3.Lerp(InnerOvalStation(i, storyBase, .05f, ref ring), InnerOvalStation(i + 1, storyBase, .05f, ref ring), .2f);
+                var mid1 = Vector3.Lerp(InnerOvalStation(i, storyBase, .05f, ref ring), InnerOvalStation(i + 1, storyBase, .05f, ref ring), .8f);
                 // Order matters here. mid1 is lerped from the already-moved mid0, so the top-story
                 // opening spans 0.38 to 0.632 of the bay instead of 0.2 to 0.8.
                 if (story == 3) { mid0 = Vector3.Lerp(mid0, mid1, .3f); mid1 = Vector3.Lerp(mid0, mid1, .6f); }
-                m.Quad(mid0, mid1, mid1 + new Vector3(0, top - base_, 0), mid0 + new Vector3(0, top - base_, 0), tufa, normal);
-                var apex = (mid0 + mid1) / 2 + new Vector3(0, top - base_, 0);
-                m.Triangle(mid0 + new Vector3(0, top - base_, 0), mid1 + new Vector3(0, top - base_, 0),
+                m.Quad(mid0, mid1, mid1 + new Vector3(0, top - storyBase, 0), mid0 + new Vector3(0, top - storyBase, 0), tufa, normal);
+                var apex = (mid0 + mid1) / 2 + new Vector3(0, top - storyBase, 0);
+                m.Triangle(mid0 + new Vector3(0, top - storyBase, 0), mid1 + new Vector3(0, top - storyBase, 0),
                     apex + new Vector3(0, (mid1 - mid0).Length() * .45f, 0), tufa, normal);
             }
         }
@@ -83,13 +83,13 @@ public static partial class Circuits
     /// <summary>Imperial palace: brick wings with arched openings on a green hill, umbrella pines along the top.</summary>
     static List<VertexPositionColorNormal> Palatine => _palatine ??= Make(m =>
     {
-        var roof = new Color(170, 105, 72);     // rosso cortona / pumice-red masonry
+        var masonry = new Color(170, 105, 72);     // rosso cortona / pumice-red masonry
         var trim = new Color(80, 55, 45);
         m.Blob(new(0, -2, -40), new(70, 16, 40), new Color(110, 140, 75), 7);
         for (int i = 0; i < 5; i++)
         {
             float d = -40 + i * 18, w = 7;
-            m.Box(new(d - w, 8, -30 - i * 4), new(d + w, 24 + i * 2, -26 - i * 4), roof);
+            m.Box(new(d - w, 8, -30 - i * 4), new(d + w, 24 + i * 2, -26 - i * 4), masonry);
             // z is 0.1 in front of the wing's front face at -26 - i*4.
             CityParts.ArchOpening(m, d - 3, d + 3, 8, 16 + i, -25.9f - i * 4, trim);
         }
@@ -217,12 +217,12 @@ public static partial class Circuits
             var at = new Vector3(0, 62, -7) + axis * 7.05f;
             // This is the horizontal direction in the face plane, perpendicular to axis, so the
             // 12-triangle disc stands upright.
-            var out_ = new Vector3(axis.Z, 0, axis.X);
+            var across = new Vector3(axis.Z, 0, axis.X);
             for (int s = 0; s < 12; s++)
             {
                 float a0 = s * MathF.Tau / 12, a1 = (s + 1) * MathF.Tau / 12;
-                m.Triangle(at, at + (out_ * MathF.Cos(a0) + Vector3.UnitY * MathF.Sin(a0)) * 4.2f,
-                    at + (out_ * MathF.Cos(a1) + Vector3.UnitY * MathF.Sin(a1)) * 4.2f,
+                m.Triangle(at, at + (across * MathF.Cos(a0) + Vector3.UnitY * MathF.Sin(a0)) * 4.2f,
+                    at + (across * MathF.Cos(a1) + Vector3.UnitY * MathF.Sin(a1)) * 4.2f,
                     new Color(240, 235, 220), axis);
             }
             Props.Beam(m, at + axis * .1f, at + axis * .1f + Vector3.UnitY * 3, .3f, new Color(30, 30, 30));
@@ -262,7 +262,7 @@ public static partial class Circuits
         // The spire tops out at 273. This ball spans 271.5 to 282.5, and the antenna starts at its
         // top.
         Ball(m, at + new Vector3(0, 277, 0), 5.5f, pink, 10);
-        Props.Cylinder(m, at + new Vector3(0, 282, 0), RioPromenade, 55f, new Color(210, 210, 215), 8, .5f); // antenna
+        Props.Cylinder(m, at + new Vector3(0, 282, 0), 1.8f, 55f, new Color(210, 210, 215), 8, .5f); // antenna
     });
 
     // ===================================================================

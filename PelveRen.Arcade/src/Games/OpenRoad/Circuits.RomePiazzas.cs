@@ -25,8 +25,8 @@ public static partial class Circuits
         var fc = new Vector3(0, 0, -15);
         Props.FountainTier(fc, 11f, 7.5f, m);
         m.Blob(fc + new Vector3(0, 2.2f, 0), new Vector3(4.6f, 3.6f, 3.4f), rock, 2);
-        foreach (var (x, z) in new (float x, float z)[] { (-2.6f,-1.6f), (2.4f,1.6f), (2.8f,-1.8f), (-2.4f, RioPromenade) })   // Ströme.
-            m.Blob(fc + new Vector3(x, 1.4f, z), new Vector3(2.2f, 1.8f, RioPromenade), Color.Lerp(rock, Color.Black, 0.1f), (int)(x * 10));
+        foreach (var (x, z) in new (float x, float z)[] { (-2.6f,-1.6f), (2.4f,1.6f), (2.8f,-1.8f), (-2.4f, 1.8f) })   // Ströme.
+            m.Blob(fc + new Vector3(x, 1.4f, z), new Vector3(2.2f, 1.8f, 1.8f), Color.Lerp(rock, Color.Black, 0.1f), (int)(x * 10));
         foreach (var (x, z, a) in new (float x, float z, float a)[]   // ...mit vier Figuren, je mit Kopf und Wasserstrahl.
         {
             (-4.2f, 2.8f, 0.4f), (4.2f, 2.8f, -0.4f), (-4.2f, -2.8f, 2.7f), (4.2f, -2.8f, -2.7f),
@@ -64,24 +64,24 @@ public static partial class Circuits
         }
 
         // Kirchenfassade mit Säulen, Giebel und Portal, zwei Seitenflügel und zwei Türme.
-        Color tawA = new(232, 220, 194);   // Sandstein-Cremeweiss.
-        m.Box(new Vector3(-9, 0, -38), new Vector3(9, 22, -31), tawA);
+        Color sandstone = new(232, 220, 194);   // Sandstein-Cremeweiss.
+        m.Box(new Vector3(-9, 0, -38), new Vector3(9, 22, -31), sandstone);
         // Columns rise from y 0 by 15 to the underside of the beam above.
-        CityParts.Columns(m, -6, 6, -30.4f, 0, 15, 4, 0.6f, tawA);            // Kolonnaden.
-        m.Box(new Vector3(-7, 15, -31.2f), new Vector3(7, 16.6f, -29.6f), tawA);   // Pediment-Balken.
-        Pediment(m, -7, 7, 16.6f, 3.4f, -31.2f, -29.6f, tawA);                 // Dach.
+        CityParts.Columns(m, -6, 6, -30.4f, 0, 15, 4, 0.6f, sandstone);            // Kolonnaden.
+        m.Box(new Vector3(-7, 15, -31.2f), new Vector3(7, 16.6f, -29.6f), sandstone);   // Pediment-Balken.
+        Pediment(m, -7, 7, 16.6f, 3.4f, -31.2f, -29.6f, sandstone);                 // Dach.
         // Set 0.05 in front of the facade face at z −31 so the faces are not coplanar and do not
         // flicker. Windows, arches and quads elsewhere keep the same 0.05 gap.
         CityParts.ArchOpening(m, -1.4f, 1.4f, 0, 4.5f, -30.95f, new(85, 68, 52)); // Haupt-Eingang.
         foreach (var side in new float[] { -1, 1 })
         {
             m.Block(new[] { new Vector3(side * 9, 0, -31), new Vector3(side * 15, 0, -34), new Vector3(side * 15, 0, -40), new Vector3(side * 9, 0, -38),
-                            new Vector3(side * 9, 20, -31), new Vector3(side * 15, 20, -34), new Vector3(side * 15, 20, -40), new Vector3(side * 9, 20, -38) }, tawA);
+                            new Vector3(side * 9, 20, -31), new Vector3(side * 15, 20, -34), new Vector3(side * 15, 20, -40), new Vector3(side * 9, 20, -38) }, sandstone);
             // Each tower spans 7 around ±18.5, so its inner edge at ±15 meets the end of the side
             // wing.
             var mx = side * 18.5f;
-            m.Box(new Vector3(mx - 3.5f, 0, -41), new Vector3(mx + 3.5f, 28, -33.5f), tawA);
-            m.Box(new Vector3(mx - 2.8f, 28, -40.3f), new Vector3(mx + 2.8f, 34, -34.2f), tawA);
+            m.Box(new Vector3(mx - 3.5f, 0, -41), new Vector3(mx + 3.5f, 28, -33.5f), sandstone);
+            m.Box(new Vector3(mx - 2.8f, 28, -40.3f), new Vector3(mx + 2.8f, 34, -34.2f), sandstone);
             CityParts.ArchOpening(m, mx - 1.2f, mx + 1.2f, 29, 32, -34.15f, new(70, 62, 55));
             CityParts.Dome(m, new Vector3(mx, 34.0f, -37.2f), 2.8f, 2.6f, RomeLead, 10, 3);
             // The finial starts at 34 + 2.6 = 36.6.
@@ -92,8 +92,8 @@ public static partial class Circuits
         var pc = new Vector3(0, 22, -50);
         // The nave at z −64..−38 holds the drum (centre z −50, radius 9), and its top at 22 is the
         // drum's base.
-        m.Box(new Vector3(-12, 0, -64), new Vector3(12, 22, -38), tawA);
-        Props.Cylinder(m, pc, 9, 9, tawA, 16, -1);
+        m.Box(new Vector3(-12, 0, -64), new Vector3(12, 22, -38), sandstone);
+        Props.Cylinder(m, pc, 9, 9, sandstone, 16, -1);
         // Every other of 16 steps, so eight windows.
         for (int i = 0; i < 16; i += 2)
         {
@@ -108,7 +108,7 @@ public static partial class Circuits
         CityParts.Dome(m, pc + new Vector3(0, 9, 0), 9.4f, 10.5f, RomeLead, 16, 5);
         // The drum ends at 22 + 9 = 31, the dome base. The lantern starts at 22 + 19.3 = 41.3, and
         // its 4.5 ends at 45.8, where the cone starts at 22 + 23.8.
-        Props.Cylinder(m, pc + new Vector3(0, 19.3f, 0), 2.2f, 4.5f, tawA, 8, -1);    // Laterne oben.
+        Props.Cylinder(m, pc + new Vector3(0, 19.3f, 0), 2.2f, 4.5f, sandstone, 8, -1);    // Laterne oben.
         m.Cone(pc + new Vector3(0, 23.8f, 0), 2.4f, 2.6f, 8, RomeLead);
 
         // Häuserzeilen an den Seiten.
@@ -197,13 +197,13 @@ public static partial class Circuits
         // Zwei Seitengruppen vor dem Bogen, je mit Figur.
         foreach (float wx in new float[] { -1, 1 })
         {
-            var con = new Vector3(wx * 3.4f, 1, 1);
-            m.Block(new[] { con + new Vector3(-0.5f,0.4f,-1.4f),con + new Vector3(0.5f,0.4f,-1.4f),con + new Vector3(0.5f,1.4f,0.8f),con + new Vector3(-0.5f,1.4f,0.8f),
-                            con + new Vector3(-0.5f,1.4f,-1.4f),con + new Vector3(0.5f,1.4f,-1.4f),con + new Vector3(0.45f,2.6f,0.9f),con + new Vector3(-0.45f,2.6f,0.9f) }, Marble);
-            Props.Beam(m, con + new Vector3(0, 2.3f, 0.7f), con + new Vector3(0, 3.4f, 1.3f), 0.5f, Marble);
-            m.Box(con + new Vector3(-0.25f, 3.2f, 1.1f), con + new Vector3(0.25f, 3.6f, 1.9f), Marble);
-            foreach (float s in new float[] { -0.3f, 0.3f }) Props.Beam(m, con + new Vector3(s, 1.8f, 0.8f), con + new Vector3(s, 1.4f, 1.9f), 0.2f, Marble);
-            m.Blob(con + new Vector3(wx * 1.4f, 1.6f, 0.6f), new(0.5f, 1.1f, 0.5f), Marble, 63 + (int)wx);
+            var groupBase = new Vector3(wx * 3.4f, 1, 1);
+            m.Block(new[] { groupBase + new Vector3(-0.5f,0.4f,-1.4f),groupBase + new Vector3(0.5f,0.4f,-1.4f),groupBase + new Vector3(0.5f,1.4f,0.8f),groupBase + new Vector3(-0.5f,1.4f,0.8f),
+                            groupBase + new Vector3(-0.5f,1.4f,-1.4f),groupBase + new Vector3(0.5f,1.4f,-1.4f),groupBase + new Vector3(0.45f,2.6f,0.9f),groupBase + new Vector3(-0.45f,2.6f,0.9f) }, Marble);
+            Props.Beam(m, groupBase + new Vector3(0, 2.3f, 0.7f), groupBase + new Vector3(0, 3.4f, 1.3f), 0.5f, Marble);
+            m.Box(groupBase + new Vector3(-0.25f, 3.2f, 1.1f), groupBase + new Vector3(0.25f, 3.6f, 1.9f), Marble);
+            foreach (float s in new float[] { -0.3f, 0.3f }) Props.Beam(m, groupBase + new Vector3(s, 1.8f, 0.8f), groupBase + new Vector3(s, 1.4f, 1.9f), 0.2f, Marble);
+            m.Blob(groupBase + new Vector3(wx * 1.4f, 1.6f, 0.6f), new(0.5f, 1.1f, 0.5f), Marble, 63 + (int)wx);
         }
         // Felsen vor der Fassade.
         for (var i = 0; i < 16; i++)

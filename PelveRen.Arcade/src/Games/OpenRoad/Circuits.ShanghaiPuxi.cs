@@ -38,8 +38,8 @@ public static partial class Circuits
                 m.Box(new Vector3(-17f, y, 0), new Vector3(17f, y + 0.5f, 0.2f), creamWall);
                 m.Box(new Vector3(19f, y, -40), new Vector3(19.2f, y + 0.5f, -2), creamWall);
             }
-            foreach (float cy in new[] { -9f, 0, 9f })   // groundfloor windows
-                CityParts.ArchOpening(m, cy - 2f, cy + 2f, 0.2f, 3.6f, 0.65f, new Color(70, 52, 34), false);
+            foreach (float cx in new[] { -9f, 0, 9f })   // groundfloor windows
+                CityParts.ArchOpening(m, cx - 2f, cx + 2f, 0.2f, 3.6f, 0.65f, new Color(70, 52, 34), false);
             m.Box(new Vector3(-14f, 44, -34), new Vector3(16f, 50, -3), creamWall);
             m.Box(new Vector3(2f, 50, -19), new Vector3(18f, 60, -3), creamWall);
             // Windows at z -2.95 and, below, x 18.05 sit just off the tower faces at -3 and 18.
@@ -197,14 +197,14 @@ public static partial class Circuits
             foreach (float dx in new[] { -2.6f, 2.6f })
                 Props.Cylinder(m, new Vector3(dx, 5.2f, 0.9f), 0.3f, 0.6f, new Color(205, 35, 30), 6, 0.25f);
             // hanging laundry between the houses
-            var washWhite = new[] { new Color(240, 240, 235), new Color(80, 120, 190), new Color(220, 90, 90), new Color(240, 200, 80), new Color(120, 170, 110) };
+            var laundry = new[] { new Color(240, 240, 235), new Color(80, 120, 190), new Color(220, 90, 90), new Color(240, 200, 80), new Color(120, 170, 110) };
             // The fixed seed gives the same laundry colours and hems on every build.
             var rng = new Random(9);
             foreach (var wz in new[] { -8f, -20f, -33f })
             {
                 Props.Beam(m, new Vector3(-2.7f, 5.6f, wz), new Vector3(2.7f, 5.8f, wz), 0.08f, new Color(170, 150, 90));
                 for (float pz = -2.2f; pz < 2.2f; pz += 0.9f)
-                    m.Quad(new Vector3(pz, 5.6f, wz), new Vector3(pz + 0.7f, 5.6f, wz), new Vector3(pz + 0.7f, 4.6f - (float)rng.NextDouble() * .5f, wz), new Vector3(pz, 4.6f, wz), washWhite[rng.Next(washWhite.Length)], Vector3.UnitZ);
+                    m.Quad(new Vector3(pz, 5.6f, wz), new Vector3(pz + 0.7f, 5.6f, wz), new Vector3(pz + 0.7f, 4.6f - (float)rng.NextDouble() * .5f, wz), new Vector3(pz, 4.6f, wz), laundry[rng.Next(laundry.Length)], Vector3.UnitZ);
             }
         });
 

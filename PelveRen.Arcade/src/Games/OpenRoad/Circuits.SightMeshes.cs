@@ -7,23 +7,23 @@ namespace PelveRen.Arcade.Games.OpenRoad;
 
 public static partial class Circuits
 {
-    private sealed partial class jq
+    private sealed partial class SightMeshes
     {
         /// <summary>
         /// Builds the tower around a centre 9 units behind z = 0, so the 8.6-radius wall's front
         /// reaches z = -0.4. Heights stack without gaps: base 0 to 6, shaft 6 to 50, crown 50 to
         /// 60, rim at 60.
         /// </summary>
-        internal void dqy(MeshBuilder m)
+        internal void BuildShibuya109(MeshBuilder m)
     {
         var white = new Color(208, 211, 217);
         var cool = new Color(150, 155, 162);
         var dark = new Color(45, 52, 62);
         var center = new Vector3(0, 0, -9f);
-        m.Block(RioSpan(0, 40), white);
+        m.Block(FlaredWedge(0, 40), white);
         // Nine stripes start at 4.5, 8.9, 13.3 and so on up to 39.7. The loop tests only the start
         // value against 40.
-        for (var z = 4.5f; z < 40; z += 4.4f) m.Block(RioSpan(z, z + 0.9f, 0.12f), dark);
+        for (var y = 4.5f; y < 40; y += 4.4f) m.Block(FlaredWedge(y, y + 0.9f, 0.12f), dark);
         Props.Cylinder(m, center, 8.6f, 6.0f, dark);
         Props.Cylinder(m, center + new Vector3(0, 6, 0), 8.6f, 44f, white);
         // Twelve bands sit at 9, 12.6 and so on up to 48.6. Their 8.75 radius stands 0.15 proud of
@@ -70,184 +70,186 @@ public static partial class Circuits
         // Letters sit at 9.45, which is 0.05 in front of the board face, so they never lie in its
         // plane. Both strings start inside the ±5.8 board width.
         TokyoLetters(m, "109", -4.94f, 51.3f, 2.6f, 5f, center.Z + 9.45f, black);
-        TokyoLetters(m, "SHIBUYA", -4.23f, 57.2f, .9f, RioPromenade, center.Z + 9.45f, black);
+        TokyoLetters(m, "SHIBUYA", -4.23f, 57.2f, .9f, 1.8f, center.Z + 9.45f, black);
     }
         /// <summary>
         /// Each accessor returns the named mesh, and some meshes are returned by more than one
         /// accessor.
         /// </summary>
-        internal List<VertexPositionColorNormal> drh() => BeijingGreatHall;
-        internal List<VertexPositionColorNormal> dri() => BeijingHeroes;
-        internal List<VertexPositionColorNormal> drj() => Tiananmen;
-        internal List<VertexPositionColorNormal> drk() => CornerTower;
-        internal List<VertexPositionColorNormal> drl() => BeijingJingshan;
-        internal List<VertexPositionColorNormal> drm() => BeijingDagoba;
-        internal List<VertexPositionColorNormal> drn() => BeijingPaifang;
-        internal List<VertexPositionColorNormal> dro() => BeijingRickshaws;
-        internal List<VertexPositionColorNormal> drp() => BeijingDrumTower;
-        internal List<VertexPositionColorNormal> drq() => BeijingHutongLane;
-        internal List<VertexPositionColorNormal> drr() => BeijingBellTower;
-        internal List<VertexPositionColorNormal> drs() => BeijingMarbleBoat;
-        internal List<VertexPositionColorNormal> drt() => TempleOfHeaven;
-        internal List<VertexPositionColorNormal> dru() => Cctv;
-        internal List<VertexPositionColorNormal> drv() => ChinaZun;
-        internal List<VertexPositionColorNormal> drw() => BeijingWaterCube;
-        internal List<VertexPositionColorNormal> drx() => BirdsNest;
-        internal List<VertexPositionColorNormal> dry() => BeijingGreatWall;
-        internal List<VertexPositionColorNormal> drz() => CphDragonFountain;
-        internal List<VertexPositionColorNormal> dsa() => CphLurBlowers;
-        internal List<VertexPositionColorNormal> dsb() => CityHall;
-        internal List<VertexPositionColorNormal> dsc() => CphAndersen;
-        internal List<VertexPositionColorNormal> dsd() => Tivoli;
-        internal List<VertexPositionColorNormal> dse() => CphPagoda;
-        internal List<VertexPositionColorNormal> dsf() => CphStorkFountain;
-        internal List<VertexPositionColorNormal> dsg() => RoundTower;
-        internal List<VertexPositionColorNormal> dsh() => CphAnchor;
+        internal List<VertexPositionColorNormal> GetBeijingGreatHall() => BeijingGreatHall;
+        internal List<VertexPositionColorNormal> GetBeijingHeroes() => BeijingHeroes;
+        internal List<VertexPositionColorNormal> GetTiananmen() => Tiananmen;
+        internal List<VertexPositionColorNormal> GetCornerTower() => CornerTower;
+        internal List<VertexPositionColorNormal> GetBeijingJingshan() => BeijingJingshan;
+        internal List<VertexPositionColorNormal> GetBeijingDagoba() => BeijingDagoba;
+        internal List<VertexPositionColorNormal> GetBeijingPaifang() => BeijingPaifang;
+        internal List<VertexPositionColorNormal> GetBeijingRickshaws() => BeijingRickshaws;
+        internal List<VertexPositionColorNormal> GetBeijingDrumTower() => BeijingDrumTower;
+        internal List<VertexPositionColorNormal> GetBeijingHutongLane() => BeijingHutongLane;
+        internal List<VertexPositionColorNormal> GetBeijingBellTower() => BeijingBellTower;
+        internal List<VertexPositionColorNormal> GetBeijingMarbleBoat() => BeijingMarbleBoat;
+        internal List<VertexPositionColorNormal> GetTempleOfHeaven() => TempleOfHeaven;
+        internal List<VertexPositionColorNormal> GetCctv() => Cctv;
+        internal List<VertexPositionColorNormal> GetChinaZun() => ChinaZun;
+        internal List<VertexPositionColorNormal> GetBeijingWaterCube() => BeijingWaterCube;
+        internal List<VertexPositionColorNormal> GetBirdsNest() => BirdsNest;
+        internal List<VertexPositionColorNormal> GetBeijingGreatWall() => BeijingGreatWall;
+        internal List<VertexPositionColorNormal> GetCphDragonFountain() => CphDragonFountain;
+        internal List<VertexPositionColorNormal> GetCphLurBlowers() => CphLurBlowers;
+        internal List<VertexPositionColorNormal> GetCityHall() => CityHall;
+        internal List<VertexPositionColorNormal> GetCphAndersen() => CphAndersen;
+        internal List<VertexPositionColorNormal> GetTivoli() => Tivoli;
+        internal List<VertexPositionColorNormal> GetCphPagoda() => CphPagoda;
+        internal List<VertexPositionColorNormal> GetCphStorkFountain() => CphStorkFountain;
+        internal List<VertexPositionColorNormal> GetRoundTower() => RoundTower;
+        internal List<VertexPositionColorNormal> GetCphAnchor() => CphAnchor;
         /// <summary>
         /// CphCyclists is indexed 0, 1 and 2 in rotation, so it needs at least three entries.
         /// </summary>
-        internal List<VertexPositionColorNormal> dsi() => CphCyclists[0];
+        internal List<VertexPositionColorNormal> GetCphCyclists1300() => CphCyclists[0];
         /// <summary>
-        /// Ship is also returned by dsm and dsp, and CphCanalBoat by both dsk and dsn.
+        /// Ship is also returned by GetShip1560 and GetShip1770, and CphCanalBoat by both
+        /// GetCphCanalBoat1460 and GetCphCanalBoat1665.
         /// </summary>
-        internal List<VertexPositionColorNormal> dsj() => Ship;
-        internal List<VertexPositionColorNormal> dsk() => CphCanalBoat;
-        internal List<VertexPositionColorNormal> dsl() => CphCyclists[1];
-        internal List<VertexPositionColorNormal> dsm() => Ship;
-        internal List<VertexPositionColorNormal> dsn() => CphCanalBoat;
-        internal List<VertexPositionColorNormal> dso() => CphCyclists[2];
-        internal List<VertexPositionColorNormal> dsp() => Ship;
-        internal List<VertexPositionColorNormal> dsq() => MarbleChurch;
-        internal List<VertexPositionColorNormal> dsr() => Amalienborg;
-        internal List<VertexPositionColorNormal> dss() => CphCyclists[0];
-        internal List<VertexPositionColorNormal> dsu() => Gefion;
-        internal List<VertexPositionColorNormal> dsv() => CphCyclists[1];
-        internal List<VertexPositionColorNormal> dsw() => Kastellet;
-        internal List<VertexPositionColorNormal> dsx() => CphCruiseShip;
-        internal List<VertexPositionColorNormal> dsy() => CphCyclists[2];
-        internal List<VertexPositionColorNormal> dsz() => LittleMermaid;
-        internal List<VertexPositionColorNormal> dta() => HolmenOpera;
-        internal List<VertexPositionColorNormal> dtb() => CphBicycleSnake;
-        internal List<VertexPositionColorNormal> dtc() => BlackDiamond;
-        internal List<VertexPositionColorNormal> dtd() => CphCyclists[0];
-        internal List<VertexPositionColorNormal> dte() => CphCyclists[1];
-        internal List<VertexPositionColorNormal> dtf() => VorFrelsers;
-        internal List<VertexPositionColorNormal> dtg() => CphCyclists[2];
-        internal List<VertexPositionColorNormal> dth() => CphChristiania;
-        internal List<VertexPositionColorNormal> dti() => CphCyclists[0];
-        internal List<VertexPositionColorNormal> dtj() => Borsen;
-        internal List<VertexPositionColorNormal> dtk() => CphCyclists[1];
-        internal List<VertexPositionColorNormal> dtl() => Christiansborg;
-        internal List<VertexPositionColorNormal> dtm() => CphCyclists[2];
-        internal List<VertexPositionColorNormal> dtn() => CphPlanetarium;
-        internal List<VertexPositionColorNormal> dto() => CphCyclists[0];
-        internal List<VertexPositionColorNormal> dtp() => CphRosenborg;
-        internal List<VertexPositionColorNormal> dtq() => CphSwans;
-        internal List<VertexPositionColorNormal> dtr() => CphCyclists[1];
-        internal List<VertexPositionColorNormal> dts() => CphCyclists[2];
-        internal List<VertexPositionColorNormal> dtt() => CphQueenLouiseBridge;
-        internal List<VertexPositionColorNormal> dtu() => CphCyclists[0];
-        internal List<VertexPositionColorNormal> dtv() => EmiratesTowers;
-        internal List<VertexPositionColorNormal> dtw() => MuseumOfTheFuture;
-        internal List<VertexPositionColorNormal> dtx() => DubaiFrame;
-        internal List<VertexPositionColorNormal> dty() => Fountain;
-        internal List<VertexPositionColorNormal> dtz() => BurjKhalifa;
-        internal List<VertexPositionColorNormal> dua() => BurjAlArab;
-        internal List<VertexPositionColorNormal> dub() => CayanTower;
-        internal List<VertexPositionColorNormal> duc() => JumeirahMosque;
+        internal List<VertexPositionColorNormal> GetShip1350() => Ship;
+        internal List<VertexPositionColorNormal> GetCphCanalBoat1460() => CphCanalBoat;
+        internal List<VertexPositionColorNormal> GetCphCyclists1480() => CphCyclists[1];
+        internal List<VertexPositionColorNormal> GetShip1560() => Ship;
+        internal List<VertexPositionColorNormal> GetCphCanalBoat1665() => CphCanalBoat;
+        internal List<VertexPositionColorNormal> GetCphCyclists1700() => CphCyclists[2];
+        internal List<VertexPositionColorNormal> GetShip1770() => Ship;
+        internal List<VertexPositionColorNormal> GetMarbleChurch() => MarbleChurch;
+        internal List<VertexPositionColorNormal> GetAmalienborg() => Amalienborg;
+        internal List<VertexPositionColorNormal> GetCphCyclists2570() => CphCyclists[0];
+        internal List<VertexPositionColorNormal> GetGefion() => Gefion;
+        internal List<VertexPositionColorNormal> GetCphCyclists2800() => CphCyclists[1];
+        internal List<VertexPositionColorNormal> GetKastellet() => Kastellet;
+        internal List<VertexPositionColorNormal> GetCphCruiseShip() => CphCruiseShip;
+        internal List<VertexPositionColorNormal> GetCphCyclists3150() => CphCyclists[2];
+        internal List<VertexPositionColorNormal> GetLittleMermaid() => LittleMermaid;
+        internal List<VertexPositionColorNormal> GetHolmenOpera() => HolmenOpera;
+        internal List<VertexPositionColorNormal> GetCphBicycleSnake() => CphBicycleSnake;
+        internal List<VertexPositionColorNormal> GetBlackDiamond() => BlackDiamond;
+        internal List<VertexPositionColorNormal> GetCphCyclists4200() => CphCyclists[0];
+        internal List<VertexPositionColorNormal> GetCphCyclists4350() => CphCyclists[1];
+        internal List<VertexPositionColorNormal> GetVorFrelsers() => VorFrelsers;
+        internal List<VertexPositionColorNormal> GetCphCyclists4560() => CphCyclists[2];
+        internal List<VertexPositionColorNormal> GetCphChristiania() => CphChristiania;
+        internal List<VertexPositionColorNormal> GetCphCyclists4880() => CphCyclists[0];
+        internal List<VertexPositionColorNormal> GetBorsen() => Borsen;
+        internal List<VertexPositionColorNormal> GetCphCyclists5060() => CphCyclists[1];
+        internal List<VertexPositionColorNormal> GetChristiansborg() => Christiansborg;
+        internal List<VertexPositionColorNormal> GetCphCyclists5320() => CphCyclists[2];
+        internal List<VertexPositionColorNormal> GetCphPlanetarium() => CphPlanetarium;
+        internal List<VertexPositionColorNormal> GetCphCyclists5560() => CphCyclists[0];
+        internal List<VertexPositionColorNormal> GetCphRosenborg() => CphRosenborg;
+        internal List<VertexPositionColorNormal> GetCphSwans() => CphSwans;
+        internal List<VertexPositionColorNormal> GetCphCyclists5780() => CphCyclists[1];
+        internal List<VertexPositionColorNormal> GetCphCyclists5950() => CphCyclists[2];
+        internal List<VertexPositionColorNormal> GetCphQueenLouiseBridge() => CphQueenLouiseBridge;
+        internal List<VertexPositionColorNormal> GetCphCyclists6160() => CphCyclists[0];
+        internal List<VertexPositionColorNormal> GetEmiratesTowers() => EmiratesTowers;
+        internal List<VertexPositionColorNormal> GetMuseumOfTheFuture() => MuseumOfTheFuture;
+        internal List<VertexPositionColorNormal> GetDubaiFrame() => DubaiFrame;
+        internal List<VertexPositionColorNormal> GetFountain() => Fountain;
+        internal List<VertexPositionColorNormal> GetBurjKhalifa() => BurjKhalifa;
+        internal List<VertexPositionColorNormal> GetBurjAlArab() => BurjAlArab;
+        internal List<VertexPositionColorNormal> GetCayanTower() => CayanTower;
+        internal List<VertexPositionColorNormal> GetJumeirahMosque() => JumeirahMosque;
         /// <summary>
         /// Places roadside pairs with z = 410 + (i / 2) × 24 using integer division, with even i at
         /// -10 and odd i at +10. For example, i = 0 and i = 1 both sit at 410, and i = 5 sits at
         /// 458 on the +10 side. A negative odd i also lands at +10, because i % 2 is -1.
         /// </summary>
-        internal Sight dud(int i)
+        internal Sight DubaiVergeSight(int i)
     {
         var z = 410 + (i / 2) * 24f;
         var side = i % 2 == 0 ? -10f : 10f;
         return new(
                     z, side, () => DubaiVerge);
     }
-        internal List<VertexPositionColorNormal> duf() => DubaiMall;
-        internal List<VertexPositionColorNormal> dug() => DubaiGoldSouk;
-        internal List<VertexPositionColorNormal> duh() => DubaiFort;
-        internal List<VertexPositionColorNormal> dui() => DubaiAtlantis;
-        internal List<VertexPositionColorNormal> duj() => DubaiAinStand;
-        internal List<VertexPositionColorNormal> duk() => DubaiDhows;
-        internal List<VertexPositionColorNormal> dul() => DubaiAbras;
-        internal List<VertexPositionColorNormal> dum() => DubaiCamp;
-        internal List<VertexPositionColorNormal> dun() => DubaiEtihad;
-        internal List<VertexPositionColorNormal> duo() => Obelisk;
-        internal List<VertexPositionColorNormal> dup() => BlueMosque;
+        internal List<VertexPositionColorNormal> GetDubaiMall() => DubaiMall;
+        internal List<VertexPositionColorNormal> GetDubaiGoldSouk() => DubaiGoldSouk;
+        internal List<VertexPositionColorNormal> GetDubaiFort() => DubaiFort;
+        internal List<VertexPositionColorNormal> GetDubaiAtlantis() => DubaiAtlantis;
+        internal List<VertexPositionColorNormal> GetDubaiAinStand() => DubaiAinStand;
+        internal List<VertexPositionColorNormal> GetDubaiDhows() => DubaiDhows;
+        internal List<VertexPositionColorNormal> GetDubaiAbras() => DubaiAbras;
+        internal List<VertexPositionColorNormal> GetDubaiCamp() => DubaiCamp;
+        internal List<VertexPositionColorNormal> GetDubaiEtihad() => DubaiEtihad;
+        internal List<VertexPositionColorNormal> GetObelisk() => Obelisk;
+        internal List<VertexPositionColorNormal> GetBlueMosque() => BlueMosque;
         /// <summary>
-        /// IstanbulSimit is also returned by dus and dva, and IstanbulFerry by both dvf and dvh.
+        /// IstanbulSimit is also returned by GetIstanbulSimit1060 and GetIstanbulSimit2900, and
+        /// IstanbulFerry by both GetIstanbulFerry4950 and GetIstanbulFerry5330.
         /// </summary>
-        internal List<VertexPositionColorNormal> duq() => IstanbulSimit;
-        internal List<VertexPositionColorNormal> dur() => HagiaSophia;
-        internal List<VertexPositionColorNormal> dus() => IstanbulSimit;
-        internal List<VertexPositionColorNormal> dut() => IstanbulBazaarGate;
-        internal List<VertexPositionColorNormal> duu() => IstanbulYeniCami;
-        internal List<VertexPositionColorNormal> duv() => IstanbulFishBoats;
-        internal List<VertexPositionColorNormal> duw() => IstanbulGoldenHornFerry;
-        internal List<VertexPositionColorNormal> dux() => IstanbulFishermen;
-        internal List<VertexPositionColorNormal> duy() => IstanbulSuleymaniye;
-        internal List<VertexPositionColorNormal> duz() => GalataTower;
-        internal List<VertexPositionColorNormal> dva() => IstanbulSimit;
-        internal List<VertexPositionColorNormal> dvb() => IstanbulRumeliHisari;
-        internal List<VertexPositionColorNormal> dvc() => IstanbulClockTower;
-        internal List<VertexPositionColorNormal> dvd() => IstanbulDolmabahce;
-        internal List<VertexPositionColorNormal> dve() => Ortakoy;
-        internal List<VertexPositionColorNormal> dvf() => IstanbulFerry;
-        internal List<VertexPositionColorNormal> dvg() => MaidensTower;
-        internal List<VertexPositionColorNormal> dvh() => IstanbulFerry;
-        internal List<VertexPositionColorNormal> dvi() => BuckinghamPalace;
-        internal List<VertexPositionColorNormal> dvj() => VictoriaMemorial;
-        internal List<VertexPositionColorNormal> dvk() => LondonAdmiraltyArch;
-        internal List<VertexPositionColorNormal> dvl() => LondonTrafalgar;
-        internal List<VertexPositionColorNormal> dvm() => LondonHorseGuards;
-        internal List<VertexPositionColorNormal> dvn() => LondonAbbey;
-        internal List<VertexPositionColorNormal> dvo() => Parliament;
-        internal List<VertexPositionColorNormal> dvp() => BigBen;
-        internal List<VertexPositionColorNormal> dvq() => EyeStand;
+        internal List<VertexPositionColorNormal> GetIstanbulSimit520() => IstanbulSimit;
+        internal List<VertexPositionColorNormal> GetHagiaSophia() => HagiaSophia;
+        internal List<VertexPositionColorNormal> GetIstanbulSimit1060() => IstanbulSimit;
+        internal List<VertexPositionColorNormal> GetIstanbulBazaarGate() => IstanbulBazaarGate;
+        internal List<VertexPositionColorNormal> GetIstanbulYeniCami() => IstanbulYeniCami;
+        internal List<VertexPositionColorNormal> GetIstanbulFishBoats() => IstanbulFishBoats;
+        internal List<VertexPositionColorNormal> GetIstanbulGoldenHornFerry() => IstanbulGoldenHornFerry;
+        internal List<VertexPositionColorNormal> GetIstanbulFishermen() => IstanbulFishermen;
+        internal List<VertexPositionColorNormal> GetIstanbulSuleymaniye() => IstanbulSuleymaniye;
+        internal List<VertexPositionColorNormal> GetGalataTower() => GalataTower;
+        internal List<VertexPositionColorNormal> GetIstanbulSimit2900() => IstanbulSimit;
+        internal List<VertexPositionColorNormal> GetIstanbulRumeliHisari() => IstanbulRumeliHisari;
+        internal List<VertexPositionColorNormal> GetIstanbulClockTower() => IstanbulClockTower;
+        internal List<VertexPositionColorNormal> GetIstanbulDolmabahce() => IstanbulDolmabahce;
+        internal List<VertexPositionColorNormal> GetOrtakoy() => Ortakoy;
+        internal List<VertexPositionColorNormal> GetIstanbulFerry4950() => IstanbulFerry;
+        internal List<VertexPositionColorNormal> GetMaidensTower() => MaidensTower;
+        internal List<VertexPositionColorNormal> GetIstanbulFerry5330() => IstanbulFerry;
+        internal List<VertexPositionColorNormal> GetBuckinghamPalace() => BuckinghamPalace;
+        internal List<VertexPositionColorNormal> GetVictoriaMemorial() => VictoriaMemorial;
+        internal List<VertexPositionColorNormal> GetLondonAdmiraltyArch() => LondonAdmiraltyArch;
+        internal List<VertexPositionColorNormal> GetLondonTrafalgar() => LondonTrafalgar;
+        internal List<VertexPositionColorNormal> GetLondonHorseGuards() => LondonHorseGuards;
+        internal List<VertexPositionColorNormal> GetLondonAbbey() => LondonAbbey;
+        internal List<VertexPositionColorNormal> GetParliament() => Parliament;
+        internal List<VertexPositionColorNormal> GetBigBen() => BigBen;
+        internal List<VertexPositionColorNormal> GetEyeStand() => EyeStand;
         /// <summary>
-        /// LondonClipper is returned twice here, as are LondonDeckchairs (dwd, dwf) and NyCarriage
-        /// (dws, dwt).
+        /// LondonClipper is returned twice here, as are LondonDeckchairs (GetLondonDeckchairs5330,
+        /// GetLondonDeckchairs5560) and NyCarriage (GetNyCarriage1990, GetNyCarriage2650).
         /// </summary>
-        internal List<VertexPositionColorNormal> dvr() => LondonClipper;
-        internal List<VertexPositionColorNormal> dvs() => LondonClipper;
-        internal List<VertexPositionColorNormal> dvt() => LondonBattersea;
-        internal List<VertexPositionColorNormal> dvu() => LondonBelfast;
-        internal List<VertexPositionColorNormal> dvv() => WhiteTower;
-        internal List<VertexPositionColorNormal> dvw() => Shard;
-        internal List<VertexPositionColorNormal> dvx() => Gherkin;
-        internal List<VertexPositionColorNormal> dvy() => LondonWalkieTalkie;
-        internal List<VertexPositionColorNormal> dvz() => StPauls;
-        internal List<VertexPositionColorNormal> dwa() => LondonPiccadillyLights;
-        internal List<VertexPositionColorNormal> dwb() => LondonEros;
-        internal List<VertexPositionColorNormal> dwc() => LondonWellingtonArch;
-        internal List<VertexPositionColorNormal> dwd() => LondonDeckchairs;
-        internal List<VertexPositionColorNormal> dwe() => LondonBandstand;
-        internal List<VertexPositionColorNormal> dwf() => LondonDeckchairs;
-        internal List<VertexPositionColorNormal> dwg() => LondonAlbertMemorial;
-        internal List<VertexPositionColorNormal> dwh() => AlbertHall;
-        internal List<VertexPositionColorNormal> dwi() => NyRedSteps;
-        internal List<VertexPositionColorNormal> dwj() => NyTimesTower;
-        internal List<VertexPositionColorNormal> dwk() => NyRockefeller;
-        internal List<VertexPositionColorNormal> dwl() => Ny30Rock;
-        internal List<VertexPositionColorNormal> dwm() => NyStPatricks;
-        internal List<VertexPositionColorNormal> dwn() => EmpireState;
-        internal List<VertexPositionColorNormal> dwo() => Chrysler;
-        internal List<VertexPositionColorNormal> dwp() => NyGrandCentral;
-        internal List<VertexPositionColorNormal> dwq() => NyMetLife;
-        internal List<VertexPositionColorNormal> dwr() => NyGuggenheim;
-        internal List<VertexPositionColorNormal> dws() => NyCarriage;
-        internal List<VertexPositionColorNormal> dwt() => NyCarriage;
-        internal List<VertexPositionColorNormal> dwu() => NyBowBridge;
-        internal List<VertexPositionColorNormal> dwv() => Flatiron;
-        internal List<VertexPositionColorNormal> dww() => WashingtonArch;
-        internal List<VertexPositionColorNormal> dwx() => OneWorldTrade;
-        internal List<VertexPositionColorNormal> dwy() => NyBull;
-        internal List<VertexPositionColorNormal> dwz() => NyVessel;
-        internal List<VertexPositionColorNormal> dxa() => NyHudsonYards;
-        internal List<VertexPositionColorNormal> dxb() => Liberty;
+        internal List<VertexPositionColorNormal> GetLondonClipper2250() => LondonClipper;
+        internal List<VertexPositionColorNormal> GetLondonClipper2480() => LondonClipper;
+        internal List<VertexPositionColorNormal> GetLondonBattersea() => LondonBattersea;
+        internal List<VertexPositionColorNormal> GetLondonBelfast() => LondonBelfast;
+        internal List<VertexPositionColorNormal> GetWhiteTower() => WhiteTower;
+        internal List<VertexPositionColorNormal> GetShard() => Shard;
+        internal List<VertexPositionColorNormal> GetGherkin() => Gherkin;
+        internal List<VertexPositionColorNormal> GetLondonWalkieTalkie() => LondonWalkieTalkie;
+        internal List<VertexPositionColorNormal> GetStPauls() => StPauls;
+        internal List<VertexPositionColorNormal> GetLondonPiccadillyLights() => LondonPiccadillyLights;
+        internal List<VertexPositionColorNormal> GetLondonEros() => LondonEros;
+        internal List<VertexPositionColorNormal> GetLondonWellingtonArch() => LondonWellingtonArch;
+        internal List<VertexPositionColorNormal> GetLondonDeckchairs5330() => LondonDeckchairs;
+        internal List<VertexPositionColorNormal> GetLondonBandstand() => LondonBandstand;
+        internal List<VertexPositionColorNormal> GetLondonDeckchairs5560() => LondonDeckchairs;
+        internal List<VertexPositionColorNormal> GetLondonAlbertMemorial() => LondonAlbertMemorial;
+        internal List<VertexPositionColorNormal> GetAlbertHall() => AlbertHall;
+        internal List<VertexPositionColorNormal> GetNyRedSteps() => NyRedSteps;
+        internal List<VertexPositionColorNormal> GetNyTimesTower() => NyTimesTower;
+        internal List<VertexPositionColorNormal> GetNyRockefeller() => NyRockefeller;
+        internal List<VertexPositionColorNormal> GetNy30Rock() => Ny30Rock;
+        internal List<VertexPositionColorNormal> GetNyStPatricks() => NyStPatricks;
+        internal List<VertexPositionColorNormal> GetEmpireState() => EmpireState;
+        internal List<VertexPositionColorNormal> GetChrysler() => Chrysler;
+        internal List<VertexPositionColorNormal> GetNyGrandCentral() => NyGrandCentral;
+        internal List<VertexPositionColorNormal> GetNyMetLife() => NyMetLife;
+        internal List<VertexPositionColorNormal> GetNyGuggenheim() => NyGuggenheim;
+        internal List<VertexPositionColorNormal> GetNyCarriage1990() => NyCarriage;
+        internal List<VertexPositionColorNormal> GetNyCarriage2650() => NyCarriage;
+        internal List<VertexPositionColorNormal> GetNyBowBridge() => NyBowBridge;
+        internal List<VertexPositionColorNormal> GetFlatiron() => Flatiron;
+        internal List<VertexPositionColorNormal> GetWashingtonArch() => WashingtonArch;
+        internal List<VertexPositionColorNormal> GetOneWorldTrade() => OneWorldTrade;
+        internal List<VertexPositionColorNormal> GetNyBull() => NyBull;
+        internal List<VertexPositionColorNormal> GetNyVessel() => NyVessel;
+        internal List<VertexPositionColorNormal> GetNyHudsonYards() => NyHudsonYards;
+        internal List<VertexPositionColorNormal> GetLiberty() => Liberty;
     }
 }

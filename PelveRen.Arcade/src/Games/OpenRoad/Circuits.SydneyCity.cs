@@ -31,9 +31,9 @@ public static partial class Circuits
             m.Box(rot + new Vector3(MathF.Cos(a) * 8.2f - 0.7f, 15.6f, MathF.Sin(a) * 8.2f - 0.7f),
                   rot + new Vector3(MathF.Cos(a) * 8.2f + 0.7f, 16.8f, MathF.Sin(a) * 8.2f + 0.7f), brick);
         }
-        foreach (float x in new float[] { 5f, 10f })
-            m.Quad(rot + new Vector3(-0.5f, x, 8.95f), rot + new Vector3(0.5f, x, 8.95f),
-                rot + new Vector3(0.5f, x + RioPromenade, 8.7f), rot + new Vector3(-0.5f, x + RioPromenade, 8.7f),
+        foreach (float y in new float[] { 5f, 10f })
+            m.Quad(rot + new Vector3(-0.5f, y, 8.95f), rot + new Vector3(0.5f, y, 8.95f),
+                rot + new Vector3(0.5f, y + 1.8f, 8.7f), rot + new Vector3(-0.5f, y + 1.8f, 8.7f),
                 darkStone, Vector3.UnitZ);
         Props.Beam(m, rot + new Vector3(0, 15.6f, 0), rot + new Vector3(0, 27, 0), 0.25f, Color.White);
         // The flag hangs from the top of the staff at 27.
@@ -148,24 +148,24 @@ public static partial class Circuits
         var marble = new Color(236, 240, 244);
         var org = new Vector3(0, 0, -30);
         m.Box(org + new Vector3(-45, 0, -40), org + new Vector3(45, 14, 40), new Color(200, 196, 188));
-        var crown = new lf { c = org };
+        var crown = new CrownBase { c = org };
         // The dome drawn meridian by meridian as a terrace that closes on its apex.
-        for (int m_ = 0; m_ < 18; m_++)
+        for (int row = 0; row < 18; row++)
         {
             for (int p = 0; p < 24; p++)
             {
                 // The quad's midpoint less the dome's origin, with Y zeroed, gives a horizontal
                 // normal pointing straight out from the dome's axis, so each band is lit as a
                 // vertical wall.
-                var cc = (ats(m_, p, ref crown) + ats(m_ + 1, p + 1, ref crown)) / 2 - org;
+                var cc = (CrownPoint(row, p, ref crown) + CrownPoint(row + 1, p + 1, ref crown)) / 2 - org;
                 cc.Y = 0;
-                m.Quad(ats(m_, p, ref crown), ats(m_, p + 1, ref crown), ats(m_ + 1, p + 1, ref crown), ats(m_ + 1, p, ref crown),
+                m.Quad(CrownPoint(row, p, ref crown), CrownPoint(row, p + 1, ref crown), CrownPoint(row + 1, p + 1, ref crown), CrownPoint(row + 1, p, ref crown),
                     p % 4 == 0 ? marble : basalt, cc);
             }
         }
         var apex = org + new Vector3(0, 270, 0);
         // The last ring closes on the apex with triangles, lit straight up.
-        for (int p = 0; p < 24; p++) m.Triangle(ats(18, p, ref crown), ats(18, p + 1, ref crown), apex, basalt, Vector3.Up);
+        for (int p = 0; p < 24; p++) m.Triangle(CrownPoint(18, p, ref crown), CrownPoint(18, p + 1, ref crown), apex, basalt, Vector3.Up);
         Props.Cylinder(m, apex, 3f, 10f, marble, 8, 0.5f);
     });
 
@@ -249,18 +249,18 @@ public static partial class Circuits
         var sandstone = new Color(226, 192, 140);
         var cream = new Color(240, 214, 170);
         var dark = new Color(82, 88, 98);
-        var ivory = new Color(60, 50, 45);
+        var darkStone = new Color(60, 50, 45);
         // The body facing the road, with a band course, windows over the footpath, and the end towers.
         m.Box(new Vector3(-26, 0, -14), new Vector3(26, 19, 24), sandstone);
         m.Box(new Vector3(-26.4f, 19, -14.4f), new Vector3(26.4f, 20.2f, 24.4f), cream);
         // Windows skip |x| ≤ 7, leaving the centre to the portico and the tower.
         foreach (float y in new[] { 1f, 10.5f })
             for (float x = -23.5f; x < 24; x += 3.6f)
-                if (MathF.Abs(x) > 7) CityParts.ArchOpening(m, x - 0.8f, x + 0.8f, y + 1.5f, y + 5.5f, 24.05f, ivory);
+                if (MathF.Abs(x) > 7) CityParts.ArchOpening(m, x - 0.8f, x + 0.8f, y + 1.5f, y + 5.5f, 24.05f, darkStone);
 
         // The high-level sandstone end windows, and the dark-slate mansard over each end tower.
         foreach (int s in new[] { -1, 1 })
-            SydneyEndWindows(m, s * 26, -13, 15, 2, 18, 3.6f, 4.6f, 1.5f, 3, ivory);
+            SydneyEndWindows(m, s * 26, -13, 15, 2, 18, 3.6f, 4.6f, 1.5f, 3, darkStone);
         foreach (int s in new[] { -1, 1 })
         {
             // This gives -27 to -17 and 17 to 27, mirror images that stand 1 past the body's ±26
@@ -287,14 +287,14 @@ public static partial class Circuits
         var dc = new Vector3(0, 0, 20);
         m.Box(dc + new Vector3(-5, 0, -5), dc + new Vector3(5, 42, 5), sandstone);
         foreach (float y in new[] { 20f, 28f })
-            CityParts.ArchOpening(m, -1.2f, 1.2f, y, y + 3.5f, dc.Z + 5.05f, ivory);
+            CityParts.ArchOpening(m, -1.2f, 1.2f, y, y + 3.5f, dc.Z + 5.05f, darkStone);
         // The upper band ends at 41.8, where the roof block starts.
         foreach (float b in new[] { 25f, 41f })
             m.Box(dc + new Vector3(-5.4f, b, -5.4f), dc + new Vector3(5.4f, b + 0.8f, 5.4f), cream);
         SydneyDisc(m, dc + new Vector3(0, 36.5f, 5.1f), 3, 3, Color.White, 16);
         // The long hand points up and the short one points to the right.
-        Props.Beam(m, dc + new Vector3(0, 36.5f, 5.2f), dc + new Vector3(0, 38.6f, 5.2f), 0.25f, ivory);
-        Props.Beam(m, dc + new Vector3(0, 36.5f, 5.2f), dc + new Vector3(1.5f, 36.2f, 5.2f), 0.25f, ivory);
+        Props.Beam(m, dc + new Vector3(0, 36.5f, 5.2f), dc + new Vector3(0, 38.6f, 5.2f), 0.25f, darkStone);
+        Props.Beam(m, dc + new Vector3(0, 36.5f, 5.2f), dc + new Vector3(1.5f, 36.2f, 5.2f), 0.25f, darkStone);
 
         // The lead roof and the flag.
         m.Block(new[]

@@ -24,10 +24,10 @@ public static partial class Circuits
             m.Blob(new Vector3(pillar, 16.2f, -4), new Vector3(1f, 1.3f, 1.1f), ShanghaiGold, (int)pillar + 30);
             m.Blob(new Vector3(pillar, 17.5f, -3.6f), new Vector3(.6f, .6f, .6f), ShanghaiGold, (int)pillar + 31);
         }
-        var hall = new ld { m = m, wall = wall, wood = wood };
-        atp(-18, 18, -9, -21, 1.6f, 8, 8, ref hall);
+        var hall = new HallCtx { m = m, wall = wall, wood = wood };
+        TempleHall(-18, 18, -9, -21, 1.6f, 8, 8, ref hall);
         m.Box(new Vector3(-22, 1.6f, -60), new Vector3(22, 4, -30), plaster);
-        atp(-20, 20, -33, -56, 4, 11, 11, ref hall);
+        TempleHall(-20, 20, -33, -56, 4, 11, 11, ref hall);
         Props.Cylinder(m, new Vector3(0, 1.6f, -26), 1.4f, 1.6f, trim, 8, 1.8f);
         CityParts.Roof(m, -1.6f, 1.6f, -27.6f, -24.4f, 4.2f, 1.4f, .4f, trim, .3f);
         foreach (float xx in new float[] { -1.2f, 1.2f })
@@ -88,12 +88,11 @@ public static partial class Circuits
         foreach (float zi in new float[] { -32, 2 })
             for (int s = 0; s < 4; s++)
             {
-                // height is the half-span along z and width sets the crown rise: s = 0..3 gives
-                // spans of 26 to 38 and crowns 49.4 to 117.8 above the podium. Crowns lean toward
-                // -x by 14 + 3s.
-                float x = 40 - s * 20, width = 26 + s * 12, height = 13 + s * 2;
-                Shell(m, new Vector3(x, 8, zi - height), new Vector3(x, 8, zi + height),
-                    new Vector3(x - 14 - s * 3, 8 + width * 1.9f, zi), new Vector3(9, -2, 0), shell, rib);
+                // s = 0..3 gives spans of 26 to 38 and crowns 49.4 to 117.8 above the podium.
+                // Crowns lean toward -x by 14 + 3s.
+                float x = 40 - s * 20, rise = 26 + s * 12, halfSpan = 13 + s * 2;
+                Shell(m, new Vector3(x, 8, zi - halfSpan), new Vector3(x, 8, zi + halfSpan),
+                    new Vector3(x - 14 - s * 3, 8 + rise * 1.9f, zi), new Vector3(9, -2, 0), shell, rib);
             }
         // two smaller shells
         foreach (int p in new[] { 0, 1 })
@@ -188,8 +187,8 @@ public static partial class Circuits
     }
 
     /// <summary>
-    /// Length runs along x and beam along z. The deck boxes stack on RioPromenade, so the layers
-    /// hold only while it lies between 1.3 and 4.6.
+    /// Length runs along x and beam along z. The hull's deck is at 1.8: the cream band below it
+    /// starts at 1.3 and the yellow cabin above it rises to 4.6.
     /// </summary>
     private static void SydneyFerry(SkyRings.MeshBuilder m, Vector3 c, float length, float beam)
     {
@@ -197,17 +196,17 @@ public static partial class Circuits
         Color yellow = new(240, 196, 64), glass = new(45, 60, 70);
         m.Block([c + new Vector3(-halfLength * .8f, -2, -halfBeam * .4f), c + new Vector3(halfLength * .8f, -2, -halfBeam * .4f),
             c + new Vector3(halfLength * .8f, -2, halfBeam * .4f), c + new Vector3(-halfLength * .8f, -2, halfBeam * .4f),
-            c + new Vector3(-halfLength * .82f, RioPromenade, -halfBeam), c + new Vector3(halfLength * .82f, RioPromenade, -halfBeam),
-            c + new Vector3(halfLength * .82f, RioPromenade, halfBeam), c + new Vector3(-halfLength * .82f, RioPromenade, halfBeam)], SydneyGreen);
+            c + new Vector3(-halfLength * .82f, 1.8f, -halfBeam), c + new Vector3(halfLength * .82f, 1.8f, -halfBeam),
+            c + new Vector3(halfLength * .82f, 1.8f, halfBeam), c + new Vector3(-halfLength * .82f, 1.8f, halfBeam)], SydneyGreen);
         // Both ends are built alike, tapering to a .6-wide stem below and to .35 of the beam at
         // deck level.
         foreach (int end in new[] { -1, 1 })
             m.Block([c + new Vector3(end * halfLength * .8f, -2, -halfBeam * .4f), c + new Vector3(end * halfLength * .95f, -1, -.3f),
                 c + new Vector3(end * halfLength * .95f, -1, .3f), c + new Vector3(end * halfLength * .8f, -2, halfBeam * .4f),
-                c + new Vector3(end * halfLength * .82f, RioPromenade, -halfBeam), c + new Vector3(end * halfLength, RioPromenade, -halfBeam * .35f),
-                c + new Vector3(end * halfLength, RioPromenade, halfBeam * .35f), c + new Vector3(end * halfLength * .82f, RioPromenade, halfBeam)], SydneyGreen);
-        m.Box(c + new Vector3(-halfLength * .82f, 1.3f, -halfBeam - .05f), c + new Vector3(halfLength * .82f, RioPromenade, halfBeam + .05f), new Color(235, 235, 228));
-        m.Box(c + new Vector3(-halfLength * .74f, RioPromenade, -halfBeam * .92f), c + new Vector3(halfLength * .74f, 4.6f, halfBeam * .92f), yellow);
+                c + new Vector3(end * halfLength * .82f, 1.8f, -halfBeam), c + new Vector3(end * halfLength, 1.8f, -halfBeam * .35f),
+                c + new Vector3(end * halfLength, 1.8f, halfBeam * .35f), c + new Vector3(end * halfLength * .82f, 1.8f, halfBeam)], SydneyGreen);
+        m.Box(c + new Vector3(-halfLength * .82f, 1.3f, -halfBeam - .05f), c + new Vector3(halfLength * .82f, 1.8f, halfBeam + .05f), new Color(235, 235, 228));
+        m.Box(c + new Vector3(-halfLength * .74f, 1.8f, -halfBeam * .92f), c + new Vector3(halfLength * .74f, 4.6f, halfBeam * .92f), yellow);
         // Glass at .93 of the half-beam sits just outside the yellow box at .92. The upper row at
         // .83 relates the same way to the cream box at .82.
         foreach (int side in new[] { -1, 1 })
@@ -229,7 +228,7 @@ public static partial class Circuits
             m.Box(sole - new Vector3(2, 0, halfBeam * .45f), sole + new Vector3(2, 2.2f, halfBeam * .45f), SydneyCream);
             // Glass straddles the outward face (x = ±2) of each wheelhouse, so it faces away from
             // the ferry's middle at both ends.
-            m.Box(sole + new Vector3(end > 0 ? 1.9f : -2.05f, .9f, -halfBeam * .4f), sole + new Vector3(end > 0 ? 2.05f : -1.9f, RioPromenade, halfBeam * .4f), glass);
+            m.Box(sole + new Vector3(end > 0 ? 1.9f : -2.05f, .9f, -halfBeam * .4f), sole + new Vector3(end > 0 ? 2.05f : -1.9f, 1.8f, halfBeam * .4f), glass);
             // Subtracting a negative y raises the lower corner, so this roof slab spans 2.2 to 2.5
             // above the wheelhouse floor and overhangs it by .2 at each end.
             m.Box(sole - new Vector3(2.2f, -2.2f, halfBeam * .5f), sole + new Vector3(2.2f, 2.5f, halfBeam * .5f), SydneyGreen);

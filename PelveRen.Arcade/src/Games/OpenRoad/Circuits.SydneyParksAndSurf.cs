@@ -72,9 +72,9 @@ public static partial class Circuits
     // City-park fountain: tiered stone basins, bronze figure groups and arcing water jets.
     private static List<VertexPositionColorNormal> SydneyArchibald => _sydneyArchibald ?? (_sydneyArchibald = Make(m =>
     {
-        Color stone = new(200, 195, 186), water = new(110, 180, 215), w = new(236, 246, 252);
+        Color stone = new(200, 195, 186), water = new(110, 180, 215), spray = new(236, 246, 252);
         Vector3 f = new(0f, 0f, -6f);
-        var foot = new lg { c = f };
+        var foot = new JetFoot { c = f };
         Props.Cylinder(m, f, 11f, 1.1f, stone, 22, -1f);
         // The water disc is 0.8 narrower and 0.1 taller than the stone basin. This leaves a stone
         // rim with the water surface just above it.
@@ -105,14 +105,14 @@ public static partial class Circuits
         {
             float a = j * MathF.Tau / 10f + 0.3f;
             var dir = new Vector3(MathF.Cos(a), 0f, MathF.Sin(a));
-            var jet = new lh { dir = dir };
+            var jet = new JetDirection { dir = dir };
             for (int i = 0; i < 4; i++)
-                Props.Beam(m, att(i / 4f, ref foot, ref jet), att((i + 1) / 4f, ref foot, ref jet), 0.22f, w);
+                Props.Beam(m, JetPoint(i / 4f, ref foot, ref jet), JetPoint((i + 1) / 4f, ref foot, ref jet), 0.22f, spray);
             // Radius 9.6 keeps the piece inside the water disc (10.2), at its surface height of
             // 1.2.
             m.Blob(f + dir * 9.6f + new Vector3(0f, 1.2f, 0f), new Vector3(0.5f, 0.3f, 0.6f), SydneyBronze, j);
         }
-        m.Blob(p + new Vector3(0f, -0.6f, 0f), new Vector3(2.8f, 0.8f, 2.8f), w, 9);                    // foam halo low in the basin
+        m.Blob(p + new Vector3(0f, -0.6f, 0f), new Vector3(2.8f, 0.8f, 2.8f), spray, 9);                    // foam halo low in the basin
     }));
 
     /// <summary>
@@ -124,7 +124,7 @@ public static partial class Circuits
         // One seeded generator feeds both the banner colours and the surfers below. Adding,
         // removing or reordering any draw shifts every later placement. The fixed seed keeps the
         // layout the same on every build.
-        var surf = new Random(8);
+        var rng = new Random(8);
         Color blue = new(40, 90, 170);
         foreach (float x in new[] { -1.6f, 1.6f })
             foreach (float z in new[] { -1.6f, 1.6f })
@@ -157,7 +157,7 @@ public static partial class Circuits
         foreach (var (cx, cz) in new[] { (-7f, -3f), (-5.5f, -3.4f), (8f, -8f), (20f, -2f) })
         {
             m.Block(new[]{ new Vector3(cx - 0.28f, 0f, cz), new Vector3(cx + 0.28f, 0f, cz), new Vector3(cx + 0.28f, 0f, cz + 0.08f), new Vector3(cx - 0.28f, 0f, cz + 0.08f),
-                new Vector3(cx - 0.18f, 2.5f, cz), new Vector3(cx + 0.18f, 2.5f, cz), new Vector3(cx + 0.18f, 2.5f, cz + 0.08f), new Vector3(cx - 0.18f, 2.5f, cz + 0.08f) }, banners[surf.Next(banners.Length)]);
+                new Vector3(cx - 0.18f, 2.5f, cz), new Vector3(cx + 0.18f, 2.5f, cz), new Vector3(cx + 0.18f, 2.5f, cz + 0.08f), new Vector3(cx - 0.18f, 2.5f, cz + 0.08f) }, banners[rng.Next(banners.Length)]);
         }
         m.Box(new Vector3(-3f, 0.3f, -12f), new Vector3(-0.4f, 0.45f, -11.4f), new Color(250, 210, 40));
         // Scattered surfers and their boards on the sand.
@@ -167,13 +167,13 @@ public static partial class Circuits
         {
             // The draws inside the 70% branch differ per surfer, so each surfer's position depends
             // on all earlier outcomes. x falls in -24..26 and z in -12..-2.
-            float x = -24 + i * 6 + (float)surf.NextDouble() * 2, z = -2f - (float)surf.NextDouble() * 10f;
-            m.Box(new Vector3(x - 0.5f, 0.3f, z - 0.9f), new Vector3(x + 0.5f, 0.36f, z + 0.9f), boards[surf.Next(boards.Length)]);   // surfboard lying on the sand
-            if (surf.NextDouble() < 0.7)                                                                  // someone stretched on their board
+            float x = -24 + i * 6 + (float)rng.NextDouble() * 2, z = -2f - (float)rng.NextDouble() * 10f;
+            m.Box(new Vector3(x - 0.5f, 0.3f, z - 0.9f), new Vector3(x + 0.5f, 0.36f, z + 0.9f), boards[rng.Next(boards.Length)]);   // surfboard lying on the sand
+            if (rng.NextDouble() < 0.7)                                                                  // someone stretched on their board
             {
-                Color skin = skins[surf.Next(skins.Length)];
+                Color skin = skins[rng.Next(skins.Length)];
                 m.Box(new Vector3(x - 0.22f, 0.36f, z - 0.75f), new Vector3(x + 0.22f, 0.56f, z + 0.5f), skin);  // body
-                m.Box(new Vector3(x - 0.24f, 0.37f, z - 0.2f), new Vector3(x + 0.24f, 0.58f, z + 0.15f), boards[surf.Next(boards.Length)]);
+                m.Box(new Vector3(x - 0.24f, 0.37f, z - 0.2f), new Vector3(x + 0.24f, 0.58f, z + 0.15f), boards[rng.Next(boards.Length)]);
                 m.Blob(new Vector3(x, 0.5f, z + 0.72f), new Vector3(0.13f, 0.12f, 0.15f), skin, i);             // head
             }
         }
@@ -209,7 +209,7 @@ public static partial class Circuits
     // Surf lines (white foam bands) and surfers on their boards out on the water.
     private static List<VertexPositionColorNormal> SydneySurfers => _sydneySurfers ?? (_sydneySurfers = Make(m =>
     {
-        var surf = new Random(12);
+        var rng = new Random(12);
         Color foam = new(244, 248, 250);
         foreach (var (z, len) in new[] { (30f, 90f), (14f, 70f), (-6f, 110f) })
         {
@@ -223,12 +223,12 @@ public static partial class Circuits
         for (int i = 0; i < 9; i++)
         {
             // x spans -45..47 and z spans -20..10. r is a yaw within ±0.4 radians.
-            float x = -45 + i * 11 + (float)surf.NextDouble() * 4f, z = -20f + (float)surf.NextDouble() * 30f, r = (float)surf.NextDouble() * 0.8f - 0.4f;
+            float x = -45 + i * 11 + (float)rng.NextDouble() * 4f, z = -20f + (float)rng.NextDouble() * 30f, r = (float)rng.NextDouble() * 0.8f - 0.4f;
             // Each surfer is built in its own local frame with the board along Z, then transformed
             // into place.
             var mb = new MeshBuilder();
-            mb.Box(new Vector3(-0.3f, -0.1f, -1.1f), new Vector3(0.3f, 0.12f, 1.1f), pals[surf.Next(pals.Length)]); // board
-            Color suit = wetsuits[surf.Next(wetsuits.Length)];
+            mb.Box(new Vector3(-0.3f, -0.1f, -1.1f), new Vector3(0.3f, 0.12f, 1.1f), pals[rng.Next(pals.Length)]); // board
+            Color suit = wetsuits[rng.Next(wetsuits.Length)];
             // Surfers i = 0, 3 and 6 take the seated form; the other six take the else branch.
             if (i % 3 == 0)
             { // seated on the board

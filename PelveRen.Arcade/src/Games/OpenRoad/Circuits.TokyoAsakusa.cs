@@ -13,7 +13,7 @@ public static partial class Circuits
     {
         var m = new MeshBuilder();
         var cream = new Color(240, 236, 226);
-        var shutter = new Color(172, 166, 158);
+        var plinth = new Color(172, 166, 158);
         var red = new Color(205, 32, 30);
         // A fixed seed gives the same awning colours and trees on every build. The awnings draw
         // from it first and the trees after, so any new draw placed earlier changes every later
@@ -56,11 +56,11 @@ public static partial class Circuits
                           shop[rng.Next(shop.Length)]);
                 }
                 // and a red band on the back face
-                float flag = side * 7.55f;
+                float backX = side * 7.55f;
                 // Likewise 0.05 behind the back face at 7.5, facing outward with the opposite
                 // normal.
-                m.Quad(new Vector3(flag, 2.6f, far), new Vector3(flag, 2.6f, near),
-                       new Vector3(flag, 3.3f, near), new Vector3(flag, 3.3f, far), Vermilion, -faceN);
+                m.Quad(new Vector3(backX, 2.6f, far), new Vector3(backX, 2.6f, near),
+                       new Vector3(backX, 3.3f, near), new Vector3(backX, 3.3f, far), Vermilion, -faceN);
                 // the tiled roof over the shop
                 m.Block(new[] { new Vector3(side * 2.4f, 3.3f, far - 0.1f), new Vector3(side * 2.4f, 3.3f, near + 0.1f),
                     new Vector3(side * 8.1f, 3.3f, near + 0.1f), new Vector3(side * 8.1f, 3.3f, far - 0.1f),
@@ -69,7 +69,7 @@ public static partial class Circuits
                 Props.Cylinder(m, new Vector3(side * 2.75f, 2.5f, (near + far) / 2), 0.28f, 0.55f, red, 6, -1f);
             }
         // the gate's platform and its columns
-        m.Box(new Vector3(-11.5f, 0f, -71f), new Vector3(11.5f, 0.6f, -61f), shutter);
+        m.Box(new Vector3(-11.5f, 0f, -71f), new Vector3(11.5f, 0.6f, -61f), plinth);
         // The columns start on the platform top at 0.6 and reach 8.2, into the lower roof box at
         // 8.
         foreach (float gx in new[] { -10.5f, -3.6f, 3.6f, 10.5f })
@@ -106,10 +106,10 @@ public static partial class Circuits
                    new Vector3(0.9f + k2 * 0.4f, 0.7f, 0.9f + k2 * 0.4f), new Color(222, 222, 220), 60 + k2);
 
         // the main hall on its raised plinth, with a ramp up from the shrine
-        m.Box(new Vector3(-20f, -1f, -122f), new Vector3(20f, 2.4f, -84f), shutter);
+        m.Box(new Vector3(-20f, -1f, -122f), new Vector3(20f, 2.4f, -84f), plinth);
         // The ramp climbs from a 0.1 top at z -78 to the plinth's 2.4 at -84.
         m.Block(new[] { new Vector3(-7f, 0f, -84f), new Vector3(7f, 0f, -84f), new Vector3(7f, 0f, -78f), new Vector3(-7f, 0f, -78f),
-                        new Vector3(-7f, 2.4f, -84f), new Vector3(7f, 2.4f, -84f), new Vector3(7f, 0.1f, -78f), new Vector3(-7f, 0.1f, -78f) }, shutter);
+                        new Vector3(-7f, 2.4f, -84f), new Vector3(7f, 2.4f, -84f), new Vector3(7f, 0.1f, -78f), new Vector3(-7f, 0.1f, -78f) }, plinth);
         // the hall, its dark doorway, a white band and a colonnade along the front
         m.Box(new Vector3(-16.5f, 2.4f, -118f), new Vector3(16.5f, 12f, -88f), Vermilion);
         m.Quad(new Vector3(-10f, 2.4f, -87.95f), new Vector3(10f, 2.4f, -87.95f), new Vector3(10f, 8f, -87.95f), new Vector3(-10f, 8f, -87.95f), new Color(55, 30, 26), Vector3.UnitZ);
@@ -192,9 +192,9 @@ public static partial class Circuits
         var carved = new Color(32, 24, 22);
         var rng = new Random(23);
 
-        var stall = new Vector3(0, 0, -14f);
+        var drumTower = new Vector3(0, 0, -14f);
         foreach (var (sx, sz) in new[] { (-2.6f, -2.6f), (2.6f, -2.6f), (2.6f, 2.6f), (-2.6f, 2.6f) })
-            Props.Beam(m, stall + new Vector3(sx, 0, sz), stall + new Vector3(sx, 7.4f, sz), 0.25f, TokyoWood);
+            Props.Beam(m, drumTower + new Vector3(sx, 0, sz), drumTower + new Vector3(sx, 7.4f, sz), 0.25f, TokyoWood);
         // a striped curtain around all four sides, with a rail above it
         foreach (var side in new[] { Vector3.UnitZ, Vector3.UnitX, -Vector3.UnitZ, -Vector3.UnitX })
         {
@@ -205,22 +205,22 @@ public static partial class Circuits
             {
                 // Eight 0.65 strips cover -2.6 to +2.6. With an even count, each side starts red
                 // and ends white.
-                Vector3 a = stall + side * 2.65f + flat * (-2.6f + s * 0.65f), b = a + flat * 0.65f;
+                Vector3 a = drumTower + side * 2.65f + flat * (-2.6f + s * 0.65f), b = a + flat * 0.65f;
                 m.Quad(a + new Vector3(0, 0.4f, 0), b + new Vector3(0, 0.4f, 0), b + new Vector3(0, 3.8f, 0), a + new Vector3(0, 3.8f, 0), s % 2 == 0 ? red : white, side);
             }
             // Rails run ±2.9 at 2.9 out, so the four of them meet at the corners.
-            Props.Beam(m, stall + side * 2.9f - flat * 2.9f + new Vector3(0, 5f, 0), stall + side * 2.9f + flat * 2.9f + new Vector3(0, 5f, 0), 0.12f, TokyoWood);
+            Props.Beam(m, drumTower + side * 2.9f - flat * 2.9f + new Vector3(0, 5f, 0), drumTower + side * 2.9f + flat * 2.9f + new Vector3(0, 5f, 0), 0.12f, TokyoWood);
         }
         // The drum deck sits level with the curtain tops at 3.8. The drum rises from 4.2 to 5.2,
         // where its skin disc sits.
-        m.Box(stall + new Vector3(-3f, 3.8f, -3f), stall + new Vector3(3f, 4.2f, 3f), TokyoWood);
-        Props.Cylinder(m, stall + new Vector3(0, 4.2f, 0), 0.8f, 1f, new Color(150, 92, 52), 10, -1f);    // taiko drum
-        Props.Cylinder(m, stall + new Vector3(0, 5.2f, 0), 0.78f, 0.04f, new Color(235, 225, 200), 10, -1f);
+        m.Box(drumTower + new Vector3(-3f, 3.8f, -3f), drumTower + new Vector3(3f, 4.2f, 3f), TokyoWood);
+        Props.Cylinder(m, drumTower + new Vector3(0, 4.2f, 0), 0.8f, 1f, new Color(150, 92, 52), 10, -1f);    // taiko drum
+        Props.Cylinder(m, drumTower + new Vector3(0, 5.2f, 0), 0.78f, 0.04f, new Color(235, 225, 200), 10, -1f);
         // The eave height of 7.4 matches the top of the corner posts.
-        CityParts.Roof(m, stall.X - 2.8f, stall.X + 2.8f, stall.Z - 2.8f, stall.Z + 2.8f, 7.4f, 1.6f, 0.6f, JapanTiles, 0.4f);
+        CityParts.Roof(m, drumTower.X - 2.8f, drumTower.X + 2.8f, drumTower.Z - 2.8f, drumTower.Z + 2.8f, 7.4f, 1.6f, 0.6f, JapanTiles, 0.4f);
 
         // lantern ropes from four tall poles up to the top of the drum tower
-        var top = stall + new Vector3(0, 7.2f, 0);
+        var top = drumTower + new Vector3(0, 7.2f, 0);
         // The poles sit at z -1 and -27, symmetric about the tower at -14.
         foreach (var corner in new[] { new Vector3(-13f, 0, -1f), new Vector3(13f, 0, -1f), new Vector3(-13f, 0, -27f), new Vector3(13f, 0, -27f) })
         {
@@ -241,7 +241,7 @@ public static partial class Circuits
 
         // food stalls along the back and down both sides, awnings in festival colours
         var awnings = new[] { red, new Color(40, 90, 170), new Color(230, 140, 30), red, new Color(40, 130, 80) };
-        var stalls = new ln { m = m, rng = rng, white = white, red = red };
+        var stalls = new StallCtx { m = m, rng = rng, white = white, red = red };
         for (int w = 0; w < 4; w++)
             MatsuriStall(new Vector3(-6.75f + w * 4.5f, 0, -26f), Vector3.UnitZ, awnings[w % awnings.Length], ref stalls);
         for (int row = 0; row < 3; row++)

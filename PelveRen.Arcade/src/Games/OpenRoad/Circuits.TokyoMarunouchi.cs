@@ -26,7 +26,7 @@ public static partial class Circuits
             // underside lifts into the two arches (the moat shows under them).
             const float archW = 8.5f;
             float[] arches = { -21.5f, -34.5f };
-            float bridgeH(float z)
+            float SoffitHeight(float z)
             {
                 foreach (float ax in arches)
                 {
@@ -50,7 +50,7 @@ public static partial class Circuits
                 float z2 = MathF.Max(-44f, z - 0.75f);
                 // Bottom corners follow the arch curve at both slice ends, so each slice's
                 // underside is a straight chord of the curve.
-                m.Block([new(-10.5f, bridgeH(z), z), new(-1.5f, bridgeH(z), z), new(-1.5f, bridgeH(z2), z2), new(-10.5f, bridgeH(z2), z2),
+                m.Block([new(-10.5f, SoffitHeight(z), z), new(-1.5f, SoffitHeight(z), z), new(-1.5f, SoffitHeight(z2), z2), new(-10.5f, SoffitHeight(z2), z2),
                     new(-10.5f, 5.6f, z), new(-1.5f, 5.6f, z), new(-1.5f, 5.6f, z2), new(-10.5f, 5.6f, z2)],
                     stone);
             }
@@ -70,14 +70,14 @@ public static partial class Circuits
                 {
                     Props.Beam(m, new Vector3(side, 5.6f, z), new Vector3(side, 9.6f, z), 0.22f, lamp);
                     Props.Beam(m, new Vector3(side, 9f, z - 0.7f), new Vector3(side, 9f, z + 0.7f), 0.1f, lamp);
-                    foreach (float cx in new[] { -0.7f, 0f, 0.7f })
+                    foreach (float dz in new[] { -0.7f, 0f, 0.7f })
                     {
                         // The centre lamp rides 0.6 higher than the side lamps. Its top, at 9.6,
                         // meets the post top, while the side lamps hang from the cross-arm at 9.0.
-                        float y = 5.6f + (cx == 0 ? 4.0f : 3.4f);
-                        m.Box(new Vector3(side - 0.22f, y, z + cx - 0.22f),
-                            new Vector3(side + 0.22f, y + 0.55f, z + cx + 0.22f), new Color(250, 240, 200));
-                        m.Cone(new Vector3(side, y + 0.55f, z + cx), 0.3f, 0.3f, 4, lamp, MathF.PI / 4f);
+                        float y = 5.6f + (dz == 0 ? 4.0f : 3.4f);
+                        m.Box(new Vector3(side - 0.22f, y, z + dz - 0.22f),
+                            new Vector3(side + 0.22f, y + 0.55f, z + dz + 0.22f), new Color(250, 240, 200));
+                        m.Cone(new Vector3(side, y + 0.55f, z + dz), 0.3f, 0.3f, 4, lamp, MathF.PI / 4f);
                     }
                 }
             }
@@ -127,7 +127,7 @@ public static partial class Circuits
 
             // Low hall at the east end of the plaza court.
             m.Box(new Vector3(36, 12, -58), new Vector3(58, 16, -52), wall);
-            CityParts.Roof(m, 36, 58, -58, -52, 16f, RioPromenade, 1.2f, JapanTiles);
+            CityParts.Roof(m, 36, 58, -58, -52, 16f, 1.8f, 1.2f, JapanTiles);
 
             // Pines lining the riverside promenade.
             foreach ((float bx, float bz) in new (float, float)[] { (-52, -4), (-40, -7), (-8, -5), (6, -8),

@@ -36,9 +36,9 @@ public static partial class Circuits
         // Tafel vorne am Sockel
         m.Box(new Vector3(-0.4f, 1.2f, 1.09f), new Vector3(0.4f, 1.9f, 1.14f), new Color(70, 60, 45));
 
-        var o = new ll { o = new(0, 2.5f, 0) };
+        var o = new FigureOrigin { o = new(0, 2.5f, 0) };
 
-        Vector3 Q(float u, float v, float w) => atz(u, v, w, ref o);
+        Vector3 Q(float u, float v, float w) => ScaledOffset(u, v, w, ref o);
 
         // Bronzefigur auf der Deckplatte
         {
@@ -64,7 +64,7 @@ public static partial class Circuits
     });
 
     // 109: drei kleine Spitzdächer-Türme in Reihe; Flugsteige dazwischen in bester 109-Tradition.
-    private static List<VertexPositionColorNormal> Tokyo109 => _tokyo109 ??= Make(new Action<MeshBuilder>(m => {
+    private static List<VertexPositionColorNormal> Tokyo109 => _tokyo109 ??= Make(m => {
         for (int i = 0; i < 3; i++)
         {
             // Towers stand at x = 6, 10.8 and 15.6; the cone at 15.7 crowns the last one.
@@ -92,10 +92,10 @@ public static partial class Circuits
         }
         m.Box(new Vector3(x: 10.1f, 4.7f, -0.35f), new Vector3(x: 13.7f, 5.6f, 0.35f), new Color(204, 56, 50));
         m.Box(new Vector3(x: 10.3f, 5.25f, -0.3f), new Vector3(x: 12.3f, 5.55f, 0.3f), new Color(244, 233, 190));
-    }));
+    });
 
     // Kabukicho: rotes Tor aus zwei Säulen mit geschwungenem Schildbalken, Lichtern und beidseitiger Leuchtschrift.
-    private static List<VertexPositionColorNormal> TokyoKabukicho => _tokyoKabukicho ??= Make(new Action<MeshBuilder>(m =>
+    private static List<VertexPositionColorNormal> TokyoKabukicho => _tokyoKabukicho ??= Make(m =>
     {
         Color red = new(222, 30, 36), neon = new(255, 252, 240), yellow = new(255, 236, 160);
         foreach (float x in new[] { -7.2f, 7.2f }) // Torsäulen auf dunklem Sockel
@@ -114,27 +114,27 @@ public static partial class Circuits
                 m.Box(new Vector3(sl - 0.14f, Sag(sl) - 0.05f, -0.2f), new Vector3(sl + 0.14f, Sag(sl) + 0.25f, 0.2f), yellow); // Lichter an der Unterkante
             m.Box(new Vector3(x + 0.5f, 8f, -0.2f), new Vector3(x + 0.8f, 8.25f, 0.2f), yellow); // Licht an der Oberkante
         }
-        int[] stabs = { 11, 12, 13, 14, 1, 15, 16 }; // Schriftzeichen, hinten in umgekehrter Reihenfolge
-        for (int i = 0; i < stabs.Length; i++)
+        int[] glyphSeeds = { 11, 12, 13, 14, 1, 15, 16 }; // Schriftzeichen, hinten in umgekehrter Reihenfolge
+        for (int i = 0; i < glyphSeeds.Length; i++)
         {
             float x = -6.45f + i * 1.9f;
-            TokyoGlyph(m, x, 8.75f, 1.55f, 0.37f, neon, stabs[i]);
+            TokyoGlyph(m, x, 8.75f, 1.55f, 0.37f, neon, glyphSeeds[i]);
             // The back face takes the codes in reverse order at z = -0.37 with the extra -1, so
             // the sequence keeps its order when seen from behind. Both faces sit 0.02 outside the
             // beam's ±0.35.
-            TokyoGlyph(m, x, 8.75f, 1.55f, -0.37f, neon, stabs[stabs.Length - 1 - i], -1);
+            TokyoGlyph(m, x, 8.75f, 1.55f, -0.37f, neon, glyphSeeds[glyphSeeds.Length - 1 - i], -1);
         }
 
         // Sag(0) = 8.2 equals the beam top, and Sag(±7.8) = 8.2 − 0.012 × 60.84 ≈ 7.47. So the
         // beam is deepest at the pillars and has no depth at the centre.
         static float Sag(float x) => 8.2f - 0.012f * x * x; // Unterkante des Schildbalkens
-    }));
+    });
 
     // Godzilla: breites Gebäude mit schlankem Turm, auf dem der Kopf des Ungeheuers sitzt.
-    private static List<VertexPositionColorNormal> TokyoGodzilla => _tokyoGodzilla ??= Make(new Action<MeshBuilder>(m =>
+    private static List<VertexPositionColorNormal> TokyoGodzilla => _tokyoGodzilla ??= Make(m =>
     {
         Color concrete = new(198, 190, 178), bright = new(220, 216, 208), band = new(62, 76, 92), // Beton, helle Kanten, Fensterbänder
-            cableDark = new(64, 70, 66), tail = new(208, 206, 196), finSpine = new(238, 234, 220); // Haut, Rückenplatten, Zähne
+            skin = new(64, 70, 66), plates = new(208, 206, 196), teeth = new(238, 234, 220); // Haut, Rückenplatten, Zähne
         m.Box(new(-24, 0, -38), new(24, 31, 0), concrete); // Hauptbau
         // Six bands from y = 5 to 26; the last ends at 27.8, below the roof rim at 30.
         for (float by = 5f; by < 28f; by += 4.2f) // Fensterbänder vorne und an der linken Seite
@@ -160,26 +160,25 @@ public static partial class Circuits
         }
         m.Box(new(-22.5f, 128, -36.5f), new(8.5f, 131, -15.5f), concrete); // Dachabschluss des Turms
         // Kopf des Ungeheuers, getrennt gebaut und vergrößert auf den Hauptbau gesetzt.
-        var fin = new MeshBuilder();
-        Vector3 t = Vector3.Zero;
-        fin.Blob(t + new Vector3(0, 0.6f, -3f), new(6, 3, 5), cableDark, 41);
-        fin.Blob(t + new Vector3(0, 4, -1), new(4.2f, 6, 4.2f), cableDark, 42);
-        fin.Blob(t + new Vector3(0, 9.6f, 2f), new(3.0f, 2.6f, 4.4f), cableDark, 43);
-        fin.Blob(t + new Vector3(0, 10.2f, 5.4f), new(2.3f, 1.3f, 2.8f), cableDark, 44); // Schnauze
-        fin.Blob(t + new Vector3(0, 7.5f, 4.8f), new(2f, 0.9f, 2.7f), cableDark, 45); // Unterkiefer
-        fin.Blob(t + new Vector3(0, 8.7f, 4.4f), new(1.7f, 0.8f, 2.3f), new(120, 40, 40), 46); // Maulinneres
-        // sx runs along local z toward the snout and sz picks the side in x, despite the names.
-        for (float sx = 3.4f; sx < 7.6f; sx += 0.7f) // Zahnreihen oben und unten
-            foreach (float sz in new[] { -1.45f, 1.45f })
+        var head = new MeshBuilder();
+        head.Blob(new Vector3(0, 0.6f, -3f), new(6, 3, 5), skin, 41);
+        head.Blob(new Vector3(0, 4, -1), new(4.2f, 6, 4.2f), skin, 42);
+        head.Blob(new Vector3(0, 9.6f, 2f), new(3.0f, 2.6f, 4.4f), skin, 43);
+        head.Blob(new Vector3(0, 10.2f, 5.4f), new(2.3f, 1.3f, 2.8f), skin, 44); // Schnauze
+        head.Blob(new Vector3(0, 7.5f, 4.8f), new(2f, 0.9f, 2.7f), skin, 45); // Unterkiefer
+        head.Blob(new Vector3(0, 8.7f, 4.4f), new(1.7f, 0.8f, 2.3f), new(120, 40, 40), 46); // Maulinneres
+        // along runs along local z toward the snout and side picks the side in x.
+        for (float along = 3.4f; along < 7.6f; along += 0.7f) // Zahnreihen oben und unten
+            foreach (float side in new[] { -1.45f, 1.45f })
             {
-                Props.Beam(fin, t + new Vector3(sz, 9.4f, sx), t + new Vector3(sz * 0.95f, 8.7f, sx), 0.3f, finSpine);
-                Props.Beam(fin, t + new Vector3(sz * 0.9f, 7.9f, sx - 0.3f), t + new Vector3(sz * 0.9f, 8.4f, sx - 0.3f), 0.25f, finSpine);
+                Props.Beam(head, new Vector3(side, 9.4f, along), new Vector3(side * 0.95f, 8.7f, along), 0.3f, teeth);
+                Props.Beam(head, new Vector3(side * 0.9f, 7.9f, along - 0.3f), new Vector3(side * 0.9f, 8.4f, along - 0.3f), 0.25f, teeth);
             }
-        foreach (float sz in new[] { -2.25f, 2.25f }) // Augen und Brauenwülste
+        foreach (float side in new[] { -2.25f, 2.25f }) // Augen und Brauenwülste
         {
-            // Both eyes use seed 47 and differ only in the sign of sz.
-            fin.Blob(t + new Vector3(sz, 10.9f, 2.8f), new(0.35f, 0.3f, 0.5f), new Color(240, 200, 80), 47);
-            Props.Beam(fin, t + new Vector3(sz * 1.05f, 11.6f, 1.6f), t + new Vector3(sz * 0.9f, 11.4f, 4f), 0.5f, cableDark);
+            // Both eyes use seed 47 and differ only in the sign of side.
+            head.Blob(new Vector3(side, 10.9f, 2.8f), new(0.35f, 0.3f, 0.5f), new Color(240, 200, 80), 47);
+            Props.Beam(head, new Vector3(side * 1.05f, 11.6f, 1.6f), new Vector3(side * 0.9f, 11.4f, 4f), 0.5f, skin);
         }
         for (int c = 0; c < 6; c++) // Rückenplatten
         {
@@ -187,44 +186,44 @@ public static partial class Circuits
             // (0, 11.2, -2.4) to (0, 2.2, -5.8). The tip is raised 0.8h and pulled back 0.9h, e.g.
             // 2.24 and 2.52 for the last plate.
             float u = c / 5f, h = 1.1f + 1.7f * u;
-            Vector3 a = t + new Vector3(0, 11.2f - 9f * u, -2.4f - 3.4f * u);
+            Vector3 a = new Vector3(0, 11.2f - 9f * u, -2.4f - 3.4f * u);
             Vector3 w = a + new Vector3(0, h * 0.8f, -h * 0.9f);
             // As in every Block call here, the four lower corners come first, then the four upper
             // ones in the same order.
-            fin.Block(new[] { a + new Vector3(-0.35f, 0, -h * 0.5f), a + new Vector3(0.35f, 0, -h * 0.5f), a + new Vector3(0.35f, 0, h * 0.5f), a + new Vector3(-0.35f, 0, h * 0.5f),
-                w + new Vector3(-0.08f, 0, -0.15f), w + new Vector3(0.08f, 0, -0.15f), w + new Vector3(0.08f, 0, 0.15f), w + new Vector3(-0.08f, 0, 0.15f) }, tail);
+            head.Block(new[] { a + new Vector3(-0.35f, 0, -h * 0.5f), a + new Vector3(0.35f, 0, -h * 0.5f), a + new Vector3(0.35f, 0, h * 0.5f), a + new Vector3(-0.35f, 0, h * 0.5f),
+                w + new Vector3(-0.08f, 0, -0.15f), w + new Vector3(0.08f, 0, -0.15f), w + new Vector3(0.08f, 0, 0.15f), w + new Vector3(-0.08f, 0, 0.15f) }, plates);
         }
-        var cable = t + new Vector3(-5.6f, 1.2f, 6.6f); // Klaue
-        Props.Beam(fin, t + new Vector3(-3.8f, 2f, -1f), cable, 1.7f, cableDark);
-        fin.Blob(cable, new(1.1f, 0.7f, 1f), cableDark, 48);
+        var claw = new Vector3(-5.6f, 1.2f, 6.6f); // Klaue
+        Props.Beam(head, new Vector3(-3.8f, 2f, -1f), claw, 1.7f, skin);
+        head.Blob(claw, new(1.1f, 0.7f, 1f), skin, 48);
         foreach (float a in new[] { -0.7f, 0f, 0.7f })
         {
-            Props.Beam(fin, cable + new Vector3(a, 0, 0.6f), cable + new Vector3(a * 1.2f, -0.4f, 1.5f), 0.32f, cableDark);
-            Props.Beam(fin, cable + new Vector3(a * 1.2f, -0.4f, 1.5f), cable + new Vector3(a * 1.2f, -1.6f, 1.7f), 0.26f, finSpine);
+            Props.Beam(head, claw + new Vector3(a, 0, 0.6f), claw + new Vector3(a * 1.2f, -0.4f, 1.5f), 0.32f, skin);
+            Props.Beam(head, claw + new Vector3(a * 1.2f, -0.4f, 1.5f), claw + new Vector3(a * 1.2f, -1.6f, 1.7f), 0.26f, teeth);
         }
         // Scale comes before translation in XNA's row-vector order, so a local point p lands at
         // 1.5p + (11, 31, -10). The snout at (0, 10.2, 5.4) ends at (11, 46.3, -1.9), and y = 31
         // is the top of the main building.
-        Props.Append(m, fin.Vertices, Matrix.CreateScale(1.5f) * Matrix.CreateTranslation(11, 31, -10));
-    }));
+        Props.Append(m, head.Vertices, Matrix.CreateScale(1.5f) * Matrix.CreateTranslation(11, 31, -10));
+    });
 
     // Meiji-Schrein: Weg durch einen Hain, großes Tor am Eingang, bunte Fässer am Weg, Pavillon mit Seitengängen
     // und dahinter die Haupthalle.
-    private static List<VertexPositionColorNormal> TokyoMeiji => _tokyoMeiji ??= Make(new Action<MeshBuilder>(m =>
+    private static List<VertexPositionColorNormal> TokyoMeiji => _tokyoMeiji ??= Make(m =>
     {
         // The Random is seeded with 31, so every build gives the same layout. Barrels and trees
         // draw from it in turn, so any change to the barrel loops or to the draws per tree moves
         // every later tree.
-        Color vermillion = new(132, 112, 90), green = new(90, 146, 124), white = new(236, 230, 214),
+        Color cypress = new(132, 112, 90), green = new(90, 146, 124), white = new(236, 230, 214),
             wood = new(176, 146, 108), stone = new(172, 168, 158); System.Random rnd = new(31);
         m.Box(new(-5, 0, -98), new(5, 0.12f, 2), new(208, 202, 190)); // Weg vom Eingang zum Schrein (in die Tiefe, -z)
         foreach (float cx in new[] { -4.8f, 4.8f })
         {
-            Props.Cylinder(m, new Vector3(cx, 0, -4), 0.62f, 12, vermillion, sides: 10, topRadius: 0.55f); // Torpfosten
+            Props.Cylinder(m, new Vector3(cx, 0, -4), 0.62f, 12, cypress, sides: 10, topRadius: 0.55f); // Torpfosten
             Props.Cylinder(m, new Vector3(cx, 0, -4), 0.85f, 1.1f, TokyoDark, sides: 10);            // Pfostensockel
         }
-        m.Box(new Vector3(-7.2f, 9, -4.35f), new Vector3(7.2f, 9.8f, -3.65f), vermillion); // unterer Querbalken
-        m.Box(new Vector3(-0.35f, 9.8f, -4.3f), new Vector3(0.35f, 11.6f, -3.7f), vermillion); // Mittelstütze
+        m.Box(new Vector3(-7.2f, 9, -4.35f), new Vector3(7.2f, 9.8f, -3.65f), cypress); // unterer Querbalken
+        m.Box(new Vector3(-0.35f, 9.8f, -4.3f), new Vector3(0.35f, 11.6f, -3.7f), cypress); // Mittelstütze
         for (int i = 0; i < 8; i++)
         { // geschwungener oberer Querbalken aus Segmenten
             // 17.2 / 8 = 2.15, so segments join from -8.6 to 8.6. The lower edge is 11.6 at the
@@ -232,10 +231,10 @@ public static partial class Circuits
             float ax = -8.6f + i * 17.2f / 8f, bx = ax + 2.15f;
             float ay = 11.6f + 0.012f * ax * ax, by = 11.6f + 0.012f * bx * bx;
             m.Block(new[] { new Vector3(ax, ay, -4.55f), new Vector3(bx, by, -4.55f), new Vector3(bx, by, -3.45f), new Vector3(ax, ay, -3.45f),
-                new Vector3(ax, ay + 1.5f, -4.7f), new Vector3(bx, by + 1.5f, -4.7f), new Vector3(bx, by + 1.5f, -3.3f), new Vector3(ax, ay + 1.5f, -3.3f) }, vermillion);
+                new Vector3(ax, ay + 1.5f, -4.7f), new Vector3(bx, by + 1.5f, -4.7f), new Vector3(bx, by + 1.5f, -3.3f), new Vector3(ax, ay + 1.5f, -3.3f) }, cypress);
         }
         // The first colour is listed twice, so it is picked twice as often as any other.
-        var lantern = new[] { new Color(242, 238, 228), new Color(242, 238, 228), new Color(200, 40, 38), new Color(36, 62, 140), new Color(228, 186, 64), new Color(40, 40, 40), new Color(245, 245, 240) }; // Fassfarben
+        var barrelColours = new[] { new Color(242, 238, 228), new Color(242, 238, 228), new Color(200, 40, 38), new Color(36, 62, 140), new Color(228, 186, 64), new Color(40, 40, 40), new Color(245, 245, 240) }; // Fassfarben
         for (int r = 0; r < 3; r++)
         {
             // Rows step outward by 0.9 and rise by 1.05: heights 0.35, 1.4 and 2.45.
@@ -244,7 +243,7 @@ public static partial class Circuits
             // 1.25 and -36 are exact in float, so each rack gets exactly 18 barrels (z = -36 to
             // -14.75), each using one draw.
             for (float z = -36; z < -13.5f; z += 1.25f) // Fässer längs des Gestells
-                Props.Cylinder(m, new(rx, rh, z), 0.56f, 0.95f, lantern[rnd.Next(lantern.Length)], sides: 6);
+                Props.Cylinder(m, new(rx, rh, z), 0.56f, 0.95f, barrelColours[rnd.Next(barrelColours.Length)], sides: 6);
         }
         for (int i = 0; i < 46; i++) // Bäume des Hains beidseits des Wegs
         {
@@ -283,5 +282,5 @@ public static partial class Circuits
         foreach (float hx in new[] { -6.5f, 6.5f }) Props.Cylinder(m, new Vector3(hx, 0, -64), 0.3f, 4.5f, wood, sides: 6);
         // grüner Balken quer über der Haupthalle
         Props.Beam(m, new Vector3(-12, 13.3f, -80), new Vector3(12, 13.3f, -80), 0.6f, new Color(60, 100, 86));
-    }));
+    });
 }

@@ -23,8 +23,8 @@ public static partial class Circuits
         m.Box(new(-26.5f, 4.7f, -14.5f), new(26.5f, 5.62f, 2.5f), teal);
         // Eight lane lines, z -12.4 to 2.3 in 2.1 steps, drawn 0.01 above the water top so the
         // water does not hide them.
-        for (float i = -12.4f; i < 2.4f; i += 2.1f)
-            m.Quad(new(-25, 5.63f, i), new(25, 5.63f, i), new(25, 5.63f, i + 0.25f), new(-25, 5.63f, i + 0.25f), deep, Vector3.Up);
+        for (float z = -12.4f; z < 2.4f; z += 2.1f)
+            m.Quad(new(-25, 5.63f, z), new(25, 5.63f, z), new(25, 5.63f, z + 0.25f), new(-25, 5.63f, z + 0.25f), deep, Vector3.Up);
         m.Box(new(-28, 4.6f, 5), new(-6, 5.6f, 13), cream);            // second, smaller pool
         m.Box(new(-26.5f, 4.7f, 6.4f), new(-7.5f, 5.62f, 11.6f), Color.Lerp(teal, Color.White, 0.2f));
         for (float s = -26; s < 27; s += 6f)
@@ -64,10 +64,10 @@ public static partial class Circuits
         var orange = new Color(232, 85, 40);
         var white = new Color(240, 240, 238);
         var p = new Vector3(0, 0, -40);
-        float[] w = { 0, 45, 80, 112, 140, 165, 190, 210, 230, 250 };
-        for (int i = 0; i < w.Length - 1; i++)
-            CityParts.Lattice(m, p + new Vector3(0, w[i], 0), p + new Vector3(0, w[i + 1], 0),
-                    Taper(w[i]), Taper(w[i + 1]), i % 2 == 0 ? orange : white, 3, 0.5f);
+        float[] levels = { 0, 45, 80, 112, 140, 165, 190, 210, 230, 250 };
+        for (int i = 0; i < levels.Length - 1; i++)
+            CityParts.Lattice(m, p + new Vector3(0, levels[i], 0), p + new Vector3(0, levels[i + 1], 0),
+                    Taper(levels[i]), Taper(levels[i + 1]), i % 2 == 0 ? orange : white, 3, 0.5f);
         for (int f = 0; f < 4; f++)          // four arches around the base
         {
             float a = f * MathF.PI / 2;

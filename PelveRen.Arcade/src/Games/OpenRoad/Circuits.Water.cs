@@ -34,9 +34,8 @@ public static partial class Circuits
     private static List<VertexPositionColorNormal> IstanbulSimit =>
         _istanbulSimit ??= Make(m =>
         {
-            // Despite the name, this is the pale canvas panel; the awning roof itself is red.
-            var awning = new Color(200, 222, 228);  // pale canvas
-            var wood = new Color(170, 100, 45);
+            var canvas = new Color(200, 222, 228);  // pale canvas
+            var simit = new Color(170, 100, 45);
             var wheel = new Color(30, 30, 32);
             // The barrow: a red box body with a white rim.
             m.Box(new(-0.85f, 0.45f, -0.95f), new(0.85f, 1.15f, -0.15f), IstanbulRed);
@@ -58,7 +57,7 @@ public static partial class Circuits
             m.Box(new(-0.85f, 1.85f, -0.95f), new(0.85f, 1.92f, -0.15f), IstanbulRed);
             // The canvas hangs at z -0.18, just in front of the back posts at -0.2, facing +Z.
             m.Quad(new(-0.8f, 1.15f, -0.18f), new(0.8f, 1.15f, -0.18f),
-                new(0.8f, 1.85f, -0.18f), new(-0.8f, 1.85f, -0.18f), awning, Vector3.UnitZ);
+                new(0.8f, 1.85f, -0.18f), new(-0.8f, 1.85f, -0.18f), canvas, Vector3.UnitZ);
             // The tiers of simit coils.
             for (int tier = 0; tier < 4; tier++)
                 for (int col = 0; col < 3; col++)
@@ -67,7 +66,7 @@ public static partial class Circuits
                     // binds before *, so z alternates -0.55 and -0.43.
                     var at = new Vector3(-0.55f + tier * 0.37f,
                         1.2f + col * 0.18f, -0.55f + col % 2 * 0.12f);
-                    Props.Cylinder(m, at, 0.15f, 0.05f, wood, 7, 0.13f);
+                    Props.Cylinder(m, at, 0.15f, 0.05f, simit, 7, 0.13f);
                 }
             // The seller beside the barrow.
             NyPerson(m, new(1.1f, 0, -0.5f), -0.3f, 3);

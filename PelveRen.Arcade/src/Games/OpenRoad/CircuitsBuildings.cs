@@ -127,7 +127,7 @@ public static partial class Circuits
         // Plinths either side.
         foreach (var side in new[] { -3.5f, 3.5f })
             for (var i = 0; i < 10; i++)
-                m.Box(new Vector3(side - 0.5f, 0, -i * RioPromenade - RioPromenade), new Vector3(side + 0.5f, 3 + i * 1.12f + 1.5f, -i * RioPromenade),
+                m.Box(new Vector3(side - 0.5f, 0, -i * 1.8f - 1.8f), new Vector3(side + 0.5f, 3 + i * 1.12f + 1.5f, -i * 1.8f),
                       tiles[(i + (side > 0 ? 2 : 0)) % tiles.Length]);
     });
 
@@ -287,7 +287,7 @@ public static partial class Circuits
         // Maracanã: a stadium bowl with coloured bands running along the seats.
         var wall = new Color(215, 214, 208);
         var c = new Vector3(0, 0, -95);
-        var ring = new kt { c = c };
+        var ring = new StadiumRing { c = c };
         var flags = new[] { new Color(40, 90, 180), new Color(250, 210, 40), new Color(40, 150, 80), new Color(240, 240, 240) };
         for (var i = 0; i < 36; i++)
         {

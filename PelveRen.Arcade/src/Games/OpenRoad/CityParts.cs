@@ -586,12 +586,12 @@ public static class CityParts
                 break;
             case Vehicle.Bus:
                 // Even paints give white, odd ones blue.
-                var blue = paint % 2 == 0 ? new Color(235, 235, 230) : new Color(30, 90, 170);
+                var body = paint % 2 == 0 ? new Color(235, 235, 230) : new Color(30, 90, 170);
                 Wheels(m, 1.15f, 10.0f, 0.5f);
-                m.Box(new Vector3(-1.25f, 0.35f, -6.0f), new Vector3(1.25f, 3.1f, 6.0f), blue);
+                m.Box(new Vector3(-1.25f, 0.35f, -6.0f), new Vector3(1.25f, 3.1f, 6.0f), body);
                 m.Box(new Vector3(-1.27f, 1.3f, -5.6f), new Vector3(1.27f, 2.6f, 5.8f), Glass);
                 m.Box(new Vector3(-1.1f, 0.9f, 5.99f), new Vector3(1.1f, 2.7f, 6.02f), Glass);
-                m.Box(new Vector3(-1.27f, 0.5f, -6.0f), new Vector3(1.27f, 0.8f, 6.0f), Color.Lerp(blue, Color.Black, 0.4f));
+                m.Box(new Vector3(-1.27f, 0.5f, -6.0f), new Vector3(1.27f, 0.8f, 6.0f), Color.Lerp(body, Color.Black, 0.4f));
                 break;
             case Vehicle.Tram:
                 // Even paints give red, odd ones yellow.
@@ -1160,11 +1160,11 @@ public static class CityParts
         // width.
         if (rng.NextDouble() < 0.4)
         {
-            var lost = tube[rng.Next(tube.Length)];
+            var board = tube[rng.Next(tube.Length)];
             Props.Beam(m, new Vector3(-w * 0.3f, height, -d / 2), new Vector3(-w * 0.3f, height + 3, -d / 2), 0.2f, Dark);
             Props.Beam(m, new Vector3(w * 0.3f, height, -d / 2), new Vector3(w * 0.3f, height + 3, -d / 2), 0.2f, Dark);
             (lit ? glow : m).Box(new Vector3(-w * 0.42f, height + 2.5f, -d / 2),
-                new Vector3(w * 0.42f, height + 6, -d / 2 + 0.3f), lost);
+                new Vector3(w * 0.42f, height + 6, -d / 2 + 0.3f), board);
         }
     }
 

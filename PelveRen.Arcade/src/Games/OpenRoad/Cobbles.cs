@@ -39,8 +39,8 @@ public static class Cobbles
     /// little grain.</summary>
     private static Microsoft.Xna.Framework.Color[] Pixels(Random rng)
     {
-        var heights = new float[Rows][]; // stone boundaries along each row, in pixels
-        var plays = new float[Rows];     // random shift per row
+        var boundaries = new float[Rows][]; // stone boundaries along each row, in pixels
+        var shifts = new float[Rows];       // random shift per row
         var stones = new Microsoft.Xna.Framework.Color[Rows][];
         var palette = new[] { new Microsoft.Xna.Framework.Color(150, 146, 140), new Microsoft.Xna.Framework.Color(128, 126, 124),
                               new Microsoft.Xna.Framework.Color(160, 150, 136), new Microsoft.Xna.Framework.Color(118, 114, 112),
@@ -54,11 +54,11 @@ public static class Cobbles
             // = 250 gives 1.024.
             while (acc < 236) { float s = 28 + (float)rng.NextDouble() * 16; sizes.Add(s); acc += s; }
             float scale = Size / acc; // a whole number of jittered stones across the texture
-            heights[Y] = new float[sizes.Count + 1];
-            for (int i = 0; i < sizes.Count; i++) heights[Y][i + 1] = heights[Y][i] + sizes[i] * scale;
-            // The shift is wrapped with % 256 below, so every row still tiles seamlessly across
+            boundaries[Y] = new float[sizes.Count + 1];
+            for (int i = 0; i < sizes.Count; i++) boundaries[Y][i + 1] = boundaries[Y][i] + sizes[i] * scale;
+            // The shift is wrapped with % Size below, so every row still tiles seamlessly across
             // the texture edge.
-            plays[Y] = (float)rng.NextDouble() * 256;
+            shifts[Y] = (float)rng.NextDouble() * Size;
             stones[Y] = System.Linq.Enumerable.Select(sizes, _ =>
             {
                 var s = palette[rng.Next(palette.Length)];
@@ -74,13 +74,13 @@ public static class Cobbles
             float across = Y - row * RowHeight + 0.5f;
             for (int X = 0; X < Size; X++)
             {
-                float along = (X + 0.5f + plays[row]) % 256;
+                float along = (X + 0.5f + shifts[row]) % Size;
                 // This finds the first boundary past `along`. If float rounding leaves the last
                 // boundary just under 256, FindIndex returns -1, and the guard below falls back to
                 // the last stone.
-                int index = Array.FindIndex(heights[row], 1, e => e > along) - 1;
-                if (index < 0) index = heights[row].Length - 2;
-                float t = along - heights[row][index], width = heights[row][index + 1] - heights[row][index];
+                int index = Array.FindIndex(boundaries[row], 1, e => e > along) - 1;
+                if (index < 0) index = boundaries[row].Length - 2;
+                float t = along - boundaries[row][index], width = boundaries[row][index + 1] - boundaries[row][index];
                 // Subtracting 2.2 from the distance to the nearest edge makes each joint about 4.4
                 // px wide, shared between neighbours.
                 float onAcross = MathF.Min(t, width - t) - 2.2f, onRow = MathF.Min(across, RowHeight - across) - 2.2f;

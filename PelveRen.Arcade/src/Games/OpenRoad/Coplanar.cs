@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 
-using VPC = Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal;
-
 namespace PelveRen.Arcade.Games.OpenRoad;
 
 public static class Coplanar
@@ -17,7 +15,7 @@ public static class Coplanar
     private const int MostInPlane = 2000; // larger runs of coplanar faces are left alone
     private const int Corners = 3;
 
-    public static void Separate(List<VPC> v)
+    public static void Separate(List<VertexPositionColorNormal> v)
     {
         // The list is read as triangles of three vertices. Trailing vertices that don't complete a
         // face are ignored.
@@ -49,7 +47,7 @@ public static class Coplanar
             if (!groups.TryGetValue(key, out var group)) groups[key] = group = new();
             group.Add(f);
         }
-        var offset = new int[faces]; // stacking level per face
+        var levels = new int[faces]; // stacking level per face
         foreach (var group in groups.Values)
         {
             if (group.Count < 2) continue; // a lone face in its orientation needs nothing
@@ -61,20 +59,20 @@ public static class Coplanar
             for (int at = 1; at <= group.Count; at++)
             {
                 if (at < group.Count && offsets[group[at]] - offsets[group[at - 1]] < Same) continue;
-                if (at - start >= 2 && at - start <= MostInPlane) Plane(v, group.GetRange(start, at - start), normals, areas, offset);
+                if (at - start >= 2 && at - start <= MostInPlane) Plane(v, group.GetRange(start, at - start), normals, areas, levels);
                 start = at;
             }
         }
         // Move every stacked face by one Gap per level.
         for (int f = 0; f < faces; f++)
-            if (offset[f] != 0)
+            if (levels[f] != 0)
             {
                 // A level-2 face moves 0.03 units against its normal.
-                var shift = -normals[f] * (Gap * offset[f]); // along the face's own normal, so it stays flat
+                var shift = -normals[f] * (Gap * levels[f]); // along the face's own normal, so it stays flat
                 for (int i = 0; i < Corners; i++)
                 {
                     var vertex = v[f * Corners + i];
-                    v[f * Corners + i] = new VPC(vertex.Position + shift, vertex.Color, vertex.Normal);
+                    v[f * Corners + i] = new VertexPositionColorNormal(vertex.Position + shift, vertex.Color, vertex.Normal);
                 }
             }
     }
@@ -82,7 +80,7 @@ public static class Coplanar
     /// <summary>One run of coplanar faces, projected onto their plane and sorted by area
     /// (smaller first, the later face first on a tie). Each face takes one level more than the
     /// highest earlier face it truly overlaps.</summary>
-    private static void Plane(List<VPC> v, List<int> list, Vector3[] normals, float[] areas, int[] depth)
+    private static void Plane(List<VertexPositionColorNormal> v, List<int> list, Vector3[] normals, float[] areas, int[] depth)
     {
         var along = normals[list[0]];
         // The axis the normal leans on least gives a stable basis within the plane.
@@ -94,13 +92,13 @@ public static class Coplanar
         // The smallest face keeps level 0 and stays put. Larger faces that overlap it sink behind
         // it.
         list.Sort((f, g) => areas[f] != areas[g] ? areas[f].CompareTo(areas[g]) : g.CompareTo(f));
-        var h = new Vector2[list.Count, 3];
+        var h = new Vector2[list.Count, Corners];
         var bounds = new (Vector2 Low, Vector2 High)[list.Count];
         for (int a = 0; a < list.Count; a++)
         {
             var low = new Vector2(float.MaxValue);
             var high = new Vector2(float.MinValue);
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Corners; i++)
             {
                 var position = v[list[a] * Corners + i].Position;
                 var point = new Vector2(Vector3.Dot(position, axis), Vector3.Dot(position, other));
@@ -112,15 +110,15 @@ public static class Coplanar
         }
         for (int i = 1; i < list.Count; i++)
         {
-            int basic = 0;
+            int level = 0;
             // Only a face already at or above the current best level can raise it. The cheap box
             // test, with a Same margin, runs before the exact triangle test.
             for (int j = 0; j < i; j++)
-                if (depth[list[j]] >= basic && !(bounds[i].Low.X > bounds[j].High.X - Same) && !(bounds[j].Low.X > bounds[i].High.X - Same)
+                if (depth[list[j]] >= level && !(bounds[i].Low.X > bounds[j].High.X - Same) && !(bounds[j].Low.X > bounds[i].High.X - Same)
                     && !(bounds[i].Low.Y > bounds[j].High.Y - Same) && !(bounds[j].Low.Y > bounds[i].High.Y - Same) && Overlap(h, i, j))
-                    basic = depth[list[j]] + 1;
+                    level = depth[list[j]] + 1;
             // The level only ever rises.
-            if (basic > depth[list[i]]) depth[list[i]] = basic;
+            if (level > depth[list[i]]) depth[list[i]] = level;
         }
     }
 
@@ -133,16 +131,16 @@ public static class Coplanar
         for (int pair = 0; pair < 2; pair++) // the edges of both triangles
         {
             int piece = pair == 0 ? i : j;
-            for (int edge = 0; edge < 3; edge++)
+            for (int edge = 0; edge < Corners; edge++)
             {
                 var from = h[piece, edge];
-                var to = h[piece, (edge + 1) % 3];
+                var to = h[piece, (edge + 1) % Corners];
                 var axis = new Vector2(to.Y - from.Y, from.X - to.X);
                 var length = axis.Length();
                 if (length < 1e-9f) continue; // a degenerate edge gives no axis
                 axis /= length;
                 float low = float.MaxValue, high = float.MinValue, lowOther = float.MaxValue, highOther = float.MinValue;
-                for (int k = 0; k < 3; k++)
+                for (int k = 0; k < Corners; k++)
                 {
                     float mine = Vector2.Dot(axis, h[i, k]), theirs = Vector2.Dot(axis, h[j, k]);
                     low = MathF.Min(low, mine); high = MathF.Max(high, mine);

@@ -13,11 +13,11 @@ public sealed partial class LandBuilder
 {
     public LandBuilder(Route route, SkyTheme theme, float finish, RideStyle style = RideStyle.Nature, GraphicsLevel? detail = null)
     {
-        aus = route;
-        aut = theme;
-        auu = finish;
-        auv = style;
-        auw = detail;
+        _route = route;
+        _theme = theme;
+        _finish = finish;
+        _style = style;
+        _detailLevel = detail;
         _piece = new LandPiece();
     }
 
@@ -37,13 +37,13 @@ public sealed partial class LandBuilder
         var points = new Vector3[rows + 1, Columns.Length];
         // Only the two ends of the piece are tested, and the result decides whether intrusions are
         // sampled at all.
-        var meandering = aus.Shares(from) || aus.Shares(from + PieceLength);
+        var meandering = _route.Shares(from) || _route.Shares(from + PieceLength);
         var intrusions = new float[rows + 1, Columns.Length];
         for (var r = 0; r <= rows; r++)
             for (var c = 0; c < Columns.Length; c++)
             {
-                points[r, c] = aus.World(from + r * 5f, Columns[c], 0f);
-                intrusions[r, c] = meandering ? aus.Intrusion(from + r * 5f, Columns[c]) : 0f;
+                points[r, c] = _route.World(from + r * RowStep, Columns[c], 0f);
+                intrusions[r, c] = meandering ? _route.Intrusion(from + r * RowStep, Columns[c]) : 0f;
                 var sank = intrusions[r, c];
                 // A point sinks by 0.8 of its intrusion depth.
                 if (sank > 0f) points[r, c].Y -= sank * 0.8f;
@@ -54,8 +54,8 @@ public sealed partial class LandBuilder
         var road = Columns.Length / 2;
         for (var r = 0; r < rows; r++)
         {
-            var distance = from + (r + 0.5f) * 5f;
-            var zone = aus.ZoneAt(distance);
+            var distance = from + (r + 0.5f) * RowStep;
+            var zone = _route.ZoneAt(distance);
             for (var c = 0; c < Columns.Length - 1; c++)
             {
                 if (c == road - 1) continue; // the centre gap is the road's
@@ -71,24 +71,24 @@ public sealed partial class LandBuilder
                     // corner lies deeper than twice the widened column width plus the skirt. For
                     // the strip from 4.1 to 5.2, the skirt is about 1.64 and the upper limit about
                     // 7.84.
-                    var song = Columns[c + 1] - Columns[c] + 2f;
+                    var widened = Columns[c + 1] - Columns[c] + 2f;
                     var skirt = 1.5f + 0.03f * MathF.Abs(u);
                     var ia = intrusions[r, c];
                     var ib = intrusions[r, c + 1];
                     var ic = intrusions[r + 1, c];
                     var id = intrusions[r + 1, c + 1];
                     if (MathF.Min(MathF.Min(ia, ib), MathF.Min(ic, id)) > skirt) continue;
-                    if (MathF.Max(MathF.Max(ia, ib), MathF.Max(ic, id)) > 2f * song + skirt) continue;
+                    if (MathF.Max(MathF.Max(ia, ib), MathF.Max(ic, id)) > 2f * widened + skirt) continue;
                 }
                 // These are the strips either side of the road. At a river, each is tested on its
                 // outer edge.
                 if (c == road || c == road - 2)
                 {
-                    var across = aus.RiverAt(distance);
+                    var across = _route.RiverAt(distance);
                     if (across != null)
                     {
                         var side = c == road ? c + 1 : c;
-                        if (MathF.Min(points[r, side].Y, points[r + 1, side].Y) < aus.HeightAt(distance) - 1f) continue; // the flanks take over at the banks
+                        if (MathF.Min(points[r, side].Y, points[r + 1, side].Y) < _route.HeightAt(distance) - 1f) continue; // the flanks take over at the banks
                     }
                 }
                 // This is the least projected area (twice the triangle's area) a triangle may
@@ -110,35 +110,35 @@ public sealed partial class LandBuilder
             }
             glowMesh = piece.Glow;
             cobbleMesh = piece.Cobbles;
-            Road(lit, from + r * 5f, from + (r + 1) * 5f, zone);
-            Water(lit, zone, from + r * 5f, from + (r + 1) * 5f);
+            Road(lit, from + r * RowStep, from + (r + 1) * RowStep, zone);
+            Water(lit, zone, from + r * RowStep, from + (r + 1) * RowStep);
         }
 
         // A returning patch of land reuses the piece's index within the lap. With a LapLength of
         // 1000 and a PieceLength of 100, piece 13 reads as piece 3.
-        var cycle = aus.LapLength > 0 ? k % (int)(aus.LapLength / PieceLength) : k; // so a returning patch of land reads the same each time round
+        var cycle = _route.LapLength > 0 ? k % (int)(_route.LapLength / PieceLength) : k; // so a returning patch of land reads the same each time round
         // Decorate, Rivers and Roadside draw from this one generator in this order, so reordering
         // them or adding a draw moves every later placement.
-        var rng = new Random(aus.Seed * 7919 + cycle);
+        var rng = new Random(_route.Seed * 7919 + cycle);
         Decorate(piece, rng, from);
         Rivers(piece, from);
         Roadside(piece, rng, from);
         Banners(piece, k);
         // The interval is half-open, so the finish arch is built in exactly one piece.
-        if (auu >= from && auu < from + PieceLength) { Arch(lit, auu); ArchBanner(piece, auu); }
-        if (from <= 8f && from + PieceLength > 8f) { Arch(lit, 8f); ArchBanner(piece, 8f); } // the start gantry
-        if (aus.LapLength > 0)
+        if (_finish >= from && _finish < from + PieceLength) { Arch(lit, _finish); ArchBanner(piece, _finish); }
+        if (from <= StartArch && from + PieceLength > StartArch) { Arch(lit, StartArch); ArchBanner(piece, StartArch); } // the start gantry
+        if (_route.LapLength > 0)
         {
-            var circuit = aus.Circuit;
+            var circuit = _route.Circuit;
             if (circuit == null || !circuit.OneWay)
             {
                 // Every later lap repeats the start gantry at LapLength + 8, 2 × LapLength + 8 and
                 // so on. One within 40 units of the finish is left out.
-                var appears = aus.LapLength + 8f; // the start gantry, one lap on
+                var appears = _route.LapLength + StartArch; // the start gantry, one lap on
                 while (appears < from + PieceLength)
                 {
-                    if (appears >= from && MathF.Abs(appears - auu) > 40f) Arch(lit, appears);
-                    appears += aus.LapLength;
+                    if (appears >= from && MathF.Abs(appears - _finish) > 40f) Arch(lit, appears);
+                    appears += _route.LapLength;
                 }
             }
         }
@@ -156,8 +156,8 @@ public sealed partial class LandBuilder
         {
             // One row beyond each end is sampled, so the end rows also take a central difference.
             // These rows are not sunk by intrusions.
-            before[k] = aus.World(s0 - 5, Columns[k], 0);
-            after[k] = aus.World(s0 + (rows + 1) * 5, Columns[k], 0);
+            before[k] = _route.World(s0 - RowStep, Columns[k], 0);
+            after[k] = _route.World(s0 + (rows + 1) * RowStep, Columns[k], 0);
         }
         var result = new Vector3[rows + 1, columns];
         Vector3 Point(int r, int k) => r < 0 ? before[k] : r > rows ? after[k] : points[r, k];
@@ -190,10 +190,10 @@ public sealed partial class LandBuilder
         // Texture coordinates count 8-unit tiles from a corner snapped to the 8-unit grid, so
         // tiles line up between triangles. With a least X of 13, the origin is 8 and X 21 maps to
         // 1.625.
-        var ox = MathF.Floor(MathF.Min(a.Position.X, MathF.Min(b.Position.X, c.Position.X)) / 8f) * 8f;
-        var oz = MathF.Floor(MathF.Min(a.Position.Z, MathF.Min(b.Position.Z, c.Position.Z)) / 8f) * 8f;
+        var ox = MathF.Floor(MathF.Min(a.Position.X, MathF.Min(b.Position.X, c.Position.X)) / Surfaces.GrainTile) * Surfaces.GrainTile;
+        var oz = MathF.Floor(MathF.Min(a.Position.Z, MathF.Min(b.Position.Z, c.Position.Z)) / Surfaces.GrainTile) * Surfaces.GrainTile;
         VertexPositionColorNormalTexture V((Vector3 Position, Vector3 Normal) v) =>
-            new(v.Position, color, v.Normal, new Vector2((v.Position.X - ox) / 8f, (v.Position.Z - oz) / 8f));
+            new(v.Position, color, v.Normal, new Vector2((v.Position.X - ox) / Surfaces.GrainTile, (v.Position.Z - oz) / Surfaces.GrainTile));
         piece.Ground.Add(V(a));
         piece.Ground.Add(V(b));
         piece.Ground.Add(V(c));
@@ -207,9 +207,9 @@ public sealed partial class LandBuilder
         n.Normalize();
         // The quad always faces up, whatever the winding.
         if (n.Y < 0f) n = -n;
-        var ox = MathF.Floor(MathF.Min(MathF.Min(a.X, b.X), MathF.Min(c.X, d.X)) / 8f) * 8f;
-        var oz = MathF.Floor(MathF.Min(MathF.Min(a.Z, b.Z), MathF.Min(c.Z, d.Z)) / 8f) * 8f;
-        VertexPositionColorNormalTexture V(Vector3 p) => new(p, color, n, new Vector2((p.X - ox) / 8f, (p.Z - oz) / 8f));
+        var ox = MathF.Floor(MathF.Min(MathF.Min(a.X, b.X), MathF.Min(c.X, d.X)) / Surfaces.GrainTile) * Surfaces.GrainTile;
+        var oz = MathF.Floor(MathF.Min(MathF.Min(a.Z, b.Z), MathF.Min(c.Z, d.Z)) / Surfaces.GrainTile) * Surfaces.GrainTile;
+        VertexPositionColorNormalTexture V(Vector3 p) => new(p, color, n, new Vector2((p.X - ox) / Surfaces.GrainTile, (p.Z - oz) / Surfaces.GrainTile));
         var va = V(a);
         var vb = V(b);
         var vc = V(c);
@@ -230,29 +230,29 @@ public sealed partial class LandBuilder
         return columns.ToArray();
     }
 
-    GraphicsLevel _detail { get => auw ?? GraphicsDetail.Current; }
-    bool Night { get => aut.Night; }
-    bool Neon { get => auv == RideStyle.Neon; }
-    bool Tour { get => auv == RideStyle.Nature; }
-    bool Snowy { get => aut.SnowLine <= 0f; }
+    GraphicsLevel _detail { get => _detailLevel ?? GraphicsDetail.Current; }
+    bool Night { get => _theme.Night; }
+    bool Neon { get => _style == RideStyle.Neon; }
+    bool Tour { get => _style == RideStyle.Nature; }
+    bool Snowy { get => _theme.SnowLine <= 0f; }
 
     /// <summary>Street lamps along one side of a city street; hanging lamps are strung on a span across the road instead.</summary>
     private void Lamps(LandPiece piece, float s0, int side, float u, float every)
     {
-        var city = aus.Circuit;
+        var city = _route.Circuit;
         if (city.Lamp == LampKind.Hanging)
         {
             // The span uses both sides at ±u, so only the negative side builds it.
             if (side > 0) return; // one span across the road serves both sides
             for (var s = Grid(s0, every); s < s0 + PieceLength; s += every)
             {
-                if (aus.RiverAt(s) is not null || !aus.Free(s, u, 9f) || !aus.Free(s, -u, 9f)) continue;
-                var left = aus.World(s, -u, 7.4f);
-                var right = aus.World(s, u, 7.4f);
+                if (_route.RiverAt(s) is not null || !_route.Free(s, u, 9f) || !_route.Free(s, -u, 9f)) continue;
+                var left = _route.World(s, -u, 7.4f);
+                var right = _route.World(s, u, 7.4f);
                 var pole = new Color(70, 75, 70);
-                Props.Beam(piece.Lit, aus.World(s, -u, 0f), left, 0.18f, pole);
-                Props.Beam(piece.Lit, aus.World(s, u, 0f), right, 0.18f, pole);
-                var lamp = aus.World(s, 0f, 6.6f);
+                Props.Beam(piece.Lit, _route.World(s, -u, 0f), left, 0.18f, pole);
+                Props.Beam(piece.Lit, _route.World(s, u, 0f), right, 0.18f, pole);
+                var lamp = _route.World(s, 0f, 6.6f);
                 var wire = new Color(40, 40, 40);
                 Props.Beam(piece.Lit, left, lamp + new Vector3(0f, 0.5f, 0f), 0.03f, wire);
                 Props.Beam(piece.Lit, right, lamp + new Vector3(0f, 0.5f, 0f), 0.03f, wire);
@@ -265,7 +265,7 @@ public sealed partial class LandBuilder
         // The positive side is shifted half an interval, so lamps alternate across the road.
         for (var s = Grid(s0, every) + (side > 0 ? every / 2f : 0f); s < s0 + PieceLength; s += every)
         {
-            if (aus.RiverAt(s) is not null || !aus.Free(s, side * u, 9f) || Reserved(s, side * u, 1f)) continue;
+            if (_route.RiverAt(s) is not null || !_route.Free(s, side * u, 9f) || Reserved(s, side * u, 1f)) continue;
             var body = new MeshBuilder();
             var glow = new MeshBuilder();
             CityParts.Lamp(body, glow, city.Lamp, Night);
@@ -286,7 +286,7 @@ public sealed partial class LandBuilder
 
     private void Furnish(LandPiece piece, Random rng, float s, float u, Furniture kind)
     {
-        if (aus.RiverAt(s) is not null || !aus.Free(s, u, 9f) || Reserved(s, u, 2f)) return;
+        if (_route.RiverAt(s) is not null || !_route.Free(s, u, 9f) || Reserved(s, u, 2f)) return;
         var body = new MeshBuilder();
         var glow = new MeshBuilder();
         CityParts.Furnish(body, glow, kind, Night, rng);
@@ -308,9 +308,9 @@ public sealed partial class LandBuilder
             // further along.
             float room = large ? 4 : 2;
             var at = s + (large ? 2 : 0);
-            if (aus.RiverAt(at) is null && aus.Free(at, side * (u + room - 2f), 9f) && !Reserved(at, side * u, room))
+            if (_route.RiverAt(at) is null && _route.Free(at, side * (u + room - 2f), 9f) && !Reserved(at, side * u, room))
                 Put(piece.Lit, CityParts.VehicleMesh(vehicle, rng.Next(8)), at, side * (u + room - 2f),
-                    Facing(aus.Forward(at)) + (rng.Next(2) == 0 ? 0f : MathF.PI), 1f, 0f);
+                    Facing(_route.Forward(at)) + (rng.Next(2) == 0 ? 0f : MathF.PI), 1f, 0f);
         }
     }
 
@@ -322,11 +322,11 @@ public sealed partial class LandBuilder
         for (var s = s0; s < s0 + PieceLength - 0.1f; s += 5f)
         {
             var next = s + 5f;
-            var top = aus.World(s, river * 11, 0f);
-            var topNext = aus.World(next, river * 11, 0f);
+            var top = _route.World(s, river * 11, 0f);
+            var topNext = _route.World(next, river * 11, 0f);
             // The wall reaches 1 unit below the water level, so its foot never shows.
             lit.Quad(top, topNext, new Vector3(topNext.X, zone.WaterLevel - 1f, topNext.Z), new Vector3(top.X, zone.WaterLevel - 1f, top.Z),
-                new Color(190, 182, 165), river * aus.Right(s));
+                new Color(190, 182, 165), river * _route.Right(s));
             Props.Beam(lit, top + new Vector3(0f, 0.45f, 0f), topNext + new Vector3(0f, 0.45f, 0f), 0.5f, new Color(215, 208, 192));
         }
     }
@@ -341,7 +341,7 @@ public sealed partial class LandBuilder
             for (var s = s0 + (float)rng.NextDouble() * 10f; s < s0 + PieceLength; s += 30f + (float)rng.NextDouble() * 25f)
                 if (!Reserved(s, river * (zone.Across + 30f), 20f))
                     TowerAt(piece, rng, s, river, zone.Across + 15f + (float)rng.NextDouble() * 60f, 22f + (float)rng.NextDouble() * 14f, 22f,
-                        (60f + (float)rng.NextDouble() * FinishBefore) * city.Towers, FloorStep);
+                        (60f + (float)rng.NextDouble() * 160f) * city.Towers, FloorStep);
             return;
         }
         CityBlocks(piece, rng, s0, river, zone.Across + 10f, city.FarSide ?? city.Street, city.Floors.Item1, city.Floors.Item2);
@@ -351,8 +351,8 @@ public sealed partial class LandBuilder
     private void Afloat(LandPiece piece, List<VertexPositionColorNormal> prop, float s, float u, float level, float yaw, float scale)
     {
         // There must be at least half a unit of water above the ground here.
-        if (aus.RiverAt(s) is not null || aus.Ground(s, u) > level - 0.5f) return;
-        var at = aus.World(s, u, 0f);
+        if (_route.RiverAt(s) is not null || _route.Ground(s, u) > level - 0.5f) return;
+        var at = _route.World(s, u, 0f);
         Props.Append(piece.Lit, prop, Matrix.CreateScale(scale) * Matrix.CreateRotationY(yaw) * Matrix.CreateTranslation(at.X, level, at.Z), null, 0f);
     }
 
@@ -360,17 +360,17 @@ public sealed partial class LandBuilder
     private void CitySights(LandPiece piece, float s0, City city)
     {
         // Sights are placed by their offset into the lap, so each one appears once per lap.
-        var lapStart = s0 - aus.LapAt(s0).Item2;
+        var lapStart = s0 - _route.LapAt(s0).Item2;
         foreach (var sight in city.Sights)
         {
             var s = lapStart + sight.At;
             if (s < s0 || s >= s0 + PieceLength) continue;
             var mesh = sight.Mesh();
-            var yaw = (sight.U == 0f ? Facing(aus.Forward(s)) : TowardsRoad(s, sight.U < 0f ? -1 : 1)) + sight.Turn;
-            var at = aus.World(s, sight.U, 0f);
+            var yaw = (sight.U == 0f ? Facing(_route.Forward(s)) : TowardsRoad(s, sight.U < 0f ? -1 : 1)) + sight.Turn;
+            var at = _route.World(s, sight.U, 0f);
             // A sight on land sits 0.3 below the lowest of its centre and points 6 units either
             // side, so it does not float on a slope.
-            var y = sight.Afloat ? aus.ZoneAt(s).WaterLevel : MathF.Min(at.Y, MathF.Min(aus.Ground(s, sight.U - 6f), aus.Ground(s, sight.U + 6f))) - 0.3f;
+            var y = sight.Afloat ? _route.ZoneAt(s).WaterLevel : MathF.Min(at.Y, MathF.Min(_route.Ground(s, sight.U - 6f), _route.Ground(s, sight.U + 6f))) - 0.3f;
             var place = Matrix.CreateRotationY(yaw) * Matrix.CreateTranslation(at.X, y, at.Z);
             Props.Append(piece.Lit, mesh, place, Night ? new Color(20, 25, 50) : default(Color?), Night ? 0.4f : 0f);
             if (sight.Spin is { } spin)
@@ -386,9 +386,9 @@ public sealed partial class LandBuilder
     /// <summary>Whether a spot is kept clear for one of the city's landmarks; buildings also stay out of the view towards it.</summary>
     private bool Reserved(float s, float u, float room, bool building = false)
     {
-        var city = aus.Circuit;
+        var city = _route.Circuit;
         if (city == null) return false;
-        var into = aus.LapAt(s).Item2;
+        var into = _route.LapAt(s).Item2;
         foreach (var sight in city.Sights)
         {
             var gap = MathF.Abs(into - sight.At);
@@ -416,29 +416,29 @@ public sealed partial class LandBuilder
         switch (scene)
         {
             case Scene.CityDesert: {
-                var haze = 0.5f + 0.5f * MathF.Sin(s / 23f + u / 9f + Noise.Value(s / 80, u / 80, aus.Seed) * 4f);
+                var haze = 0.5f + 0.5f * MathF.Sin(s / 23f + u / 9f + Noise.Value(s / 80, u / 80, _route.Seed) * 4f);
                 return Color.Lerp(new Color(232, 200, 150), new Color(205, 165, 110), haze * 0.6f);
             }
             case Scene.CityPark:
                 if (a < 6.5f) return new Color(195, 185, 160);
                 grass = true;
-                return Color.Lerp(aut.Grass, aut.HighGrass, 0.2f);
+                return Color.Lerp(_theme.Grass, _theme.HighGrass, 0.2f);
             case Scene.CityAvenue:
                 if (a < 24f) return a < 13f ? new Color(118, 114, 110) : new Color(196, 190, 178);
                 break;
             case Scene.CityBeach:
-                if (sea) return a < 12f ? new Color(225, 222, 212) : aut.Sand;
+                if (sea) return a < 12f ? new Color(225, 222, 212) : _theme.Sand;
                 break;
             case Scene.CityQuay:
                 if (sea && a < 11.5f) return concrete;
                 break;
         }
-        if (sea) return aut.Water;
+        if (sea) return _theme.Water;
         if (a < 9.5f) return concrete; // the road itself
         if (a < 230f)
         {
-            var tile = Noise.Cell((int)MathF.Floor((u + 2000f) / 60f), (int)MathF.Floor(s / 80f), aus.Seed + 23);
-            return tile < 0.1f ? Color.Lerp(aut.Grass, Color.White, 0.05f) : tile < 0.6f ? new Color(128, 126, 128) : new Color(158, 154, 146);
+            var tile = Noise.Cell((int)MathF.Floor((u + 2000f) / 60f), (int)MathF.Floor(s / 80f), _route.Seed + 23);
+            return tile < 0.1f ? Color.Lerp(_theme.Grass, Color.White, 0.05f) : tile < 0.6f ? new Color(128, 126, 128) : new Color(158, 154, 146);
         }
         // Beyond 230 the city sets no colour.
         return null;

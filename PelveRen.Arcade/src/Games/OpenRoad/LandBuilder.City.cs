@@ -32,9 +32,9 @@ public sealed partial class LandBuilder
             // The range is half-open, so a tower exactly at to is left to the range that starts
             // there.
             if (tz < from || tz >= to) continue;
-            Vector3 r = aus.Right(tz), f = aus.Forward(tz);
-            float deck = aus.HeightAt(tz);
-            Vector3 c = aus.World(tz, 0f, 0f); c.Y = floor;
+            Vector3 r = _route.Right(tz), f = _route.Forward(tz);
+            float deck = _route.HeightAt(tz);
+            Vector3 c = _route.World(tz, 0f, 0f); c.Y = floor;
             // Pier from the floor up to depth below the deck, 28 across and 18 along the road.
             g.Block(new[] { c - r * 14f - f * 9f, c + r * 14f - f * 9f, c + r * 14f + f * 9f, c - r * 14f + f * 9f,
                 c - r * 14f - f * 9f + new Vector3(0, deck - depth - floor, 0), c + r * 14f - f * 9f + new Vector3(0, deck - depth - floor, 0),
@@ -97,21 +97,21 @@ public sealed partial class LandBuilder
         // stay cables from the towers out to the banks
         foreach (float side in new[] { -1f, 1f })
         {
-            Curve(g, river.S - river.Reach, towers[0] - 6f, side * 4.6f, Ebw, from, to, 0.8f, steel, 5f);
-            Curve(g, towers[1] + 6f, river.S + river.Reach, side * 4.6f, Ebw, from, to, 0.8f, steel, 5f);
+            Curve(g, river.S - river.Reach, towers[0] - 6f, side * 4.6f, StayHeight, from, to, 0.8f, steel, 5f);
+            Curve(g, towers[1] + 6f, river.S + river.Reach, side * 4.6f, StayHeight, from, to, 0.8f, steel, 5f);
             for (float s2 = river.S - river.Reach + 6f; s2 < river.S + river.Reach; s2 += 6f)
             {
                 if (s2 < from || s2 >= to) continue;
                 // No hangers between the towers or within 6 of them; the high rails cover that
                 // stretch.
                 if (s2 >= towers[0] - 6f && s2 <= towers[1] + 6f) continue;
-                Props.Beam(g, OverRoad(s2, side * 4.6f, 0f), OverRoad(s2, side * 4.6f, Ebw(s2)), 0.08f, steel);
+                Props.Beam(g, OverRoad(s2, side * 4.6f, 0f), OverRoad(s2, side * 4.6f, StayHeight(s2)), 0.08f, steel);
             }
         }
 
         // Cable height is rises[1] between the towers and rises[0] everywhere else, so the bank
         // cables sit at 33.
-        float Ebw(float s) => (s >= towers[0] && s < towers[1]) ? rises[1] : rises[0];
+        float StayHeight(float s) => (s >= towers[0] && s < towers[1]) ? rises[1] : rises[0];
     }
 
     /// <summary>
@@ -129,29 +129,29 @@ public sealed partial class LandBuilder
         // rise 40; a half-width of 50 gives 20, raised to 30.
         float rise = Math.Clamp(half * 0.5f, 30f, 90f);
         // spring is the deck's height above the floor at a, less 2, and never under 4.
-        float spring = MathF.Max(4f, aus.HeightAt(a) - floor - 2f);
+        float spring = MathF.Max(4f, _route.HeightAt(a) - floor - 2f);
 
         // The profile is a straight-sided peak: 0 at a and b, rise at the river centre, and rise/2
         // halfway out to either end.
-        float Ecb(float s) => (half - MathF.Abs(s - river.S)) / half * rise;         // arch inner edge height
-        // Stays spring below Ecb along the whole span, so at a and b the lower rib ends spring
-        // under the upper one.
-        float Ecc(float s) => Ecb(s) - spring;                                      // arch outer edge height
+        float UpperRib(float s) => (half - MathF.Abs(s - river.S)) / half * rise;    // arch inner edge height
+        // Stays spring below UpperRib along the whole span, so at a and b the lower rib ends
+        // spring under the upper one.
+        float LowerRib(float s) => UpperRib(s) - spring;                            // arch outer edge height
 
         // two inclined ribs each side of the road
         foreach (float side in new[] { -1f, 1f })
         {
             float off = side * 9f;
-            Curve(g, a, b, off, Ecb, from, to, 1.4f, steel, 8f);
-            Curve(g, a, b, off, Ecc, from, to, 1.4f, steel, 8f);
+            Curve(g, a, b, off, UpperRib, from, to, 1.4f, steel, 8f);
+            Curve(g, a, b, off, LowerRib, from, to, 1.4f, steel, 8f);
             for (float s = a; s < b - 0.1f; s += 8f)
             {
                 if (s < from || s >= to) continue;
-                Props.Beam(g, OverRoad(s, off, Ecb(s)), OverRoad(s, off, Ecc(s)), 0.6f, steel);
-                Props.Beam(g, OverRoad(s, off, Ecb(s)), OverRoad(s + 8f, off, Ecc(s + 8f)), 0.45f, steel);
+                Props.Beam(g, OverRoad(s, off, UpperRib(s)), OverRoad(s, off, LowerRib(s)), 0.6f, steel);
+                Props.Beam(g, OverRoad(s, off, UpperRib(s)), OverRoad(s + 8f, off, LowerRib(s + 8f)), 0.45f, steel);
                 // Hangers only where the upper rib is more than 3 up. Their deck end at 0.95 of
                 // the offset leans them slightly toward the road.
-                if (Ecb(s) > 3f) Props.Beam(g, OverRoad(s, off * 0.95f, 0f), OverRoad(s, off, Ecb(s)), 0.25f, steel);
+                if (UpperRib(s) > 3f) Props.Beam(g, OverRoad(s, off * 0.95f, 0f), OverRoad(s, off, UpperRib(s)), 0.25f, steel);
             }
         }
 
@@ -161,22 +161,22 @@ public sealed partial class LandBuilder
             if (s < from || s >= to) continue;
             // No brace where the upper rib is 7 or less; with half 80 and rise 40 that is within
             // 14 of each end.
-            if (Ecb(s) <= 7f) continue;
-            Props.Beam(g, OverRoad(s, -9f, Ecc(s)), OverRoad(s, 9f, Ecc(s)), 0.6f, steel);
-            Props.Beam(g, OverRoad(s, -9f, Ecb(s)), OverRoad(s, 9f, Ecc(s)), 0.35f, steel);
+            if (UpperRib(s) <= 7f) continue;
+            Props.Beam(g, OverRoad(s, -9f, LowerRib(s)), OverRoad(s, 9f, LowerRib(s)), 0.6f, steel);
+            Props.Beam(g, OverRoad(s, -9f, UpperRib(s)), OverRoad(s, 9f, LowerRib(s)), 0.35f, steel);
         }
 
         // end posts from the ribs' ends down to the deck on each side
         foreach (float end in new[] { a - 6f, b + 6f })
         {
             if (end < from || end >= to) continue;
-            Vector3 r = aus.Right(end), f = aus.Forward(end);
+            Vector3 r = _route.Right(end), f = _route.Forward(end);
             foreach (float side in new[] { -1f, 1f })
             {
-                Vector3 c = aus.World(end, side * 11f, 0f); c.Y = floor;
+                Vector3 c = _route.World(end, side * 11f, 0f); c.Y = floor;
                 // Posts rise 34 above the deck at their own station. The block tapers from 10 by
                 // 14 at the floor to 8.8 by 12.4 at the top.
-                float deck = aus.HeightAt(end) + 34f;
+                float deck = _route.HeightAt(end) + 34f;
                 g.Block(new[] { c - r * 5f - f * 7f, c + r * 5f - f * 7f, c + r * 5f + f * 7f, c - r * 5f + f * 7f,
                     c - r * 4.4f - f * 6.2f + new Vector3(0, deck - floor, 0), c + r * 4.4f - f * 6.2f + new Vector3(0, deck - floor, 0),
                     c + r * 4.4f + f * 6.2f + new Vector3(0, deck - floor, 0), c - r * 4.4f + f * 6.2f + new Vector3(0, deck - floor, 0) }, concrete);
@@ -198,7 +198,7 @@ public sealed partial class LandBuilder
             if (s < from || s >= to) continue;
             // Approach piers stop within 12 of the arch ends, where the end posts stand.
             if (s >= a - 12f && s <= b + 12f) continue;
-            Props.Beam(g, aus.World(s, 0f, 0f) with { Y = floor }, OverRoad(s, 0f, -depth), 4f, concrete);
+            Props.Beam(g, _route.World(s, 0f, 0f) with { Y = floor }, OverRoad(s, 0f, -depth), 4f, concrete);
         }
     }
 
@@ -226,7 +226,7 @@ public sealed partial class LandBuilder
                         CityTreeAt(piece, rng, s + 6f, sd * 19f, city.Tree, 1f);
                     }
                     for (float s = Grid(s0, 24f) + 4f; s < s0 + PieceLength; s += 24f)
-                        if (aus.Free(s, sd * 8, 9) && !Reserved(s, sd * 8, 2)) CityParts.FlagPole(piece.Lit, aus.World(s, sd * 8, 0), Facing(aus.Forward(s)) - MathF.PI / 2f, city.Flag);
+                        if (_route.Free(s, sd * 8, 9) && !Reserved(s, sd * 8, 2)) CityParts.FlagPole(piece.Lit, _route.World(s, sd * 8, 0), Facing(_route.Forward(s)) - MathF.PI / 2f, city.Flag);
                     CityBlocks(piece, rng, s0, sd, 24f, city.Street, city.Floors.fewest + 1, city.Floors.most + 1);
                 }
                 Barriers(piece, s0);
@@ -253,7 +253,7 @@ public sealed partial class LandBuilder
                     CityBlocks(piece, rng, s0, sd, 9.5f, city.Old, city.OldFloors.fewest, city.OldFloors.most);
                     Lamps(piece, s0, sd, 8.2f, 18f);
                     for (float s = Grid(s0, 30f) + 15f; s < s0 + PieceLength; s += 30f)
-                        if (aus.Free(s, sd * 7.8f, 9) && !Reserved(s, sd * 7.8f, 2)) CityParts.FlagPole(piece.Lit, aus.World(s, sd * 7.8f, 0), Facing(aus.Forward(s)) - MathF.PI / 2f, city.Flag);
+                        if (_route.Free(s, sd * 7.8f, 9) && !Reserved(s, sd * 7.8f, 2)) CityParts.FlagPole(piece.Lit, _route.World(s, sd * 7.8f, 0), Facing(_route.Forward(s)) - MathF.PI / 2f, city.Flag);
                 }
                 Barriers(piece, s0);
                 break;
@@ -280,7 +280,7 @@ public sealed partial class LandBuilder
                     float su = s0 + R(0, 15);
                     while (su < s0 + PieceLength)
                     {
-                        if (!Reserved(su, sd * 60, 20, true)) CityTower(piece, rng, su, sd, R(48, 80), R(20, 32), R(20, 30), R(60, PieceLength + 180 * city.Towers * (0.4f + 0.6f * downtown)), city);
+                        if (!Reserved(su, sd * 60, 20, true)) CityTower(piece, rng, su, sd, R(48, 80), R(20, 32), R(20, 30), R(60, 100f + 180 * city.Towers * (0.4f + 0.6f * downtown)), city);
                         su += R(28, 45);
                     }
                     // distant super-towers far back
@@ -310,7 +310,7 @@ public sealed partial class LandBuilder
                     if (rng.NextDouble() < 0.4) for (int k = 0; k < 3; k++)
                     {
                         float s = s0 + R(5, 95);
-                        if (aus.Free(s, sd * 6.3f, 9) && !Reserved(s, sd * 6.3f, 2)) ParisLandmarks.Cafe(piece.Lit, aus.World(s, sd * 6.3f, 0), rng);
+                        if (_route.Free(s, sd * 6.3f, 9) && !Reserved(s, sd * 6.3f, 2)) ParisLandmarks.Cafe(piece.Lit, _route.World(s, sd * 6.3f, 0), rng);
                     }
                 }
                 break;
@@ -351,7 +351,7 @@ public sealed partial class LandBuilder
                 {
                     // With a known channel width the boat stays no further out than mid-channel;
                     // otherwise it sits 40..250 out.
-                    float z = s0 + R(10, 90), u = zone.Across > 0 ? MathF.Min(zone.Across * 0.5f, R(40, FinishBefore)) : R(40, 250);
+                    float z = s0 + R(10, 90), u = zone.Across > 0 ? MathF.Min(zone.Across * 0.5f, R(40, 160f)) : R(40, 250);
                     // Water under 200 across gets a smaller boat.
                     Afloat(piece, Props.Boat, z, side * u, zone.WaterLevel, R(0, 6.3f), zone.Across < 200 ? 1.6f : R(2, 3.5f));
                 }
@@ -367,7 +367,7 @@ public sealed partial class LandBuilder
                     float s = s0 + R(0, PieceLength), u = side * R(16, 54);
                     // Umbrellas need ground at least 0.2 above the water, so none stands in the
                     // sea.
-                    if (aus.Free(s, u, 9) && aus.Ground(s, u) > zone.WaterLevel + 0.2f) Put(piece.Lit, Props.Umbrella, s, u, R(0f, 6.3f), R(0.9f, 1.2f), 0.1f);
+                    if (_route.Free(s, u, 9) && _route.Ground(s, u) > zone.WaterLevel + 0.2f) Put(piece.Lit, Props.Umbrella, s, u, R(0f, 6.3f), R(0.9f, 1.2f), 0.1f);
                 }
                 Crowd(piece, rng, s0, side, 5f, 1, 2.2f, city.Flag);
                 Crowd(piece, rng, s0, -side, 5f, 1, 3f, city.Flag);
@@ -403,10 +403,10 @@ public sealed partial class LandBuilder
     {
         // Stations start on the 6 grid at or below s0, and those before s0 are skipped. Barriers
         // therefore line up from piece to piece, and none is placed behind the piece's start.
-        for (float s = MathF.Floor(s0 / 6f) * 6f; s < s0 + PieceLength; s += 6f)
+        for (float s = MathF.Floor(s0 / BoardLength) * BoardLength; s < s0 + PieceLength; s += BoardLength)
             if (s >= s0)
                 foreach (int sd in new[] { -1, 1 })
-                    if (aus.Free(s, sd * 4.75f, 3) && aus.RiverAt(s) is null && aus.RiverAt(s + 6) is null)
+                    if (_route.Free(s, sd * 4.75f, 3) && _route.RiverAt(s) is null && _route.RiverAt(s + BoardLength) is null)
                         Barrier(piece, s, sd, Row(s, sd));
     }
 
@@ -435,23 +435,23 @@ public sealed partial class LandBuilder
             // retrying a narrower one. Lots are 0.05 apart.
             s += w + 0.05f;
             if (Reserved(center, side * (setback + fh / 2f), w / 2f, true)) continue;
-            var logic = new MeshBuilder();
+            var body = new MeshBuilder();
             var glow = new MeshBuilder();
             // Next excludes its upper bound, hence most + 1: storeys run fewest..most inclusive.
             int storeys = rng.Next(fewest, most + 1);
-            CityParts.Building(logic, glow, style, w, fh, storeys, rng, Night);
+            CityParts.Building(body, glow, style, w, fh, storeys, rng, Night);
             // The shadow is cast only if Stand placed the building. Its height is 4 plus 3.3 per
             // storey, so 20.5 for five storeys.
-            if (Stand(piece, logic, glow, center, side * setback, TowardsRoad(center, side), 4f, 0.6f))
+            if (Stand(piece, body, glow, center, side * setback, TowardsRoad(center, side), 4f, 0.6f))
                 Shadow(center, side * (setback + fh / 2f), w * 0.55f, 4f + storeys * 3.3f);
         }
     }
 
     private void CityTower(LandPiece piece, Random rng, float s, int side, float setback, float w, float d, float h, City city)
     {
-        var logic = new MeshBuilder();
+        var body = new MeshBuilder();
         var glow = new MeshBuilder();
-        Landmarks.Tower(logic, glow, w, d, h, rng, Night, FloorStep);
+        Landmarks.Tower(body, glow, w, d, h, rng, Night, FloorStep);
         if (city.Screens)
         {
             // big ad boards or neon signs down the front face
@@ -471,15 +471,15 @@ public sealed partial class LandBuilder
                 float bx = ((float)rng.NextDouble() - 0.5f) * (w - bw);
                 var c = signs[rng.Next(signs.Length)];
                 // dark backing so it reads as a board, not a fixture
-                logic.Box(new Vector3(bx - bw / 2f - 0.3f, y - 0.3f, 0.2f), new Vector3(bx + bw / 2f + 0.3f, y + 6.3f, 0.6f), new Color(25, 25, 30));
+                body.Box(new Vector3(bx - bw / 2f - 0.3f, y - 0.3f, 0.2f), new Vector3(bx + bw / 2f + 0.3f, y + 6.3f, 0.6f), new Color(25, 25, 30));
                 glow.Box(new Vector3(bx - bw / 2f, y, 0.6f), new Vector3(bx + bw / 2f, y + 6f, 0.7f), c);
                 glow.Box(new Vector3(bx - bw * 0.3f, y + 1.5f, 0.72f), new Vector3(bx + bw * 0.05f, y + 4.5f, 0.76f), signs[rng.Next(signs.Length)]);
                 glow.Box(new Vector3(bx + bw * 0.15f, y + 2f, 0.72f), new Vector3(bx + bw * 0.4f, y + 3f, 0.76f), Color.White);
             }
         }
         // The tower and its boards are built first, then dropped if the footprint is not free.
-        if (!aus.Free(s, side * (setback + d / 2f), MathF.Max(w, d) * 0.6f)) return;
-        if (Stand(piece, logic, glow, s, side * setback, TowardsRoad(s, side), MathF.Min(w, d) * 0.5f, 1f))
+        if (!_route.Free(s, side * (setback + d / 2f), MathF.Max(w, d) * 0.6f)) return;
+        if (Stand(piece, body, glow, s, side * setback, TowardsRoad(s, side), MathF.Min(w, d) * 0.5f, 1f))
             Shadow(s, side * (setback + d / 2f), MathF.Max(w, d) * 0.6f, h);
     }
 
@@ -487,10 +487,10 @@ public sealed partial class LandBuilder
     private void CityTreeAt(LandPiece piece, Random rng, float s, float u, CityTree kind, float size)
     {
         // Negative stations are skipped, as are rivers, occupied ground and reserved spots.
-        if (s < 0 || aus.RiverAt(s) is not null || !aus.Free(s, u, 9) || Reserved(s, u, 2, true)) return;   // a tree in the sea is no parkland
+        if (s < 0 || _route.RiverAt(s) is not null || !_route.Free(s, u, 9) || Reserved(s, u, 2, true)) return;   // a tree in the sea is no parkland
         // The tint is the first tree colour moved a quarter of the way toward the grass.
-        Color tint = Color.Lerp(aut.Trees[0], aut.Grass, 0.25f);
-        CityParts.Tree(piece.Lit, aus.World(s, u, -0.1f), kind, size, rng, tint);
+        Color tint = Color.Lerp(_theme.Trees[0], _theme.Grass, 0.25f);
+        CityParts.Tree(piece.Lit, _route.World(s, u, -0.1f), kind, size, rng, tint);
         var (rx, h) = CityParts.TreeSize(kind);
         Shadow(s, u, rx * size, h * size);
     }

@@ -14,13 +14,13 @@ public sealed partial class LandBuilder
     private void Planter(LandPiece piece, Random rng, float s, float u)
     {
         // Planters are skipped over a river crossing or where something lies within 9 m.
-        if (aus.RiverAt(s) != null || !aus.Free(s, u, 9f)) return;
-        Vector3 centre = aus.World(s, u, 0f);
+        if (_route.RiverAt(s) != null || !_route.Free(s, u, 9f)) return;
+        Vector3 centre = _route.World(s, u, 0f);
         MeshBuilder builder = piece.Lit;
         // concrete base with a soil lip
         builder.Box(centre + new Vector3(-0.8f, 0f, -0.8f), centre + new Vector3(0.8f, 0.6f, 0.8f), new Color(165, 160, 150));
         Props.Cylinder(builder, centre + new Vector3(0f, 0.6f, 0f), 0.12f, 2.2f, new Color(95, 75, 55));
-        builder.Blob(centre + new Vector3(0f, 3.4f, 0f), new Vector3(1.4f, 1.5f, 1.4f), Color.Lerp(aut.Trees[rng.Next(aut.Trees.Length)], aut.Grass, 0.3f), rng.Next());
+        builder.Blob(centre + new Vector3(0f, 3.4f, 0f), new Vector3(1.4f, 1.5f, 1.4f), Color.Lerp(_theme.Trees[rng.Next(_theme.Trees.Length)], _theme.Grass, 0.3f), rng.Next());
         Shadow(s, u, 1.4f, 4.5f);
     }
 
@@ -48,7 +48,7 @@ public sealed partial class LandBuilder
         b.Vertices.AddRange(Landmarks.WheelStand);
         float yaw = TowardsRoad(s, side);
         if (!Stand(piece, b, null, s, u, yaw, 14f, 0f)) return;
-        Vector3 p = aus.World(s, u, 0f);
+        Vector3 p = _route.World(s, u, 0f);
         // The wheel's hub sits 32 m above its base.
         piece.Turbines.Add(new Turbine(p + new Vector3(0f, 32f, 0f), yaw, 1f, s, SpinnerKind.BigWheel));
         Shadow(s, u, 16f, 60f);
@@ -73,7 +73,7 @@ public sealed partial class LandBuilder
                 // The centre is the road gap plus half the depth. For example, a 20 m gap and 30 m
                 // depth put the centre 35 m out.
                 float u = side * (roadGap + wid / 2f);
-                if (aus.Free(cx, u, len * 0.5f) && Stand(piece, shedMesh, null, cx, side * roadGap, TowardsRoad(cx, side), wid * 0.4f, 0.5f))
+                if (_route.Free(cx, u, len * 0.5f) && Stand(piece, shedMesh, null, cx, side * roadGap, TowardsRoad(cx, side), wid * 0.4f, 0.5f))
                     Shadow(cx, u, MathF.Max(len, wid) * 0.55f, 14f);
                 // The loop header adds nothing. The step happens here, after the shed's own length
                 // plus a 6–15 m gap, so sheds along one side never overlap. For example, a 40 m
@@ -86,7 +86,7 @@ public sealed partial class LandBuilder
             {
                 float s = s0 + R(5f, 95f);
                 float u = side * R(70f, 120f);
-                if (!aus.Free(s, u, 12f)) continue;
+                if (!_route.Free(s, u, 12f)) continue;
                 // Four stacks side by side, 2.6 m apart, each 1 to 3 containers high at 2.6 m per
                 // level.
                 for (int j = 0; j < 4; j++)
@@ -109,9 +109,9 @@ public sealed partial class LandBuilder
             // that post is skipped, with rails at 1 m and 2 m.
             for (float s = s0; s < s0 + PieceLength; s += 5f)
             {
-                if (aus.RiverAt(s) != null || !aus.Free(s, side * 11, 9f)) continue;
-                Vector3 left = aus.World(s, side * 11, 0f);
-                Vector3 right = aus.World(s + 5f, side * 11, 0f);
+                if (_route.RiverAt(s) != null || !_route.Free(s, side * 11, 9f)) continue;
+                Vector3 left = _route.World(s, side * 11, 0f);
+                Vector3 right = _route.World(s + 5f, side * 11, 0f);
                 Props.Beam(sheds, left, left + new Vector3(0f, 2f, 0f), 0.08f, steel);
                 Props.Beam(sheds, left + new Vector3(0f, 2f, 0f), right + new Vector3(0f, 2f, 0f), 0.05f, steel);
                 Props.Beam(sheds, left + new Vector3(0f, 1f, 0f), right + new Vector3(0f, 1f, 0f), 0.04f, steel);
@@ -134,8 +134,8 @@ public sealed partial class LandBuilder
 
     private void Container(LandPiece piece, float s, float u, float yaw, float up, Color colour)
     {
-        if (aus.RiverAt(s) != null) return;
-        Vector3 p = aus.World(s, u, 0f);
+        if (_route.RiverAt(s) != null) return;
+        Vector3 p = _route.World(s, u, 0f);
         // Each container sits its stack height above the ground point, less 0.1 m.
         Props.Append(piece.Lit, Landmarks.Container, Matrix.CreateRotationY(yaw) * Matrix.CreateTranslation(p.X, p.Y + up - 0.1f, p.Z), colour, 0.85f);
     }
@@ -156,10 +156,10 @@ public sealed partial class LandBuilder
                     if (model.StartsWith("q-")) model = Styles.Painted(model, rng);
                     // The q- models get a smaller value (4.2–4.8) than the lettered houses
                     // (7.5–9).
-                    float yLevel = model.StartsWith("q-") ? R(4.2f, 4.8f) : R(7.5f, 9f);
+                    float size = model.StartsWith("q-") ? R(4.2f, 4.8f) : R(7.5f, 9f);
                     // The back row at 42 m is turned half a turn from the front row's road-facing
                     // yaw.
-                    Place(houses, model, s, side * (row + R(0f, 3f)), yLevel, TowardsRoad(s, side) + (row > 30 ? MathF.PI : 0f), 0f);
+                    Place(houses, model, s, side * (row + R(0f, 3f)), size, TowardsRoad(s, side) + (row > 30 ? MathF.PI : 0f), 0f);
                     if (rng.NextDouble() < 0.5)
                         Place(houses, "q-commontree-" + rng.Next(1, 6), s + R(5f, 9f), side * (row - R(4f, 7f)), R(3f, 4.2f), R(0f, 6.3f), 0f);
                 }
@@ -167,19 +167,19 @@ public sealed partial class LandBuilder
             // low hedges lining the row in front of the houses
             for (float s = s0; s < s0 + PieceLength; s += 6f)
             {
-                if (aus.RiverAt(s) != null || !aus.Free(s, side * 10, 9f)) continue;
-                Vector3 a = aus.World(s, side * 10, 0f);
-                Vector3 b = aus.World(s + 5.4f, side * 10, 0f);
-                Props.Beam(houses, a + new Vector3(0f, 0.45f, 0f), b + new Vector3(0f, 0.45f, 0f), 0.9f, Color.Lerp(aut.Trees[0], aut.Grass, 0.3f));
+                if (_route.RiverAt(s) != null || !_route.Free(s, side * 10, 9f)) continue;
+                Vector3 a = _route.World(s, side * 10, 0f);
+                Vector3 b = _route.World(s + 5.4f, side * 10, 0f);
+                Props.Beam(houses, a + new Vector3(0f, 0.45f, 0f), b + new Vector3(0f, 0.45f, 0f), 0.9f, Color.Lerp(_theme.Trees[0], _theme.Grass, 0.3f));
             }
             // taller apartment blocks further off
             for (float s = s0 + R(0f, 20f); s < s0 + PieceLength; s += R(35f, 55f))
             {
-                MeshBuilder body = new(), roof = new();
+                MeshBuilder body = new(), windows = new();
                 float bw = R(18f, 30f), bd = R(12f, 16f), bh = R(14f, 32f);
-                Props.Building(body, roof, bw, bd, bh, rng, Night);
+                Props.Building(body, windows, bw, bd, bh, rng, Night);
                 float u = side * R(75f, 130f);
-                if (Stand(piece, body, roof, s, u, TowardsRoad(s, side), bd * 0.5f, 0.3f)) Shadow(s, u - side * bd / 2f, MathF.Max(bw, bd) * 0.55f, bh);
+                if (Stand(piece, body, windows, s, u, TowardsRoad(s, side), bd * 0.5f, 0.3f)) Shadow(s, u - side * bd / 2f, MathF.Max(bw, bd) * 0.55f, bh);
             }
             // a few streetlamps along the suburban street
             for (float s = s0 + (side > 0 ? 10 : 30); s < s0 + PieceLength; s += 40f)
@@ -195,7 +195,7 @@ public sealed partial class LandBuilder
     {
         float R(float a, float b) => a + (float)rng.NextDouble() * (b - a);
         MeshBuilder rows = piece.Lit;
-        Color leaf = Color.Lerp(new Color(80, 125, 45), aut.Grass, 0.25f);
+        Color leaf = Color.Lerp(new Color(80, 125, 45), _theme.Grass, 0.25f);
 
         foreach (int side in new[] { -1, 1 })
         {
@@ -205,17 +205,17 @@ public sealed partial class LandBuilder
             // 100 and step 3.2 give a first row at 102.4.
             for (float s = MathF.Ceiling(s0 / step) * step; s < s0 + PieceLength; s += step)
             {
-                if (aus.RiverAt(s) != null) continue;
+                if (_route.RiverAt(s) != null) continue;
                 // Rows start at u = 12, 28, 44 and 60. Each spans 16 m across, and the free check
                 // uses its midpoint.
                 for (float u = 12f; u < 76f; u += 16f)
                 {
                     float v = u + 8f;
-                    if (!aus.Free(s, side * v, 6f)) continue;
+                    if (!_route.Free(s, side * v, 6f)) continue;
                     MeshBuilder row = new();
                     // At 15.4 m, each row is 0.6 m shorter than its 16 m span.
                     Landmarks.VineRow(row, 15.4f, leaf, rng);
-                    Props.Append(rows, row.Vertices, Span(aus.World(s, side * u, -0.05f), aus.World(s, side * (u + 16f), -0.05f)));
+                    Props.Append(rows, row.Vertices, Span(_route.World(s, side * u, -0.05f), _route.World(s, side * (u + 16f), -0.05f)));
                 }
             }
         }
@@ -227,9 +227,9 @@ public sealed partial class LandBuilder
             float u = side * R(80f, 95f);
             for (float s = s0 + R(0f, 8f); s < s0 + PieceLength; s += 9f)
             {
-                if (!aus.Free(s, u, 9f)) continue;
-                Vector3 p = aus.World(s, u, -0.2f);
-                rows.Cone(p, 1.1f, 9f, 6, Color.Lerp(aut.Trees[0], Color.Black, 0.2f), (float)rng.NextDouble());
+                if (!_route.Free(s, u, 9f)) continue;
+                Vector3 p = _route.World(s, u, -0.2f);
+                rows.Cone(p, 1.1f, 9f, 6, Color.Lerp(_theme.Trees[0], Color.Black, 0.2f), (float)rng.NextDouble());
                 Shadow(s, u, 1.1f, 9f);
             }
         }
@@ -245,8 +245,8 @@ public sealed partial class LandBuilder
         MeshBuilder builder = piece.Lit;
         // Fruit is orange in dry and lavender seasons, deeper red in autumn, and bright red
         // otherwise.
-        Color fruit = aut.Season is "dry" or "lavender" ? new Color(240, 150, 30) : aut.Season == "autumn" ? new Color(200, 40, 35) : new Color(215, 45, 40);
-        Color leaf = Color.Lerp(aut.Trees[0], aut.Grass, 0.2f);
+        Color fruit = _theme.Season is "dry" or "lavender" ? new Color(240, 150, 30) : _theme.Season == "autumn" ? new Color(200, 40, 35) : new Color(215, 45, 40);
+        Color leaf = Color.Lerp(_theme.Trees[0], _theme.Grass, 0.2f);
         float step = _detail <= GraphicsLevel.Low ? 12f : 8f;
         foreach (int side in new[] { -1, 1 })
         {
@@ -260,8 +260,8 @@ public sealed partial class LandBuilder
                     // further out. This staggers the trees, and the pattern stays consistent from
                     // piece to piece.
                     float v = side * (u + (((int)(s / step) & 1) == 0 ? 0f : 3.5f));
-                    if (aus.RiverAt(s) != null || !aus.Free(s, v, 5f)) continue;
-                    Landmarks.FruitTree(builder, aus.World(s, v, -0.1f), R(0.9f, 1.15f), leaf, fruit, rng);
+                    if (_route.RiverAt(s) != null || !_route.Free(s, v, 5f)) continue;
+                    Landmarks.FruitTree(builder, _route.World(s, v, -0.1f), R(0.9f, 1.15f), leaf, fruit, rng);
                     Shadow(s, v, 1.5f, 3.5f);
                 }
             }
@@ -301,7 +301,7 @@ public sealed partial class LandBuilder
         // Fields are cells about 70 m across by 90 m along the road. The 2000 m shift moves the
         // cell edges off the centreline, so the cell over the road spans u = -40 to 30. For
         // example, u = -50 falls in column floor(1950/70) = 27.
-        float cell = Noise.Cell((int)MathF.Floor((u + 2000f) / 70f), (int)MathF.Floor(s / 90f), aus.Seed + 71);
+        float cell = Noise.Cell((int)MathF.Floor((u + 2000f) / 70f), (int)MathF.Floor(s / 90f), _route.Seed + 71);
         // Cells whose noise is below 0.15 keep the plain ground colour, which leaves gaps between
         // the fields.
         if (cell < 0.15f) return null;
@@ -309,7 +309,7 @@ public sealed partial class LandBuilder
         // and band & 1 is still 0 or 1 there.
         int band = (int)MathF.Floor(s / 5f);
         // not every band and not every tile - fields, not a tiling pattern
-        if ((band & 1) == 1) return Color.Lerp(aut.Grass, new Color(70, 110, 50), 0.4f);
+        if ((band & 1) == 1) return Color.Lerp(_theme.Grass, new Color(70, 110, 50), 0.4f);
         Color[] crops = [
             new Color(225, 40, 50),   // tulips
             new Color(250, 210, 40),  // daffodils
@@ -341,11 +341,11 @@ public sealed partial class LandBuilder
                 for (float s = s0 + 2f; s < s0 + PieceLength - 10f; s += 32f)
                 {
                     float ss = s + 15f;
-                    if (aus.RiverAt(ss) != null || !aus.Free(ss, side * u, 8f)) continue;
+                    if (_route.RiverAt(ss) != null || !_route.Free(ss, side * u, 8f)) continue;
                     MeshBuilder panel = new();
                     Landmarks.SolarRow(panel, 28f);
-                    Vector3 a = aus.World(ss - 14f, side * u, -0.05f);
-                    Vector3 b = aus.World(ss + 14f, side * u, -0.05f);
+                    Vector3 a = _route.World(ss - 14f, side * u, -0.05f);
+                    Vector3 b = _route.World(ss + 14f, side * u, -0.05f);
                     // End points are swapped on the negative side, so the row's local axis runs
                     // the other way there.
                     Props.Append(rows, panel.Vertices, side > 0 ? Span(a, b) : Span(b, a));
@@ -368,10 +368,10 @@ public sealed partial class LandBuilder
         // Sign returns 0 for u = 0, so that case falls back to the right side.
         float yaw = TowardsRoad(s, side == 0 ? 1 : side);
         if (!Stand(piece, mill, null, s, u, yaw, 5f, 0.2f)) return;
-        Vector3 p = aus.World(s, u, 0f);
+        Vector3 p = _route.World(s, u, 0f);
         // The hub height is taken from the lowest of three ground samples: at the mill and 3.5 m
         // to either side, less 0.2 m.
-        float ground = MathF.Min(aus.Ground(s, u), MathF.Min(aus.Ground(s, u - 3.5f), aus.Ground(s, u + 3.5f))) - 0.2f;
+        float ground = MathF.Min(_route.Ground(s, u), MathF.Min(_route.Ground(s, u - 3.5f), _route.Ground(s, u + 3.5f))) - 0.2f;
         // The hub offset, 13.5 m up and 1.9 m forward, is rotated by the mill's yaw, so the sails
         // stay on its front face.
         Vector3 hub = new Vector3(p.X, ground, p.Z) + Vector3.Transform(new Vector3(0f, 13.5f, 1.9f), Matrix.CreateRotationY(yaw));
@@ -390,7 +390,7 @@ public sealed partial class LandBuilder
         {
             // The side comes from Noise.Cell keyed on the zone start, not from rng. This keeps the
             // church's side fixed for a zone however much rng has been drawn.
-            int side = Noise.Cell((int)zone.Start, 7, aus.Seed) < 0.5f ? -1 : 1;
+            int side = Noise.Cell((int)zone.Start, 7, _route.Seed) < 0.5f ? -1 : 1;
             MeshBuilder church = new();
             church.Vertices.AddRange(Landmarks.Church);
             if (Stand(piece, church, null, mid, side * 24, TowardsRoad(mid, side), 6f, 0.3f)) Shadow(mid, side * 34, 9f, 20f);
@@ -398,8 +398,8 @@ public sealed partial class LandBuilder
         // The mill stands 60 m before the zone ends. Noise channels 8 and 9 are kept apart from
         // the church's 7, so its presence and side vary independently.
         float millAt = zone.End - 60f;
-        if (millAt >= s0 && millAt < s0 + PieceLength && Noise.Cell((int)zone.Start, 8, aus.Seed) < 0.6f)
-            Windmill(piece, millAt, (Noise.Cell((int)zone.Start, 9, aus.Seed) < 0.5f ? -1 : 1) * 45);
+        if (millAt >= s0 && millAt < s0 + PieceLength && Noise.Cell((int)zone.Start, 8, _route.Seed) < 0.6f)
+            Windmill(piece, millAt, (Noise.Cell((int)zone.Start, 9, _route.Seed) < 0.5f ? -1 : 1) * 45);
     }
 
     // ---- pinewoods - more trees, dark and snow-capped higher up ----------------------
@@ -409,7 +409,7 @@ public sealed partial class LandBuilder
         float R(float a, float b) => a + (float)rng.NextDouble() * (b - a);
         MeshBuilder builder = piece.Lit;
         // denser than the generic scatter
-        string prefix = aut.SnowLine <= 0f ? "snow-" : "";
+        string prefix = _theme.SnowLine <= 0f ? "snow-" : "";
         // The multiplier stretches the 5–8 m step to fewer trees on lower detail levels.
         float spacing = _detail <= GraphicsLevel.Low ? 2.2f : _detail == GraphicsLevel.Medium ? 1.4f : 1f;
         foreach (int side in new[] { -1, 1 })
@@ -454,11 +454,11 @@ public sealed partial class LandBuilder
         int side = zone.LakeSide;
         float s = s0 + R(15f, 85f);
         float u = side * 16;
-        if (aus.RiverAt(s) != null || !aus.Free(s, u, 10f)) return;
+        if (_route.RiverAt(s) != null || !_route.Free(s, u, 10f)) return;
         MeshBuilder wood = new();
         Landmarks.Jetty(wood, 26f, 0.9f);
-        Vector3 c = aus.World(s, u, 0f);
-        float yaw = Facing(side * aus.Right(s));
+        Vector3 c = _route.World(s, u, 0f);
+        float yaw = Facing(side * _route.Right(s));
         // The jetty is set at the zone's water level, not the ground height.
         Props.Append(piece.Lit, wood.Vertices, Matrix.CreateRotationY(yaw) * Matrix.CreateTranslation(c.X, zone.WaterLevel, c.Z));
         // The boat lies 34 m out, past the end of the jetty.
@@ -477,12 +477,12 @@ public sealed partial class LandBuilder
         {
             float s = s0 + R(20f, 80f);
             float u = side * 14;
-            if (aus.RiverAt(s) == null && aus.Free(s, u, 10f))
+            if (_route.RiverAt(s) == null && _route.Free(s, u, 10f))
             {
                 MeshBuilder wood = new();
                 Landmarks.Jetty(wood, 70f, 1.6f);
-                Vector3 c = aus.World(s, u, 0f);
-                float yaw = Facing(side * aus.Right(s));
+                Vector3 c = _route.World(s, u, 0f);
+                float yaw = Facing(side * _route.Right(s));
                 Props.Append(piece.Lit, wood.Vertices, Matrix.CreateRotationY(yaw) * Matrix.CreateTranslation(c.X, zone.WaterLevel, c.Z));
                 for (int i = 0; i < 3; i++)
                     Put(piece.Lit, Props.Boat, s + (i % 2 == 0 ? 6 : -6), side * (30 + i * 18), AlongRoad(s), R(0.9f, 1.4f), 0f);
@@ -504,7 +504,7 @@ public sealed partial class LandBuilder
         {
             float s = s0 + R(5f, 95f);
             float u = -side * R(45f, 80f);
-            if (!aus.Free(s, u, 12f)) continue;
+            if (!_route.Free(s, u, 12f)) continue;
             for (int i = 0; i < 3; i++)
                 for (int k = 0, n = 1 + rng.Next(3); k < n; k++)
                     Container(piece, s, u - side * i * 2.6f, AlongRoad(s) + MathF.PI / 2f, k * 2.6f, Landmarks.ContainerColors[rng.Next(Landmarks.ContainerColors.Length)]);

@@ -15,7 +15,7 @@ public sealed partial class LandBuilder
     {
         // Offset of s0 into its lap. Taking it away gives the lap start, so the landmark marks
         // below are measured from the start of every lap.
-        float into = aus.LapAt(s0).Item2;
+        float into = _route.LapAt(s0).Item2;
 
         float R(float lo, float hi) => lo + (float)rng.NextDouble() * (hi - lo);
 
@@ -31,7 +31,7 @@ public sealed partial class LandBuilder
         // Crowds have one row at detail 0 or below and two rows above it.
         int step = (int)_detail <= 0 ? 1 : 2;
         // The leaf colour is moved a quarter of the way towards the grass colour.
-        Color light = Color.Lerp(aut.Trees[0], aut.Grass, 0.25f);
+        Color light = Color.Lerp(_theme.Trees[0], _theme.Grass, 0.25f);
         float spot;
         float under;
         float hero;
@@ -47,16 +47,16 @@ public sealed partial class LandBuilder
                         PlaneTree(piece, rng, u + 6f, (float)j * 19f, 1.0f, light);
                     }
                     for (float v = Grid(s0, 24f) + 4f; v < s0 + PieceLength; v += 24f)
-                        if (aus.Free(v, (float)j * 8f, 9f))
-                            ParisLandmarks.Flag(lit, aus.World(v, (float)j * 8f), Facing(aus.Forward(v)) - 1.57079637f);
+                        if (_route.Free(v, (float)j * 8f, 9f))
+                            ParisLandmarks.Flag(lit, _route.World(v, (float)j * 8f), Facing(_route.Forward(v)) - MathHelper.PiOver2);
                     Blocks(piece, rng, s0, j, 24f, 6, 7);
                 }
                 // Floor rather than Grid keeps the posts on a world-wide 6 grid. A start below s0
                 // is skipped, so s0 = 100 yields 102, 108 and so on.
-                for (float i = MathF.Floor(s0 / 6f) * 6f; i < s0 + PieceLength; i += 6f)
+                for (float i = MathF.Floor(s0 / BoardLength) * BoardLength; i < s0 + PieceLength; i += BoardLength)
                     if (i >= s0)
                         foreach (int k in new[] { -1, 1 })
-                            if (aus.Free(i, (float)k * 4.75f, 3f))
+                            if (_route.Free(i, (float)k * 4.75f, 3f))
                                 Barrier(piece, i, k, Row(i, k));
                 if (ParisAt(ArchAt, out spot))
                 {
@@ -73,14 +73,14 @@ public sealed partial class LandBuilder
                     Blocks(piece, rng, s0, j, 10.5f, 5, 6, false);
                     Crowd(piece, rng, s0, j, 5f, 1, 2.2f);
                     for (float u = Grid(s0, 20f) + (j > 0 ? 10f : 0f); u < s0 + PieceLength; u += 20f)
-                        if (aus.Free(u, (float)j * 4.8f, 9f))
-                            ParisLandmarks.Lantern(lit, piece.Glow, aus.World(u, (float)j * 4.8f), Night);
+                        if (_route.Free(u, (float)j * 4.8f, 9f))
+                            ParisLandmarks.Lantern(lit, piece.Glow, _route.World(u, (float)j * 4.8f), Night);
                     if (rng.NextDouble() < 0.6)
                         for (int n = 0; n < 4; ++n)
                         {
                             float v = s0 + R(5f, 95f);
-                            if (aus.Free(v, (float)j * 8f, 9f))
-                                ParisLandmarks.Cafe(lit, aus.World(v, (float)j * 8.2f), rng);
+                            if (_route.Free(v, (float)j * 8f, 9f))
+                                ParisLandmarks.Cafe(lit, _route.World(v, (float)j * 8.2f), rng);
                         }
                 }
                 break;
@@ -90,10 +90,10 @@ public sealed partial class LandBuilder
                     // When the mill stands in this piece, the left side gets no crowd and no
                     // blocks. Blocks at setback 11 would overlap the mill at u = -14. Trees are
                     // still planted and go through their own checks.
-                    bool havoc = j < 0 && ParisAt(MoulinAt, out spot);
-                    if (!havoc)
+                    bool millHere = j < 0 && ParisAt(MoulinAt, out spot);
+                    if (!millHere)
                         Crowd(piece, rng, s0, j, 5.2f, step, 0.9f);
-                    if (!havoc)
+                    if (!millHere)
                         Blocks(piece, rng, s0, j, 11f, 5, 6);
                     for (float u = Grid(s0, 14f); u < s0 + PieceLength; u += 14f)
                         PlaneTree(piece, rng, u, (float)j * 8.6f, 0.9f, light);
@@ -104,18 +104,18 @@ public sealed partial class LandBuilder
             case Scene.Montmartre:
                 foreach (int j in new[] { -1, 1 })
                 {
-                    for (float i = MathF.Floor(s0 / 6f) * 6f; i < s0 + PieceLength; i += 6f)
+                    for (float i = MathF.Floor(s0 / BoardLength) * BoardLength; i < s0 + PieceLength; i += BoardLength)
                         if (i >= s0)
-                            if (aus.Free(i, (float)j * 4.75f, 3f))
+                            if (_route.Free(i, (float)j * 4.75f, 3f))
                                 Barrier(piece, i, j, Row(i, j));
                     Crowd(piece, rng, s0, j, 5.2f, step, 0.75f);
                     Blocks(piece, rng, s0, j, 9.5f, 4, 5, true);
                     for (float u = Grid(s0, 18f) + (j > 0 ? 9f : 0f); u < s0 + PieceLength; u += 18f)
-                        if (aus.Free(u, (float)j * 8f, 9f))
-                            ParisLandmarks.Lantern(lit, piece.Glow, aus.World(u, (float)j * 8.5f), Night);
+                        if (_route.Free(u, (float)j * 8f, 9f))
+                            ParisLandmarks.Lantern(lit, piece.Glow, _route.World(u, (float)j * 8.5f), Night);
                     for (float u = Grid(s0, 30f) + 15f; u < s0 + PieceLength; u += 30f)
-                        if (aus.Free(u, (float)j * 7.8f, 9f))
-                            ParisLandmarks.Flag(lit, aus.World(u, (float)j * 7.8f), Facing(aus.Forward(u)) - 1.57079637f);
+                        if (_route.Free(u, (float)j * 7.8f, 9f))
+                            ParisLandmarks.Flag(lit, _route.World(u, (float)j * 7.8f), Facing(_route.Forward(u)) - MathHelper.PiOver2);
                 }
                 break;
             case Scene.SacreCoeur:
@@ -134,8 +134,8 @@ public sealed partial class LandBuilder
                 {
                     float u = s0 + R(5f, 95f);
                     float v = R(9f, 30f);
-                    if (aus.Free(u, v, 9f))
-                        ParisLandmarks.Cafe(lit, aus.World(u, v), rng);
+                    if (_route.Free(u, v, 9f))
+                        ParisLandmarks.Cafe(lit, _route.World(u, v), rng);
                 }
                 Blocks(piece, rng, s0, 1, 34f, 4, 5, true);
                 break;
@@ -149,16 +149,16 @@ public sealed partial class LandBuilder
                     for (float u = s0; u < s0 + PieceLength - 0.1f; u += 5f)
                     {
                         float u2 = u + 5f;
-                        Vector3 from = aus.World(u, (float)lakeSide * 11f);
-                        Vector3 to = aus.World(u2, (float)lakeSide * 11f);
-                        lit.Quad(from, to, new Vector3(to.X, level - 1f, to.Z), new Vector3(from.X, level - 1f, from.Z), new Color(205, 195, 170), (float)lakeSide * aus.Right(u));
+                        Vector3 from = _route.World(u, (float)lakeSide * 11f);
+                        Vector3 to = _route.World(u2, (float)lakeSide * 11f);
+                        lit.Quad(from, to, new Vector3(to.X, level - 1f, to.Z), new Vector3(from.X, level - 1f, from.Z), new Color(205, 195, 170), (float)lakeSide * _route.Right(u));
                         Props.Beam(lit, from + new Vector3(0f, 0.3f, 0f), to + new Vector3(0f, 0.3f, 0f), 0.6f, new Color(225, 215, 190));
                     }
                     for (float i = Grid(s0, 27f); i < s0 + PieceLength; i += 27f)
                     {
-                        Vector3 at = aus.World(i, (float)lakeSide * 10.7f);
-                        Vector3 ahead = aus.Forward(i);
-                        Vector3 across = aus.Right(i);
+                        Vector3 at = _route.World(i, (float)lakeSide * 10.7f);
+                        Vector3 ahead = _route.Forward(i);
+                        Vector3 across = _route.Right(i);
                         lit.Block(new Vector3[8]
                         {
                             at - ahead * 1.1f - across * 0.4f + new Vector3(0f, 0.6f, 0f),
@@ -185,8 +185,8 @@ public sealed partial class LandBuilder
                         {
                             MeshBuilder meshBuilder = new MeshBuilder();
                             ParisLandmarks.RiverBridge(meshBuilder, 124f, 8f);
-                            Vector3 foot = aus.World(bridgeAt, (float)lakeSide * 11f);
-                            Props.Append(lit, meshBuilder.Vertices, Matrix.CreateRotationY(Facing((float)lakeSide * aus.Right(bridgeAt))) * Matrix.CreateTranslation(foot.X, level - 1f, foot.Z));
+                            Vector3 foot = _route.World(bridgeAt, (float)lakeSide * 11f);
+                            Props.Append(lit, meshBuilder.Vertices, Matrix.CreateRotationY(Facing((float)lakeSide * _route.Right(bridgeAt))) * Matrix.CreateTranslation(foot.X, level - 1f, foot.Z));
                         }
                     }
                     // The far bank gets block towers 17 to 24 apart, 145 out.
@@ -199,7 +199,7 @@ public sealed partial class LandBuilder
                         meshBuilder.Vertices.AddRange(ParisLandmarks.Tower);
                         // The tower stands 260 across the water at a fixed world turn of 0.4. It
                         // goes straight into the mesh with no free or ground check.
-                        Vector3 foot = aus.World(towerAt, (float)lakeSide * 260f);
+                        Vector3 foot = _route.World(towerAt, (float)lakeSide * 260f);
                         Props.Append(lit, meshBuilder.Vertices, Matrix.CreateRotationY(0.4f) * Matrix.CreateTranslation(foot));
                         Shadow(towerAt, (float)lakeSide * 260f, 60f, 300f);
                     }
@@ -215,7 +215,7 @@ public sealed partial class LandBuilder
     /// </summary>
     float Grid(float s0, float step)
     {
-        float lapStart = s0 - aus.LapAt(s0).Item2;
+        float lapStart = s0 - _route.LapAt(s0).Item2;
         return lapStart + MathF.Ceiling((s0 - lapStart) / step) * step;
     }
 
@@ -281,9 +281,9 @@ public sealed partial class LandBuilder
     void PlaneTree(LandPiece piece, System.Random rng, float s, float u, float size, Color leaves)
     {
         // Negative s, river stretches, busy ground and reserved spots get no tree.
-        if (s < 0f || aus.RiverAt(s) != null || !aus.Free(s, u, 9f) || Reserved(s, u, 2f, true))
+        if (s < 0f || _route.RiverAt(s) != null || !_route.Free(s, u, 9f) || Reserved(s, u, 2f, true))
             return;
-        ParisLandmarks.PlaneTree(piece.Lit, aus.World(s, u, -0.1f), size, rng, leaves);
+        ParisLandmarks.PlaneTree(piece.Lit, _route.World(s, u, -0.1f), size, rng, leaves);
         Shadow(s, u, 3.4f * size, 9f * size);
     }
 
@@ -298,12 +298,12 @@ public sealed partial class LandBuilder
             for (float s = s0 + (float)rng.NextDouble() * spacing; s < s0 + PieceLength; s += spacing * (0.7f + 0.6f * (float)rng.NextDouble()))
             {
                 float u = side * (from + (float)row * 0.75f + (float)rng.NextDouble() * 0.3f);
-                if (aus.RiverAt(s) == null && aus.Free(s, u, 9f))
+                if (_route.RiverAt(s) == null && _route.Free(s, u, 9f))
                 {
                     // Fans face the road, give or take 0.7 rad.
                     float yaw = TowardsRoad(s, side) + ((float)rng.NextDouble() - 0.5f) * 1.4f;
                     // A given shirt colour is worn by about 80% of fans.
-                    ParisLandmarks.Fan(piece.Lit, aus.World(s, u), yaw, rng, flag, (shirt.HasValue && rng.NextDouble() < 0.8) ? shirt : null);
+                    ParisLandmarks.Fan(piece.Lit, _route.World(s, u), yaw, rng, flag, (shirt.HasValue && rng.NextDouble() < 0.8) ? shirt : null);
                 }
             }
         }
@@ -316,21 +316,20 @@ public sealed partial class LandBuilder
         float yaw = TowardsRoad(s, side);
         if (Stand(piece, meshBuilder, null, s, side * 14f, yaw, 10f, 0.2f))
         {
-            Vector3 at = aus.World(s, side * 14f);
+            Vector3 at = _route.World(s, side * 14f);
             // The floor is the same as in Stand with radius 10 (samples at ±7, sink 0.2), so the
             // sails and dancers sit on the placed mill.
-            float floor = MathF.Min(at.Y, MathF.Min(aus.Ground(s, (float)side * 14f - 7f), aus.Ground(s, (float)side * 14f + 7f))) - 0.2f;
+            float floor = MathF.Min(at.Y, MathF.Min(_route.Ground(s, (float)side * 14f - 7f), _route.Ground(s, (float)side * 14f + 7f))) - 0.2f;
             Matrix turn = Matrix.CreateRotationY(yaw);
             Vector3 foot = new Vector3(at.X, floor, at.Z);
             piece.Turbines.Add(new Turbine(foot + Vector3.Transform(new Vector3(-6f, 17f, -1.4f), turn), yaw, 1f, 0f, SpinnerKind.RedSails));
             Shadow(s, side * 24f, 15f, 12f);
-            Matrix upright = Matrix.CreateRotationY(0f);
             // Six dancers 3 apart, from -7.5 to 7.5 across the front. Their kick phases step 0.7
             // apart so they move out of step.
             for (int j = 0; j < 6; j++)
             {
                 Vector3 pos = new Vector3(-7.5f + (float)j * 3f, 0.9f, 2f);
-                Matrix trans = upright * Matrix.CreateTranslation(pos) * turn * Matrix.CreateTranslation(foot);
+                Matrix trans = Matrix.CreateTranslation(pos) * turn * Matrix.CreateTranslation(foot);
                 Props.Append(piece.Lit, ParisLandmarks.Dancer, trans);
                 piece.Turbines.Add(new Turbine(Vector3.Transform(new Vector3(-0.12f, 0.95f, 0f), trans), yaw, 1f, (float)j * 0.7f, SpinnerKind.Kick));
             }
@@ -341,16 +340,16 @@ public sealed partial class LandBuilder
     {
         // The radius + 4 margin keeps the model's edge off the road. Returns false when nothing is
         // placed, and callers skip the shadow in that case.
-        if (aus.RiverAt(s) != null || !aus.Free(s, u, radius + 4f))
+        if (_route.RiverAt(s) != null || !_route.Free(s, u, radius + 4f))
             return false;
-        // The footprint test runs only where aus.Shares(s) holds. Elsewhere the free check alone
+        // The footprint test runs only where _route.Shares(s) holds. Elsewhere the free check alone
         // decides.
-        if (aus.Shares(s) && !ClearOfRoads(lit, s, u, yaw))
+        if (_route.Shares(s) && !ClearOfRoads(lit, s, u, yaw))
             return false;
         // Sets the model on the lowest of three ground samples across its width, then sinks it, so
         // no corner hangs in the air on a slope.
-        float floor = MathF.Min(aus.Ground(s, u), MathF.Min(aus.Ground(s, u - radius * 0.7f), aus.Ground(s, u + radius * 0.7f)));
-        Vector3 at = aus.World(s, u);
+        float floor = MathF.Min(_route.Ground(s, u), MathF.Min(_route.Ground(s, u - radius * 0.7f), _route.Ground(s, u + radius * 0.7f)));
+        Vector3 at = _route.World(s, u);
         Matrix place = Matrix.CreateRotationY(yaw) * Matrix.CreateTranslation(at.X, floor - sink, at.Z);
         Props.Append(piece.Lit, lit.Vertices, place, Night ? new Color(20, 25, 50) : null, Night ? 0.4f : 0f);
         if (glow != null)
@@ -378,7 +377,7 @@ public sealed partial class LandBuilder
             minZ = MathF.Min(minZ, vertex.Position.Z);
             maxZ = MathF.Max(maxZ, vertex.Position.Z);
         }
-        Vector3 at = aus.World(s, u);
+        Vector3 at = _route.World(s, u);
         Matrix turn = Matrix.CreateRotationY(yaw);
         float midX = (minX + maxX) / 2f;
         float midZ = (minZ + maxZ) / 2f;
@@ -397,7 +396,7 @@ public sealed partial class LandBuilder
         {
             Vector3 point = Vector3.Transform(new Vector3(x, 0f, z), turn) + at;
             // RoadDistance is given X and -Z. A null distance counts as clear.
-            float? distance = aus.RoadDistance(new Vector2(point.X, -point.Z));
+            float? distance = _route.RoadDistance(new Vector2(point.X, -point.Z));
             if (distance.HasValue && distance.GetValueOrDefault() < 5.5f)
                 return false;
         }
@@ -441,7 +440,7 @@ public sealed partial class LandBuilder
         // The mesh is built before the free check so that rng is drawn the same amount whether or
         // not the tower is placed. Later draws, and so the rest of the layout, stay put.
         Landmarks.Tower(lit, glow, w, d, h, rng, Night, floorStep);
-        if (!aus.Free(s, side * (setback + d / 2f), MathF.Max(w, d) * 0.6f))
+        if (!_route.Free(s, side * (setback + d / 2f), MathF.Max(w, d) * 0.6f))
             return;
         if (Stand(piece, lit, glow, s, side * setback, TowardsRoad(s, side), MathF.Min(w, d) * 0.5f, 1f))
             Shadow(s, side * (setback + d / 2f), MathF.Max(w, d) * 0.6f, h);
@@ -454,7 +453,7 @@ public sealed partial class LandBuilder
         // Towers swell towards the middle of the zone. amp is 1 at the centre and 0 once the piece
         // centre is 0.4545 of the zone length away from it. Example: a piece centred at 30% of the
         // zone gives 1 - 0.2 * 2.2 = 0.56, so front towers reach 60 + 150 * 0.56 = 144.
-        float amp = 1f - MathF.Min(1f, MathF.Abs((s0 + PieceLength / 2f - (float)zone.Start) / (float)zone.Length - 0.5f) * 2.2f);
+        float amp = 1f - MathF.Min(1f, MathF.Abs((s0 + PieceLength / 2f - zone.Start) / zone.Length - 0.5f) * 2.2f);
         int fs = FloorStep;
         int idx = (int)(s0 / PieceLength);
         foreach (int p in new[] { -1, 1 })
@@ -502,16 +501,16 @@ public sealed partial class LandBuilder
         // Traffic lights stand at the middle of every other piece, facing oncoming cars.
         if (idx % 2 == 0)
             foreach (int p in new[] { -1, 1 })
-                Place(lit, "q-trafficlight", s0 + 50, p * 4.6f, 5.2f, Facing(-aus.Forward(s0 + 50)), 0);
+                Place(lit, "q-trafficlight", s0 + 50, p * 4.6f, 5.2f, Facing(-_route.Forward(s0 + 50)), 0);
         Traffic(landPiece, random, s0);
         // Every ninth piece gets an overpass, only where there is no river and both ends at ±60
         // are free. It sits at road height and is turned along the road.
-        if (idx % 9 == 4 && aus.RiverAt(s0 + 50) == null && aus.Free(s0 + 50, 60, 20) && aus.Free(s0 + 50, -60, 20))
+        if (idx % 9 == 4 && _route.RiverAt(s0 + 50) == null && _route.Free(s0 + 50, 60, 20) && _route.Free(s0 + 50, -60, 20))
         {
             MeshBuilder bridge = new MeshBuilder();
             Landmarks.Overpass(bridge, 150, 8);
-            Vector3 vector = aus.World(s0 + 50, 0);
-            Matrix trans = Matrix.CreateRotationY(AlongRoad(s0 + 50)) * Matrix.CreateTranslation(vector.X, aus.HeightAt(s0 + 50), vector.Z);
+            Vector3 vector = _route.World(s0 + 50, 0);
+            Matrix trans = Matrix.CreateRotationY(AlongRoad(s0 + 50)) * Matrix.CreateTranslation(vector.X, _route.HeightAt(s0 + 50), vector.Z);
             Props.Append(lit, bridge.Vertices, trans, Night ? new Color(20, 25, 50) : null, Night ? 0.4f : 0);
         }
         // Every thirteenth piece gets a big wheel, on a side chosen by the parity of idx.

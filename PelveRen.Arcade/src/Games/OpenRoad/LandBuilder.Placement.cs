@@ -19,15 +19,15 @@ public sealed partial class LandBuilder
         float[] ss = [river.S - river.HalfWidth * 0.55f, river.S + river.HalfWidth * 0.55f];
         // Half-width 100 gives 42, clamped up to 45. Half-width 200 gives 84.
         float height = Math.Clamp(river.HalfWidth * 0.42f, 45f, 95f);
-        Vector3 Top(float t) { var p = aus.World(t, 0, 0); p.Y = aus.HeightAt(t) + height; return p; }
+        Vector3 Top(float t) { var p = _route.World(t, 0, 0); p.Y = _route.HeightAt(t) + height; return p; }
 
         foreach (float s in ss) {
             // The half-open range builds each tower in exactly one piece, even when a tower falls
             // on a piece boundary.
             if (s < from || s >= to) continue;
-            var side = aus.Right(s);
-            var center = aus.World(s, 0, 0) with { Y = floor };
-            float deckY = aus.HeightAt(s) - depth;
+            var side = _route.Right(s);
+            var center = _route.World(s, 0, 0) with { Y = floor };
+            float deckY = _route.HeightAt(s) - depth;
             var apex = Top(s);
             foreach (float r in new float[] { -1, 1 }) {
                 var foot = center + side * r * 8.5f;
@@ -51,9 +51,9 @@ public sealed partial class LandBuilder
             if (u < from || u >= to || MathF.Abs(u - river.S) > span) continue;
             var top = Top(s);
             foreach (float side in new float[] { -1, 1 }) {
-                var deck = aus.World(u, side * 4.3f, 0); deck.Y = aus.HeightAt(u) + 0.3f;
+                var deck = _route.World(u, side * 4.3f, 0); deck.Y = _route.HeightAt(u) + 0.3f;
                 // Farther cables anchor lower on the tower, up to 14 × 0.55 ≈ 7.7 m below its top.
-                Props.Beam(b, top + aus.Right(s) * side * 1f - new Vector3(0, d / river.HalfWidth * 14, 0), deck, 0.14f, cable);
+                Props.Beam(b, top + _route.Right(s) * side * 1f - new Vector3(0, d / river.HalfWidth * 14, 0), deck, 0.14f, cable);
             }
         }
 
@@ -64,8 +64,8 @@ public sealed partial class LandBuilder
             float u = river.S - span + bay * 2 * span / bays;
             if (u < from || u >= to || ss.Any(t => MathF.Abs(t - u) < 30) || MathF.Abs(u - river.S) < river.HalfWidth * 0.5f)
                 continue;
-            var center = aus.World(u, 0, 0);
-            float deckY = aus.HeightAt(u) - depth;
+            var center = _route.World(u, 0, 0);
+            float deckY = _route.HeightAt(u) - depth;
             Props.Beam(b, new Vector3(center.X, floor, center.Z), new Vector3(center.X, deckY, center.Z), 3f, new Color(178, 175, 168));
             Shadow(u, 0f, 3f, deckY - floor);
         }
@@ -89,16 +89,16 @@ public sealed partial class LandBuilder
     // Scenery: scaled, yawed and set down on the lowest ground under it.
     private void Place(MeshBuilder m, string name, float s, float u, float size, float yaw, float sink = 0f) {
         if (_detail == GraphicsLevel.Lowest && Thinned(name, s, u)) return;
-        if (aus.RiverAt(s) != null && MathF.Abs(u) > 1f) return;
-        if (MathF.Abs(u) > 1f && !aus.Free(s, u, 6f + size * 0.5f)) return;
-        if (MathF.Abs(u) > 1f && aus.Shares(s) && !Clear(s, u, size * 0.5f)) return;
+        if (_route.RiverAt(s) != null && MathF.Abs(u) > 1f) return;
+        if (MathF.Abs(u) > 1f && !_route.Free(s, u, 6f + size * 0.5f)) return;
+        if (MathF.Abs(u) > 1f && _route.Shares(s) && !Clear(s, u, size * 0.5f)) return;
         // On a tour a stock model may be swapped for a styled one, scattered
         // in copies whose count follows the graphics level.
         if (Tour && !name.StartsWith("q-")) {
             // Seeded from the spot and the world seed, so the same spot picks the same style and
             // scatter on every drive.
-            var r = new Random((int)(s * 31 + u * 17) ^ aus.Seed);
-            var (m2, mulScale, copies, spread) = Styles.TourModel(name, r, aut);
+            var r = new Random((int)(s * 31 + u * 17) ^ _route.Seed);
+            var (m2, mulScale, copies, spread) = Styles.TourModel(name, r, _theme);
             if (m2 != name) {
                 // Copies per level: Lowest 1, Low half, Medium about three quarters, higher all.
                 // With 4 copies Medium gives (12+3)/4 = 3, and with 2 it gives 9/4 = 2.
@@ -110,9 +110,9 @@ public sealed partial class LandBuilder
                     float sc = size * mulScale * (copies == 1 ? 1f : 0.85f + 0.3f * (float)r.NextDouble());
                     // Tree copies more than 24 m from the centre line become simple trees.
                     // `continue` skips the full model even when the spot is blocked.
-                    if (treeish && MathF.Abs(u + oz) > 24f) {
+                    if (treeish && MathF.Abs(u + oz) > FarTree) {
                         var mod = Scenery.Get(m2);
-                        if (aus.RiverAt(s + ox) == null && aus.Free(s + ox, u + oz, 9f))
+                        if (_route.RiverAt(s + ox) == null && _route.Free(s + ox, u + oz, 9f))
                             SimpleTree(m, r, s + ox, u + oz, (mod.Max.Y - mod.Min.Y) * sc, m2.Contains("pine"));
                         continue;
                     }
@@ -126,15 +126,15 @@ public sealed partial class LandBuilder
         var model = Scenery.Get(name);
         // Stock trees far from the road are drawn as simple trees too. Stumps always keep their
         // model.
-        if (MathF.Abs(u) > 24f && name.StartsWith("q-") && (name.Contains("tree-") || name.Contains("willow")) && !name.Contains("stump"))
-        { SimpleTree(m, new Random((int)(s * 13 + u * 7) ^ aus.Seed), s, u, (model.Max.Y - model.Min.Y) * size, name.Contains("pine")); return; }
+        if (MathF.Abs(u) > FarTree && name.StartsWith("q-") && (name.Contains("tree-") || name.Contains("willow")) && !name.Contains("stump"))
+        { SimpleTree(m, new Random((int)(s * 13 + u * 7) ^ _route.Seed), s, u, (model.Max.Y - model.Min.Y) * size, name.Contains("pine")); return; }
         if (name.StartsWith("q-house")) sink += size * 0.05f;
-        var p = aus.World(s, u, 0);
+        var p = _route.World(s, u, 0);
         // Take the lowest ground under the middle and 0.4 of the size either side, so nothing
         // floats on a slope.
-        float bunch = MathF.Min(p.Y, MathF.Min(aus.Ground(s, u - size * 0.4f), aus.Ground(s, u + size * 0.4f)));
+        float ground = MathF.Min(p.Y, MathF.Min(_route.Ground(s, u - size * 0.4f), _route.Ground(s, u + size * 0.4f)));
         var world = Matrix.CreateScale(size) * Matrix.CreateRotationY(yaw)
-            * Matrix.CreateTranslation(p.X, bunch - model.Min.Y * size - sink, p.Z);
+            * Matrix.CreateTranslation(p.X, ground - model.Min.Y * size - sink, p.Z);
         model.AddTo(m, world, Night ? new Color(20, 25, 50) : null,
             Night ? 0.45f : 0f, Leaves(name, s, u));
         // Finish and flag models cast no shadow.
@@ -147,7 +147,7 @@ public sealed partial class LandBuilder
     private void Shadow(float s, float u, float radius, float height) {
         if (shadows is not { } out_ || radius < 0.1f) return;
         // Stretch away from the sun; longer as it gets low.
-        var sun = aut.SunDirection;
+        var sun = _theme.SunDirection;
         var flat = new Vector2(sun.X, sun.Z);
         // Shadow length per unit height is horizontal over vertical sun. The floor of 0.3 caps it:
         // a sun at (0.8, 0.1, 0) gives 0.8 / 0.3 ≈ 2.7, not 8.
@@ -155,7 +155,7 @@ public sealed partial class LandBuilder
         // With the sun straight overhead the direction is arbitrary, because stretch and length
         // are then zero.
         var dir = flat.LengthSquared() > 1e-6f ? -Vector2.Normalize(flat) : Vector2.UnitX;
-        var f = aus.Forward(s); var r = aus.Right(s);
+        var f = _route.Forward(s); var r = _route.Right(s);
         // Project the shadow direction onto the road's forward and right axes, so it can be laid
         // out in s and u.
         float dot = dir.X * f.X + dir.Y * f.Z, dotr = dir.X * r.X + dir.Y * r.Z;
@@ -168,7 +168,7 @@ public sealed partial class LandBuilder
             var q = cs + dot * a - dotr * b;
             var w = cu + dotr * a + dot * b;
             // Lifted 0.08 m so the shadow does not fight the ground for depth.
-            return new VertexPositionColorTexture(aus.World(q, w, 0.08f), Color.White,
+            return new VertexPositionColorTexture(_route.World(q, w, 0.08f), Color.White,
                 new Vector2(tu, tv));
         }
         // Larger footprints are cut into a grid of up to 6×6 quads so they
@@ -199,12 +199,12 @@ public sealed partial class LandBuilder
     }
 
     private Func<Color, Color>? Leaves(string name, float s, float u) {
-        if (!name.StartsWith("q-commontree") || aut.Season is not ("spring" or "lavender")) return null;
+        if (!name.StartsWith("q-commontree") || _theme.Season is not ("spring" or "lavender")) return null;
         // Per cell of a third of a metre: below 0.2 blossoms white, 0.2 to 0.4 pink, the rest
         // stays green. The lavender season tints every tree.
-        float bloom = Noise.Cell((int)(s * 3), (int)(u * 3), aus.Seed + 41);
+        float bloom = Noise.Cell((int)(s * 3), (int)(u * 3), _route.Seed + 41);
         Color to; float amount;
-        if (aut.Season == "lavender") { to = new Color(160, 170, 135); amount = 0.5f; }
+        if (_theme.Season == "lavender") { to = new Color(160, 170, 135); amount = 0.5f; }
         else if (bloom < 0.2f) { to = new Color(255, 250, 245); amount = 0.75f; }
         else if (bloom < 0.4f) { to = new Color(250, 175, 205); amount = 0.7f; }
         else return null;
@@ -215,7 +215,7 @@ public sealed partial class LandBuilder
     private void Lamp(LandPiece piece, float s, int side) {
         var b = new MeshBuilder(); var g = new MeshBuilder();
         Props.StreetLamp(b, g, Night);
-        var m = At(s, side * 4.5f, Facing(-side * aus.Right(s)) - MathF.PI / 2);
+        var m = At(s, side * 4.5f, Facing(-side * _route.Right(s)) - MathF.PI / 2);
         Props.Append(piece.Lit, b.Vertices, m);
         Props.Append(piece.Glow, g.Vertices, m);
     }
@@ -224,9 +224,9 @@ public sealed partial class LandBuilder
         float scale = 1f, float sink = 0.1f) {
         // Unlike Place, Put skips the whole stretch over a river even off the road, and always
         // keeps 9 m free.
-        if (aus.RiverAt(s) != null || !aus.Free(s, u, 9f)) return;
-        if (aus.Shares(s) && !Clear(s, u, Size(prop).Radius * scale)) return;
-        var p = aus.World(s, u, 0);
+        if (_route.RiverAt(s) != null || !_route.Free(s, u, 9f)) return;
+        if (_route.Shares(s) && !Clear(s, u, Size(prop).Radius * scale)) return;
+        var p = _route.World(s, u, 0);
         var world = Matrix.CreateScale(scale) * Matrix.CreateRotationY(yaw) * Matrix.CreateTranslation(p.X, p.Y - sink, p.Z);
         Props.Append(m, prop, world, Night ? new Color(20, 25, 50) : null, Night ? 0.45f : 0f);
         if (!ReferenceEquals(prop, Props.Boat)) {
@@ -238,21 +238,21 @@ public sealed partial class LandBuilder
     /// Whether the spot and eight points around it at `radius` all keep at
     /// least 4.5 m from any other road.
     private bool Clear(float s, float u, float radius) {
-        var v = aus.Plane(s, u);
+        var v = _route.Plane(s, u);
         for (int i = 0; i <= 8; i++) {
             // Index 8 is the spot itself, and 0 to 7 step round it in 45° turns.
             var p = i == 8 ? v : v + new Vector2(MathF.Cos(i * (MathF.PI / 4)), MathF.Sin(i * (MathF.PI / 4))) * radius;
-            if (aus.RoadDistance(p) is < 4.5f) return false;
+            if (_route.RoadDistance(p) is < 4.5f) return false;
         }
         return true;
     }
 
     private Matrix At(float s, float u, float yaw, float sink = 0f)
-        => Matrix.CreateRotationY(yaw) * Matrix.CreateTranslation(aus.World(s, u, -sink));
+        => Matrix.CreateRotationY(yaw) * Matrix.CreateTranslation(_route.World(s, u, -sink));
 
     private static float Facing(Vector3 direction) => MathF.Atan2(direction.X, direction.Z);
-    private float AlongRoad(float s) => -aus.HeadingAt(s);
-    private float TowardsRoad(float s, int side) => Facing(-side * aus.Right(s));
+    private float AlongRoad(float s) => -_route.HeadingAt(s);
+    private float TowardsRoad(float s, int side) => Facing(-side * _route.Right(s));
 
     /// <summary>
     /// Every draw from rng shapes what follows, so adding, removing or reordering a draw moves all
@@ -264,20 +264,20 @@ public sealed partial class LandBuilder
         int Side() => rng.Next(2) == 0 ? -1 : 1;
 
         // Whether that side holds the lake or the sea in this zone.
-        var zone = aus.ZoneAt(s0 + 50);
+        var zone = _route.ZoneAt(s0 + 50);
         // The `is` pattern binds before `&&`: a lake or coast zone, and only on its water side.
         bool Water(int side) => zone.Kind is Zone.Lakeside or Zone.Coast && side == zone.LakeSide;
         // Neon, Paris and city circuits return early, so they get no extras, kilometre flags or
         // clouds.
         if (Neon) { Outrun(piece, rng, s0, zone); return; }
-        var scene = Landscapes.For(aus, zone);
+        var scene = Landscapes.For(_route, zone);
         bool paris = Landscapes.Paris(scene);
-        if (paris) { Paris(piece, rng, s0, zone, scene); CitySights(piece, s0, aus.Circuit); return; }
+        if (paris) { Paris(piece, rng, s0, zone, scene); CitySights(piece, s0, _route.Circuit); return; }
 
         // A city circuit builds its own streets; a wild one keeps the zone
         // scenery.
-        var pack = aus.Circuit;
-        if (pack != null && !pack.Wild) { City(piece, rng, s0, zone, scene, pack); return; }
+        var city = _route.Circuit;
+        if (city != null && !city.Wild) { City(piece, rng, s0, zone, scene, city); return; }
 
         // Case order matters: Downtown and Industrial win over plain City. Countryside with no
         // matching scene falls to Farmland.
@@ -370,19 +370,19 @@ public sealed partial class LandBuilder
         // Extras on top of the zone's own scenery.
         TourExtras(piece, rng, s0, zone);
         // Wild worlds crown the skyline.
-        if (aus.Circuit is { Wild: true }) Alpe(piece, rng, s0, zone);
+        if (_route.Circuit is { Wild: true }) Alpe(piece, rng, s0, zone);
         Sights(piece, rng, s0, zone, scene);
         // Next whole kilometre at or after the piece start. With s0 = 2950 the flag stands at
         // 3000. The start at 0 gets none.
         float flag = MathF.Ceiling(s0 / 1000) * 1000;
         if (flag >= s0 && flag < s0 + PieceLength && flag > 0)
-            Place(b, "flag", flag, 4.8f, 2.2f, Facing(-aus.Right(flag)));
-        if (rng.NextDouble() < aut.Clouds) {
+            Place(b, "flag", flag, 4.8f, 2.2f, Facing(-_route.Right(flag)));
+        if (rng.NextDouble() < _theme.Clouds) {
             float s = s0 + R(0, PieceLength);
-            var at = aus.World(s, Side() * R(40, 600), 0);
-            float hh = aus.HeightAt(s) + R(FinishBefore, 280);
+            var at = _route.World(s, Side() * R(40, 600), 0);
+            float hh = _route.HeightAt(s) + R(160f, 280);
             float size = R(30, 65);
-            var tint = Night ? new Color(60, 65, 95) : aut.Haze >= 1.0f ? Color.White : new Color(205, 210, 220);
+            var tint = Night ? new Color(60, 65, 95) : _theme.Haze >= 1.0f ? Color.White : new Color(205, 210, 220);
             for (int i = 0, n = rng.Next(1, 4); i < n; i++) {
                 float sz = size * (i == 0 ? 1f : R(0.5f, 0.8f));
                 var off = new Vector3(R(-1, 1) * size * 0.9f, R(-0.1f, 0.15f) * size, R(-1, 1) * size * 0.5f);

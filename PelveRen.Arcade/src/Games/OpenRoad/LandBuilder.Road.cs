@@ -13,27 +13,27 @@ public sealed partial class LandBuilder
         float ground = p.Y;
         var side = MathF.Abs(u);
 
-        var gurgle = Noise.Cell((int) (ax * 1.3f), (int) (ay * 1.1f), aus.Seed);
+        var gurgle = Noise.Cell((int) (ax * 1.3f), (int) (ay * 1.1f), _route.Seed);
 
-        var self = aus.HeightAt(s);
+        var self = _route.HeightAt(s);
         // SnowFrom is jittered by ±35 with gurgle. Without it, snow starts between 650 and 710, or
         // in mountains 140 to 180 above the road where the snow line is under 200.
         var snowy = Snowy
-            || (aus.Circuit?.SnowFrom is { } from
+            || (_route.Circuit?.SnowFrom is { } from
                 ? ground > from + (gurgle - 0.5f) * 70f
-                : ground > 650f + gurgle * 60f || (zone.Kind == Zone.Mountains && ground - self > 140f + gurgle * 40f && aut.SnowLine < 200f));
+                : ground > 650f + gurgle * 60f || (zone.Kind == Zone.Mountains && ground - self > 140f + gurgle * 40f && _theme.SnowLine < 200f));
 
         if (Neon)
         {
-            return Color.Lerp(aut.Grass, Color.Black, gurgle * 0.25f);
+            return Color.Lerp(_theme.Grass, Color.Black, gurgle * 0.25f);
         }
 
-        var river = aus.RiverAt(s);
+        var river = _route.RiverAt(s);
         // Sand only appears below the river level plus 1.5, and only more than 4 from the centre
         // line.
         var wet = river is not null && river.Wet && ground < river.WaterLevel + 1.5f && side > 4f;
 
-        var rawScene = Landscapes.For(aus, zone);
+        var rawScene = Landscapes.For(_route, zone);
 
         var banked = false;
 
@@ -47,17 +47,17 @@ public sealed partial class LandBuilder
 
         Color Lawn()
         {
-            var lawn = Noise.Cell((int) MathF.Floor((u + 2000f) / 60f), (int) MathF.Floor(s / 80f), aus.Seed + 23);
+            var lawn = Noise.Cell((int) MathF.Floor((u + 2000f) / 60f), (int) MathF.Floor(s / 80f), _route.Seed + 23);
             return lawn < (rawScene == Scene.Downtown ? 0.08f : rawScene == Scene.Industrial ? 0f : 0.15f)
-                ? Color.Lerp(aut.Grass, Color.White, 0.05f)
+                ? Color.Lerp(_theme.Grass, Color.White, 0.05f)
                 : lawn < 0.6f ? new Color(120, 120, 125) : rawScene == Scene.Industrial ? new Color(135, 128, 115) : new(150, 148, 142);
         }
 
         Color Field()
         {
-            var cropMix = Noise.Cell((int) MathF.Floor((u + 2000f) / 48f), (int) MathF.Floor(s / 70f), aus.Seed + 17);
+            var cropMix = Noise.Cell((int) MathF.Floor((u + 2000f) / 48f), (int) MathF.Floor(s / 70f), _route.Seed + 17);
             // The modulo keeps the index in range when cropMix * Length reaches Length.
-            var field = aut.Fields[(int) (cropMix * aut.Fields.Length) % aut.Fields.Length];
+            var field = _theme.Fields[(int) (cropMix * _theme.Fields.Length) % _theme.Fields.Length];
             // High mixes get stripes every 5 along s. Mixes between 0.35 and 0.55 get stripes
             // every 4 across.
             return cropMix > 0.7f && ((int) MathF.Floor(s / 5f) & 1) == 0
@@ -70,12 +70,12 @@ public sealed partial class LandBuilder
         // Within the switch the first matching arm wins, so the narrower side limits must come
         // before Lawn and Field.
         var colour = wet
-            ? aut.Sand
+            ? _theme.Sand
             : flatness < 0.75f && side > 12f
-            ? Color.Lerp(aut.Rock, Color.Black, 0.08f + gurgle * 0.12f)
+            ? Color.Lerp(_theme.Rock, Color.Black, 0.08f + gurgle * 0.12f)
             : (snowy && side > 9f)
-                ? aut.Snow
-                : aus.Circuit is { } city && !city.Wild && !Landscapes.Paris(rawScene)
+                ? _theme.Snow
+                : _route.Circuit is { } city && !city.Wild && !Landscapes.Paris(rawScene)
                     && CityGround(zone, rawScene, s, u, side, ground, ref banked) is { } paved
                         ? paved
                         : (Landscapes.Urban(rawScene) ? Zone.City : zone.Kind) switch
@@ -85,30 +85,30 @@ public sealed partial class LandBuilder
                     Zone.City when side < 9.5f => new Color(165, 160, 150),
                     Zone.Lakeside when zone.Across > 0 && side < 11.5f => new Color(165, 160, 150),
                     Zone.City when side < 230f => Lawn(),
-                    Zone.Lakeside or Zone.Coast when zone.LakeSide == MathF.Sign(u) && ground < zone.WaterLevel + 1.8f => aut.Sand,
+                    Zone.Lakeside or Zone.Coast when zone.LakeSide == MathF.Sign(u) && ground < zone.WaterLevel + 1.8f => _theme.Sand,
                     Zone.Countryside when rawScene == Scene.FlowerFields && flatness > 0.85f && Tulips(s, u) is { } tulips => tulips,
                     Zone.Countryside when rawScene == Scene.Vineyards && side > 10f && side < 80f
-                        => Color.Lerp(Color.Lerp(aut.Sand, new(150, 110, 75), 0.45f), aut.Grass,
+                        => Color.Lerp(Color.Lerp(_theme.Sand, new(150, 110, 75), 0.45f), _theme.Grass,
                             ((int) MathF.Floor(s / 25f) & 3) == 0 ? 0.5f : 0.12f),
-                    Zone.Forest => Banked(Color.Lerp(aut.Grass, aut.Trees[0], 0.35f)),
-                    Zone.Mountains => Banked(Color.Lerp(aut.Grass, aut.HighGrass, Math.Clamp((ground - self) / 80f, 0, 1))),
+                    Zone.Forest => Banked(Color.Lerp(_theme.Grass, _theme.Trees[0], 0.35f)),
+                    Zone.Mountains => Banked(Color.Lerp(_theme.Grass, _theme.HighGrass, Math.Clamp((ground - self) / 80f, 0, 1))),
                     Zone.Village or Zone.Countryside or Zone.Coast when side > 11f && side < 260f && flatness > 0.9f => Field(),
-                    _ => Banked(Color.Lerp(aut.Grass, aut.HighGrass, Math.Clamp((ground - self) / 120f, 0, 1))),
+                    _ => Banked(Color.Lerp(_theme.Grass, _theme.HighGrass, Math.Clamp((ground - self) / 120f, 0, 1))),
                 };
 
         if (banked)
         {
-            var bank = Noise.Value(ax / 70f, ay / 70f, aus.Seed + 5);
+            var bank = Noise.Value(ax / 70f, ay / 70f, _route.Seed + 5);
             // Below 0.5 the ground darkens by up to 15%. Above 0.5 it moves toward sand by up to
             // 20%.
             colour = bank < 0.5f
                 ? Color.Lerp(colour, Color.Black, (0.5f - bank) * 0.3f)
-                : Color.Lerp(colour, aut.Sand, (bank - 0.5f) * 0.4f);
+                : Color.Lerp(colour, _theme.Sand, (bank - 0.5f) * 0.4f);
 
-            if (aut.Flowers is { Length: > 0 } bloom && zone.Kind != Zone.Forest)
+            if (_theme.Flowers is { Length: > 0 } bloom && zone.Kind != Zone.Forest)
             {
-                var patch = Noise.Value(ax / 45f, ay / 45f, aus.Seed + 9);
-                var bloomColor = bloom[(int) (Noise.Cell((int) MathF.Floor(ax / 120f), (int) MathF.Floor(ay / 120f), aus.Seed + 11) * bloom.Length) % bloom.Length];
+                var patch = Noise.Value(ax / 45f, ay / 45f, _route.Seed + 9);
+                var bloomColor = bloom[(int) (Noise.Cell((int) MathF.Floor(ax / 120f), (int) MathF.Floor(ay / 120f), _route.Seed + 11) * bloom.Length) % bloom.Length];
                 // Near-white blooms, with every channel at least 200, are skipped. The blend
                 // weight hits its 0.35 cap at patch ≈ 0.913.
                 if (patch > 0.68f && Math.Min(bloomColor.R, Math.Min(bloomColor.G, bloomColor.B)) < 200)
@@ -126,43 +126,43 @@ public sealed partial class LandBuilder
     {
         // The style is keyed on the zone start, so it stays constant across every segment of one
         // zone.
-        var layStyle = Noise.Cell((int) zone.Start, 3, aus.Seed);
-        var hand = Landscapes.Paved(aus, zone);
+        var layStyle = Noise.Cell((int) zone.Start, 3, _route.Seed);
+        var paved = Landscapes.Paved(_route, zone);
 
         // Corner reads normal, so normal must be assigned before the first Corner call.
         Vector3 normal;
         // The 7-wide carriageway from -3.5 to 3.5 maps to U from 0 to 1.
-        var across = 1f / 7f;
+        var across = 1f / (2f * Route.RoadHalfWidth);
         // V is measured from the 6-unit grid line at or before sa, so the texture lines up across
         // consecutive segments.
-        var start = MathF.Floor(sa / 6f) * 6f;
+        var start = MathF.Floor(sa / Surfaces.DashPeriod) * Surfaces.DashPeriod;
 
         Color Tone(float place)
         {
-            var sc = (Night ? 0.6f : 1f) * (1f - 0.09f * Noise.Value(place / 45f, 3.3f, aus.Seed));
+            var sc = (Night ? 0.6f : 1f) * (1f - 0.09f * Noise.Value(place / 45f, 3.3f, _route.Seed));
             return new Color(sc, sc, sc);
         }
 
         VertexPositionColorNormalTexture Corner(Vector3 p, float place, float lat)
         {
-            return new(p, Tone(place), normal, new Vector2((lat + 3.5f) * across, (place - start) / 6f));
+            return new(p, Tone(place), normal, new Vector2((lat + Route.RoadHalfWidth) * across, (place - start) / Surfaces.DashPeriod));
         }
 
         void Glow(float u0, float u1, float ax, float to, Color c)
         {
-            var p0 = aus.World(ax, u0, 0.02f);
-            var p1 = aus.World(ax, u1, 0.02f);
-            var p2 = aus.World(to, u1, 0.02f);
-            var p3 = aus.World(to, u0, 0.02f);
+            var p0 = _route.World(ax, u0, 0.02f);
+            var p1 = _route.World(ax, u1, 0.02f);
+            var p2 = _route.World(to, u1, 0.02f);
+            var p3 = _route.World(to, u0, 0.02f);
             glowMesh.Quad(p0, p1, p2, p3, c, Vector3.UnitY);
         }
 
         if (Neon)
         {
-            var n0 = aus.World(sa, -4.1f, 0f);
-            var n1 = aus.World(sa, 4.1f, 0f);
-            var n2 = aus.World(sb, 4.1f, 0f);
-            var n3 = aus.World(sb, -4.1f, 0f);
+            var n0 = _route.World(sa, -4.1f, 0f);
+            var n1 = _route.World(sa, 4.1f, 0f);
+            var n2 = _route.World(sb, 4.1f, 0f);
+            var n3 = _route.World(sb, -4.1f, 0f);
             m.Quad(n0, n1, n2, n3, new Color(18, 12, 30), Vector3.UnitY);
             Glow(-3.4f, -3.1f, sa, sb, Styles.NeonCyan);
             Glow(3.1f, 3.4f, sa, sb, Styles.NeonCyan);
@@ -175,45 +175,45 @@ public sealed partial class LandBuilder
             return;
         }
 
-        if (hand)
+        if (paved)
         {
             var litter = new Color(150, 145, 135);
             foreach (var side in new[] { -1f, 1f })
             {
                 m.Quad(
-                    aus.World(sa, side * 4.1f, 0.12f), aus.World(sa, side * 3.5f, 0.12f),
-                    aus.World(sb, side * 3.5f, 0.12f), aus.World(sb, side * 4.1f, 0.12f),
+                    _route.World(sa, side * 4.1f, 0.12f), _route.World(sa, side * Route.RoadHalfWidth, 0.12f),
+                    _route.World(sb, side * Route.RoadHalfWidth, 0.12f), _route.World(sb, side * 4.1f, 0.12f),
                     litter, Vector3.UnitY);
             }
         }
         else
         {
-            var dust = Color.Lerp(Color.Lerp(aut.Sand, new(128, 126, 118), 0.45f), aut.Grass, 0.22f);
+            var dust = Color.Lerp(Color.Lerp(_theme.Sand, new(128, 126, 118), 0.45f), _theme.Grass, 0.22f);
             foreach (var side in new[] { -1f, 1f })
             {
                 // Unpaved verges sit just below the road plane. Paved ones are raised 0.12 as
                 // kerbs.
                 GroundQuad(building,
-                    aus.World(sa, side * 4.1f, -0.02f), aus.World(sa, side * 3.5f, -0.02f),
-                    aus.World(sb, side * 3.5f, -0.02f), aus.World(sb, side * 4.1f, -0.02f), dust);
+                    _route.World(sa, side * 4.1f, -0.02f), _route.World(sa, side * Route.RoadHalfWidth, -0.02f),
+                    _route.World(sb, side * Route.RoadHalfWidth, -0.02f), _route.World(sb, side * 4.1f, -0.02f), dust);
             }
         }
 
-        if (zone.Kind == Zone.Village || Landscapes.Cobbled(aus, Landscapes.For(aus, zone)))
+        if (zone.Kind == Zone.Village || Landscapes.Cobbled(_route, Landscapes.For(_route, zone)))
         {
             // At night cobbled roads skip this block and use the ordinary surface below.
             if (!Night)
             {
                 // The cobble V origin snaps to the 1.25 stone grid, so stones line up across
                 // segment joins.
-                var from = MathF.Floor(sa / 1.25f) * 1.25f;
+                var from = MathF.Floor(sa / Cobbles.Tile) * Cobbles.Tile;
                 VertexPositionNormalTexture Stone(float st, float w)
                 {
-                    return new(aus.World(st, w, 0), Vector3.Up,
-                        new Vector2((w + 3.5f) / 1.25f, (st - from) / 1.25f));
+                    return new(_route.World(st, w, 0), Vector3.Up,
+                        new Vector2((w + Route.RoadHalfWidth) / Cobbles.Tile, (st - from) / Cobbles.Tile));
                 }
 
-                var c = new[] { Stone(sa, -3.5f), Stone(sa, 3.5f), Stone(sb, 3.5f), Stone(sb, -3.5f) };
+                var c = new[] { Stone(sa, -Route.RoadHalfWidth), Stone(sa, Route.RoadHalfWidth), Stone(sb, Route.RoadHalfWidth), Stone(sb, -Route.RoadHalfWidth) };
                 foreach (var i in new[] { 0, 1, 2, 0, 2, 3 })
                 {
                     cobbleMesh.Add(c[i]);
@@ -225,10 +225,10 @@ public sealed partial class LandBuilder
         }
 
         var surface = Surfaces.RoadKind(Night ? .5f : layStyle, zone.Kind != Zone.Forest);
-        var a0 = aus.World(sa, -3.5f, 0f);
-        var a1 = aus.World(sa, 3.5f, 0f);
-        var b1 = aus.World(sb, 3.5f, 0f);
-        var b0 = aus.World(sb, -3.5f, 0f);
+        var a0 = _route.World(sa, -Route.RoadHalfWidth, 0f);
+        var a1 = _route.World(sa, Route.RoadHalfWidth, 0f);
+        var b1 = _route.World(sb, Route.RoadHalfWidth, 0f);
+        var b0 = _route.World(sb, -Route.RoadHalfWidth, 0f);
         normal = Vector3.Cross(a1 - a0, b1 - a0);
         // A degenerate quad falls back to straight up instead of normalising a zero vector.
         normal = normal.LengthSquared() < 1e-10f ? Vector3.UnitY : Vector3.Normalize(normal);
@@ -240,10 +240,10 @@ public sealed partial class LandBuilder
         }
 
         var list = building.Road[surface];
-        var c0 = Corner(a0, sa, -3.5f);
-        var c1 = Corner(a1, sa, 3.5f);
-        var c2 = Corner(b1, sb, 3.5f);
-        var c3 = Corner(b0, sb, -3.5f);
+        var c0 = Corner(a0, sa, -Route.RoadHalfWidth);
+        var c1 = Corner(a1, sa, Route.RoadHalfWidth);
+        var c2 = Corner(b1, sb, Route.RoadHalfWidth);
+        var c3 = Corner(b0, sb, -Route.RoadHalfWidth);
         list.AddRange([c0, c1, c2, c0, c2, c3]);
     }
 
@@ -260,10 +260,10 @@ public sealed partial class LandBuilder
         // leave 58 for the beach itself.
         var near = across ? 11f : zone.Look == Scene.CityBeach ? 58f : 10f;
         var far = zone.Kind == Zone.Coast ? 2600f : across ? zone.Across : 420f;
-        var seaColor = zone.Kind == Zone.Coast ? Color.Lerp(aut.Water, new(30, 70, 130), 0.25f) : aut.Water;
+        var seaColor = zone.Kind == Zone.Coast ? Color.Lerp(_theme.Water, new(30, 70, 130), 0.25f) : _theme.Water;
         Waters(near, far,
-            u => aus.World(sa, side * u, 0f) with { Y = zone.WaterLevel },
-            u => aus.World(sb, side * u, 0f) with { Y = zone.WaterLevel }, seaColor);
+            u => _route.World(sa, side * u, 0f) with { Y = zone.WaterLevel },
+            u => _route.World(sb, side * u, 0f) with { Y = zone.WaterLevel }, seaColor);
     }
 
     void Waters(float near, float far, Func<float, Vector3> edgeA, Func<float, Vector3> edgeB, Color color)
@@ -281,9 +281,9 @@ public sealed partial class LandBuilder
             // The texture origin is snapped to a multiple of 16. Every chunk's UVs then differ
             // from world X/Z over 16 by a whole number, so the tiling stays continuous between
             // chunks while the values stay small.
-            var ox = MathF.Floor(MathF.Min(MathF.Min(a0.X, a1.X), MathF.Min(b1.X, b0.X)) / 16) * 16;
-            var oz = MathF.Floor(MathF.Min(MathF.Min(a0.Z, a1.Z), MathF.Min(b1.Z, b0.Z)) / 16) * 16;
-            VertexPositionColorNormalTexture V(Vector3 p) => new(p, color, Vector3.Up, new Vector2((p.X - ox) / 16, (p.Z - oz) / 16));
+            var ox = MathF.Floor(MathF.Min(MathF.Min(a0.X, a1.X), MathF.Min(b1.X, b0.X)) / Surfaces.RippleTile) * Surfaces.RippleTile;
+            var oz = MathF.Floor(MathF.Min(MathF.Min(a0.Z, a1.Z), MathF.Min(b1.Z, b0.Z)) / Surfaces.RippleTile) * Surfaces.RippleTile;
+            VertexPositionColorNormalTexture V(Vector3 p) => new(p, color, Vector3.Up, new Vector2((p.X - ox) / Surfaces.RippleTile, (p.Z - oz) / Surfaces.RippleTile));
 
             var a = V(a0);
             var aN = V(a1);
@@ -296,7 +296,7 @@ public sealed partial class LandBuilder
     private void Rivers(LandPiece piece, float s0)
     {
         var s1 = s0 + PieceLength;
-        foreach (var river in aus.Rivers)
+        foreach (var river in _route.Rivers)
         {
             // Rivers whose reach does not overlap this piece are skipped.
             if (river.S + river.Reach < s0 || river.S - river.Reach > s1)
@@ -314,8 +314,8 @@ public sealed partial class LandBuilder
                 {
                     var end = MathF.Min(start + 5f, MathF.Min(to, s1));
                     Waters(-420f, 420f,
-                        u => aus.World(start, u, 0f) with { Y = river.WaterLevel },
-                        u => aus.World(end, u, 0f) with { Y = river.WaterLevel }, aut.Water);
+                        u => _route.World(start, u, 0f) with { Y = river.WaterLevel },
+                        u => _route.World(end, u, 0f) with { Y = river.WaterLevel }, _theme.Water);
                 }
             }
 
@@ -345,8 +345,8 @@ public sealed partial class LandBuilder
 
         float Bottom(float at)
         {
-            var road = aus.HeightAt(at);
-            var ground = MathF.Min(aus.Ground(at, 5f), aus.Ground(at, -5f));
+            var road = _route.HeightAt(at);
+            var ground = MathF.Min(_route.Ground(at, 5f), _route.Ground(at, -5f));
             // Outside the arched span the bottom follows the lower of the deck underside and the
             // ground 5 either side, so the face reaches down to the bank.
             if (!arch || MathF.Abs(at - river.S) > river.HalfWidth)
@@ -377,10 +377,10 @@ public sealed partial class LandBuilder
                 return;
             }
 
-            var at = aus.World(st, 0, 0);
-            var across = aus.Right(st);
-            var along = aus.Forward(st);
-            var top = aus.HeightAt(st) - depth;
+            var at = _route.World(st, 0, 0);
+            var across = _route.Right(st);
+            var along = _route.Forward(st);
+            var top = _route.HeightAt(st) - depth;
 
             Props.Beam(lit, new Vector3(at.X, floor, at.Z), new Vector3(at.X, top, at.Z), 1f, concrete); // the shaft
             lit.Block([
@@ -400,27 +400,27 @@ public sealed partial class LandBuilder
         for (var s = from; s < to - .01f; s += 5f)
         {
             var next = MathF.Min(s + 5f, to);
-            var y0 = aus.HeightAt(s);
-            var y1 = aus.HeightAt(next);
+            var y0 = _route.HeightAt(s);
+            var y1 = _route.HeightAt(next);
             var b0 = arch ? Bottom(s) : y0 - depth;
             var b1 = arch ? Bottom(next) : y1 - depth;
 
             foreach (var side in new[] { -1f, 1f })
             {
-                var inner0 = aus.World(s, side * 3.95f, 0);
-                var inner1 = aus.World(next, side * 3.95f, 0);
-                lit.Quad(new Vector3(inner0.X, y0 + .05f, inner0.Z), new Vector3(inner1.X, y1 + .05f, inner1.Z), new Vector3(inner1.X, b1, inner1.Z), new Vector3(inner0.X, b0, inner0.Z), face, aus.Right(s) * side);
+                var inner0 = _route.World(s, side * 3.95f, 0);
+                var inner1 = _route.World(next, side * 3.95f, 0);
+                lit.Quad(new Vector3(inner0.X, y0 + .05f, inner0.Z), new Vector3(inner1.X, y1 + .05f, inner1.Z), new Vector3(inner1.X, b1, inner1.Z), new Vector3(inner0.X, b0, inner0.Z), face, _route.Right(s) * side);
 
                 if (arch)
                 {
-                    var out0 = aus.World(s, side * 4.05f, 0);
-                    var out1 = aus.World(next, side * 4.05f, 0);
+                    var out0 = _route.World(s, side * 4.05f, 0);
+                    var out1 = _route.World(next, side * 4.05f, 0);
                     Props.Beam(lit, new Vector3(out0.X, y0 + .45f, out0.Z), new Vector3(out1.X, y1 + .45f, out1.Z), .9f, Color.Lerp(faced, Color.White, .1f));
                 }
                 else
                 {
-                    var cap0 = aus.World(s, side * 4f, 0);
-                    var cap1 = aus.World(next, side * 4f, 0);
+                    var cap0 = _route.World(s, side * 4f, 0);
+                    var cap1 = _route.World(next, side * 4f, 0);
                     cap0.Y = y0 + 1.1f;
                     cap1.Y = y1 + 1.1f;
                     Props.Beam(lit, cap0, cap1, .12f, steel);
@@ -429,10 +429,10 @@ public sealed partial class LandBuilder
                 }
             }
 
-            var soffit0 = aus.World(s, -3.95f, 0);
-            var soffit1 = aus.World(s, 3.95f, 0);
-            var soffit2 = aus.World(next, 3.95f, 0);
-            var soffit3 = aus.World(next, -3.95f, 0);
+            var soffit0 = _route.World(s, -3.95f, 0);
+            var soffit1 = _route.World(s, 3.95f, 0);
+            var soffit2 = _route.World(next, 3.95f, 0);
+            var soffit3 = _route.World(next, -3.95f, 0);
             lit.Quad(new Vector3(soffit0.X, b0, soffit0.Z), new Vector3(soffit1.X, b0, soffit1.Z), new Vector3(soffit2.X, b1, soffit2.Z), new Vector3(soffit3.X, b1, soffit3.Z), Color.Lerp(face, Color.Black, .3f), -Vector3.UnitY);
         }
 

@@ -11,7 +11,7 @@ public sealed class LandPiece
     public MeshBuilder Lit { get; } = new();
     public List<VertexPositionColorNormalTexture> Ground { get; } = new();
     public List<VertexPositionColorNormalTexture>[] Road { get; } =
-        Enumerable.Range(0, 6).Select(_ => new List<VertexPositionColorNormalTexture>()).ToArray();
+        Enumerable.Range(0, Surfaces.RoadKinds).Select(_ => new List<VertexPositionColorNormalTexture>()).ToArray();
     public List<VertexPositionColorNormalTexture> Water { get; } = new();
     /// Shadow blobs draped over the terrain
     public List<VertexPositionColorTexture> Shadows { get; } = new();
@@ -50,7 +50,7 @@ public sealed partial class LandBuilder
         var chunk = (int)(s0 / PieceLength);
         // Placement choices come from noise on the piece index and the seed rather than from rng,
         // so whether a landmark appears does not depend on how many draws came before it.
-        float Pick(int k) => Noise.Cell(chunk, 300 + k, aus.Seed);
+        float Pick(int k) => Noise.Cell(chunk, 300 + k, _route.Seed);
         // Each call advances rng, so reordering or adding R calls moves every later placement in
         // the piece.
         float R(float a, float b) => a + (float)rng.NextDouble() * (b - a);
@@ -59,23 +59,23 @@ public sealed partial class LandBuilder
         var b = !Landscapes.Urban(scene) && scene is not (Scene.Village or Scene.Pinewoods);
 
         // balloons, by day in clear weather
-        if (!Night && aut.Clouds < 0.55f && aut.Haze >= 1f && Pick(0) < 0.07f)
+        if (!Night && _theme.Clouds < 0.55f && _theme.Haze >= 1f && Pick(0) < 0.07f)
             for (int i = 0, n = 1 + (int)(Pick(1) * 3f); i < n; i++)
             {
                 var balloon = new MeshBuilder();
                 var (body, gondola) = Landmarks.BalloonColors[rng.Next(Landmarks.BalloonColors.Length)];
                 Landmarks.Balloon(balloon, body, gondola);
                 var s = s0 + R(0, PieceLength);
-                var world = aus.World(s, (rng.Next(2) == 0 ? -1 : 1) * R(50, 320), 0);
+                var world = _route.World(s, (rng.Next(2) == 0 ? -1 : 1) * R(50, 320), 0);
                 // Scale, then turn about Y, then move. The height is 50 to 180 m above the terrain
                 // height at s.
                 Props.Append(piece.Lit, balloon.Vertices,
                     Matrix.CreateScale(R(0.9f, 1.2f)) * Matrix.CreateRotationY(R(0, 6.3f)) *
-                    Matrix.CreateTranslation(world.X, aus.HeightAt(s) + R(50f, 180f), world.Z));
+                    Matrix.CreateTranslation(world.X, _route.HeightAt(s) + R(50f, 180f), world.Z));
             }
 
         // power lines, never across a river
-        if (b && Pick(2) < 0.035f && aus.RiverAt(s0 + 50f) == null) PowerLine(piece, s0 + 50f);
+        if (b && Pick(2) < 0.035f && _route.RiverAt(s0 + 50f) == null) PowerLine(piece, s0 + 50f);
 
         // a castle set back from the road, facing it
         if (b && scene != Scene.Harbour && Pick(3) < 0.03f)
@@ -83,7 +83,7 @@ public sealed partial class LandBuilder
             var side = Pick(4) < 0.5f ? -1 : 1;
             var ms = new MeshBuilder();
             ms.Vertices.AddRange(Landmarks.Castle);
-            var s = s0 + 50f; var across = side * R(FinishBefore, 260);
+            var s = s0 + 50f; var across = side * R(160f, 260);
             // The shadow is added only when Stand places the castle.
             if (Stand(piece, ms, null, s, across, TowardsRoad(s, side), 20f, 0.5f)) Shadow(s, across, 22f, 25f);
         }
@@ -115,7 +115,7 @@ public sealed partial class LandBuilder
         // downtown towers in the distance, outside the urban core
         if (!Landscapes.Urban(scene) &&
             scene != Scene.Pinewoods &&
-            Landscapes.NearDowntown(aus, s0 + PieceLength / 2, 2500))
+            Landscapes.NearDowntown(_route, s0 + PieceLength / 2, 2500))
             if (Pick(9) < (_detail <= GraphicsLevel.Low ? 0.3f : 0.7f))
                 foreach (var side in new[] { -1, 1 })
                     if (Pick(10 + side) < 0.7f)
@@ -126,14 +126,14 @@ public sealed partial class LandBuilder
     // a row of pylons across the road, wired wherever two neighbours both stand
     void PowerLine(LandPiece piece, float s)
     {
-        var a = Facing(aus.Right(s));
+        var a = Facing(_route.Right(s));
         var top = new List<(Vector3 Top, bool Dry)>();
         // Slots mirror each other across the road, with the innermost 28 m out.
         foreach (var across in new[] { -385f, -265f, -145f, -28f, 28f, 145f, 265f, 385f })
         {
             // A slot needs clear ground within 10 m and no river at s.
-            var dry = aus.Free(s, across, 10) && aus.RiverAt(s) == null;
-            var w = aus.World(s, across, -0.3f);
+            var dry = _route.Free(s, across, 10) && _route.RiverAt(s) == null;
+            var w = _route.World(s, across, -0.3f);
             if (dry)
             {
                 Props.Append(piece.Lit, Landmarks.Pylon, Matrix.CreateRotationY(a) * Matrix.CreateTranslation(w));

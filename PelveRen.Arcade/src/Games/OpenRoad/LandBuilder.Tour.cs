@@ -14,7 +14,7 @@ public sealed partial class LandBuilder
     void Turbines(LandPiece piece, Random rng, float s0)
     {
         int side = rng.Next(2) == 0 ? -1 : 1;
-        float at = side * (110f + (float)rng.NextDouble() * FinishBefore);
+        float at = side * (110f + (float)rng.NextDouble() * 160f);
         float bearing = (float)rng.NextDouble() * 0.6f + 0.3f;
         int count = 2 + rng.Next(3);
         for (int j = 0; j < count; j++)
@@ -22,17 +22,17 @@ public sealed partial class LandBuilder
             // Turbines are spread evenly over the piece. Each one also steps 25 further out, and
             // one that fails the Free check leaves a gap that is not refilled.
             float s = s0 + j * (PieceLength / count) + 10f;
-            if (!aus.Free(s, at + side * j * 25f, 40f)) continue;
-            Vector3 at0 = aus.World(s, at + side * j * 25f, -0.5f);
-            float token = 0.8f + (float)rng.NextDouble() * 0.3f;
+            if (!_route.Free(s, at + side * j * 25f, 40f)) continue;
+            Vector3 at0 = _route.World(s, at + side * j * 25f, -0.5f);
+            float scale = 0.8f + (float)rng.NextDouble() * 0.3f;
             Props.Append(piece.Lit, Props.TurbineTower,
-                Matrix.CreateScale(token) * Matrix.CreateRotationY(bearing) * Matrix.CreateTranslation(at0));
+                Matrix.CreateScale(scale) * Matrix.CreateRotationY(bearing) * Matrix.CreateTranslation(at0));
             // The hub offset is scaled and turned by the same matrix as the tower and then added
-            // to its base, so it follows both. At token 0.8 the hub is 56.4 above the base.
+            // to its base, so it follows both. At scale 0.8 the hub is 56.4 above the base.
             piece.Turbines.Add(new Turbine(
                 at0 + Vector3.Transform(new Vector3(0, 70.5f, 2.8f),
-                    Matrix.CreateScale(token) * Matrix.CreateRotationY(bearing)),
-                bearing, token, (float)rng.NextDouble() * 6f, SpinnerKind.Rotor));
+                    Matrix.CreateScale(scale) * Matrix.CreateRotationY(bearing)),
+                bearing, scale, (float)rng.NextDouble() * 6f, SpinnerKind.Rotor));
         }
     }
 
@@ -48,19 +48,19 @@ public sealed partial class LandBuilder
         float mid = s0 + 50f;
         // A climb counts when it lies from 7500 before the piece's middle to 1000 after it. Climbs
         // with no distance along the road are ignored.
-        bool mountain = aus.Climbs.Any(r => aus.DistanceAlong(r.AtM) is { } a && a >= mid - 7500f && a <= mid + 1000f);
-        bool sheltered = Math.Abs(mid - 8f) < 120f || (auu > 0 && Math.Abs(mid - auu) < 160f);
-        bool paved = Landscapes.Paved(aus, zone);
+        bool mountain = _route.Climbs.Any(r => _route.DistanceAlong(r.AtM) is { } a && a >= mid - 7500f && a <= mid + 1000f);
+        bool sheltered = Math.Abs(mid - StartArch) < 120f || (_finish > 0 && Math.Abs(mid - _finish) < 160f);
+        bool paved = Landscapes.Paved(_route, zone);
         // The first match wins: sheltered gives 30, then paved 18, then mountain 22. Anywhere else
         // there is a 30% chance of 4 fans and otherwise none.
         int posts = sheltered ? 30 : paved ? 18 : mountain ? 22 : rng.NextDouble() < 0.3 ? 4 : 0;
         for (int i = 0; i < posts; i++)
         {
             float s = s0 + R(0, PieceLength);
-            if (aus.RiverAt(s) != null) continue;
+            if (_route.RiverAt(s) != null) continue;
             Fan(lit, rng, s, rng.Next(2) == 0 ? -1 : 1);
         }
-        var scene = Landscapes.For(aus, zone);
+        var scene = Landscapes.For(_route, zone);
         // Sheep and llamas only belong to a landscape with grassland in it.
         if ((zone.Kind == Zone.Coast || scene is Scene.Outskirts or Scene.FlowerFields) && rng.NextDouble() < 0.45)
         {
@@ -68,12 +68,12 @@ public sealed partial class LandBuilder
             int lakeward = zone.Kind == Zone.Coast ? -zone.LakeSide : (rng.Next(2) == 0 ? -1 : 1);
             // The second value is each breed's scale.
             var herd = new[] { ("q-cow", 0.26f), ("q-sheep", 0.23f), ("q-horse", 0.27f), ("q-pig", 0.17f), ("q-llama", 0.33f) };
-            var (breed, read) = herd[rng.Next(herd.Length)];
+            var (breed, scale) = herd[rng.Next(herd.Length)];
             float start = s0 + R(10, 70);
             // Each animal is -4 to 10 further out, so none comes closer than 12 to the road.
             float at = lakeward * R(16, 30);
             for (int i = 0; i < 5; i++)
-                Place(lit, breed, start + R(-12, 12), at + lakeward * R(-4, 10), read * R(0.9f, 1.1f), R(0, 6.3f));
+                Place(lit, breed, start + R(-12, 12), at + lakeward * R(-4, 10), scale * R(0.9f, 1.1f), R(0, 6.3f));
         }
         if (scene == Scene.Outskirts && rng.NextDouble() < 0.2)
         {
@@ -89,7 +89,7 @@ public sealed partial class LandBuilder
         {
             // The string is used only as a flag, and it is "snow" only when SnowLine is at or
             // below zero.
-            string snowRock = aut.SnowLine <= 0 ? "snow" : "";
+            string snowRock = _theme.SnowLine <= 0 ? "snow" : "";
             for (int i = 0; i < 10; i++)
             {
                 int side = rng.Next(2) == 0 ? -1 : 1;
@@ -108,17 +108,17 @@ public sealed partial class LandBuilder
                     Place(lit, rng.Next(2) == 0 ? "q-woodlog" : "q-treestump-moss", s, side * R(8f, 18f), 1f, R(0, 6.3f));
             }
             // Flower patches.
-            if (aut.Flowers is { Length: > 0 } colours && !Night)
+            if (_theme.Flowers is { Length: > 0 } colours && !Night)
                 for (int k = 0; k < 5; k++)
                 {
                     int side = rng.Next(2) == 0 ? -1 : 1;
                     float s = s0 + R(0, PieceLength);
-                    float beam = side * R(5f, 16f);
-                    if (aus.RiverAt(s) != null || !aus.Free(s, beam, 9f)) continue;
+                    float across = side * R(5f, 16f);
+                    if (_route.RiverAt(s) != null || !_route.Free(s, across, 9f)) continue;
                     Color colour = colours[rng.Next(colours.Length)];
                     // The patch has 6 to 13 flowers.
                     for (int i = 0, n = rng.Next(6, 14); i < n; i++)
-                        Flower(lit, s + R(-1.5f, 1.5f), beam + R(-1.2f, 1.2f), colour, R(0.16f, 0.28f));
+                        Flower(lit, s + R(-1.5f, 1.5f), across + R(-1.2f, 1.2f), colour, R(0.16f, 0.28f));
                 }
         }
     }
@@ -126,10 +126,10 @@ public sealed partial class LandBuilder
     /// <summary>A little stem with a crossed pair of quads for a head.</summary>
     void Flower(MeshBuilder m, float s, float u, Color colour, float size)
     {
-        var at = aus.World(s, u, 0);
+        var at = _route.World(s, u, 0);
         // The base height is replaced with the terrain height from Ground.
-        at.Y = aus.Ground(s, u);
-        Color stem = Color.Lerp(aut.Grass, Color.Black, 0.2f);
+        at.Y = _route.Ground(s, u);
+        Color stem = Color.Lerp(_theme.Grass, Color.Black, 0.2f);
         // The stem is 0.03 wide and 1.6 × size tall, which is 0.32 at size 0.2.
         m.Quad(at + new Vector3(-0.015f, 0, 0), at + new Vector3(0.015f, 0, 0), at + new Vector3(0.015f, size * 1.6f, 0), at + new Vector3(-0.015f, size * 1.6f, 0), stem, Vector3.UnitZ);
         var head = at + new Vector3(0, size * 1.6f, 0);
@@ -183,7 +183,7 @@ public sealed partial class LandBuilder
                 float width = R(14f, 24f), depth = R(14f, 22f), height = R(25f, 60 + 90 * city);
                 Props.Building(walls, windows, width, depth, height, rng, Night);
                 float distance = side * R(60f, 140f);
-                if (aus.Free(skyline, distance, 25f))
+                if (_route.Free(skyline, distance, 25f))
                 {
                     // The shadow radius is 0.6 of the block's larger side.
                     Shadow(skyline, distance, MathF.Max(width, depth) * 0.6f, height);
@@ -200,7 +200,7 @@ public sealed partial class LandBuilder
         // Traffic lights on every other piece.
         if ((int)(s0 / PieceLength) % 2 == 0)
             foreach (int side in new[] { -1, 1 })
-                Place(lit, "q-trafficlight", s0 + 50f, side * 4.6f, 5.2f, Facing(-aus.Forward(s0 + 50f)));
+                Place(lit, "q-trafficlight", s0 + 50f, side * 4.6f, 5.2f, Facing(-_route.Forward(s0 + 50f)));
 
         // Parked cars at the kerb, nose to tail, pointed along the road either way,
         // and the odd bus.
@@ -232,7 +232,7 @@ public sealed partial class LandBuilder
         // twice.
         for (float s = MathF.Ceiling(s0 / 20f) * 20; s < s0 + PieceLength; s += 20f)
         {
-            if (aus.RiverAt(s) != null) continue;
+            if (_route.RiverAt(s) != null) continue;
             // The colour comes from the stripe's index along the whole road, so it does not
             // restart at piece boundaries. For example, s = 100 is index 5 and is cyan.
             var hue = (int)(s / 20f) % 5 == 0 ? Styles.NeonCyan : Styles.NeonPink;
@@ -241,8 +241,8 @@ public sealed partial class LandBuilder
                 {
                     // There are 14 segments of 22 per side, from 6 out to 314.
                     float a = side * (6f + i * 22f), b = side * (6f + (i + 1) * 22f);
-                    var p = aus.World(s, a, 0.08f); var q = aus.World(s, b, 0.08f);
-                    var u = aus.Forward(s) * 0.18f;
+                    var p = _route.World(s, a, 0.08f); var q = _route.World(s, b, 0.08f);
+                    var u = _route.Forward(s) * 0.18f;
                     glow.Quad(p - u, q - u, q + u, p + u, hue * 0.85f, Vector3.UnitY);
                 }
         }
@@ -250,18 +250,18 @@ public sealed partial class LandBuilder
         foreach (float lane in lanes)
             for (float s = s0; s < s0 + PieceLength; s += 10f)
             {
-                if (aus.RiverAt(s) != null) continue;
-                var a = aus.World(s, lane, 0.08f); var b = aus.World(s + 10, lane, 0.08f);
+                if (_route.RiverAt(s) != null) continue;
+                var a = _route.World(s, lane, 0.08f); var b = _route.World(s + 10, lane, 0.08f);
                 // Half-width grows with distance from the road: 0.156 at lane 18 and 0.72 at lane
                 // 300.
-                var u = aus.Right(s) * (0.12f + MathF.Abs(lane) * 0.002f);
+                var u = _route.Right(s) * (0.12f + MathF.Abs(lane) * 0.002f);
                 glow.Quad(a - u, b - u, b + u, a + u, Styles.NeonPurple * 0.9f, Vector3.UnitY);
             }
         // staggered double row of palms
         foreach (int side in new[] { -1, 1 })
             for (float s = MathF.Ceiling(s0 / 24f) * 24 + (side > 0 ? 12 : 0); s < s0 + PieceLength; s += 24f)
             {
-                if (aus.RiverAt(s) != null) continue;
+                if (_route.RiverAt(s) != null) continue;
                 Put(lit, Props.Palm, s, side * 7.5f, R(0, 6), R(0.9f, 1.15f), 0.2f);
             }
         // a neon gate at every 500m mark
@@ -286,10 +286,10 @@ public sealed partial class LandBuilder
                     var walls = new MeshBuilder(); var windows = new MeshBuilder();
                     Props.Building(walls, windows, R(12f, 22f), R(12f, 20f), R(20f, 90f),
                                    rng, true, false, rng.Next(2) == 0 ? Styles.NeonPink : Styles.NeonCyan);
-                    float beam = side * R(14f, 60f);
-                    if (aus.Free(s, beam, 20f))
+                    float across = side * R(14f, 60f);
+                    if (_route.Free(s, across, 20f))
                     {
-                        var tower = At(s, beam, TowardsRoad(s, side), 0.3f);
+                        var tower = At(s, across, TowardsRoad(s, side), 0.3f);
                         Props.Append(lit, walls.Vertices, tower);
                         Props.Append(glow, windows.Vertices, tower);
                     }
@@ -301,16 +301,16 @@ public sealed partial class LandBuilder
             // a dark pyramid well off the road, with neon beams going up from its corners
             int side = rng.Next(2) == 0 ? -1 : 1;
             float s = s0 + R(0, PieceLength);
-            float beam = side * R(120f, 300f); // out past any ribbon, not up its edge
+            float across = side * R(120f, 300f); // out past any ribbon, not up its edge
             // Returning here ends the method, which is only correct while this block stays last.
-            if (!aus.Free(s, beam, 60f)) return;
-            var at = aus.World(s, beam, -1f);
+            if (!_route.Free(s, across, 60f)) return;
+            var at = _route.World(s, across, -1f);
             float radius = R(25f, 60f);
-            var sun = new MeshBuilder();
+            var pyramid = new MeshBuilder();
             // The four-sided cone is a pyramid. Its beams start on the base circle at the same
             // angles and all meet at radius * 0.9 above the centre.
-            sun.Cone(Vector3.Zero, radius, radius * 0.9f, 4, new Color(20, 8, 40), 0.785f);
-            Props.Append(lit, sun.Vertices, Matrix.CreateTranslation(at));
+            pyramid.Cone(Vector3.Zero, radius, radius * 0.9f, 4, new Color(20, 8, 40), 0.785f);
+            Props.Append(lit, pyramid.Vertices, Matrix.CreateTranslation(at));
             var beams = new MeshBuilder();
             for (int k = 0; k < 4; k++)
             {
@@ -334,7 +334,7 @@ public sealed partial class LandBuilder
         if (mid >= s0 && mid < s0 + PieceLength)
         {
             Put(lit, Props.Lighthouse, mid, side * 55, 0, 1, 1.5f);
-            var lamp = aus.World(mid, side * 55, 0) + new Vector3(0, 17, 0);
+            var lamp = _route.World(mid, side * 55, 0) + new Vector3(0, 17, 0);
             Props.Cylinder(piece.Glow, lamp, 1.2f, 2.3f, new Color(255, 240, 170));
         }
         // boats out on the water
@@ -347,7 +347,7 @@ public sealed partial class LandBuilder
             float s = s0 + R(0, PieceLength), u = side * R(14f, 26f);
             // Umbrellas go only where the sand is 0.3 above the water. A failed try is not
             // replaced.
-            if (aus.Ground(s, u) > zone.WaterLevel + 0.3f)
+            if (_route.Ground(s, u) > zone.WaterLevel + 0.3f)
                 Put(lit, Props.Umbrella, s, u, R(0, 6), 1, 0.2f);
         }
         if (rng.NextDouble() < 0.35)
@@ -366,22 +366,22 @@ public sealed partial class LandBuilder
     void Roadside(LandPiece piece, Random rng, float s0)
     {
         // True where a point sits on another road.
-        bool OnARoad(Vector3 p) => aus.RoadDistance(new Vector2(p.X, -p.Z)) is { } gap && gap < 3.9f;
+        bool OnARoad(Vector3 p) => _route.RoadDistance(new Vector2(p.X, -p.Z)) is { } gap && gap < 3.9f;
         var lit = piece.Lit;
         // The zone is sampled at the piece's middle, so the whole piece follows one zone even
         // across a boundary.
-        var zone = aus.ZoneAt(s0 + PieceLength / 2);
+        var zone = _route.ZoneAt(s0 + PieceLength / 2);
         // Not inside a town, nor in the neon world.
-        if (Landscapes.Paved(aus, zone) || Neon) return;
-        var scene = Landscapes.For(aus, zone);
+        if (Landscapes.Paved(_route, zone) || Neon) return;
+        var scene = Landscapes.For(_route, zone);
         // Posts are dimmer at night.
         var lined = Night ? new Color(150, 150, 150) : new Color(240, 240, 240);
         // posts every 25m
         for (float s = MathF.Ceiling(s0 / 25f) * 25; s < s0 + PieceLength; s += 25f)
             foreach (int side in new[] { -1, 1 })
             {
-                if (aus.RiverAt(s) != null) continue;
-                var at = aus.World(s, side * 4.7f, 0);
+                if (_route.RiverAt(s) != null) continue;
+                var at = _route.World(s, side * 4.7f, 0);
                 if (OnARoad(at)) continue;
                 // The white post is 1.0 tall with a slightly wider dark band from 0.75 to 0.9, so
                 // the band covers the post.
@@ -395,12 +395,12 @@ public sealed partial class LandBuilder
             foreach (float post in new[] { -4.4f, 4.4f })
                 for (float s = s0; s < s0 + PieceLength; s += 4f)
                 {
-                    var a = aus.World(s, post, 0.75f);
-                    var b = aus.World(s + 4, post, 0.75f);
+                    var a = _route.World(s, post, 0.75f);
+                    var b = _route.World(s + 4, post, 0.75f);
                     // Rail height follows the road's height at s rather than the ground at the
                     // edge.
-                    a.Y = aus.HeightAt(s) + 0.75f;
-                    b.Y = aus.HeightAt(s + 4) + 0.75f;
+                    a.Y = _route.HeightAt(s) + 0.75f;
+                    b.Y = _route.HeightAt(s + 4) + 0.75f;
                     // A section is dropped if its start, end or middle is near another road.
                     if (OnARoad(a) || OnARoad(b) || OnARoad((a + b) / 2)) continue;
                     Props.Beam(lit, a, b, 0.30f, metal);
@@ -416,16 +416,16 @@ public sealed partial class LandBuilder
             var wood = new Color(110, 85, 60);
             for (float s = MathF.Ceiling(s0 / 40f) * 40; s < s0 + PieceLength; s += 40f)
             {
-                if (aus.RiverAt(s) == null)
+                if (_route.RiverAt(s) == null)
                 {
                     // Fence recessed off the track.
-                    var post = aus.World(s, -7.5f, -0.3f);
+                    var post = _route.World(s, -7.5f, -0.3f);
                     var top = post + new Vector3(0, 8f, 0);
                     Props.Beam(lit, post, top, 0.25f, wood);
-                    var bar = aus.Right(s) * 0.9f;
+                    var bar = _route.Right(s) * 0.9f;
                     Props.Beam(lit, top - bar - new Vector3(0, 0.5f, 0), top + bar - new Vector3(0, 0.5f, 0), .15f, wood);
-                    var next = aus.World(s + 40, -7.5f, -0.3f) + new Vector3(0, 8f, 0);
-                    var nb = aus.Right(s + 40) * .9f;
+                    var next = _route.World(s + 40, -7.5f, -0.3f) + new Vector3(0, 8f, 0);
+                    var nb = _route.Right(s + 40) * .9f;
                     foreach (float k in new[] { -1f, 1f })
                         Props.Beam(lit, top + bar * k - new Vector3(0, .55f, 0), next + nb * k - new Vector3(0, .55f, 0), .04f, new Color(40, 40, 40));
                 }
@@ -439,10 +439,10 @@ public sealed partial class LandBuilder
             // Each 3 m section has a post at its start and rails at 1.0 and 0.55.
             for (float s = s0; s < s0 + PieceLength; s += 3f)
             {
-                if (aus.RiverAt(s) == null)
+                if (_route.RiverAt(s) == null)
                 {
-                    var at = aus.World(s, side * 10.5f, 0);
-                    var on = aus.World(s + 3, side * 10.5f, 0);
+                    var at = _route.World(s, side * 10.5f, 0);
+                    var on = _route.World(s + 3, side * 10.5f, 0);
                     Props.Beam(lit, at, at + new Vector3(0, 1.2f, 0), 0.14f, post);
                     Props.Beam(lit, at + new Vector3(0, 1.0f, 0), on + new Vector3(0, 1.0f, 0), 0.08f, post);
                     Props.Beam(lit, at + new Vector3(0, 0.55f, 0), on + new Vector3(0, 0.55f, 0), 0.08f, post);
@@ -461,14 +461,14 @@ public sealed partial class LandBuilder
             float s = s0 + (float)rng.NextDouble() * PieceLength;
             float u = side * (from + (float)rng.NextDouble() * (to - from));
             // never in the lake
-            var zone = aus.ZoneAt(s);
+            var zone = _route.ZoneAt(s);
             // Skipped tries are not replaced, so lake and river pieces end up with fewer trees.
             if ((zone.Kind is Zone.Lakeside or Zone.Coast) && side == zone.LakeSide) continue;
-            if (aus.RiverAt(s) != null) continue;
+            if (_route.RiverAt(s) != null) continue;
             // nor where the road or anything else already is
-            if (!aus.Free(s, u, 9f)) continue;
+            if (!_route.Free(s, u, 9f)) continue;
             // nothing planted far up a cliff face above the road
-            if (aus.World(s, u, -0.3f).Y - aus.HeightAt(s) > 260f) continue;
+            if (_route.World(s, u, -0.3f).Y - _route.HeightAt(s) > 260f) continue;
             // Tree size is 6 to 13.
             SimpleTree(m, rng, s, u, 6f + (float)rng.NextDouble() * 7f, conifers);
         }
@@ -476,14 +476,14 @@ public sealed partial class LandBuilder
 
     void SimpleTree(MeshBuilder m, Random rng, float s, float u, float size, bool conifer)
     {
-        var at = aus.World(s, u, -0.3f);            // sunk a little into the slope
-        var crown = aut.Trees[rng.Next(aut.Trees.Length)];
+        var at = _route.World(s, u, -0.3f);            // sunk a little into the slope
+        var crown = _theme.Trees[rng.Next(_theme.Trees.Length)];
         // The shadow radius is 0.34 of the tree's size.
         Shadow(s, u, size * 0.34f, size);
         m.Box(at + new Vector3(-0.3f, 0, -0.3f), at + new Vector3(0.3f, size * 0.3f, 0.3f), new Color(95, 70, 50));
         // Broadleaf crowns in autumn and on about a third of the rest; conifers are
         // always cones.
-        if (!conifer && (aut.Season == "autumn" || rng.NextDouble() < 0.35))
+        if (!conifer && (_theme.Season == "autumn" || rng.NextDouble() < 0.35))
         {
             // The crown centre sits at 0.62 of the size, above the trunk, which reaches 0.3.
             m.Blob(at + new Vector3(0, size * 0.62f, 0), new Vector3(size * 0.33f, size * 0.38f, size * 0.33f), crown, rng.Next());
@@ -491,7 +491,7 @@ public sealed partial class LandBuilder
         }
         float yaw = (float)rng.NextDouble();
         m.Cone(at + new Vector3(0, size * 0.2f, 0), size * 0.34f, size * 0.55f, 6, crown, yaw);
-        var snow = Snowy ? Color.Lerp(crown, aut.Snow, 0.55f) : Color.Lerp(crown, Color.White, 0.08f);
+        var snow = Snowy ? Color.Lerp(crown, _theme.Snow, 0.55f) : Color.Lerp(crown, Color.White, 0.08f);
         m.Cone(at + new Vector3(0, size * 0.5f, 0), size * 0.25f, size * 0.5f, 6, snow, yaw + 0.5f);
     }
 
@@ -502,12 +502,12 @@ public sealed partial class LandBuilder
             float s = s0 + (float)rng.NextDouble() * PieceLength;
             // Rocks go 8 to 68 out from the road.
             float u = (rng.Next(2) == 0 ? -1 : 1) * (8f + (float)rng.NextDouble() * 60f);
-            if (!aus.Free(s, u, 9f)) continue;
-            var at = aus.World(s, u, -0.4f);
+            if (!_route.Free(s, u, 9f)) continue;
+            var at = _route.World(s, u, -0.4f);
             // Rock size is 0.8 to 3.3.
             float size = 0.8f + (float)rng.NextDouble() * 2.5f;
             Shadow(s, u, size, size * 0.7f);
-            m.Blob(at, new Vector3(size, size * 0.7f, size), Color.Lerp(aut.Rock, Color.Black, (float)rng.NextDouble() * 0.2f), rng.Next());
+            m.Blob(at, new Vector3(size, size * 0.7f, size), Color.Lerp(_theme.Rock, Color.Black, (float)rng.NextDouble() * 0.2f), rng.Next());
         }
     }
 }

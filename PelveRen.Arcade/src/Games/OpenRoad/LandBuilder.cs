@@ -16,11 +16,11 @@ public sealed partial class LandBuilder
     private LandPiece building = null!;
     private List<VertexPositionColorTexture> shadows = null!;
 
-    private Route aus;
-    private SkyTheme aut;
-    private float auu;
-    private RideStyle auv;
-    private GraphicsLevel? auw;
+    private Route _route;
+    private SkyTheme _theme;
+    private float _finish;
+    private RideStyle _style;
+    private GraphicsLevel? _detailLevel;
     private readonly LandPiece _piece;
     private const float FarTree = 24f, BarriersBefore = 24f, BarriersAfter = 72f;
     private const float FinishBefore = 160f, FinishAfter = 24f, BoardLength = 6f;
@@ -29,52 +29,53 @@ public sealed partial class LandBuilder
     private void Alpe(LandPiece piece, Random rng, float s0, ZoneSpan zone)
     {
         float R(float a, float b) => a + (float)rng.NextDouble() * (b - a);
-        // g7 is s0 measured from the start of the lap and g6 is the route distance where that lap
-        // starts, so g6 plus a lap distance gives a route distance in this ride.
-        float g7 = aus.LapAt(s0).Item2, g6 = s0 - g7;
+        // intoLap is s0 measured from the start of the lap and lapStart is the route distance
+        // where that lap starts, so lapStart plus a lap distance gives a route distance in this
+        // ride.
+        float intoLap = _route.LapAt(s0).Item2, lapStart = s0 - intoLap;
         // Share of the climb done, 0 at its foot and 1 at 13800 m; halfway, the crowd density
         // below is 2.4 - 0.6 = 1.8.
-        var e125 = Math.Clamp((g7 - Circuits.AlpeClimbFrom) / 13800f, 0f, 1f);
+        var climbShare = Math.Clamp((intoLap - Circuits.AlpeClimbFrom) / Circuits.AlpeClimb, 0f, 1f);
         // Detail 1 at Low or below and 2 otherwise; crowds at the finish and on the final stretch
         // get one more.
         var lod = _detail <= GraphicsLevel.Low ? 1 : 2;
         var hairpins = Circuits.AlpeHairpins;
         var last = hairpins.Length - 1;
         (var finishWorld, var finishSide) = Circuits.AlpeHairpin(last - 6);
-        // g7 + 50 is the middle of this 100 m piece; crowds thin within 300 m of the finish
+        // intoLap + 50 is the middle of this 100 m piece; crowds thin within 300 m of the finish
         // hairpin.
-        var hereFinish = MathF.Abs(g7 + 50f - finishWorld) < 300f;
+        var hereFinish = MathF.Abs(intoLap + 50f - finishWorld) < 300f;
         // The last 1000 m of the 13800 m climb, which gets barriers and no campers.
-        var hereStretch = g7 > Circuits.AlpeClimbFrom + 13800f - 1000f;
+        var hereStretch = intoLap > Circuits.AlpeClimbFrom + Circuits.AlpeClimb - 1000f;
 
-        if (g7 > Circuits.AlpeClimbFrom - PieceLength)
+        if (intoLap > Circuits.AlpeClimbFrom - PieceLength)
             foreach (var side in new[] { -1, 1 })
             {
-                var dens = hereFinish ? 0.6f : hereStretch ? 0.8f : 2.4f - 1.2f * e125;
+                var dens = hereFinish ? 0.6f : hereStretch ? 0.8f : 2.4f - 1.2f * climbShare;
                 Crowd(piece, rng, s0, side, 5.2f, (hereFinish || hereStretch) ? lod + 1 : lod, dens, hereFinish ? FlagKind.Netherlands : default,
                     hereFinish ? Orange : null);
             }
         if (hereStretch) Barriers(piece, s0);
         // At most one camper per piece, on 30 % of pieces at Low detail or below and 60 %
         // otherwise.
-        if (g7 > Circuits.AlpeClimbFrom && !hereStretch && rng.NextDouble() < (_detail <= GraphicsLevel.Low ? 0.30 : 0.60))
+        if (intoLap > Circuits.AlpeClimbFrom && !hereStretch && rng.NextDouble() < (_detail <= GraphicsLevel.Low ? 0.30 : 0.60))
         {
             // Kept 10 m inside both ends of the piece.
             var u = s0 + R(10f, 90f);
             var v = (rng.Next(2) == 0 ? -1 : 1) * R(9f, 12f);
-            if (aus.Free(u, v, 7f))
+            if (_route.Free(u, v, 7f))
                 Put(piece.Lit, Camper(rng.Next(4)), u, v,
-                    Facing(aus.Forward(u)) + (rng.Next(2) == 0 ? 0f : MathF.PI), 1f);
+                    Facing(_route.Forward(u)) + (rng.Next(2) == 0 ? 0f : MathF.PI), 1f);
         }
         for (var i = 0; i < hairpins.Length; i++)
         {
             (var world, var side) = Circuits.AlpeHairpin(i);
             // The sign stands 15 m before its hairpin.
-            var u = g6 + world - 15f;
+            var u = lapStart + world - 15f;
             // The range is half open, so a sign is built only by the one piece that holds it.
             if (u < s0 || u >= s0 + PieceLength) continue;
             var v = -side * 5.4f;
-            if (!aus.Free(u, v, 2f)) continue;
+            if (!_route.Free(u, v, 2f)) continue;
             var sign = new MeshBuilder();
             // Numbers count down the climb: with 21 hairpins the first gets 21 and the last gets
             // 1.
@@ -82,10 +83,10 @@ public sealed partial class LandBuilder
             Props.Append(piece.Lit, sign.Vertices,
                 At(u, v, TowardsRoad(u, -side) + 0.3f * side, 0f));
         }
-        if (finishWorld + g6 >= s0 && finishWorld + g6 < s0 + PieceLength)
+        if (finishWorld + lapStart >= s0 && finishWorld + lapStart < s0 + PieceLength)
         {
             // The church stands 25 m past the finish hairpin, 26 m out on its side.
-            var u = g6 + finishWorld + 25f;
+            var u = lapStart + finishWorld + 25f;
             var v = -finishSide * 26;
             var church = new MeshBuilder();
             church.Vertices.AddRange(Landmarks.Church);
@@ -95,11 +96,11 @@ public sealed partial class LandBuilder
             {
                 // Four flag tries within 60 m either side of the finish hairpin; a spot that is
                 // not free is skipped.
-                var u2 = g6 + finishWorld + R(-60f, 60f);
+                var u2 = lapStart + finishWorld + R(-60f, 60f);
                 var v2 = -finishSide * R(7f, 11f);
-                if (aus.Free(u2, v2, 9f))
-                    CityParts.FlagPole(piece.Lit, aus.World(u2, v2, 0f),
-                        Facing(aus.Forward(u2)) - MathF.PI / 2f, FlagKind.Netherlands);
+                if (_route.Free(u2, v2, 9f))
+                    CityParts.FlagPole(piece.Lit, _route.World(u2, v2, 0f),
+                        Facing(_route.Forward(u2)) - MathF.PI / 2f, FlagKind.Netherlands);
             }
         }
         if (zone.Name == "ALPE D'HUEZ")
@@ -122,7 +123,7 @@ public sealed partial class LandBuilder
             {
                 // The snow church stands FinishBefore, 160 m, ahead of the zone finish, 40 m to
                 // the left.
-                var finish = g6 + Circuits.AlpeDHuez.Finish - FinishBefore;
+                var finish = lapStart + Circuits.AlpeDHuez.Finish - FinishBefore;
                 if (finish >= s0 && finish < s0 + PieceLength)
                 {
                     var m = new MeshBuilder();
@@ -226,10 +227,10 @@ public sealed partial class LandBuilder
             // Night is tested first, so rng is drawn for windows only at night; every later draw
             // in this piece, chalet sizes and spacing included, then differs between day and
             // night.
-            bool on2 = Night && rng.NextDouble() < .5;
-            (on2 ? glow : m).Quad(new(-w / 2 + .6f, y + .3f, .04f), new(w / 2 - .6f, y + .3f, .04f),
+            bool windowLit = Night && rng.NextDouble() < .5;
+            (windowLit ? glow : m).Quad(new(-w / 2 + .6f, y + .3f, .04f), new(w / 2 - .6f, y + .3f, .04f),
                 new(w / 2 - .6f, y + 2.3f, .04f), new(-w / 2 + .6f, y + 2.3f, .04f),
-                on2 ? new(255, 214, 150) : new(62, 78, 96), Vector3.UnitZ);
+                windowLit ? new(255, 214, 150) : new(62, 78, 96), Vector3.UnitZ);
             m.Box(new(-w / 2, y - .1f, 0f), new(w / 2, y + .1f, 1.4f), timber);
             m.Box(new(-w / 2, y + .1f, 1.3f), new(w / 2, y + 1f, 1.4f), timber);
         }
@@ -261,9 +262,9 @@ public sealed partial class LandBuilder
     // a point on the deck, u metres out to the side, up above it
     private Vector3 OverRoad(float s, float u, float up)
     {
-        var p = aus.World(s, u, 0f);
+        var p = _route.World(s, u, 0f);
         // The height comes from the road at s, not from the ground under the side offset.
-        p.Y = aus.HeightAt(s) + up;
+        p.Y = _route.HeightAt(s) + up;
         return p;
     }
 
@@ -301,13 +302,13 @@ public sealed partial class LandBuilder
         {
             // A tower is built only by the piece that holds its station.
             if (s < from || s >= to) continue;
-            var right = aus.Right(s);
-            var forward = aus.Forward(s);
-            var footing = aus.World(s, 0f, 0f);
+            var right = _route.Right(s);
+            var forward = _route.Forward(s);
+            var footing = _route.World(s, 0f, 0f);
             // The footing sits on floor, so heights below add deck + height - floor to reach the
             // tower top.
             footing.Y = floor;
-            var deck = aus.HeightAt(s);
+            var deck = _route.HeightAt(s);
             if (stone)
             {
                 // two legs joined by a crossbeam with small gables on it
@@ -398,7 +399,7 @@ public sealed partial class LandBuilder
             // Piers start 20 m past anchorA and keep 20 m clear of the towers on the span between
             // them.
             if (s < from || s >= to || (s > towers[0] - 20 && s < towers[1] + 20)) continue;
-            Props.Beam(m, aus.World(s, 0, 0) with { Y = floor }, OverRoad(s, 0, -depth),
+            Props.Beam(m, _route.World(s, 0, 0) with { Y = floor }, OverRoad(s, 0, -depth),
                 3f, new(170, 168, 162));
         }
     }

@@ -16,7 +16,7 @@ public static class Landmarks
     /// Changing a returned list changes every later use.
     /// </summary>
     static List<VertexPositionColorNormal> _church, _windmill, _sails, _castle, _waterTower, _pylon, _container,
-        _crane, _tank, _chalet, _wheelFrame, _bigWheel, _busStop, _mast;
+        _crane, _tank, _chalet, _wheelStand, _bigWheel, _busStop, _mast;
 
     /// <summary>A glass tower of the given height with storeys spaced by the floor step. Its shape is a box,
     /// a stepped pyramid, a drum, a twisted shaft or twin towers, each with a roof crown. At night some
@@ -96,22 +96,21 @@ public static class Landmarks
             }
             default: // twin towers joined by a bridge
             {
-                // gap is each tower's width and a is the space between them. At w = 50 the towers
-                // are 21 wide with 8 between.
-                float gap = w * 0.42f;
-                float a = (w - 2 * gap);
+                // At w = 50 the towers are 21 wide with 8 between.
+                float towerWidth = w * 0.42f;
+                float spacing = (w - 2 * towerWidth);
                 float hA = h * (0.85f + (float)rng.NextDouble() * 0.15f);
-                // The second tower starts at w/2 - gap, so it ends flush at w/2. Its height hA is
-                // 85% to 100% of h.
-                foreach ((float x0, float th) in new[] { (-w / 2, h), (-w / 2 + gap + a, hA) })
+                // The second tower starts at w/2 - towerWidth, so it ends flush at w/2. Its height
+                // hA is 85% to 100% of h.
+                foreach ((float x0, float th) in new[] { (-w / 2, h), (-w / 2 + towerWidth + spacing, hA) })
                 {
-                    Slab(lit, glow, x0, x0 + gap, zc - d / 2, zc + d / 2, 0, th, glass, frame, rng, night, floorStep);
-                    Crown(lit, glow, x0 + gap / 2, th, zc, gap, d, rng, night, frame);
+                    Slab(lit, glow, x0, x0 + towerWidth, zc - d / 2, zc + d / 2, 0, th, glass, frame, rng, night, floorStep);
+                    Crown(lit, glow, x0 + towerWidth / 2, th, zc, towerWidth, d, rng, night, frame);
                 }
                 // At 0.45h the bridge is always below both roofs, since the shorter tower is at
                 // least 0.85h.
                 float roofY = h * 0.45f;
-                lit.Box(new Vector3(-w / 2 + gap, roofY, zc - d * 0.2f), new Vector3(-w / 2 + gap + a, roofY + 4, zc + d * 0.2f), frame);
+                lit.Box(new Vector3(-w / 2 + towerWidth, roofY, zc - d * 0.2f), new Vector3(-w / 2 + towerWidth + spacing, roofY + 4, zc + d * 0.2f), frame);
                 break;
             }
         }
@@ -121,7 +120,7 @@ public static class Landmarks
         Color glass, Color frame, Random rng, bool night, int floorStep)
     {
         // Three glass bands, darker at the foot and more mirrored at the top.
-        bool day = rng.NextDouble() < 0.5;
+        bool deepBands = rng.NextDouble() < 0.5;
         Color mirror = new Color(205, 220, 238);
         for (int band = 0; band < 3; band++)
         {
@@ -135,11 +134,11 @@ public static class Landmarks
             lit.Box(new Vector3(x0, by0, z0), new Vector3(x1, by1, z1), tint);
         }
         // Floor bands, then vertical mullions on each face.
-        Bands(glow, lit, x0, x1, z0, z1, y0, y1, floorStep, rng, night, day ? Color.Lerp(glass, Color.Black, 0.45f) : frame, day ? 1f : 0.3f);
-        // day is a per-slab coin flip, not the time of day. It picks either dark deep floor bands
-        // with 3 spacing, or thin frame-coloured ones with 1.7 spacing. A floorStep above 1
-        // doubles either pitch.
-        float pitch = (day ? 3f : 1.7f) * (floorStep > 1 ? 2 : 1);
+        Bands(glow, lit, x0, x1, z0, z1, y0, y1, floorStep, rng, night, deepBands ? Color.Lerp(glass, Color.Black, 0.45f) : frame, deepBands ? 1f : 0.3f);
+        // deepBands is a per-slab coin flip. It picks either dark deep floor bands with 3
+        // spacing, or thin frame-coloured ones with 1.7 spacing. A floorStep above 1 doubles
+        // either pitch.
+        float pitch = (deepBands ? 3f : 1.7f) * (floorStep > 1 ? 2 : 1);
         // The step is at least an eighteenth of the face, so a face keeps at most 17 mullions. A
         // 72-wide face steps every 4 instead of 1.7. Stopping 0.5 short keeps the last one off the
         // corner post.
@@ -215,11 +214,11 @@ public static class Landmarks
             // The tint fades by y0/h from 10% darker glass at the foot to 30% toward mirror at the
             // top.
             Color tint = Color.Lerp(Color.Lerp(glass, Color.Black, 0.1f), Color.Lerp(glass, mirror, 0.3f), y0 / h);
-            // A dim storey goes wholly into glow, in warm light instead of glass.
-            bool dim = night && rng.NextDouble() < 0.4;
-            (dim ? glow : lit).Block(new[] { Corner(-w/2,-d/2,y0), Corner(w/2,-d/2,y0), Corner(w/2,d/2,y0), Corner(-w/2,d/2,y0),
+            // A glowing storey goes wholly into glow, in warm light instead of glass.
+            bool glowing = night && rng.NextDouble() < 0.4;
+            (glowing ? glow : lit).Block(new[] { Corner(-w/2,-d/2,y0), Corner(w/2,-d/2,y0), Corner(w/2,d/2,y0), Corner(-w/2,d/2,y0),
                 Corner(-w/2,-d/2,y1), Corner(w/2,-d/2,y1), Corner(w/2,d/2,y1), Corner(-w/2,d/2,y1) },
-                dim ? new Color(255, 215, 140) : tint);
+                glowing ? new Color(255, 215, 140) : tint);
             // Floor plates, stepped out from the glass and twisting with it.
             float o = 0.35f;
             lit.Block(new[] { Corner(-w/2-o,-d/2-o,y1-0.4f), Corner(w/2+o,-d/2-o,y1-0.4f), Corner(w/2+o,d/2+o,y1-0.4f), Corner(-w/2-o,d/2+o,y1-0.4f),
@@ -608,7 +607,7 @@ public static class Landmarks
     // ---------------------------------------------------------------- hilltop
 
     /// <summary>The stand for the big wheel: two A-frames meeting at the axle, on a red base.</summary>
-    public static List<VertexPositionColorNormal> WheelStand => _wheelFrame ??= Make(m =>
+    public static List<VertexPositionColorNormal> WheelStand => _wheelStand ??= Make(m =>
     {
         foreach (float sx in new[] { -3f, 3f })
         {
@@ -730,11 +729,11 @@ public static class Landmarks
                 m.Quad(p0, p1, p3, p2, c, (p0 + p3) / 2 - centre);
             }
         // the wicker on the ground, ropes up to the mouth
-        float limpWidth = P(7, 0).Y;
+        float mouthHeight = P(7, 0).Y;
         m.Box(new Vector3(-0.8f, 0, -0.8f), new Vector3(0.8f, 1.1f, 0.8f), new Color(140, 100, 60));
-        // limpWidth is the mouth ring's height, about 7.1, and the ropes end there.
+        // mouthHeight is about 7.1, and the ropes end there.
         foreach ((float bx, float bz) in new[] { (-.7f, -.7f), (.7f, -.7f), (.7f, .7f), (-.7f, .7f) })
-            Props.Beam(m, new Vector3(bx, 1.1f, bz), new Vector3(bx * 2.4f, limpWidth, bz * 2.4f), 0.05f, new Color(60, 50, 40));
+            Props.Beam(m, new Vector3(bx, 1.1f, bz), new Vector3(bx * 2.4f, mouthHeight, bz * 2.4f), 0.05f, new Color(60, 50, 40));
     }
 
     /// <summary>A fruit tree: a trunk, a leafy crown and six fruit around it.</summary>

@@ -10,7 +10,7 @@ namespace PelveRen.Arcade.Games.OpenRoad;
 public static class LiveLevels
 {
     /// <summary>
-    /// RobotsFor fills up to six with its own literal, so the two must change together.
+    /// RobotsFor fills the field up to this many riders.
     /// </summary>
     public const int FieldSize = 6;
     public const int MinFtp = 60;
@@ -53,5 +53,5 @@ public static class LiveLevels
         [(110, 150), (150, 220), (220, 290), (290, 360)];
 
     /// <summary>Robots to add so the field reaches six riders, never more than eight.</summary>
-    public static int RobotsFor(int riders) => Math.Clamp(6 - riders, 0, 8);
+    public static int RobotsFor(int riders) => Math.Clamp(FieldSize - riders, 0, RideRules.MaxRobots);
 }

@@ -97,11 +97,11 @@ public static class Props
         // Some tall towers are glass showcases; the rest take a wall colour.
         bool showcase = h > 45 && rng.NextDouble() < 0.55 && neon == null;
         // Neon towers get a near-black wall and are never showcases.
-        Color mono = neon != null ? new Color(16, 10, 30)
+        Color wall = neon != null ? new Color(16, 10, 30)
                    : showcase ? GlassColors[rng.Next(GlassColors.Length)]
                    : WallColors[rng.Next(WallColors.Length)];
-        Color trim = showcase ? new Color(200, 205, 215) : Color.Lerp(mono, Color.White, 0.35f);
-        Color fins = showcase ? Color.Lerp(mono, Color.White, 0.25f) : new Color(55, 70, 95);
+        Color trim = showcase ? new Color(200, 205, 215) : Color.Lerp(wall, Color.White, 0.35f);
+        Color fins = showcase ? Color.Lerp(wall, Color.White, 0.25f) : new Color(55, 70, 95);
         int tiers = h > 60 ? 3 : h > 30 ? 2 : 1;
         float yTop = 0f;
         float wx = w, dz = d;
@@ -116,7 +116,7 @@ public static class Props
             // centred on that depth. Example: d = 20 and dz = 15.6 give z0 = -2.2 and z1 = -17.8,
             // both centred on -10.
             float z0 = t == 0 ? 0 : -(d - dz) / 2, z1 = z0 - dz;
-            lit.Box(new Vector3(x0, yTop, z1), new Vector3(x1, yTop + full, z0), mono);
+            lit.Box(new Vector3(x0, yTop, z1), new Vector3(x1, yTop + full, z0), wall);
             // A ledge between tiers reads as a real building.
             lit.Box(new Vector3(x0 - 0.3f, yTop + full - 0.4f, z1 - 0.3f), new Vector3(x1 + 0.3f, yTop + full, z0 + 0.3f), trim);
             // Windows draws from rng only at night, so for the same seed the rolls below (AC box,
@@ -199,9 +199,9 @@ public static class Props
                     // panes.
                     for (float u = x0 + 1.2f; u + 1.5f < x1 - 0.6f; u += 3)
                     {
-                        bool lit_ = night && rng.NextDouble() < 0.55;
-                        (lit_ ? glow : lit).Quad(new Vector3(u, row + 0.9f, z1 + 0.05f), new Vector3(u + 1.5f, row + 0.9f, z1 + 0.05f),
-                            new Vector3(u + 1.5f, row + 2.6f, z1 + 0.05f), new Vector3(u, row + 2.6f, z1 + 0.05f), lit_ ? lcol : night ? off : dayWindow, Vector3.UnitZ);
+                        bool paneLit = night && rng.NextDouble() < 0.55;
+                        (paneLit ? glow : lit).Quad(new Vector3(u, row + 0.9f, z1 + 0.05f), new Vector3(u + 1.5f, row + 0.9f, z1 + 0.05f),
+                            new Vector3(u + 1.5f, row + 2.6f, z1 + 0.05f), new Vector3(u, row + 2.6f, z1 + 0.05f), paneLit ? lcol : night ? off : dayWindow, Vector3.UnitZ);
                     }
                     continue;
                 }

@@ -24,10 +24,10 @@ public static class RideProfile
         int innerW = r.Width - 2, innerH = r.Height - 2;
         // Samples each column at its centre. For example, with 100 columns over 0–10 km, column 0
         // reads 0.05 km.
-        float KmAt(int col) => from + (col + 0.5f) / innerW * (to - from);
+        float MetresAt(int col) => from + (col + 0.5f) / innerW * (to - from);
         var heights = new float[innerW];
         for (int col = 0; col < innerW; col++)
-            heights[col] = route.HeightAt(KmAt(col));
+            heights[col] = route.HeightAt(MetresAt(col));
         // A floor of 30 keeps near-flat routes from stretching tiny bumps to full height. It also
         // keeps the divisor above zero.
         float min = heights.Min(), span = System.Math.Max(heights.Max() - min, 30);
@@ -38,7 +38,7 @@ public static class RideProfile
         for (int x = 0; x < innerW; x++)
         {
             int top = Y(heights[x]);
-            c.Fill(r.X + 1 + x, top, 1, r.Bottom - 1 - top, Track.HillTint(baseTint, route.GradeAt(KmAt(x))));
+            c.Fill(r.X + 1 + x, top, 1, r.Bottom - 1 - top, Track.HillTint(baseTint, route.GradeAt(MetresAt(x))));
         }
         foreach (var m in markers ?? [])
         {
@@ -76,10 +76,10 @@ public static class RideProfile
             float mn = float.MaxValue, mx = float.MinValue;
             for (int c = 0; c < cols; c++)
             {
-                float km = from + (c + 0.5f) / cols * (to - from);
-                float height = route.HeightAt(km);
+                float metres = from + (c + 0.5f) / cols * (to - from);
+                float height = route.HeightAt(metres);
                 _cachedHeights[c] = height;
-                _cachedTints[c] = Track.HillTint(baseTint, route.GradeAt(km)) * 0.95f;
+                _cachedTints[c] = Track.HillTint(baseTint, route.GradeAt(metres)) * 0.95f;
                 mn = System.MathF.Min(mn, height); mx = System.MathF.Max(mx, height);
             }
             _cachedRoute = route; _cachedFrom = from; _cachedTo = to;

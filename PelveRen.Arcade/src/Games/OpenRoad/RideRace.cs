@@ -80,7 +80,7 @@ public sealed class RideRace
         if (r.Finished || r.Robot is null) return 1;
         // Sitting in a draft, a robot eases off the faster it is going.
         if (r.Draft > 0.2 && !r.Passing)
-            return 1 - 0.2 * r.Draft * Math.Clamp((r.Speed - 4) / 6, 0, 1);
+            return 1 - RideRules.DraftEase * r.Draft * Math.Clamp((r.Speed - 4) / 6, 0, 1);
 
         // A rider just up the road who is about as strong gets chased down a little harder.
         Rider? rider = null;
@@ -89,14 +89,14 @@ public sealed class RideRace
             double d = o.S - r.S;
             // Only riders 5 to 60 m ahead count, and remote riders are skipped. The loop keeps the
             // nearest of them.
-            if (ReferenceEquals(o, r) || o.IsRemote || d < 5 || d > 60) continue;
+            if (ReferenceEquals(o, r) || o.IsRemote || d < RideRules.BridgeFrom || d > RideRules.BridgeTo) continue;
             if (rider is null || o.S < rider.S) rider = o;
         }
         // The robot chases with 15% more power when that rider is within 0.5 m/s of its speed and
         // rides at least 85% of its target watts.
         if (rider is not null && rider.Speed >= r.Speed - 0.5
             && (rider.Robot?.TargetWatts ?? rider.Effort) >= r.Robot.TargetWatts * 0.85)
-            return 1.15;
+            return RideRules.BridgePush;
         return 1;
     }
 
@@ -111,13 +111,13 @@ public sealed class RideRace
         {
             double gap = o.S - r.S;
             float side = Math.Abs(o.Lane - r.Lane);
-            if (ReferenceEquals(o, r) || gap < 0.3f || gap > 8
-                || side > 0.75f) continue;
+            if (ReferenceEquals(o, r) || gap < RideRules.DraftMinGap || gap > RideRules.DraftMaxGap
+                || side > RideRules.DraftMaxLateral) continue;
             // The draft is 1 at a 0.3 m gap and falls to 0 at 8 m. It is halved at the 0.75 m
             // sideways limit. For example, a 4.15 m gap with a 0.375 m offset gives 0.5 × 0.75 =
             // 0.375.
-            double along = 1 - (gap - 0.3f) / (8f - 0.3f);
-            best = Math.Max(best, along * (1 - 0.5 * side / 0.75));
+            double along = 1 - (gap - RideRules.DraftMinGap) / (RideRules.DraftMaxGap - RideRules.DraftMinGap);
+            best = Math.Max(best, along * (1 - 0.5 * side / RideRules.DraftMaxLateral));
         }
         return best;
     }
@@ -220,11 +220,11 @@ public sealed class RideRace
                 r.Effort = r.Watts;
                 // Cadence is km/h × 2.7, held to 55–100 rpm. For example, 30 km/h gives 81 rpm,
                 // and under 15 W the cranks stand still.
-                r.Crank = (r.Crank + (float)((r.Watts < 15 ? 0 : System.Math.Clamp(r.Speed * 3.6 * 2.7, 55, 100)) / 60.0 * MathF.Tau * dt)) % ((float)System.Math.PI * 2);
+                r.Crank = (r.Crank + (float)((r.Watts < 15 ? 0 : System.Math.Clamp(r.Speed * 3.6 * 2.7, 55, 100)) / 60.0 * MathF.Tau * dt)) % MathF.Tau;
                 continue;
             }
             double watts = r.IsPlayer ? playerWatts
-                : r.Finished ? 60.0 // free-spin down the finishing straight
+                : r.Finished ? RideRules.FinishCoastWatts // free-spin down the finishing straight
                 : r.Robot!.Next(dt, Route.GradeAt((float)r.S))
                     * (RobotEffort?.Invoke(r) ?? 1.0)
                     * (RobotTactics ? Pace(r) : 1.0);
@@ -233,13 +233,13 @@ public sealed class RideRace
             // This eases towards the new watts over about 3 s. A 0.5 s step moves a sixth of the
             // way, and a step of 3 s or more jumps straight there. An Effort of 0 takes the watts
             // at once.
-            r.Effort = r.Effort == 0 ? watts : r.Effort + (watts - r.Effort) * Math.Min(1, dt / 3.0);
+            r.Effort = r.Effort == 0 ? watts : r.Effort + (watts - r.Effort) * Math.Min(1, dt / RideRules.EffortSeconds);
             if (!r.Finished && !(TimedRide && Time > Duration))
                 r.Power.Add(dt, watts, demo && r.IsPlayer);
 
             double grade = Route.GradeAt((float)r.S);
             // A full draft cuts the frontal area by 30%.
-            double area = CdA * (1 - 0.3 * r.Draft);
+            double area = CdA * (1 - RideRules.DraftSaving * r.Draft);
             r.Speed = Math.Max(0, r.Speed + CyclingPhysics.Acceleration(
                            watts, r.Speed, grade, Crr, area, Settings.Mass, 30.0) * dt);
             // Never faster than the bends just ahead allow.
@@ -254,12 +254,12 @@ public sealed class RideRace
             r.Blocked = false;
             // The search reaches 1.8 m plus this step's travel, so a rider who would close past
             // the gap this step is still caught.
-            var ahead = Ahead(r, 1.8f + step);
-            if (ahead is not null && ahead.S - 1.8f < next)
+            var ahead = Ahead(r, RideRules.RiderLength + step);
+            if (ahead is not null && ahead.S - RideRules.RiderLength < next)
             {
                 // The rider is held 1.8 m behind the wheel ahead and never moves backwards. It
                 // also takes the slower rider's speed, so it does not build speed it cannot use.
-                next = Math.Max(r.S, ahead.S - 1.8f);
+                next = Math.Max(r.S, ahead.S - RideRules.RiderLength);
                 r.Speed = Math.Min(r.Speed, ahead.Speed);
                 r.Blocked = true;
             }
@@ -282,7 +282,7 @@ public sealed class RideRace
             double cadence = r.IsPlayer && playerCadence is { } played ? played
                 : watts < 15 ? 0
                 : Math.Clamp(r.Speed * 3.6 * 2.7, 55, 100);
-            r.Crank = (r.Crank + (float)(cadence / 60.0 * MathF.Tau * dt)) % ((float)Math.PI * 2);
+            r.Crank = (r.Crank + (float)(cadence / 60.0 * MathF.Tau * dt)) % MathF.Tau;
 
             if (!TimedRide && !r.Finished && r.S >= Settings.GoalMetres)
             {
@@ -307,7 +307,7 @@ public sealed class RideRace
             // Track positions include SpeedFactor, so dividing by it gives the ghost a speed on
             // the same scale as the riders.
             Ghost.Speed = _ghostTrack.SpeedAt(t) / Settings.SpeedFactor;
-            Ghost.Crank = (Ghost.Crank + (float)(Ghost.Speed > 0.5 ? 9.42477822303772 * dt : 0)) % ((float)Math.PI * 2);
+            Ghost.Crank = (Ghost.Crank + (float)(Ghost.Speed > 0.5 ? 9.42477822303772 * dt : 0)) % MathF.Tau;
         }
     }
 
@@ -330,7 +330,7 @@ public sealed class RideRace
         foreach (var o in Everyone)
         {
             if (ReferenceEquals(o, r) || o.IsRemote || o.S <= r.S || o.S - r.S > range
-                || MathF.Abs(o.Lane - r.Lane) >= 0.45f) continue;
+                || MathF.Abs(o.Lane - r.Lane) >= RideRules.RiderWidth) continue;
             if (best is null || o.S < best.S) best = o;
         }
         return best;
@@ -344,21 +344,21 @@ public sealed class RideRace
         foreach (var o in Everyone)
         {
             if (ReferenceEquals(o, r) || o.IsRemote
-                || Math.Abs(o.S - r.S) >= 1.8f) continue;
+                || Math.Abs(o.S - r.S) >= RideRules.RiderLength) continue;
             float gap = MathF.Abs(o.Lane - r.Lane);
             float ahead = MathF.Abs(o.Lane - lane);
             // The first check blocks a move that ends within 0.45 of a rider and closer than
             // before. The second catches a move that would jump across a rider's lane in one step.
-            if (ahead < 0.45f && ahead < gap) return true;
+            if (ahead < RideRules.RiderWidth && ahead < gap) return true;
             if ((o.Lane - r.Lane) * (o.Lane - lane) < 0) return true; // the two pass through one another
         }
         return false;
     }
 
-    void MoveTowards(Rider r, float target, double dt, float speed = 1.4f)
+    void MoveTowards(Rider r, float target, double dt, float speed = RideRules.LaneSpeed)
     {
         // Lanes run from −2.6 to 2.6.
-        target = Math.Clamp(target, -2.6f, 2.6f);
+        target = Math.Clamp(target, -RideRules.LaneLimit, RideRules.LaneLimit);
         float step = Math.Clamp(target - r.Lane, -speed * (float)dt, speed * (float)dt);
         // A blocked step is not shortened. The rider holds their lane until the way is open.
         if (step == 0 || SideBlocked(r, r.Lane + step)) return;
@@ -369,7 +369,7 @@ public sealed class RideRace
     /// wheels taking it the rest of the way once it is leaned on.</summary>
     void SteerBy(Rider r, float steer, double dt)
     {
-        r.LaneTarget = Math.Clamp(r.Lane + steer, -2.6f, 2.6f);
+        r.LaneTarget = Math.Clamp(r.Lane + steer, -RideRules.LaneLimit, RideRules.LaneLimit);
         // The move is scaled by the stick, so sideways speed is 1.4 × |steer| per second.
         if (steer != 0) MoveTowards(r, r.Lane + MathF.Sign(steer), dt * MathF.Abs(steer));
     }
@@ -383,14 +383,7 @@ public sealed class RideRace
             PlayerLine(r, dt, held);
             return;
         }
-        double heldWatts;
-        if (held is null)
-            heldWatts = 0;
-        else
-        {
-            var heldBrain = held.Robot;
-            heldWatts = heldBrain is not null ? heldBrain.TargetWatts : held.Effort;
-        }
+        double heldWatts = held is null ? 0 : held.Robot?.TargetWatts ?? held.Effort;
 
         // A stronger rider goes around the one holding them up.
         bool passing = held is not null
@@ -398,8 +391,8 @@ public sealed class RideRace
             // rider ahead.
             && (RobotTactics
                 ? r.Robot is null
-                    ? r.Effort > heldWatts * 1.2 && r.Effort > 80
-                    : r.Robot.TargetWatts > heldWatts * 1.12
+                    ? r.Effort > heldWatts * RideRules.AttackShare && r.Effort > RideRules.AttackAtLeast
+                    : r.Robot.TargetWatts > heldWatts * RideRules.StrongerShare
                 : r.Blocked || (r.Robot?.TargetWatts ?? r.Watts) > (held.Robot?.TargetWatts ?? held.Watts) * 1.04);
         r.Passing = passing;
         // The wheel is dropped once nearly level with it (within 0.5 m), once it is more than 16 m
@@ -409,13 +402,13 @@ public sealed class RideRace
                                  || (!ReferenceEquals(w, Pacer) && !_riders.Contains(w))))
             r.Wheel = null;
 
-        if (held is not null && passing && MathF.Abs(r.LaneTarget - held.Lane) < 0.45f)
+        if (held is not null && passing && MathF.Abs(r.LaneTarget - held.Lane) < RideRules.RiderWidth)
         {
             r.Wheel = null; // overtaking is not drafting
             float left = held.Lane - 1.1f;
             float right = held.Lane + 1.1f;
-            bool leftFree = left >= -2.6f && !SideBlocked(r, left);
-            bool rightFree = right <= 2.6f && !SideBlocked(r, right);
+            bool leftFree = left >= -RideRules.LaneLimit && !SideBlocked(r, left);
+            bool rightFree = right <= RideRules.LaneLimit && !SideBlocked(r, right);
             r.LaneTarget = leftFree && rightFree ? (MathF.Abs(left - r.Lane) < MathF.Abs(right - r.Lane) ? left : right)
                 : leftFree ? left : rightFree ? right : r.LaneTarget;
             // Holding the choice for 3 s keeps the passing line from being re-picked every step.
@@ -436,7 +429,7 @@ public sealed class RideRace
             // Tucked in: follow the wheel's lane as it wanders.
             r.LaneTarget = pick.Lane;
         // A rider with no wheel and nobody holding them up drifts at 0.5 rather than 1.4.
-        MoveTowards(r, r.LaneTarget, dt, r.Wheel is null && held is null ? 0.5f : 1.4f);
+        MoveTowards(r, r.LaneTarget, dt, r.Wheel is null && held is null ? RideRules.DriftSpeed : RideRules.LaneSpeed);
     }
 
     void PlayerLine(Rider r, double dt, Rider? held)
@@ -444,15 +437,15 @@ public sealed class RideRace
         double heldWatts = held is null ? 0 : RobotTactics ? held.Robot?.TargetWatts ?? held.Effort : Math.Max(held.Effort, held.Watts);
         // An auto-steered player passes when clearly stronger than the rider ahead, or when held
         // up by someone who would be slower than them even riding alone.
-        bool passing = held is not null && r.Effort > 80
-            && (r.Effort > heldWatts * 1.2
-                || (r.Blocked && r.Watts > heldWatts * 1.2)
+        bool passing = held is not null && r.Effort > RideRules.AttackAtLeast
+            && (r.Effort > heldWatts * RideRules.AttackShare
+                || (r.Blocked && r.Watts > heldWatts * RideRules.AttackShare)
                 || (r.Blocked && AloneSpeed(r) > Math.Max(held.Speed, AloneSpeed(held)) + 0.55));
         r.Passing = passing;
         if (held is not null && passing)
         {
             // Overtaking is not drafting: leave the wheel and pick a side to pass on.
-            if (MathF.Abs(r.LaneTarget - held.Lane) < 0.45f * 1.5f)
+            if (MathF.Abs(r.LaneTarget - held.Lane) < RideRules.RiderWidth * 1.5f)
             {
                 r.Wheel = null;
                 r.LaneTarget = PassingLane(r, held);
@@ -522,8 +515,8 @@ public sealed class RideRace
     {
         float left = held.Lane - 1.1f;
         float right = held.Lane + 1.1f;
-        bool leftFree = left >= -2.6f && !SideBlocked(r, left);
-        bool rightFree = right <= 2.6f && !SideBlocked(r, right);
+        bool leftFree = left >= -RideRules.LaneLimit && !SideBlocked(r, left);
+        bool rightFree = right <= RideRules.LaneLimit && !SideBlocked(r, right);
         if (!leftFree && !rightFree) return r.LaneTarget;
         if (!leftFree) return right;
         if (!rightFree) return left;
@@ -541,14 +534,14 @@ public sealed class RideRace
     {
         // Checks whether there is a clear path to the lane, because the rider can't
         // hop straight there when someone is blocking the way.
-        float from = MathF.Min(r.Lane, lane) - 0.45f;
-        float to = MathF.Max(r.Lane, lane) + 0.45f;
+        float from = MathF.Min(r.Lane, lane) - RideRules.RiderWidth;
+        float to = MathF.Max(r.Lane, lane) + RideRules.RiderWidth;
         // The corridor runs 0.45 past both ends of the move and from 4.5 m behind to 3.6 m ahead.
         // Riders within 0.225 of the rider's own lane are ignored, because they sit in line rather
         // than across the path.
         foreach (var o in Everyone)
-            if (!ReferenceEquals(o, r) && o.S >= r.S - 2.5 * 1.8f && o.S <= r.S + 2 * 1.8f
-                && o.Lane > from && o.Lane < to && MathF.Abs(o.Lane - r.Lane) >= 0.45f / 2) return false;
+            if (!ReferenceEquals(o, r) && o.S >= r.S - 2.5 * RideRules.RiderLength && o.S <= r.S + 2 * RideRules.RiderLength
+                && o.Lane > from && o.Lane < to && MathF.Abs(o.Lane - r.Lane) >= RideRules.RiderWidth / 2) return false;
         return true;
     }
 

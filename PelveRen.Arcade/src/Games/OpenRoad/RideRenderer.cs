@@ -13,8 +13,8 @@ namespace PelveRen.Arcade.Games.OpenRoad;
 public sealed class RideRenderer : IDisposable
 {
     /// <summary>
-    /// Shared by many unrelated places: camera grade share, near-clip growth, cloud haze, sun
-    /// stripes, kick sway and rider roll. Changing it moves all of them.
+    /// The share of the road's rise the camera's eye and look point follow. The near clip also
+    /// grows by this much per metre the camera is pulled back.
     /// </summary>
     private const float PitchFollow = 0.15f;
     /// <summary>The viewing cone, wide enough to read the road while it bends round a hairpin.</summary>
@@ -22,7 +22,7 @@ public sealed class RideRenderer : IDisposable
     /// <summary>
     /// Chunk k covers road distance k × 100 up to (k + 1) × 100.
     /// </summary>
-    private const float ChunkLength = 100f;
+    private const float ChunkLength = LandBuilder.PieceLength;
     /// <summary>
     /// What can be seen along the road, past which fog has already taken it. The range used for fog and
     /// loading is this, scaled by the graphics level's view share.
@@ -513,7 +513,7 @@ public sealed class RideRenderer : IDisposable
     {
         m.Vertices.Clear();
         var map = AlpeData.Far;
-        var aloft = eye.Y + 1300;
+        var aloft = eye.Y + AlpeData.Base;
         var withX = eye.X;
         var alongMinusZ = -eye.Z;
         var snow = MathF.Min(snowFrom, 2600);
@@ -666,12 +666,12 @@ public sealed class RideRenderer : IDisposable
         // A real stage's backdrop is the mapped terrain around the camera, rebuilt on a worker once the
         // camera has moved far enough from where it was last built.
         if (_route?.Real ?? false)
-            if (_nextBackdrop is null && !(Vector3.Distance(_backdropAt, _camera) < MathF.Max(150, _zoomDistance * PitchFollow)))
+            if (_nextBackdrop is null && !(Vector3.Distance(_backdropAt, _camera) < MathF.Max(150, _zoomDistance * .15f)))
             {
                 _backdropAt = _camera;
                 var theme = _theme;
                 // The default snow line is 1500 before the offset.
-                var snowFrom = (_route.Circuit?.SnowFrom ?? 1500) + 1300;
+                var snowFrom = (_route.Circuit?.SnowFrom ?? 1500) + AlpeData.Base;
                 var eye = _camera;
                 // One builder is reused for every build. That holds only because no new build
                 // starts until _nextBackdrop has been taken.
@@ -834,7 +834,7 @@ public sealed class RideRenderer : IDisposable
         // Darker and bluer at night, sunlit by day, and a touch of the horizon's haze either way.
         var cloudLit = _theme.Night ? new Vector3(.32f, .34f, .45f)
             : Vector3.Lerp(Vector3.One, _theme.SunColor.ToVector3(), .35f) * .98f;
-        _cloudEffect.DiffuseColor = Vector3.Lerp(cloudLit, _theme.Horizon.ToVector3(), PitchFollow);
+        _cloudEffect.DiffuseColor = Vector3.Lerp(cloudLit, _theme.Horizon.ToVector3(), .15f);
         _cloudEffect.Alpha = _theme.Haze < 1 ? .75f : .9f;
         // .004 rad/s, one full turn in roughly 26 minutes. The translation keeps the ring centred
         // on the eye.
@@ -880,17 +880,17 @@ public sealed class RideRenderer : IDisposable
             var sun = XColor.Lerp(new XColor(255, 230, 90), new XColor(255, 40, 160), MathF.Pow(v, .9f));
             // Stripe cuts start at the middle and widen toward the bottom, so the sun reads as sinking
             // behind the horizon.
-            var thickness = PitchFollow + (v - .5f) * .9f;
+            var thickness = .15f + (v - .5f) * .9f;
             // Twenty stripe periods over the height. The cut share grows from .15 at the middle to
             // .6 at the bottom.
-            var bad = v > .5f && ((v - .5f) * 20f) % 1f < thickness;
+            var cut = v > .5f && ((v - .5f) * 20f) % 1f < thickness;
             for (int px = 0; px < size; px++)
             {
                 // Pixel centres, so the disc is symmetric left to right.
                 var u = (px + .5f) / size * 2 - 1;
                 var w = v * 2 - 1;
                 var inside = u * u + w * w <= 1;
-                data[py * size + px] = (inside && !bad) ? sun : XColor.Transparent;
+                data[py * size + px] = (inside && !cut) ? sun : XColor.Transparent;
             }
         }
         var tex = new Texture2D(device, size, size);
@@ -964,13 +964,13 @@ public sealed class RideRenderer : IDisposable
         Setup(_groundEffect);
         // Grain only above the lowest level and never in neon.
         _groundEffect.TextureEnabled = (GraphicsDetail.Current > 0) && _style != RideStyle.Neon;
-        if (_groundEffect.TextureEnabled) _groundEffect.DiffuseColor = new Vector3(1.2345679f);
+        if (_groundEffect.TextureEnabled) _groundEffect.DiffuseColor = new Vector3(1f / Surfaces.GrainMean);
         Setup(_waterEffect);
         // Textured when the GPU can take it; otherwise the vertex colour carries the tone alone.
         // Per-pixel lighting and a specular glint only at high detail.
         var highDetail = GraphicsDetail.Current == GraphicsLevel.High;
         _waterEffect.TextureEnabled = GraphicsDetail.Current > 0;
-        _waterEffect.DiffuseColor = GraphicsDetail.Current > 0 ? new Vector3(1.1111112f) : Vector3.One;
+        _waterEffect.DiffuseColor = GraphicsDetail.Current > 0 ? new Vector3(1f / Surfaces.RippleMean) : Vector3.One;
         _waterEffect.PreferPerPixelLighting = highDetail;
         _waterEffect.SpecularColor = highDetail ? new Vector3(.5f) : Vector3.Zero;
         _waterEffect.SpecularPower = 14f;
@@ -1085,7 +1085,7 @@ public sealed class RideRenderer : IDisposable
                 if (t.Kind == SpinnerKind.Kick)
                 {
                     // The kick sways back and forth on its own phase.
-                    var sway = -(PitchFollow + 1.3f * .5f * (.5f + .5f * MathF.Sin(_time * 4.2f + t.Phase)));
+                    var sway = -(.15f + 1.3f * .5f * (.5f + .5f * MathF.Sin(_time * 4.2f + t.Phase)));
                     Draw(_kick, Matrix.CreateRotationX(sway) * Matrix.CreateScale(t.Size)
                         * Matrix.CreateRotationY(t.Yaw) * Matrix.CreateTranslation(t.Hub));
                 }
@@ -1288,12 +1288,11 @@ public sealed class RideRenderer : IDisposable
     {
         var s = (float)r.S;
         var heading = _route.HeadingAt(s);
-        // Grade is in percent (see Standing), and dividing by ChunkLength's 100 gives rise per
-        // metre: 8 becomes atan(.08), about 4.6°. Changing ChunkLength changes the rider's pitch
-        // too.
-        var pitch = MathF.Atan(_route.GradeAt(s) / ChunkLength);
+        // Grade is in percent (see Standing), and dividing by 100 gives rise per metre: 8 becomes
+        // atan(.08), about 4.6°.
+        var pitch = MathF.Atan(_route.GradeAt(s) / 100f);
         // Turned a little toward the lane the rider is heading for, so the drift reads as steering.
-        var roll = Math.Clamp((r.LaneTarget - r.Lane) * .12f, -.15f, PitchFollow);
+        var roll = Math.Clamp((r.LaneTarget - r.Lane) * .12f, -.15f, .15f);
         return Matrix.CreateRotationX(pitch) * Matrix.CreateRotationY(-heading - roll) *
                Matrix.CreateTranslation(_route.World(s, r.Lane, 0.02f));
     }
@@ -1359,7 +1358,7 @@ public sealed class RideRenderer : IDisposable
         var (left, right) = standing ? model.StandingLegs(r.Crank) : model.Legs(r.Crank);
         Draw(left, world);
         // The wheel rolls with distance travelled, one radian per .335 m.
-        var roll = Matrix.CreateRotationX(-(float)(r.S / 0.335f));
+        var roll = Matrix.CreateRotationX(-(float)(r.S / RiderModel.WheelRadius));
         Draw(model.Wheel, roll * Matrix.CreateTranslation(RiderModel.FrontHub) * world);
         Draw(model.Wheel, roll * Matrix.CreateTranslation(RiderModel.RearHub) * world);
         _effect.EmissiveColor = Vector3.Zero;

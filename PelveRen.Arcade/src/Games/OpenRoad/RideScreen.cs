@@ -145,7 +145,7 @@ public sealed class RideScreen : Screen
         _renderer = null;
         // The trainer goes back to flat with these settings whenever the screen is left, whatever
         // the ride had set.
-        Ctx.Hub.SetSimulation(0, 0.004, 0.51);
+        Ctx.Hub.SetSimulation(0, 0.004, RideRules.TrainerWind);
     }
 
     private void OpenPause()

@@ -142,7 +142,7 @@ public sealed class RideSettings
     // How much road to build — the goal with a little room to finish; a time goal takes
     // a generous top speed over its minutes.
     public float RouteLength => Goal != RideGoal.Distance
-        ? (float)(Duration * 60 * 16f * SpeedFactor) + 2000
+        ? (float)(Duration * 60 * RideRules.MaxRouteSpeed * SpeedFactor) + 2000
         : GoalMetres + 600;
 
     // A distance in the rider's unit for the card.
@@ -203,12 +203,12 @@ public sealed class RideSettings
     {
         double watts = Robots > 0 ? (MinWatts + MaxWatts) / 2.0 : DemoWatts;
         // The route is sampled every 50 m, each slice at the grade where it starts.
-        const float secondsOfTrack = 50;
+        const float sampleMetres = 50;
         double seconds = 0;
         // This stops at the goal or the route's end, whichever comes first. World speed divides
         // the time, so FAST cuts it by a third.
-        for (float metres = 0; metres < Math.Min(GoalMetres, route.Length); metres += secondsOfTrack)
-            seconds += secondsOfTrack / (CyclingPhysics.SteadySpeed(watts, route.GradeAt(metres), 0.004, 0.32, Mass) * SpeedFactor);
+        for (float metres = 0; metres < Math.Min(GoalMetres, route.Length); metres += sampleMetres)
+            seconds += sampleMetres / (CyclingPhysics.SteadySpeed(watts, route.GradeAt(metres), 0.004, 0.32, Mass) * SpeedFactor);
         return seconds;
     }
 
@@ -257,7 +257,7 @@ public sealed class RideSettings
         DemoWatts = s.GetInt("ride.demoWatts", 200),
         WorldSpeed = Math.Clamp(s.GetInt("ride.worldSpeed", 1), 0, SpeedFactors.Length - 1),
         Style = s.GetString("ride.world", s.GetInt("ride.style") == 2 ? "neon" : "nature") == "neon" ? RideStyle.Neon : RideStyle.Nature,
-        Ftp = Math.Clamp(PlayerProfile.LoadFtp(s), 60, 600),
+        Ftp = Math.Clamp(PlayerProfile.LoadFtp(s), LiveLevels.MinFtp, LiveLevels.MaxFtp),
         Weight = PlayerProfile.LoadWeight(s),
         Ghost = s.GetBool("ride.ghost", true),
     };

@@ -2,7 +2,6 @@ using PelveRen.Arcade.Engine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SkyMesh = PelveRen.Arcade.Games.SkyRings.MeshBuilder;
-using SkyVertex = Microsoft.Xna.Framework.Graphics.VertexPositionColorNormal;
 
 namespace PelveRen.Arcade.Games.OpenRoad;
 
@@ -171,7 +170,7 @@ public sealed class RiderModel : IDisposable
     public static readonly Vector3 FrontHub = new(0f, WheelRadius, -0.52f), RearHub = new(0f, WheelRadius, 0.5f);
     private static readonly Vector3 BottomBracket = new(0f, 0.29f, 0.02f);
 
-    private static void Vertex(SkyMesh m, Vector3 p, Vector3 n, Color c) => m.Vertices.Add(new SkyVertex(p, c, n));
+    private static void Vertex(SkyMesh m, Vector3 p, Vector3 n, Color c) => m.Vertices.Add(new VertexPositionColorNormal(p, c, n));
 
     private static (Vector3 Side, Vector3 Up) Basis(Vector3 along)
     {
@@ -390,8 +389,8 @@ public sealed class RiderModel : IDisposable
             }
         }
 
-        var uses = !k.Robot && k.Design == 1;       // upper chest in the second colour
-        var barred = !k.Robot && k.Design == 3;     // hoops round the torso
+        var twoToneChest = !k.Robot && k.Design == 1;  // upper chest in the second colour
+        var barred = !k.Robot && k.Design == 3;        // hoops round the torso
 
         // Torso in three bands, abdomen up to the chest; the pattern decides
         // their colours.
@@ -408,7 +407,7 @@ public sealed class RiderModel : IDisposable
         Tube(m, Vector3.Lerp(hip, shoulders, 0.44f), Vector3.Lerp(hip, shoulders, 0.55f), 0.137f, 0.142f,
              k.Robot ? k.Metal : (k.Design == 0 || barred) ? k.Trim : k.Jersey, 12, 1.15f);
         Tube(m, Vector3.Lerp(hip, shoulders, 0.54f), shoulders + new Vector3(0, 0.02f, -0.01f), 0.142f, 0.110f,
-             uses ? k.Trim : k.Jersey, 12, 1.25f);
+             twoToneChest ? k.Trim : k.Jersey, 12, 1.25f);
         if (!k.Robot && k.Design == 4)      // dark side panels
             foreach (var side in new[] { -1f, 1f })
                 Tube(m, hip + new Vector3(side * 0.10f, 0.01f, 0.03f), shoulders + new Vector3(side * 0.115f, -0.03f, 0), 0.040f, 0.035f, k.Dark, 8);

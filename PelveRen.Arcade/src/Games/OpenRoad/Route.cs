@@ -95,8 +95,8 @@ public sealed class Route
     public float? RoadDistance(Vector2 p)
     {
         if (_samples.Length == 0) return null;
-        // Points more than about CityBeach plus one cell from every shared sample get null.
-        float q = NearestSample(p, CityBeach, null);
+        // Points more than about 60 m plus one cell from every shared sample get null.
+        float q = NearestSample(p, 60f, null);
         return float.IsNaN(q) ? null : Refine(q, p).d;
     }
 
@@ -237,22 +237,22 @@ public sealed class Route
         float surface = Relief(zone, s, u, x, y, road);
         // Blend into the neighbouring zone's relief near the boundary.
         var next = NextZone(zone);
-        // The relief starts mixing towards the next zone CityBeach before the boundary, over
+        // The relief starts mixing towards the next zone 60 m before the boundary, over
         // ZoneBlend. At the boundary t = SmoothStep(60 / 120) = 0.5 from either side, so the two
         // meet halfway.
-        if (next != null && s > zone.End - CityBeach)
+        if (next != null && s > zone.End - 60f)
         {
             float t = MathHelper.SmoothStep(0, 1,
-                Math.Clamp((s - (zone.End - CityBeach)) / ZoneBlend, 0, 1));
+                Math.Clamp((s - (zone.End - 60f)) / ZoneBlend, 0, 1));
             surface = MathHelper.Lerp(surface, Relief(next, s, u, x, y, road), t);
         }
         else
         {
             int i = _zones.IndexOf(zone);
-            if (i > 0 && s < zone.Start + CityBeach)
+            if (i > 0 && s < zone.Start + 60f)
             {
                 float t = MathHelper.SmoothStep(0, 1,
-                    Math.Clamp((zone.Start + CityBeach - s) / ZoneBlend, 0, 1));
+                    Math.Clamp((zone.Start + 60f - s) / ZoneBlend, 0, 1));
                 surface = MathHelper.Lerp(surface, Relief(_zones[i - 1], s, u, x, y, road), t);
             }
         }
@@ -261,10 +261,10 @@ public sealed class Route
         float clearing = MathHelper.SmoothStep(0, 1, Math.Clamp((a - 4.5f) / 30, 0, 1));
         // Paved surfaces are level at their inner edge; the dip stays on the
         // natural verge.
-        var landscape = Landscapes.Paved(this, zone);
+        var paved = Landscapes.Paved(this, zone);
         // This is a ditch of −0.35 m × sin over 4.1 m to 9 m out. It is zero at both edges and
         // deepest at about 6.55 m.
-        float inner = a < 9 && !landscape ? -0.35f * MathF.Sin((a - RoadHalfWidth - 0.6f) / 4.9f * MathF.PI) : 0;
+        float inner = a < 9 && !paved ? -0.35f * MathF.Sin((a - RoadHalfWidth - 0.6f) / 4.9f * MathF.PI) : 0;
         float h = road + inner + surface * clearing;
         // The cut down to the water on the shore side, eased in from the road.
         if (zone.Across > 0 && MathF.Sign(u) == zone.LakeSide && a > 11.5f && a < zone.Across)
@@ -551,9 +551,9 @@ public sealed class Route
             case Zone.Village:
                 if (a < 70)
                     return (detail - 0.5f) * 1.5f;
-                // Hills ramp in from 70 m out over CityBeach, full by 130 m.
+                // Hills ramp in from 70 m out over 60 m, full by 130 m.
                 return ((n - 0.35f) * 22 + wild * 0.12f * n) * Amplitude
-                    * Math.Clamp((a - 70) / CityBeach, 0, 1);
+                    * Math.Clamp((a - 70) / 60f, 0, 1);
             case Zone.Forest:
                 return ((n - 0.3f) * 34 + (detail - 0.5f) * 5 + wild * 0.25f * n) * Amplitude;
             case Zone.Lakeside:
@@ -724,7 +724,7 @@ public sealed class Route
         for (int i = 0; i < n; i++)
         {
             (float x0, float y0, float rel) pt = i < vertices
-                ? (road.X[i], road.Y[i], road.Height[i] - 1300)
+                ? (road.X[i], road.Y[i], road.Height[i] - AlpeData.Base)
                 : (x[i - 1] + MathF.Sin(MathF.Atan2(x[vertices - 1] - x[vertices - 2],
                     y[vertices - 1] - y[vertices - 2])) * Step,
                    y[i - 1] + MathF.Cos(MathF.Atan2(x[vertices - 1] - x[vertices - 2],
@@ -758,7 +758,7 @@ public sealed class Route
         var bends = road.Virages.Select(v => new Bend(v.Item1 - 25, 50, v.Item2 * MathF.PI, 10, 0)).ToList();
         var land = AlpeData.Land;
         return new Route(seed, city.Terrain, length, x, y, heading, height, grade, zones, [], bends,
-            p => land.At(p.X, p.Y) is { } m ? m - 1300 : null) { LapLength = city.Lap, Circuit = city };
+            p => land.At(p.X, p.Y) is { } m ? m - AlpeData.Base : null) { LapLength = city.Lap, Circuit = city };
     }
 
     public static Route Generate(int seed, TerrainKind terrain, float length)
@@ -804,7 +804,7 @@ public sealed class Route
 
         // A river through some of the longer open zones.
         var rivers = new List<River>();
-        foreach (var z in zones.Where(zn => zn.Kind is Zone.Village or Zone.Countryside or Zone.Forest && zn.Length > MinBendRadius))
+        foreach (var z in zones.Where(zn => zn.Kind is Zone.Village or Zone.Countryside or Zone.Forest && zn.Length > 600f))
         {
             // A zone keeps a river with chance 0.55, placed 30–70 % along it and never in the
             // first 150 m.
@@ -812,7 +812,7 @@ public sealed class Route
             float s = z.Start + z.Length * (0.3f + 0.4f * (float)rng.NextDouble());
             if (s < 150 || s > length) continue;
             int i = (int)(s / Step);
-            rivers.Add(new River(s, height[i] - 5, 9, MinHairpinRadius, BridgeKind.Girder, true, ""));
+            rivers.Add(new River(s, height[i] - 5, 9, 16f, BridgeKind.Girder, true, ""));
         }
         var bends = PlanBends(new Random(seed * 31), terrain, zones, grade, rivers, length);
         while (true)
@@ -859,10 +859,10 @@ public sealed class Route
             float s = i * Step;
             float h = _height[i];
             if (s < 500 || s > Length - 1100) continue; // a bridge keeps off the ends
-            bool dip = true;
+            bool crest = true;
             // A crest has no sample higher within 150 samples (300 m) either side.
-            for (int k = i - reach; k <= i + reach && dip; k++) dip = _height[k] <= h;
-            if (!dip) continue;
+            for (int k = i - reach; k <= i + reach && crest; k++) crest = _height[k] <= h;
+            if (!crest) continue;
             float lo = float.MaxValue, hi = float.MaxValue;
             for (int k = Math.Max(0, i - look); k < i; k++) lo = MathF.Min(lo, _height[k]);
             for (int k = i + 1; k <= Math.Min(n - 1, i + look); k++) hi = MathF.Min(hi, _height[k]);
@@ -903,7 +903,7 @@ public sealed class Route
                 // crest, 2 m deeper on piers.
                 float bottom = MathF.Min(floor, h - depth) - (onPier ? 2 : 0);
                 string name = BridgeNames[(int)(Noise.Cell(i, 79, Seed) * BridgeNames.Length) % BridgeNames.Length];
-                added.Add(new River(s, bottom, half * 0.8f, half * 0.2f + SampleStep, kind, onPier, name));
+                added.Add(new River(s, bottom, half * 0.8f, half * 0.2f + 12f, kind, onPier, name));
                 last = s + half;
             }
         }
@@ -952,13 +952,13 @@ public sealed class Route
                         for (int k = 0; k < count - 1; k++)
                             legs.Add(alpine ? R(80, 200) : R(110, 250));
                         // Hairpins are dropped in pairs until the group fits before the climb's
-                        // end less CityBeach. If even two do not fit, the climb takes no more
+                        // end less 60 m. If even two do not fit, the climb takes no more
                         // groups.
-                        while (count > 2 && s + Total() > to - CityBeach) { count -= 2; }
-                        if (s + Total() > to - CityBeach) break;
-                        if (Open(s - RunIn, s + Total() + CityBeach))
+                        while (count > 2 && s + Total() > to - 60f) { count -= 2; }
+                        if (s + Total() > to - 60f) break;
+                        if (Open(s - RunIn, s + Total() + 60f))
                         {
-                            busy.Add((s - RunIn, s + Total() + CityBeach));
+                            busy.Add((s - RunIn, s + Total() + 60f));
                             float d = dir, at = s;
                             for (int k = 0; k < count; k++)
                             {
@@ -970,7 +970,7 @@ public sealed class Route
                         }
                         // On non-Alpine terrain the body runs once, giving at most one group per
                         // climb.
-                        s += Total() + CityBeach + RunIn + R(0, 300);
+                        s += Total() + 60f + RunIn + R(0, 300);
                     } while (alpine);
                 }
             }
@@ -985,7 +985,7 @@ public sealed class Route
             {
                 Zone.Village => (R(150, 350), Deg(R(50, 90)), R(22, 40)),
                 Zone.City => (R(200, 450), Deg(R(80, 95)), R(28, 45)),
-                Zone.Mountains => (R(ZoneBlend, 350), Deg(R(50, ParisRiver)), R(28, 70)),
+                Zone.Mountains => (R(120f, 350), Deg(R(50, 135f)), R(28, 70)),
                 Zone.Forest => terrain == TerrainKind.Flat
                     ? (R(300, 700), Deg(R(25, 70)), R(80, 220))
                     : (R(170, 450), Deg(R(35, 100)), R(45, 160)),
@@ -999,9 +999,9 @@ public sealed class Route
             float angle = (MathF.Abs(turned) > Deg(20) ? -MathF.Sign(turned) : rng.Next(2) == 0 ? -1 : 1) * maxDeg;
             float arc = Bend.LengthFor(angle, radius);
             // If this bend would leave the road more than 50° off, a returning bend follows. It
-            // turns 80–100 % of the angle, after a straight of CityBeach to 200 m.
+            // turns 80–100 % of the angle, after a straight of 60 to 200 m.
             bool stacks = MathF.Abs(turned + angle) > Deg(50);
-            float gap = R(CityBeach, 200);
+            float gap = R(60f, 200);
             float back = radius * R(0.9f, 1.2f);
             float reverse = -angle * R(0.8f, 1);
             float backArc = Bend.LengthFor(reverse, back);
@@ -1025,7 +1025,7 @@ public sealed class Route
     {
         // The wander holds still through each hairpin group and its approach.
         var windows = bends.Where(b => b.Group >= 0).GroupBy(b => b.Group)
-            .Select(g => (from: g.Min(b => b.Start) - RunIn, to: g.Max(b => b.End) + CityBeach)).ToList();
+            .Select(g => (from: g.Min(b => b.Start) - RunIn, to: g.Max(b => b.End) + 60f)).ToList();
         var x = new float[n];
         var y = new float[n];
         var heading = new float[n];
@@ -1034,7 +1034,7 @@ public sealed class Route
         for (int j = 0; j < n; j++)
         {
             float s = j * Step;
-            // row stops inside each hairpin group's window, from RunIn before to CityBeach after.
+            // row stops inside each hairpin group's window, from RunIn before to 60 m after.
             // There the heading changes only by the group's bends.
             if (j > 0 && !windows.Any(w => s > w.from && s <= w.to))
                 row += Step;
@@ -1108,11 +1108,11 @@ public sealed class Route
                                                  + (y[i] - y[j]) * (y[i] - y[j]));
                                 var separation = (j - i) * Step;
                                 // There are two kinds of clash. One is points under 13 m apart
-                                // with more than CityBeach of road between them. The other is
+                                // with more than 60 m of road between them. The other is
                                 // points within 700 m whose road distance exceeds 1.6 d + 100,
                                 // outside a shared span. At d = 300 that allows 580 m of road
                                 // between them.
-                                if (d < 13 && separation > CityBeach
+                                if (d < 13 && separation > 60f
                                     || d < span && separation > 1.6f * d + 100
                                                 && !Together(i * Step, j * Step))
                                     return (i * Step, j * Step);
@@ -1284,9 +1284,9 @@ public sealed class Route
             int end = Math.Min(_grade.Length - 1, i - flat);
             float length = (end - start) * Step;
             float rise = _height[end] - _height[start];
-            // A climb is kept if it is at least RunIn long and averages over 3 %. 600 m rising 24
+            // A climb is kept if it is at least 400 m long and averages over 3 %. 600 m rising 24
             // m is 4 % and counts.
-            if (length >= RunIn && rise / length > 0.03f && start * Step < Length)
+            if (length >= 400f && rise / length > 0.03f && start * Step < Length)
                 list.Add(new Climb(start * Step, length, rise));
         }
         return list;

@@ -90,7 +90,7 @@ public static class Scenery
 		var parent = new int[tris];
 		for (var i = 0; i < tris; i++) parent[i] = i;
 		int Find(int a) { while (parent[a] != a) { parent[a] = parent[parent[a]]; a = parent[a]; } return a; }
-		var edges = new Dictionary<(int, int, int), int>();
+		var firstAtCorner = new Dictionary<(int, int, int), int>();
 		for (var t = 0; t < tris; t++)
 			for (var v = 0; v < 3; v++)
 			{
@@ -98,12 +98,12 @@ public static class Scenery
 				// Welds corners by rounding to 1/2000 of a unit, e.g. 1.2345 becomes 2469. The
 				// first triangle at a key is recorded there, and later ones are joined to it.
 				var k = ((int)MathF.Round(p.X * 2000), (int)MathF.Round(p.Y * 2000), (int)MathF.Round(p.Z * 2000));
-				if (edges.TryGetValue(k, out var other))
+				if (firstAtCorner.TryGetValue(k, out var other))
 				{
 					var (a, b) = (Find(other), Find(t));
 					if (a != b) parent[a] = b;
 				}
-				else edges[k] = t;
+				else firstAtCorner[k] = t;
 			}
 
 		var area = new Dictionary<int, float>();

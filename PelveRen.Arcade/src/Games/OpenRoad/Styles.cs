@@ -125,32 +125,32 @@ public static class Surfaces
         };
         var lineWhite = new Vector3(236, 236, 228);
 
-        var pixels = new Color[256 * 256];
-        for (var y = 0; y < 256; y++)
+        var pixels = new Color[RoadSize * RoadSize];
+        for (var y = 0; y < RoadSize; y++)
         {
             // fade runs 0..6 down the tile and the dash covers fade < 3, giving one dash and one
             // gap per DashPeriod.
-            var fade = (y + 0.5f) / 256 * DashPeriod;
-            for (var x = 0; x < 256; x++)
+            var fade = (y + 0.5f) / RoadSize * DashPeriod;
+            for (var x = 0; x < RoadSize; x++)
             {
                 // At x = 0, t = |0.5/256*7 - 3.5| ≈ 3.49.
-                var t = Math.Abs((x + 0.5f) / 256 * 2 * 3.5f - 3.5f); // 0 at the line, 3.5 at the edge
+                var t = Math.Abs((x + 0.5f) / RoadSize * 2 * 3.5f - 3.5f); // 0 at the line, 3.5 at the edge
                 // The periods equal the cell count across the tile (256/64 = 4, 256/16 = 16), so
                 // the noise wraps at the tile edge.
                 var low = Periodic(x / 64f, y / 64f, 4, 7 + kind) * 0.6f + Periodic(x / 16f, y / 16f, 16, 11 + kind) * 0.4f;
                 var n = (float)noise.NextDouble();
-                var base_ = RippleMean + low * 0.14f + (n - 0.5f) * 0.16f;
-                if (n > 0.985f) base_ += 0.3f;      // the standing white speckle
-                else if (n < 0.01f) base_ -= 0.2f;
+                var shade = 0.9f + low * 0.14f + (n - 0.5f) * 0.16f;
+                if (n > 0.985f) shade += 0.3f;      // the standing white speckle
+                else if (n < 0.01f) shade -= 0.2f;
 
                 // Grooves are centred at t = 0.95 and 2.55 on each side of the centre line.
                 var grating = MathF.Min(MathF.Abs(t - 0.95f), MathF.Abs(t - 2.55f));
                 if (grating < 0.28f)
-                    base_ = MathHelper.Lerp(base_, RippleMean + low * 0.1f, 0.6f) - 0.05f * (1 - grating / 0.28f);
+                    shade = MathHelper.Lerp(shade, 0.9f + low * 0.1f, 0.6f) - 0.05f * (1 - grating / 0.28f);
                 // Darkens the outer 0.15 by up to 0.12 at the very edge.
-                if (t > 3.35f) base_ -= 0.12f * (t - 3.35f) / 0.15f;
+                if (t > 3.35f) shade -= 0.12f * (t - 3.35f) / 0.15f;
 
-                var c = road * base_;
+                var c = road * shade;
                 var onLine = (t > 3.1f && t < 3.25f) || (centreLine && t < 0.07f && fade < 3);
                 if (onLine)
                 {
@@ -158,10 +158,10 @@ public static class Surfaces
                     var strength = 0.82f + 0.18f * MathF.Min(1, n * 1.4f) - (level == 2 ? 0.08f : 0f);
                     c = Vector3.Lerp(c, lineWhite * (0.94f + low * 0.06f), strength);
                 }
-                pixels[y * 256 + x] = new Color(c / 255f);
+                pixels[y * RoadSize + x] = new Color(c / 255f);
             }
         }
-        return Mipmapped(device, pixels, 256);
+        return Mipmapped(device, pixels, RoadSize);
     }
 
     /// <summary>Three octaves of smooth noise with fine speckle and shading: a faint, broad
@@ -169,10 +169,10 @@ public static class Surfaces
     public static Texture2D Grain(GraphicsDevice device)
     {
         var noise = new System.Random(5);
-        var pixels = new Color[256 * 256];
-        for (var y = 0; y < 256; y++)
+        var pixels = new Color[GrainSize * GrainSize];
+        for (var y = 0; y < GrainSize; y++)
         {
-            for (var x = 0; x < 256; x++)
+            for (var x = 0; x < GrainSize; x++)
             {
                 // The periods match the tile: 256/64 = 4, 256/21.33 ≈ 12, 256/8 = 32.
                 var blob = Periodic(x / 64f, y / 64f, 4, 3) * 0.55f + Periodic(x / 21.33f, y / 21.33f, 12, 4) * 0.3f + Periodic(x / 8f, y / 8f, 32, 5) * 0.15f;
@@ -182,30 +182,30 @@ public static class Surfaces
                 if (n > 0.97f) v += 0.12f;      // bright and dark flecks
                 else if (n < 0.03f) v -= 0.12f;
                 v = Math.Clamp(v, 0, 1);
-                pixels[y * 256 + x] = new Color(MathF.Min(1, v * 1.02f), v, MathF.Min(1, v * (0.98f + (1 - blob) * 0.05f)));
+                pixels[y * GrainSize + x] = new Color(MathF.Min(1, v * 1.02f), v, MathF.Min(1, v * (0.98f + (1 - blob) * 0.05f)));
             }
         }
-        return Mipmapped(device, pixels, 256);
+        return Mipmapped(device, pixels, GrainSize);
     }
     public const float GrainMean = 0.81f; // the grain's average brightness
 
     /// <summary>Sea ripples: big soft swells and finer foam, each stretched along one axis.</summary>
     public static Texture2D Ripples(GraphicsDevice device)
     {
-        var pixels = new Color[256 * 256];
-        for (var y = 0; y < 256; y++)
+        var pixels = new Color[RippleSize * RippleSize];
+        for (var y = 0; y < RippleSize; y++)
         {
-            for (var x = 0; x < 256; x++)
+            for (var x = 0; x < RippleSize; x++)
             {
                 // Both noises span 256 pixels on each axis, but their cells are wider than tall
                 // (64×16, 16×8), so swells and foam stretch along x.
                 var swell = Periodic(x / 64f, y / 16f, 4, 16, 21);
                 var foam = Periodic(x / 16f, y / 8f, 16, 32, 22);
                 var v = 0.8f + swell * 0.14f + foam * 0.06f;
-                pixels[y * 256 + x] = new Color(v, v, MathF.Min(1, v * 1.03f));
+                pixels[y * RippleSize + x] = new Color(v, v, MathF.Min(1, v * 1.03f));
             }
         }
-        return Mipmapped(device, pixels, 256);
+        return Mipmapped(device, pixels, RippleSize);
     }
     public const float RippleMean = 0.9f;
     private const int RippleSize = 256;
@@ -278,12 +278,12 @@ public static class Surfaces
         {
             for (var col = 0; col < S; col++)
             {
-                var nx = (col + 0.5f) / 64 * 2 - 1;
-                var ny = (row + 0.5f) / 64 * 2 - 1;
-                var ellipse = MathF.Sqrt(nx * nx + ny * ny);
+                var nx = (col + 0.5f) / S * 2 - 1;
+                var ny = (row + 0.5f) / S * 2 - 1;
+                var radius = MathF.Sqrt(nx * nx + ny * ny);
                 // Full darkness out to radius 0.35, easing to none at radius 1. Corners beyond
                 // radius 1 stay at 1.
-                var dark = MathHelper.SmoothStep(1, 0, Math.Clamp((ellipse - 0.35f) / 0.65f, 0f, 1));
+                var dark = MathHelper.SmoothStep(1, 0, Math.Clamp((radius - 0.35f) / 0.65f, 0f, 1));
                 var mult = 1f - strength * dark;
                 pixels[row * S + col] = new Color(mult, mult, mult);
             }
@@ -345,16 +345,16 @@ public static class Surfaces
         {
             for (var column = 0; column < smaller; column++)
             {
-                var parent = pixels[2 * row * size + 2 * column];
+                var topLeft = pixels[2 * row * size + 2 * column];
                 var right = pixels[2 * row * size + 2 * column + 1];
                 var below = pixels[(2 * row + 1) * size + 2 * column];
                 var corner = pixels[(2 * row + 1) * size + 2 * column + 1];
                 // The average truncates, and Color(int, int, int) sets alpha to 255, so every
                 // smaller level is opaque.
                 output[row * smaller + column] = new Color(
-                    (parent.R + right.R + below.R + corner.R) / 4,
-                    (parent.G + right.G + below.G + corner.G) / 4,
-                    (parent.B + right.B + below.B + corner.B) / 4);
+                    (topLeft.R + right.R + below.R + corner.R) / 4,
+                    (topLeft.G + right.G + below.G + corner.G) / 4,
+                    (topLeft.B + right.B + below.B + corner.B) / 4);
             }
         }
         return output;

@@ -54,9 +54,9 @@ public sealed class Workout
         var overVo2 = 0d;
         // One sample per whole second, taken at the middle of that second. Step lengths are whole
         // seconds, so every sample falls inside exactly one step and never on an edge between two.
-        for (int let = 0; let < probe.Seconds; let++)
+        for (int second = 0; second < probe.Seconds; second++)
         {
-            var inside = probe.ShareAt(let + 0.5f);
+            var inside = probe.ShareAt(second + 0.5f);
             // Strictly above 1.05, so holds at 1.00 or at exactly 1.05 add nothing. OVER-UNDERS
             // 4x6 has 4 × 3 × 60 s at 1.08, which is 720 s. That passes the 480 s floor below, so
             // the ride is at least HARD.

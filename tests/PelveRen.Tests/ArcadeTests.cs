@@ -98,6 +98,14 @@ public class ArcadeTests
     }
 
     [Fact]
+    public void ASecondCopyHandsOverToTheRunningOne()
+    {
+        SingleInstance.Listen(_ => { });
+        // A plain second launch, with nothing to hand over, still finds the running copy.
+        Assert.True(SingleInstance.HandOver([]));
+    }
+
+    [Fact]
     public void BadgesComeFromTheRoundsThatEarnThem()
     {
         var ctx = Context();

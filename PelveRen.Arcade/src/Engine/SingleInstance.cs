@@ -21,9 +21,7 @@ public static class SingleInstance
     /// <returns>True when somebody was listening, so a second window is not wanted.</returns>
     public static bool HandOver(IReadOnlyList<string> messages)
     {
-        // With no messages there is nothing to hand over, so this returns false without contacting
-        // a running copy.
-        if (messages.Count == 0) return false;
+        // With no messages a running copy is still asked, so a plain second launch opens no window.
         try
         {
             using var pipe = new NamedPipeClientStream(".", Name, PipeDirection.Out, PipeOptions.CurrentUserOnly);
